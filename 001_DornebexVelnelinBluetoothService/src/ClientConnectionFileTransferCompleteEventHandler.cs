@@ -1,0 +1,7 @@
+namespace Dornebex.Velnelin.BluetoothServices
+{
+    /// <summary>
+    /// Raised when a file transfer on this connection completes.
+    /// </summary>
+    public delegate void ClientConnectionFileTransferCompleteEventHandler(ClientConnection sender, ClientConnectionFileTransferCompleteEventArgs fileTransferComplete);
+}

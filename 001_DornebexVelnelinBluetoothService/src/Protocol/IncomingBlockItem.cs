@@ -1,0 +1,25 @@
+using Dornebex.Velnelin.BluetoothServices.IOBlocks;
+
+namespace Dornebex.Velnelin.BluetoothServices.Protocol
+{
+    public delegate void IncomingBlockItemOnBeforeProcessBlockEventHandler(IncomingBlockItem sender);
+    public delegate void IncomingBlockItemOnAfterProcessBlockEventHandler(IncomingBlockItem sender);
+
+    public class IncomingBlockItem
+    {
+        public IBlock Block { get; set; }
+
+        public event IncomingBlockItemOnBeforeProcessBlockEventHandler OnBeforeProcessBlock;
+        public event IncomingBlockItemOnAfterProcessBlockEventHandler OnAfterProcessBlock;
+
+        public void RaiseOnBeforeProcessBlock()
+        {
+            OnBeforeProcessBlock?.Invoke(this);
+        }
+
+        public void RaiseOnAfterProcessBlock()
+        {
+            OnAfterProcessBlock?.Invoke(this);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dornebex.Velnelin.BluetoothServices.Protocol
+{
+    /// <summary>
+    /// Raised when a ping gets no reply in time.
+    /// </summary>
+    public delegate void PingTimeoutEventHandler();
+}

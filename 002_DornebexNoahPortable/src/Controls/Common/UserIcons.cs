@@ -1,0 +1,10 @@
+using Dornebex.Noah.Lib.Tools;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Dornebex.Noah.Portable.Controls.Common {
+    /// <summary>
+    /// Handler for changes to a UserIcons control's input icons.
+    /// </summary>
+    public delegate void UserIconsInputIconsChangedEventHandler( object sender, UserIconsInputIconsChangedEventArgs e );
+}

@@ -1,0 +1,683 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Media;
+using Newtonsoft.Json;
+using Dornebex.Noah.Lib.Tools;
+using Dornebex.Noah.Portable.NoahWebService;
+using Dornebex.Noah.Portable.Tools.Behavior;
+using Dornebex.Noah.Portable.Tools.Commands;
+
+namespace Dornebex.Noah.Portable.Dialogs;
+
+public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCellBehavior.IDragCellSelectNotification, IDisposable, IWeakEventListener
+{
+	public partial class CharacterizationItemData : BaseModel
+	{
+        /// <summary>
+        /// Only Audio and Photo definitions yield anything. With onlyFirstLevel, the current value
+        /// comes first, then history values, each Id at most once. Otherwise the nested values of
+        /// that first-level set are returned.
+        /// </summary>
+        public IEnumerable<DataFileValue> EnumerateAllDataFileValues(bool onlyFirstLevel)
+		{
+			if (DataDefinition.Type != DataType.Audio && DataDefinition.Type != DataType.Photo)
+			{
+				yield break;
+			}
+			if (onlyFirstLevel)
+			{
+				HashSet<Guid> returned = new HashSet<Guid>();
+				if (CurrentValue is DataFileValue dfv && !returned.Contains(dfv.Id))
+				{
+					returned.Add(dfv.Id);
+					yield return dfv;
+				}
+				if ((History?.Length ?? 0) > 0)
+				{
+					foreach (DataFileValue v in History.Where((CharacterizationItemDataHistory x) => x.CurrentValue is DataFileValue).Select((CharacterizationItemDataHistory x) => x.CurrentValue as DataFileValue))
+					{
+						if (!returned.Contains(v.Id))
+						{
+							returned.Add(v.Id);
+							yield return v;
+						}
+					}
+				}
+				yield break;
+			}
+
+			foreach (DataFileValue v in DataFileValue.EnumerateDataFileValues(null, EnumerateAllDataFileValues(onlyFirstLevel: true)))
+			{
+				yield return v;
+			}
+		}
+
+        public void ReloadData(CharacterizationDataValue currentValue, bool doEmptyFrequency = true)
+		{
+			try
+			{
+				bool? flag;
+				CharacterizationItemDataEnumValues characterizationItemDataEnumValues;
+				if (currentValue == null)
+				{
+					currentValue = new CharacterizationDataValue();
+				}
+				object valueFromGuid = Global.GetValueFromGuid(currentValue.IdDataValue, dataDefinition.Type);
+				object valueFromGuid2 = Global.GetValueFromGuid(currentValue.Previous?.IdDataValue, dataDefinition.Type);
+				OldValue = valueFromGuid;
+				OldIsSegregate = currentValue.IsSegregate;
+				IsSegregate = currentValue.IsSegregate;
+				CurrentValue = valueFromGuid;
+				CountData = currentValue.CountData;
+				ValueDate = currentValue.UpdatedAt;
+				AdditionalNotes = currentValue.AdditionalNote;
+				OldAdditionalNotes = currentValue.AdditionalNote;
+				IdUser = currentValue.IdUser;
+				switch (dataDefinition.Type)
+				{
+				case DataType.Bit:
+					break;
+				case DataType.Decimal:
+					if (valueFromGuid != null)
+					{
+						string text = dataDefinition.Validation?.Decimal?.StringFormat;
+						// Commas are stripped from the format, so "#,##0.00" becomes "#0.00" and
+						// 1234.5 shows as "1234.50" with no group separator. Without a format, "F"
+						// is used.
+						text = ((!string.IsNullOrEmpty(text)) ? Regex.Replace(text, ",", "") : "F");
+						valueFromGuid = ((decimal)valueFromGuid).ToString(text, CultureInfo.InvariantCulture);
+					}
+					OldValue = valueFromGuid;
+					CurrentValue = valueFromGuid;
+					ValidateValue = ValidateDecimal();
+					break;
+				case DataType.Int:
+					if (valueFromGuid != null)
+					{
+						// "N0" groups digits in the invariant culture, so 1234 shows as "1,234".
+						string text2 = dataDefinition.Style?.Integer?.Format ?? "N0";
+						valueFromGuid = ((long)valueFromGuid).ToString(text2, CultureInfo.InvariantCulture);
+					}
+					OldValue = valueFromGuid;
+					CurrentValue = valueFromGuid;
+					ValidateValue = ValidateInt();
+					break;
+				case DataType.String:
+					ValidateValue = ValidateString();
+					break;
+				}
+				if (dataDefinition.Type == DataType.Enum)
+				{
+					if (valueFromGuid is long value)
+					{
+						flag = IsSegregate;
+						// OldValue and CurrentValue point to the same matching enum entry, or both
+						// become null when no entry has this value.
+						characterizationItemDataEnumValues = (CharacterizationItemDataEnumValues)(OldValue = (CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Value == value).FirstOrDefault()));
+						if (characterizationItemDataEnumValues != null)
+						{
+							// An IsSegregate flag set on the chosen enum entry overrides the
+							// stored flag. Without one, the stored flag is kept for both the old
+							// and current state.
+							if (characterizationItemDataEnumValues.Enum.IsSegregate.HasValue)
+							{
+								OldIsSegregate = (flag = characterizationItemDataEnumValues.Enum.IsSegregate.Value);
+								IsSegregate = flag;
+							}
+							else
+							{
+								OldIsSegregate = flag;
+								IsSegregate = flag;
+							}
+						}
+					}
+				}
+				else if (dataDefinition.Type == DataType.MultiEnum && valueFromGuid is long value2)
+				{
+					// The stored long is a bit mask. For example, 5 selects the entries with
+					// values 1 and 4. Their display names are joined in Ordinal order, then Value
+					// order.
+					OldValue = (CurrentValue = string.Join(", ", from x in EnumValues
+						where (x.Enum.Value & value2) != 0L
+						orderby x.Enum.Ordinal, x.Enum.Value
+						select x.Enum.DisplayName));
+				}
+				// Frequency values count only for the selected day and FrequencyWeek values only
+				// for its week. An older value is cleared so the cell opens empty. IsChanged is
+				// reset to 0 so the clearing is not treated as an edit. History is loaded after
+				// this step, so older entries stay visible.
+				if (doEmptyFrequency && ((dataDefinition.InputType == DataDefinitionInputType.Frequency && !(currentValue.UpdatedAt.Date == Row.DialogViewModel.SelectedDate.Date)) || (dataDefinition.InputType == DataDefinitionInputType.FrequencyWeek && !Global.DatesAreInTheSameWeek(currentValue.UpdatedAt.Date, Row.DialogViewModel.SelectedDate.Date))))
+				{
+					OldIsSegregate = default(bool?);
+					OldValue = null;
+					IsSegregate = default(bool?);
+					CurrentValue = null;
+					AdditionalNotes = null;
+					IsChanged = 0;
+				}
+				if (currentValue.History != null)
+				{
+					History = CharacterizationItemDataHistory.Load(DataDefinition, currentValue.History).ToArray();
+				}
+				else
+				{
+					History = new CharacterizationItemDataHistory[0];
+				}
+				Mode = currentValue.Mode;
+				OldMode = currentValue.Mode;
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+        internal void FixViewModel(CharacterizationItem item, DataDefinition dataDefinition, bool addToCache)
+		{
+			DataFileValue dataFileValue = null;
+			Row = item;
+			DataDefinition = dataDefinition;
+			Template = item.DialogViewModel.GetTemplate(dataDefinition, expanded: false);
+			TemplateExpanded = item.DialogViewModel.GetTemplate(dataDefinition, expanded: true);
+			if (DataDefinition.Type == DataType.Enum)
+			{
+				if (OldValue is string text)
+				{
+					// The first five characters are skipped, and the rest must parse as a Guid or
+					// the constructor throws. The string is replaced by the enum entry with that
+					// Id, or by null if none matches.
+					Guid idEnumValue = new Guid(text.Substring(5));
+					OldValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idEnumValue).FirstOrDefault();
+				}
+				if (CurrentValue is string text2)
+				{
+					Guid idEnumValue2 = new Guid(text2.Substring(5));
+					CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idEnumValue2).FirstOrDefault();
+				}
+			}
+			switch (DataDefinition.Type)
+			{
+			case DataType.Decimal:
+				ValidateValue = ValidateDecimal();
+				break;
+			case DataType.Int:
+				ValidateValue = ValidateInt();
+				break;
+			case DataType.String:
+				ValidateValue = ValidateString();
+				break;
+			case DataType.Photo:
+				ValidateValue = ValidateString();
+				break;
+			}
+			string text3 = OldValue as string;
+			// An empty string is stored as null, so a blank old value compares the same as no
+			// value.
+			if (text3 != null && text3.Length == 0)
+			{
+				OldValue = null;
+			}
+			// When the old and current file values share an Id, OldValue is made the same instance
+			// as CurrentValue so both refer to one object.
+			if (OldValue is DataFileValue dataFileValue3)
+			{
+				dataFileValue = CurrentValue as DataFileValue;
+				if (dataFileValue != null && dataFileValue3.Id == dataFileValue.Id)
+				{
+					OldValue = dataFileValue;
+				}
+			}
+			if (CurrentValue is DataFileValue dataFileValue4)
+			{
+				foreach (DataFileValue item2 in dataFileValue4.EnumerateDataFileValues(null))
+				{
+					// Each nested file value is cached under its Id. That Id is also the
+					// dependency key UploadDataFileValues invalidates after a successful upload.
+					Global.Cache.Add("LoadDataFileValue." + item2.Id.ToString("N"), item2, DateTime.UtcNow.AddYears(10), item2.Id.ToString("N"));
+				}
+			}
+			if (History?.Length > 0)
+			{
+				foreach (DataFileValue item3 in from x in History
+					where x.CurrentValue is DataFileValue
+					select x.CurrentValue as DataFileValue)
+				{
+					Global.Cache.Add("LoadDataFileValue." + item3.Id.ToString("N"), item3, DateTime.UtcNow.AddYears(10), item3.Id.ToString("N"));
+				}
+			}
+		}
+	}
+
+	[JsonObject(MemberSerialization.OptIn)]
+	public class CharacterizationItem : BaseModel, ISelectable
+	{
+		private CharacterizationDialogViewModel dialogViewModel;
+
+		private Guid id;
+
+		private CharacterizationConcept concept;
+
+		private CharacterizationItemData[] data;
+
+		private ProgressBarViewModel progress = new ProgressBarViewModel();
+
+		private CharacterizationItemData lastFocused;
+
+		private bool isIconsChanged;
+
+		private bool isSelected;
+
+		private bool isSelectedForCopy;
+
+		private Brush background = Brushes.Transparent;
+
+		private int? numberOfEvaluated;
+
+		private long? offlineRowId;
+
+		[JsonIgnore]
+		public CharacterizationDialogViewModel DialogViewModel
+		{
+			get
+			{
+				return dialogViewModel;
+			}
+			set
+			{
+				if (dialogViewModel != value)
+				{
+					dialogViewModel = value;
+					RaisePropertyChanged("DialogViewModel");
+				}
+			}
+		}
+
+		[JsonProperty]
+		public Guid Id
+		{
+			get
+			{
+				return id;
+			}
+			set
+			{
+				if (id != value)
+				{
+					id = value;
+					RaisePropertyChanged("Id");
+				}
+			}
+		}
+
+		[JsonProperty]
+		public CharacterizationConcept Concept
+		{
+			get
+			{
+				return concept;
+			}
+			set
+			{
+				if (concept != value)
+				{
+					concept = value;
+					// The concept gets a back reference to this row. The row Id follows the
+					// concept's group, or becomes Guid.Empty when there is no group.
+					if (concept != null)
+					{
+						concept.CharacterizationItem = this;
+						Id = concept.CharacterizationGroup?.Id ?? Guid.Empty;
+					}
+					RaisePropertyChanged("Concept");
+				}
+			}
+		}
+
+		[JsonProperty]
+		public CharacterizationItemData[] Data
+		{
+			get
+			{
+				return data;
+			}
+			set
+			{
+				if (data != value)
+				{
+					data = value;
+					RaisePropertyChanged("Data");
+				}
+			}
+		}
+
+		[JsonIgnore]
+		public ProgressBarViewModel Progress
+		{
+			get
+			{
+				return progress;
+			}
+			set
+			{
+				if (progress != value)
+				{
+					RaisePropertyChanging("Progress");
+					progress = value;
+					RaisePropertyChanged("Progress");
+				}
+			}
+		}
+
+		[JsonIgnore]
+		public CharacterizationItemData LastFocused
+		{
+			get
+			{
+				return lastFocused;
+			}
+			set
+			{
+				if (lastFocused != value)
+				{
+					lastFocused = value;
+					RaisePropertyChanged("LastFocused");
+				}
+			}
+		}
+
+		[JsonProperty]
+		public bool IsChanged
+		{
+			get
+			{
+			    // This is computed on each read. It is true if icons changed, any data item has a
+			    // nonzero IsChanged, or any custom column context reports a change.
+			    if (!IsIconsChanged && !data.Where((CharacterizationItemData x) => x.IsChanged != 0).Any() && (concept.CustomColumnDataContext == null || !concept.CustomColumnDataContext.Where((object x) => x is ICharacterizationDialogCustomDataContextIsChanged characterizationDialogCustomDataContextIsChanged && characterizationDialogCustomDataContextIsChanged.IsChanged).Any()))
+			    {
+			        return false;
+			    }
+
+			    return true;
+			}
+			set
+			{
+				// The value is never stored; setting it only raises a change notification so
+				// bindings read the getter again.
+				RaisePropertyChanged("IsChanged");
+			}
+		}
+
+		[JsonProperty]
+		public bool IsIconsChanged
+		{
+			get
+			{
+				return isIconsChanged;
+			}
+			set
+			{
+				if (isIconsChanged != value)
+				{
+					isIconsChanged = value;
+					RaisePropertyChanged("IsIconsChanged");
+					// IsChanged depends on this flag, so its notification is raised too.
+					RaisePropertyChanged("IsChanged");
+				}
+			}
+		}
+
+		[JsonIgnore]
+		public bool IsSelected
+		{
+			get
+			{
+				return isSelected;
+			}
+			set
+			{
+				if (isSelected == value)
+				{
+					return;
+				}
+				isSelected = value;
+				// On selection, MultiEnum items refresh their per-entry selection state.
+				if (isSelected)
+				{
+					CharacterizationItemData[] array = Data;
+					foreach (CharacterizationItemData characterizationItemData in array)
+					{
+						if (characterizationItemData.DataDefinition?.Type == DataType.MultiEnum)
+						{
+							characterizationItemData.UpdateIsEnumValuesSelected();
+						}
+					}
+				}
+				RaisePropertyChanged("IsSelected");
+				// RowColor is reset to -1 on every selection change.
+				Concept.RowColor = -1;
+			}
+		}
+
+		[JsonIgnore]
+		public bool IsSelectedForCopy
+		{
+			get
+			{
+				return isSelectedForCopy;
+			}
+			set
+			{
+				if (isSelectedForCopy != value)
+				{
+					isSelectedForCopy = value;
+					RaisePropertyChanged("IsSelectedForCopy");
+				}
+			}
+		}
+
+		[JsonIgnore]
+		public Brush Background
+		{
+			get
+			{
+				return background;
+			}
+			set
+			{
+				if (background != value)
+				{
+					RaisePropertyChanging("Background");
+					background = value;
+					RaisePropertyChanged("Background");
+				}
+			}
+		}
+
+		[JsonProperty]
+		public int? NumberOfEvaluated
+		{
+			get
+			{
+				return numberOfEvaluated;
+			}
+			set
+			{
+				int? num = numberOfEvaluated;
+				int? num2 = value;
+				// A null and a zero value count as different, so going between them still raises
+				// the notification.
+				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() && num.HasValue == num2.HasValue))
+				{
+					numberOfEvaluated = value;
+					RaisePropertyChanged("NumberOfEvaluated");
+				}
+			}
+		}
+
+		[JsonIgnore]
+		public long? OfflineRowId
+		{
+			get
+			{
+				return offlineRowId;
+			}
+			set
+			{
+				long? num = offlineRowId;
+				long? num2 = value;
+				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() && num.HasValue == num2.HasValue))
+				{
+					offlineRowId = value;
+					RaisePropertyChanged("OfflineRowId");
+				}
+			}
+		}
+        
+		public CharacterizationItem()
+		{
+		}
+
+		public CharacterizationItem(CharacterizationDialogViewModel dialogViewModel)
+		{
+			this.dialogViewModel = dialogViewModel;
+		}
+
+        /// <summary>
+        /// With commit false, each custom column context runs BeforeCommit; with commit true, it
+        /// runs AfterCommit. A false result stops the method and returns false before any data is
+        /// gathered. A read-only concept also returns false.
+        /// </summary>
+        internal bool GetValues(List<CharacterizationDataValue> values, List<CharacterizationGroupExtra> extra, bool commit, long? idOfflineWork, DateTime commitDate, Guid? idCancelSignal)
+		{
+			bool num = false;
+			if (Concept.IsReadOnly)
+			{
+				return false;
+			}
+			if (Concept.CustomColumnDataContext != null && Concept.CustomColumnDataContext.Count > 0)
+			{
+				foreach (object item in Concept.CustomColumnDataContext)
+				{
+					if (!(item is ICharacterizationDialogCustomColumnDataContext characterizationDialogCustomColumnDataContext))
+					{
+						continue;
+					}
+					if (!commit && !characterizationDialogCustomColumnDataContext.BeforeCommit())
+					{
+						return false;
+					}
+					if (extra != null)
+					{
+						CharacterizationGroupExtra extra2 = characterizationDialogCustomColumnDataContext.GetExtra();
+						if (extra2 != null)
+						{
+							extra.Add(extra2);
+						}
+					}
+					if (commit && !characterizationDialogCustomColumnDataContext.AfterCommit())
+					{
+						return false;
+					}
+				}
+			}
+			List<CharacterizationDataValue> dataToCommit = new List<CharacterizationDataValue>();
+			CharacterizationItemData[] array = Data;
+			foreach (CharacterizationItemData characterizationItemData in array)
+			{
+				characterizationItemData.GetValue(dataToCommit, commit, idOfflineWork, commitDate);
+			}
+			// OnPreSave sees the gathered values before the commit, and OnPostSave sees them after
+			// it.
+			if (!commit && Concept.OnPreSave != null)
+			{
+				Concept.OnPreSave(dataToCommit);
+			}
+			if (commit && Concept.OnPostSave != null)
+			{
+				Concept.OnPostSave(dataToCommit);
+			}
+			if (values != null)
+			{
+				array = Data;
+				foreach (CharacterizationItemData characterizationItemData2 in array)
+				{
+					// Only changed items with a gathered value for their definition are added. The
+					// result is true only if at least one value was added.
+					if (characterizationItemData2.IsChanged != 0)
+					{
+						CharacterizationDataValue characterizationDataValue = dataToCommit.Where((CharacterizationDataValue x) => x.IdDataDefinition == characterizationItemData2.DataDefinition.Id).FirstOrDefault();
+						if (characterizationDataValue != null)
+						{
+							num = true;
+							values.Add(characterizationDataValue);
+						}
+					}
+				}
+			}
+			return num;
+		}
+
+		/// <summary>
+		/// This collects every nested file value that is new, changed or marked for deletion. A
+		/// HashSet keeps each instance once. The method returns null when nothing needs uploading.
+		/// </summary>
+		public static DataFileValue[] UploadDataFileValues(IEnumerable<CharacterizationDataValue> dataToCommit, Guid? idCancelSignal)
+		{
+			HashSet<DataFileValue> hashSet = null;
+			foreach (CharacterizationDataValue item in dataToCommit)
+			{
+				foreach (DataFileValue item2 in DataFileValue.EnumerateDataFileValues(null, item.DataFileValue, item.DataFileValueHistoric))
+				{
+					// The delete flag is refreshed before it is checked in the next line.
+					item2.UpdateIsToDelete();
+					if (item2.IsNew || item2.IsChanged || item2.Metadata.IsToDelete)
+					{
+						if (hashSet == null)
+						{
+							hashSet = new HashSet<DataFileValue>();
+						}
+						hashSet.Add(item2);
+					}
+				}
+			}
+			if (hashSet?.Count > 0)
+			{
+				foreach (DataFileValue item3 in hashSet)
+				{
+					// CreatedBy is filled with the current user only when it has no value, so an
+					// existing creator is kept.
+					if (item3.Metadata != null && !item3.Metadata.CreatedBy.HasValue)
+					{
+						item3.Metadata.CreatedBy = Global.User.Id;
+					}
+				}
+				// Cached entries depending on these Ids are invalidated only when the upload
+				// reports success.
+				if (Tools.DataFileValue.UploadDataFileValue(hashSet, idCancelSignal))
+				{
+					foreach (Guid item4 in hashSet.Select((DataFileValue x) => x.Id))
+					{
+						Global.Cache.InvalidateDependency(item4.ToString("N"), false);
+					}
+				}
+			}
+			return (hashSet?.Count > 0) ? hashSet.ToArray() : null;
+		}
+
+		internal void SetLastFocused(CharacterizationItemData data)
+		{
+			LastFocused = data;
+		}
+	}
+
+	[JsonObject(MemberSerialization.OptIn)]
+	public partial class CharacterizationConceptFileBrowserDirectoryInfo : BaseModel
+	{
+		private int? totalImages;
+
+		private int? totalImagesOffline;
+	}
+}
