@@ -112,9 +112,13 @@ namespace Dornebex.Velnelin.BluetoothServices
 
         private void ProcessClient(BluetoothClient client)
         {
+            ProcessClient(new ClientConnection(this, client));
+        }
+
+        internal void ProcessClient(ClientConnection newClient)
+        {
             lock (clientsConnected)
             {
-                var newClient = new ClientConnection(this, client);
                 newClient.OnLog += ClientConnection_OnLog;
                 newClient.OnDisposed += ClientConnection_OnDisposed;
                 newClient.OnNewFileRequest += ClientConnection_OnNewFileRequest;

@@ -30,8 +30,8 @@ namespace Dornebex.Velnelin.BluetoothServices.IOBlocks
                 throw new Exception();
 
             JObject obj = JObject.Parse(rw.ReadString());
-            // Read expects a non-null id; a JSON null here fails when building the Guid.
-            Id = new Guid(obj["id"].Value<string>());
+            // A JSON null id reads back as null.
+            Id = obj["id"].ToObject<Guid?>();
         }
     }
 }

@@ -9,6 +9,7 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
         AbortedLocalManual,
         AbortedLocalTimeout,
         AbortedLocalError,
-        AbortedRemote
+        AbortedRemote,
+        Finish
     }
 }

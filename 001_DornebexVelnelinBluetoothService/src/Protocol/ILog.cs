@@ -7,5 +7,4 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
     {
         event LogEventHandler OnLog;
     }
-    public delegate void LogEventHandler(ILog source, LogEventArgs e);
 }

@@ -248,6 +248,11 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
                 endSendFileResultBlock.IdTask = Id;
                 this.endSendFileResultBlock = endSendFileResultBlock;
 
+                if (fileStream == null)
+                {
+                    return true;
+                }
+
                 var length = fileStream.Length;
 
                 fileStream.Dispose();

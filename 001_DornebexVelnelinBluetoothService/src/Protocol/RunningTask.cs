@@ -42,7 +42,7 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
             }
 
             // Only the first abort counts; a second AbortTaskBlock is not re-signalled.
-            if (block is AbortTaskBlock atb && !IsAborted)
+            if (block is AbortTaskBlock atb && atb.IdTask == Id && !IsAborted)
             {
                 AbortedMode = AbortMode.AbortedRemote;
                 SendAbortSignals();
