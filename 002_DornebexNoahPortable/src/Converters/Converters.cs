@@ -10,7 +10,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml;
-using UtilitiesLibrary;
 using Dornebex.Noah.Portable.NoahWebService;
 
 namespace Dornebex.Noah.Portable.Converters

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System.Windows.Media;
 using NAudio.Wave;
-using WPFMediaKit.DirectShow.Controls;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.NoahWebService;

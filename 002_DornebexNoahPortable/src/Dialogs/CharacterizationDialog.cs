@@ -6,7 +6,6 @@ using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Controls.Accessions;
-using Dornebex.Noah.Portable.Utilities;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Controls.ResearchPlants;
 using Dornebex.Noah.Portable.Controls.RoundSelection;

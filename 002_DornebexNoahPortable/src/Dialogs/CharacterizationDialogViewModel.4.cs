@@ -15,7 +15,7 @@ using Dornebex.Noah.Portable.Controls.Trials;
 using Dornebex.Noah.Portable.DataBaseStore;
 using Dornebex.Noah.Portable.Models;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior;
+using static Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior;
 using Dornebex.Noah.Portable.Tools.Finders;
 using Dornebex.Noah.Portable.Tools.Printing;
 

@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior;
+using static Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior;
 
 namespace Dornebex.Noah.Portable.Dialogs {
     public partial class CharacterizationDialogViewModel : BaseModel, IDragCellSelectNotification, IDisposable, System.Windows.IWeakEventListener {

@@ -9,16 +9,12 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using Dornebex.Noah.Lib.Classes.NoahWebService;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Lib.Tools.Behavior;
-using Dornebex.Noah.Lib.Tools.JobSchedules;
 using Dornebex.Noah.NoahWebService;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Behavior;
 using Dornebex.Noah.Preference;
 using Dornebex.Noah.Tools.Videos;
-using Dornebex.Utilities;
-using Dornebex.Utilities.Extensions;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
 

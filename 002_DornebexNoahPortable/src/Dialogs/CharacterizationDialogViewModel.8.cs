@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Dornebex.Noah.Lib;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable;
 using Dornebex.Noah.Portable.Tools;

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Xml;
 using Dornebex.Noah.Lib.Serialization;
 using Dornebex.Noah.Lib.Tools;
+using Dornebex.Noah.Portable.Tools.Commands;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {

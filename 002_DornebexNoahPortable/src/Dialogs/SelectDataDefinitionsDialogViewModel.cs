@@ -9,7 +9,7 @@ using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Commands;
-using Dornebex.Noah.Portable.Tools.NoahFiles;
+using static Dornebex.Noah.Portable.Tools.NoahFiles;
 
 namespace Dornebex.Noah.Portable.Dialogs
     {

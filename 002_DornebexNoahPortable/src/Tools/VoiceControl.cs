@@ -195,11 +195,12 @@ namespace Dornebex.Noah.Portable.Tools
 
 
                     XmlNode node;
+                    XmlAttribute attribute;
                     //Creating the data definition rule
                     foreach (DataDefinition dataDefinition in dataDefinitions)
                     {
                         node = xml.CreateElement("rule", ns);
-                        XmlAttribute attribute = xml.CreateAttribute("id");
+                        attribute = xml.CreateAttribute("id");
                         // Rule ids use the Guid in "N" form upper-cased. The ruleref uris, the
                         // enum rule ids and the template placeholders below build the same string,
                         // so all of them must keep this one format.

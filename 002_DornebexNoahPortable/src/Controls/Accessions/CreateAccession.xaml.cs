@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using NoahPortable.Properties;
-using ParticipantService.Models;
 using Dornebex.Noah.Portable.Data;
 using Dornebex.Noah.Portable.Views.Pages;
 

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
-using UtilitiesLibrary.Data;
+using SQLiteUtilities = UtilitiesLibrary.Data.SQLiteUtilities;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;

@@ -1,4 +1,4 @@
-using CharacteristicsSummary;
+using static Dornebex.Noah.Portable.Controls.Common.CharacteristicsSummary;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,6 +1,4 @@
-using Dornebex.Lib.Utilities.Exceptions;
 using System.Windows;
-using Dornebex.Noah.Lib;
 using Dornebex.Noah.Portable.Attribute;
 using System.Windows.Controls;
 using Dornebex.Noah.Lib.Model;

@@ -1,9 +1,7 @@
-using Dornebex.Lib.Utilities.Exceptions;
 using Dornebex.Noah.Plant.Controls.FileBrowser;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Controls.Researches.PlantCrosses;
-using Dornebex.Noah.Portable.Utilities;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.NoahWebService;
 using System.Windows;

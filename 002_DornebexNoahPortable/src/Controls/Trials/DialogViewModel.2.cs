@@ -20,8 +20,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using Dornebex.Noah.ExportData;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Lib.Tools.Behavior;
-using Dornebex.Noah.Lib.Tools.Commands;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.Barcode;
 using Dornebex.Noah.Portable.Controls.Sample;
@@ -32,9 +30,6 @@ using Dornebex.Noah.Portable.Tools.Behavior;
 using Dornebex.Noah.Portable.Tools.Characterization;
 using Dornebex.Noah.Portable.Tools.Commands;
 using Dornebex.Noah.Tools;
-using Dornebex.Noah.Utilities;
-using Dornebex.Noah.Workers.PCapture.Worker;
-using Dornebex.Noah.Workers.RecordCapture.Worker;
 using NW = Dornebex.Noah.Portable.NoahWebService;
 using CS = Dornebex.Noah.Portable.Controls.Sample;
 using CB = Dornebex.Noah.Portable.Controls.Barcode;
@@ -135,7 +130,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             // A code passed as the parameter takes precedence over TrialToLoad. Loading is refused
             // while any load is in progress.
             LoadTrialCommand = new SimpleCommand(
-                    o => !String.IsNullOrEmpty(o as string ?? TrialToLoad) && !IsLoadingCharacterizationColumns && !base.IsLoading,
+                    o => !String.IsNullOrEmpty(o as string ?? TrialToLoad) && !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
                         // These flags are reset before the worker starts, and the worker reads
                         // them while filtering rows.
@@ -152,7 +147,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         this.progress.CancelSignal = cancelSignal;
                         ProgressDialog progressDialog = ProgressDialog.Create(this.progress, Window);
 
-                        base.IsLoading = true;
+                        IsLoading = true;
                         Task task1 = Task.Run(async delegate () {
                             using (NoahWebServiceClient nws = Global.CreateWebServiceClient()) {
 
@@ -686,7 +681,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                 );
 
             OpenListTrialsCommand = new SimpleCommand(
-                    o => !IsLoadingCharacterizationColumns && !base.IsLoading,
+                    o => !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
                         List.Dialog dialog = new Trials.List.Dialog(o as Guid[]) {
                             Owner = Window
@@ -739,7 +734,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                 );
 
             EditCharacterizationCommand = new SimpleCommand(
-                    o => trialLoaded != null && !IsLoadingCharacterizationColumns && !base.IsLoading,
+                    o => trialLoaded != null && !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
                         Guid? currentIdTrialItem = null;
                         foreach (var item in TreeItems) {
@@ -988,7 +983,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             EditCharacterizationCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
 
             SearchCommand = new SimpleCommand(
-                    o => trialLoaded != null && !String.IsNullOrEmpty(Search) && !base.IsLoading && !IsLoadingCharacterizationColumns,
+                    o => trialLoaded != null && !String.IsNullOrEmpty(Search) && !IsLoading && !IsLoadingCharacterizationColumns,
                     o => {
                         RemoveError("Search");
                         bool found = DoSearch(Search, TreeItems);
@@ -1011,7 +1006,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                 );
 
             SelectPlantsCommand = new SimpleCommand(
-                    o => trialLoaded != null && !String.IsNullOrEmpty(SelectPlants) && !base.IsLoading && !IsLoadingCharacterizationColumns,
+                    o => trialLoaded != null && !String.IsNullOrEmpty(SelectPlants) && !IsLoading && !IsLoadingCharacterizationColumns,
                     o => {
                         RemoveError("SelectPlants");
                         bool found = DoSelectPlantsOrFruits(TreeItems, isPlants: true, isFruits: false);
@@ -1035,7 +1030,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                 );
 
             SelectFruitsCommand = new SimpleCommand(
-                    o => trialLoaded != null && !String.IsNullOrEmpty(SelectFruits) && !base.IsLoading && !IsLoadingCharacterizationColumns,
+                    o => trialLoaded != null && !String.IsNullOrEmpty(SelectFruits) && !IsLoading && !IsLoadingCharacterizationColumns,
                     o => {
                         RemoveError("SelectFruits");
                         bool found = DoSelectPlantsOrFruits(TreeItems, isPlants: false, isFruits: true);
@@ -1080,7 +1075,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                 );
 
             OpenAccessionCommand = new SimpleCommand(
-                    o => !IsLoadingCharacterizationColumns && !base.IsLoading,
+                    o => !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
                         // Only variety nodes can open an accession.
                         if (!(o is TrialTreeItem item) || !item.IsVariety) {

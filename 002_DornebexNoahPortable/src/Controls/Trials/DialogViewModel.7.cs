@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Dornebex.Noah.Lib;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.Common;

@@ -1,4 +1,3 @@
-using DrawingUtility.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

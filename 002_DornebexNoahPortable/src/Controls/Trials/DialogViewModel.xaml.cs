@@ -17,7 +17,6 @@ using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Notifiers;
 using Dornebex.Noah.Portable.Properties;
 using Dornebex.Noah.Portable.Tools.Commands;
-using Dornebex.LogUtility;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Controls.Characterization.HeaderEditor;
 using Window = System.Windows.Window;

@@ -12,11 +12,10 @@ using System.Xml.Linq;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.DataSets;
 
 namespace Dornebex.Noah.Portable.Tools.Behavior
 {
-	public class DataGridDragCellBehavior : Behavior<DataGrid>
+	public class DataGridDragCellBehavior : Microsoft.Xaml.Behaviors.Behavior<DataGrid>
 	{
 		public interface IDragCellSelectNotification
 		{

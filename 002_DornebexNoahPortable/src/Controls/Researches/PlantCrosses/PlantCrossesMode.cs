@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.ResearchPlants;
 using Dornebex.Noah.Portable.Controls.RoundSelection;
-using Dornebex.Noah.Portable.Utilities;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.NoahWebService;
 using static Dornebex.Noah.Portable.Controls.ResearchPlants.ResearchPlant;
