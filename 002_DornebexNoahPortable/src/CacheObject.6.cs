@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using File = System.IO.File;
 using System.Runtime.ExceptionServices;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;

@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using System.Speech.Recognition;
 using System.Threading;

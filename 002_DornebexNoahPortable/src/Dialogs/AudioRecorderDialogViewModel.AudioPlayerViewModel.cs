@@ -13,6 +13,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.IO;
+using File = System.IO.File;
+using FileInfo = System.IO.FileInfo;
 using Dornebex.Noah.Portable.Tools.InterpocessCommunication;
 using Dornebex.Noah.Portable.Dialogs;
 using System.ComponentModel;

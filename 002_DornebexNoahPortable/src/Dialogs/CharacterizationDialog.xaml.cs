@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using FileInfo = System.IO.FileInfo;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;

@@ -7,6 +7,7 @@ namespace Dornebex.Noah.Portable.Dialogs
     using System.Diagnostics;
     using System.Globalization;
     using System.IO;
+    using FileInfo = System.IO.FileInfo;
     using System.Linq;
     using System.Threading;
     using System.Windows;
@@ -234,9 +235,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                                     var cancelSignal = new CallAPI_CheckForCancelSignal(this, null, idCancelSignal, progress);
                                     progress.SubTitle = "Sending data to Noah";
                                     // This runs on a worker thread. All changed rows are sent in
-                                    // one call, keyed by the accession of CurrentItem, so
-                                    // CurrentItem must not be null at this point.
-                                    var obj = Global.CallAPIWithCancelSimple(cancelSignal, x => x.WriteCharacterizationDataValuesWithMessage(this.CurrentItem.Concept.CharacterizationGroup.IdAccession.Value, this.Items.Where(y => y.IsChanged).Select(y => y.GetDataValues()).ToArray()));
+                                    // one call, dated by the selected day.
+                                    var obj = Global.CallAPIWithCancelSimple(cancelSignal, x => x.SaveCharacterizationDataValues(this.Items.Where(y => y.IsChanged).SelectMany(y => y.GetDataValues()).ToArray(), this.SelectedDate.Date, idCancelSignal));
 
                                     // The dialog must be closed through its Dispatcher because
                                     // this code is on a worker thread. It closes whether the call

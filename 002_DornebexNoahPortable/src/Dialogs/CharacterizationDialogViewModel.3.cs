@@ -25,7 +25,7 @@ using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Controls.Researches;
 using Dornebex.Noah.Portable.Controls.Researches.ResearchPlants;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.NoahWebService.CompanyConfiguration;
+using static Dornebex.Noah.Portable.NoahWebService.CompanyConfiguration;
 using Dornebex.Noah.Portable.Resources;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Behavior;

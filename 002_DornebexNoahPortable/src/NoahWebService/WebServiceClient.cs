@@ -23,7 +23,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
                 base(callbackInstance, binding, remoteAddress) {
         }
         
-        public bool SaveTypeImprovement(Dornebex.Noah.Portable.TypeImprovement typeImprovement) {
+        public bool SaveTypeImprovement(Dornebex.Noah.Portable.NoahWebService.TypeImprovement typeImprovement) {
             return base.Channel.SaveTypeImprovement(typeImprovement);
         }
         
@@ -39,7 +39,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetUserHasTempPassword(id);
         }
         
-        public bool LoginWithTempPassword(out Dornebex.Noah.Portable.CompanyConfiguration.PasswordPolicyConfiguration passwordPolicy, out Dornebex.Noah.Portable.CompanyConfiguration.PasswordPolicyConfiguration.ValidationFlags newPasswordValidation, System.Guid id, string tempPassword, string newPassword, bool onlyCheckTempPassword, bool onlyCheckPasswordPolicy) {
+        public bool LoginWithTempPassword(out Dornebex.Noah.Portable.NoahWebService.CompanyConfiguration.PasswordPolicyConfiguration passwordPolicy, out Dornebex.Noah.Portable.NoahWebService.CompanyConfiguration.PasswordPolicyConfiguration.ValidationFlags newPasswordValidation, System.Guid id, string tempPassword, string newPassword, bool onlyCheckTempPassword, bool onlyCheckPasswordPolicy) {
             return base.Channel.LoginWithTempPassword(out passwordPolicy, out newPasswordValidation, id, tempPassword, newPassword, onlyCheckTempPassword, onlyCheckPasswordPolicy);
         }
         
@@ -51,7 +51,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteUser(id);
         }
         
-        public Dornebex.Noah.Portable.User GetCurrentUser() {
+        public Dornebex.Noah.Portable.NoahWebService.User GetCurrentUser() {
             return base.Channel.GetCurrentUser();
         }
         
@@ -63,19 +63,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListUsers(enabled);
         }
 
-        public Dornebex.Noah.Portable.User LoadUser(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.User LoadUser(System.Guid id) {
             return base.Channel.LoadUser(id);
         }
         
-        public Dornebex.Noah.Portable.User.Operativity LoadUserOperativity(System.Guid idUser) {
+        public Dornebex.Noah.Portable.NoahWebService.User.Operativity LoadUserOperativity(System.Guid idUser) {
             return base.Channel.LoadUserOperativity(idUser);
         }
         
-        public bool SaveUser(Dornebex.Noah.Portable.User user) {
+        public bool SaveUser(Dornebex.Noah.Portable.NoahWebService.User user) {
             return base.Channel.SaveUser(user);
         }
         
-        public bool SaveUserOperativity(System.Guid idUser, Dornebex.Noah.Portable.User.Operativity operativity) {
+        public bool SaveUserOperativity(System.Guid idUser, Dornebex.Noah.Portable.NoahWebService.User.Operativity operativity) {
             return base.Channel.SaveUserOperativity(idUser, operativity);
         }
         
@@ -83,11 +83,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.SetUserPhoto(idUser, data);
         }
         
-        public Dornebex.Noah.Portable.SectorLabel LoadSectorLabel(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.SectorLabel LoadSectorLabel(System.Guid id) {
             return base.Channel.LoadSectorLabel(id);
         }
         
-        public Dornebex.Noah.Portable.SectorPlantLine LoadSectorPlantLine(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.SectorPlantLine LoadSectorPlantLine(System.Guid id) {
             return base.Channel.LoadSectorPlantLine(id);
         }
         
@@ -107,31 +107,31 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListSectorItems(idSector, version);
         }
         
-        public bool SaveLand(Dornebex.Noah.Portable.Land land) {
+        public bool SaveLand(Dornebex.Noah.Portable.NoahWebService.Land land) {
             return base.Channel.SaveLand(land);
         }
         
-        public bool SavePlot(Dornebex.Noah.Portable.Plot plot) {
+        public bool SavePlot(Dornebex.Noah.Portable.NoahWebService.Plot plot) {
             return base.Channel.SavePlot(plot);
         }
         
-        public bool SaveSector(Dornebex.Noah.Portable.Sector sector) {
+        public bool SaveSector(Dornebex.Noah.Portable.NoahWebService.Sector sector) {
             return base.Channel.SaveSector(sector);
         }
         
-        public bool SaveSectorArea(out System.Guid idSectorItem, Dornebex.Noah.Portable.SectorArea sectorArea) {
+        public bool SaveSectorArea(out System.Guid idSectorItem, Dornebex.Noah.Portable.NoahWebService.SectorArea sectorArea) {
             return base.Channel.SaveSectorArea(out idSectorItem, sectorArea);
         }
         
-        public bool SaveSectorItem(out System.Guid idSectorItem, Dornebex.Noah.Portable.SectorItem sectorItem) {
+        public bool SaveSectorItem(out System.Guid idSectorItem, Dornebex.Noah.Portable.NoahWebService.SectorItem sectorItem) {
             return base.Channel.SaveSectorItem(out idSectorItem, sectorItem);
         }
         
-        public bool SaveSectorLabel(out System.Guid idSectorItem, Dornebex.Noah.Portable.SectorLabel sectorLabel) {
+        public bool SaveSectorLabel(out System.Guid idSectorItem, Dornebex.Noah.Portable.NoahWebService.SectorLabel sectorLabel) {
             return base.Channel.SaveSectorLabel(out idSectorItem, sectorLabel);
         }
         
-        public bool SaveSectorPlantLine(out System.Guid idSectorItem, Dornebex.Noah.Portable.SectorPlantLine sectorPlantLine) {
+        public bool SaveSectorPlantLine(out System.Guid idSectorItem, Dornebex.Noah.Portable.NoahWebService.SectorPlantLine sectorPlantLine) {
             return base.Channel.SaveSectorPlantLine(out idSectorItem, sectorPlantLine);
         }
         
@@ -151,19 +151,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListScopeMessages(idParent);
         }
         
-        public Dornebex.Noah.Portable.Message LoadMessage(out int numResponses, System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Message LoadMessage(out int numResponses, System.Guid id) {
             return base.Channel.LoadMessage(out numResponses, id);
         }
         
-        public Dornebex.Noah.Portable.MessageDestination LoadMessageDestination(System.Guid idMessage, System.Guid idDestination) {
+        public Dornebex.Noah.Portable.NoahWebService.MessageDestination LoadMessageDestination(System.Guid idMessage, System.Guid idDestination) {
             return base.Channel.LoadMessageDestination(idMessage, idDestination);
         }
         
-        public bool SaveMessage(Dornebex.Noah.Portable.Message message) {
+        public bool SaveMessage(Dornebex.Noah.Portable.NoahWebService.Message message) {
             return base.Channel.SaveMessage(message);
         }
         
-        public bool SaveMessageDestination(Dornebex.Noah.Portable.MessageDestination messageDestination) {
+        public bool SaveMessageDestination(Dornebex.Noah.Portable.NoahWebService.MessageDestination messageDestination) {
             return base.Channel.SaveMessageDestination(messageDestination);
         }
         
@@ -183,7 +183,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetIdInvoiceFromIdPackageExtraction(idPackageExtraction);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListPackages(Dornebex.Noah.Portable.PackageFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListPackages(Dornebex.Noah.Portable.NoahWebService.PackageFilter filter) {
             return base.Channel.ListPackages(filter);
         }
         
@@ -191,7 +191,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListPackageExtraction(idPackage);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListPackageExtractionsAdvanced(Dornebex.Noah.Portable.PackageExtractionsFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListPackageExtractionsAdvanced(Dornebex.Noah.Portable.NoahWebService.PackageExtractionsFilter filter) {
             return base.Channel.ListPackageExtractionsAdvanced(filter);
         }
         
@@ -203,39 +203,39 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListPackageExtractionByEntry(idEntry);
         }
         
-        public Dornebex.Noah.Portable.Package LoadPackage(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Package LoadPackage(System.Guid id) {
             return base.Channel.LoadPackage(id);
         }
         
-        public System.Tuple<Dornebex.Noah.Portable.Package,Dornebex.Noah.Portable.PackageInfo>[] LoadPackages(System.Guid[] ids, bool includeInfo, System.Nullable<System.Guid> cancelSignal) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.Package,Dornebex.Noah.Portable.NoahWebService.PackageInfo>[] LoadPackages(System.Guid[] ids, bool includeInfo, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.LoadPackages(ids, includeInfo, cancelSignal);
         }
         
-        public Dornebex.Noah.Portable.Package LoadPackageByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.Package LoadPackageByCode(string code) {
             return base.Channel.LoadPackageByCode(code);
         }
         
-        public Dornebex.Noah.Portable.PackageExtraction LoadPackageExtraction(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.PackageExtraction LoadPackageExtraction(System.Guid id) {
             return base.Channel.LoadPackageExtraction(id);
         }
         
-        public System.Tuple<Dornebex.Noah.Portable.PackageExtraction[],Dornebex.Noah.Portable.PackageExtractionInfo[]> LoadPackageExtractionsMultipleWithInfo(System.Guid[] idPackageExtractions, bool ignoreData, bool ignoreInfo) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.PackageExtraction[],Dornebex.Noah.Portable.NoahWebService.PackageExtractionInfo[]> LoadPackageExtractionsMultipleWithInfo(System.Guid[] idPackageExtractions, bool ignoreData, bool ignoreInfo) {
             return base.Channel.LoadPackageExtractionsMultipleWithInfo(idPackageExtractions, ignoreData, ignoreInfo);
         }
         
-        public Dornebex.Noah.Portable.PackageInfo LoadPackageInfo(System.Guid idPackage, System.Nullable<System.DateTime> stockDate) {
+        public Dornebex.Noah.Portable.NoahWebService.PackageInfo LoadPackageInfo(System.Guid idPackage, System.Nullable<System.DateTime> stockDate) {
             return base.Channel.LoadPackageInfo(idPackage, stockDate);
         }
 
-        public bool SavePackage(out int code, Dornebex.Noah.Portable.Package package) {
+        public bool SavePackage(out int code, Dornebex.Noah.Portable.NoahWebService.Package package) {
             return base.Channel.SavePackage(out code, package);
         }
         
-        public bool SavePackageExtraction(Dornebex.Noah.Portable.PackageExtraction packageExtraction) {
+        public bool SavePackageExtraction(Dornebex.Noah.Portable.NoahWebService.PackageExtraction packageExtraction) {
             return base.Channel.SavePackageExtraction(packageExtraction);
         }
         
-        public bool MovePackageSeeds(Dornebex.Noah.Portable.Package source, Dornebex.Noah.Portable.Package target, int seeds) {
+        public bool MovePackageSeeds(Dornebex.Noah.Portable.NoahWebService.Package source, Dornebex.Noah.Portable.NoahWebService.Package target, int seeds) {
             return base.Channel.MovePackageSeeds(source, target, seeds);
         }
         
@@ -247,11 +247,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProviders();
         }
         
-        public Dornebex.Noah.Portable.Provider LoadProvider(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Provider LoadProvider(System.Guid id) {
             return base.Channel.LoadProvider(id);
         }
         
-        public bool SaveProvider(Dornebex.Noah.Portable.Provider id) {
+        public bool SaveProvider(Dornebex.Noah.Portable.NoahWebService.Provider id) {
             return base.Channel.SaveProvider(id);
         }
 
@@ -259,7 +259,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTaskUser(idTask, idUser);
         }
 
-        public System.Guid[] ListTasks(System.DateTime fromDate, System.DateTime toDate, Dornebex.Noah.Portable.TaskState state, string title, string message, System.Nullable<System.Guid> idCreatedBy) {
+        public System.Guid[] ListTasks(System.DateTime fromDate, System.DateTime toDate, Dornebex.Noah.Portable.NoahWebService.TaskState state, string title, string message, System.Nullable<System.Guid> idCreatedBy) {
             return base.Channel.ListTasks(fromDate, toDate, state, title, message, idCreatedBy);
         }
 
@@ -271,31 +271,31 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListTaskUsers(idTask);
         }
 
-        public Dornebex.Noah.Portable.Task LoadTask(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Task LoadTask(System.Guid id) {
             return base.Channel.LoadTask(id);
         }
 
-        public Dornebex.Noah.Portable.TaskChange LoadTaskChange(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TaskChange LoadTaskChange(System.Guid id) {
             return base.Channel.LoadTaskChange(id);
         }
 
-        public Dornebex.Noah.Portable.TaskUser LoadTaskUser(System.Guid idTask, System.Guid idUser) {
+        public Dornebex.Noah.Portable.NoahWebService.TaskUser LoadTaskUser(System.Guid idTask, System.Guid idUser) {
             return base.Channel.LoadTaskUser(idTask, idUser);
         }
 
-        public bool SaveTask(Dornebex.Noah.Portable.Task task) {
+        public bool SaveTask(Dornebex.Noah.Portable.NoahWebService.Task task) {
             return base.Channel.SaveTask(task);
         }
 
-        public bool SaveTaskChange(Dornebex.Noah.Portable.TaskChange taskChange) {
+        public bool SaveTaskChange(Dornebex.Noah.Portable.NoahWebService.TaskChange taskChange) {
             return base.Channel.SaveTaskChange(taskChange);
         }
 
-        public bool SaveTaskFull(Dornebex.Noah.Portable.Task task, Dornebex.Noah.Portable.TaskUser[] users) {
+        public bool SaveTaskFull(Dornebex.Noah.Portable.NoahWebService.Task task, Dornebex.Noah.Portable.NoahWebService.TaskUser[] users) {
             return base.Channel.SaveTaskFull(task, users);
         }
 
-        public bool SaveTaskUser(Dornebex.Noah.Portable.TaskUser taskUser) {
+        public bool SaveTaskUser(Dornebex.Noah.Portable.NoahWebService.TaskUser taskUser) {
             return base.Channel.SaveTaskUser(taskUser);
         }
         
@@ -307,11 +307,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeBacteria(id);
         }
         
-        public Dornebex.Noah.Portable.TypeBacteria LoadTypeBacteria(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeBacteria LoadTypeBacteria(System.Guid id) {
             return base.Channel.LoadTypeBacteria(id);
         }
         
-        public bool SaveTypeBacteria(Dornebex.Noah.Portable.TypeBacteria typeBacteria) {
+        public bool SaveTypeBacteria(Dornebex.Noah.Portable.NoahWebService.TypeBacteria typeBacteria) {
             return base.Channel.SaveTypeBacteria(typeBacteria);
         }
         
@@ -323,11 +323,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeCleaningMethod(id);
         }
         
-        public Dornebex.Noah.Portable.TypeCleaningMethod LoadTypeCleaningMethod(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeCleaningMethod LoadTypeCleaningMethod(System.Guid id) {
             return base.Channel.LoadTypeCleaningMethod(id);
         }
         
-        public bool SaveTypeCleaningMethod(Dornebex.Noah.Portable.TypeCleaningMethod typeCleaningMethod) {
+        public bool SaveTypeCleaningMethod(Dornebex.Noah.Portable.NoahWebService.TypeCleaningMethod typeCleaningMethod) {
             return base.Channel.SaveTypeCleaningMethod(typeCleaningMethod);
         }
         
@@ -339,11 +339,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeDamp(id);
         }
         
-        public Dornebex.Noah.Portable.TypeDamp LoadTypeDamp(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeDamp LoadTypeDamp(System.Guid id) {
             return base.Channel.LoadTypeDamp(id);
         }
         
-        public bool SaveTypeDamp(Dornebex.Noah.Portable.TypeDamp typeDamp) {
+        public bool SaveTypeDamp(Dornebex.Noah.Portable.NoahWebService.TypeDamp typeDamp) {
             return base.Channel.SaveTypeDamp(typeDamp);
         }
         
@@ -355,11 +355,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeDisease(id);
         }
         
-        public Dornebex.Noah.Portable.TypeDisease LoadTypeDisease(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeDisease LoadTypeDisease(System.Guid id) {
             return base.Channel.LoadTypeDisease(id);
         }
         
-        public bool SaveTypeDisease(Dornebex.Noah.Portable.TypeDisease typeDisease) {
+        public bool SaveTypeDisease(Dornebex.Noah.Portable.NoahWebService.TypeDisease typeDisease) {
             return base.Channel.SaveTypeDisease(typeDisease);
         }
         
@@ -371,11 +371,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeDrying(id);
         }
         
-        public Dornebex.Noah.Portable.TypeDrying LoadTypeDrying(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeDrying LoadTypeDrying(System.Guid id) {
             return base.Channel.LoadTypeDrying(id);
         }
         
-        public bool SaveTypeDrying(Dornebex.Noah.Portable.TypeDrying typeDrying) {
+        public bool SaveTypeDrying(Dornebex.Noah.Portable.NoahWebService.TypeDrying typeDrying) {
             return base.Channel.SaveTypeDrying(typeDrying);
         }
         
@@ -387,11 +387,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeExtractionMethod(id);
         }
         
-        public Dornebex.Noah.Portable.TypeExtractionMethod LoadTypeExtractionMethod(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeExtractionMethod LoadTypeExtractionMethod(System.Guid id) {
             return base.Channel.LoadTypeExtractionMethod(id);
         }
         
-        public bool SaveTypeExtractionMethod(Dornebex.Noah.Portable.TypeExtractionMethod typeExtractionMethod) {
+        public bool SaveTypeExtractionMethod(Dornebex.Noah.Portable.NoahWebService.TypeExtractionMethod typeExtractionMethod) {
             return base.Channel.SaveTypeExtractionMethod(typeExtractionMethod);
         }
         
@@ -403,11 +403,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeFungus(id);
         }
         
-        public Dornebex.Noah.Portable.TypeFungus LoadTypeFungus(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeFungus LoadTypeFungus(System.Guid id) {
             return base.Channel.LoadTypeFungus(id);
         }
         
-        public bool SaveTypeFungus(Dornebex.Noah.Portable.TypeFungus typeFungus) {
+        public bool SaveTypeFungus(Dornebex.Noah.Portable.NoahWebService.TypeFungus typeFungus) {
             return base.Channel.SaveTypeFungus(typeFungus);
         }
         
@@ -419,11 +419,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeGenus(id);
         }
         
-        public Dornebex.Noah.Portable.TypeGenus LoadTypeGenus(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeGenus LoadTypeGenus(System.Guid id) {
             return base.Channel.LoadTypeGenus(id);
         }
         
-        public bool SaveTypeGenus(Dornebex.Noah.Portable.TypeGenus typeGenus) {
+        public bool SaveTypeGenus(Dornebex.Noah.Portable.NoahWebService.TypeGenus typeGenus) {
             return base.Channel.SaveTypeGenus(typeGenus);
         }
         
@@ -435,11 +435,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeHealthMethod(id);
         }
         
-        public Dornebex.Noah.Portable.TypeHealthMethod LoadTypeHealthMethod(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeHealthMethod LoadTypeHealthMethod(System.Guid id) {
             return base.Channel.LoadTypeHealthMethod(id);
         }
         
-        public bool SaveTypeHealthMethod(Dornebex.Noah.Portable.TypeHealthMethod typeHealthMethod) {
+        public bool SaveTypeHealthMethod(Dornebex.Noah.Portable.NoahWebService.TypeHealthMethod typeHealthMethod) {
             return base.Channel.SaveTypeHealthMethod(typeHealthMethod);
         }
         
@@ -451,11 +451,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeInsect(id);
         }
         
-        public Dornebex.Noah.Portable.TypeInsect LoadTypeInsect(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeInsect LoadTypeInsect(System.Guid id) {
             return base.Channel.LoadTypeInsect(id);
         }
         
-        public bool SaveTypeInsect(Dornebex.Noah.Portable.TypeInsect typeInsect) {
+        public bool SaveTypeInsect(Dornebex.Noah.Portable.NoahWebService.TypeInsect typeInsect) {
             return base.Channel.SaveTypeInsect(typeInsect);
         }
         
@@ -467,11 +467,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypePlantPart(id);
         }
         
-        public Dornebex.Noah.Portable.TypePlantPart LoadTypePlantPart(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypePlantPart LoadTypePlantPart(System.Guid id) {
             return base.Channel.LoadTypePlantPart(id);
         }
         
-        public bool SaveTypePlantPart(Dornebex.Noah.Portable.TypePlantPart typePlantPart) {
+        public bool SaveTypePlantPart(Dornebex.Noah.Portable.NoahWebService.TypePlantPart typePlantPart) {
             return base.Channel.SaveTypePlantPart(typePlantPart);
         }
         
@@ -483,11 +483,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypePackaging(id);
         }
         
-        public Dornebex.Noah.Portable.TypePackaging LoadTypePackaging(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypePackaging LoadTypePackaging(System.Guid id) {
             return base.Channel.LoadTypePackaging(id);
         }
         
-        public bool SaveTypePackaging(Dornebex.Noah.Portable.TypePackaging typePackaging) {
+        public bool SaveTypePackaging(Dornebex.Noah.Portable.NoahWebService.TypePackaging typePackaging) {
             return base.Channel.SaveTypePackaging(typePackaging);
         }
         
@@ -499,11 +499,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeProvider(id);
         }
         
-        public Dornebex.Noah.Portable.TypeProvider LoadTypeProvider(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeProvider LoadTypeProvider(System.Guid id) {
             return base.Channel.LoadTypeProvider(id);
         }
         
-        public bool SaveTypeProvider(Dornebex.Noah.Portable.TypeProvider typeProvider) {
+        public bool SaveTypeProvider(Dornebex.Noah.Portable.NoahWebService.TypeProvider typeProvider) {
             return base.Channel.SaveTypeProvider(typeProvider);
         }
         
@@ -515,11 +515,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeScale(id);
         }
         
-        public Dornebex.Noah.Portable.TypeScale LoadTypeScale(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeScale LoadTypeScale(System.Guid id) {
             return base.Channel.LoadTypeScale(id);
         }
         
-        public bool SaveTypeScale(Dornebex.Noah.Portable.TypeScale typeScale) {
+        public bool SaveTypeScale(Dornebex.Noah.Portable.NoahWebService.TypeScale typeScale) {
             return base.Channel.SaveTypeScale(typeScale);
         }
         
@@ -531,15 +531,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeSpecies(idSpecies);
         }
         
-        public Dornebex.Noah.Portable.TypeSpecies LoadTypeSpecies(System.Guid idSpecies) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeSpecies LoadTypeSpecies(System.Guid idSpecies) {
             return base.Channel.LoadTypeSpecies(idSpecies);
         }
         
-        public System.Tuple<Dornebex.Noah.Portable.TypeGenus[],Dornebex.Noah.Portable.TypeSpecies[],Dornebex.Noah.Portable.TypeSubspecies[],Dornebex.Noah.Portable.TypeSubsubspecies[]> LoadTypeSpeciesMultiple(System.Guid idGenus, System.Guid idSpecies, System.Guid idSubspecies, System.Guid idSubsubspecies, bool ignoreGenus, bool ignoreSpecies, bool ignoreSubspecies, bool ignoreSubsubspecies) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.TypeGenus[],Dornebex.Noah.Portable.NoahWebService.TypeSpecies[],Dornebex.Noah.Portable.NoahWebService.TypeSubspecies[],Dornebex.Noah.Portable.NoahWebService.TypeSubsubspecies[]> LoadTypeSpeciesMultiple(System.Guid idGenus, System.Guid idSpecies, System.Guid idSubspecies, System.Guid idSubsubspecies, bool ignoreGenus, bool ignoreSpecies, bool ignoreSubspecies, bool ignoreSubsubspecies) {
             return base.Channel.LoadTypeSpeciesMultiple(idGenus, idSpecies, idSubspecies, idSubsubspecies, ignoreGenus, ignoreSpecies, ignoreSubspecies, ignoreSubsubspecies);
         }
 
-        public bool SaveTypeSpecies(Dornebex.Noah.Portable.TypeSpecies typeSpecies) {
+        public bool SaveTypeSpecies(Dornebex.Noah.Portable.NoahWebService.TypeSpecies typeSpecies) {
             return base.Channel.SaveTypeSpecies(typeSpecies);
         }
         
@@ -559,11 +559,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeThreshingMethod(id);
         }
         
-        public Dornebex.Noah.Portable.TypeThreshingMethod LoadTypeThreshingMethod(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeThreshingMethod LoadTypeThreshingMethod(System.Guid id) {
             return base.Channel.LoadTypeThreshingMethod(id);
         }
         
-        public bool SaveTypeThreshingMethod(Dornebex.Noah.Portable.TypeThreshingMethod typeThreshingMethod) {
+        public bool SaveTypeThreshingMethod(Dornebex.Noah.Portable.NoahWebService.TypeThreshingMethod typeThreshingMethod) {
             return base.Channel.SaveTypeThreshingMethod(typeThreshingMethod);
         }
         
@@ -575,11 +575,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeTray(id);
         }
         
-        public Dornebex.Noah.Portable.TypeTray LoadTypeTray(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeTray LoadTypeTray(System.Guid id) {
             return base.Channel.LoadTypeTray(id);
         }
         
-        public bool SaveTypeTray(Dornebex.Noah.Portable.TypeTray typeTray) {
+        public bool SaveTypeTray(Dornebex.Noah.Portable.NoahWebService.TypeTray typeTray) {
             return base.Channel.SaveTypeTray(typeTray);
         }
         
@@ -591,15 +591,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeImprovement(id);
         }
         
-        public Dornebex.Noah.Portable.TypeImprovement LoadTypeImprovement(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeImprovement LoadTypeImprovement(System.Guid id) {
             return base.Channel.LoadTypeImprovement(id);
         }
         
-        public Dornebex.Noah.Portable.TypeCollection LoadTypeCollection(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeCollection LoadTypeCollection(System.Guid id) {
             return base.Channel.LoadTypeCollection(id);
         }
         
-        public bool SaveTypeCollection(Dornebex.Noah.Portable.TypeCollection typeCollection) {
+        public bool SaveTypeCollection(Dornebex.Noah.Portable.NoahWebService.TypeCollection typeCollection) {
             return base.Channel.SaveTypeCollection(typeCollection);
         }
         
@@ -611,7 +611,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListPalette();
         }
         
-        public Dornebex.Noah.Portable.Palette LoadPalette(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Palette LoadPalette(System.Guid id) {
             return base.Channel.LoadPalette(id);
         }
         
@@ -631,7 +631,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.CalculateEqualitySiblingsLabel(idsAccessions);
         }
         
-        public Dornebex.Noah.Portable.AccessionFilial CalculateFilial(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionFilial CalculateFilial(System.Guid id) {
             return base.Channel.CalculateFilial(id);
         }
 
@@ -667,7 +667,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetAccessionIds(codes);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListAccessions(Dornebex.Noah.Portable.AccessionFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListAccessions(Dornebex.Noah.Portable.NoahWebService.AccessionFilter filter) {
             return base.Channel.ListAccessions(filter);
         }
         
@@ -679,7 +679,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListAccessionAncestorsCrosses(idAccession);
         }
         
-        public Dornebex.Noah.Portable.AccessionOrigin[] ListAccessionOrigins(System.Guid idAccession) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionOrigin[] ListAccessionOrigins(System.Guid idAccession) {
             return base.Channel.ListAccessionOrigins(idAccession);
         }
         
@@ -695,11 +695,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListAccessionBusinessStateTargets(idBusinessState);
         }
         
-        public Dornebex.Noah.Portable.Accession LoadAccession(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Accession LoadAccession(System.Guid id) {
             return base.Channel.LoadAccession(id);
         }
         
-        public Dornebex.Noah.Portable.Accession[] LoadAccessions(System.Guid[] ids, System.Nullable<System.Guid> cancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.Accession[] LoadAccessions(System.Guid[] ids, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.LoadAccessions(ids, cancelSignal);
         }
         
@@ -707,7 +707,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.LoadAccessionCodes(ids, anyUser, idCancelSignal);
         }
         
-        public Dornebex.Noah.Portable.Accession LoadAccessionByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.Accession LoadAccessionByCode(string code) {
             return base.Channel.LoadAccessionByCode(code);
         }
         
@@ -719,43 +719,43 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.LoadIdAccessionByUniqueSubstringCode(code);
         }
         
-        public Dornebex.Noah.Portable.AccessionInfo LoadAccessionInfo(System.Guid id, System.Nullable<System.DateTime> stockDate) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionInfo LoadAccessionInfo(System.Guid id, System.Nullable<System.DateTime> stockDate) {
             return base.Channel.LoadAccessionInfo(id, stockDate);
         }
         
-        public Dornebex.Noah.Portable.AccessionPedigreeInfo LoadAccessionPedigreeInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionPedigreeInfo LoadAccessionPedigreeInfo(System.Guid id) {
             return base.Channel.LoadAccessionPedigreeInfo(id);
         }
         
-        public Dornebex.Noah.Portable.AccessionPedigreeInfo[] LoadAccessionPedigreeInfoMultiple(System.Guid[] ids, System.Nullable<System.Guid> idCancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionPedigreeInfo[] LoadAccessionPedigreeInfoMultiple(System.Guid[] ids, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.LoadAccessionPedigreeInfoMultiple(ids, idCancelSignal);
         }
         
-        public System.Tuple<System.Guid,Dornebex.Noah.Portable.AccessionOrigin[]>[] LoadAccessionOriginsMultiple(System.Guid[] ids, System.Nullable<System.Guid> idCancelSignal) {
+        public System.Tuple<System.Guid,Dornebex.Noah.Portable.NoahWebService.AccessionOrigin[]>[] LoadAccessionOriginsMultiple(System.Guid[] ids, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.LoadAccessionOriginsMultiple(ids, idCancelSignal);
         }
         
-        public Dornebex.Noah.Portable.Pedigree LoadPedigree(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Pedigree LoadPedigree(System.Guid id) {
             return base.Channel.LoadPedigree(id);
         }
         
-        public Dornebex.Noah.Portable.Accession SaveAccession(Dornebex.Noah.Portable.Accession accession) {
+        public Dornebex.Noah.Portable.NoahWebService.Accession SaveAccession(Dornebex.Noah.Portable.NoahWebService.Accession accession) {
             return base.Channel.SaveAccession(accession);
         }
         
-        public Dornebex.Noah.Portable.Accession SaveAccessionFull(Dornebex.Noah.Portable.Accession accession, Dornebex.Noah.Portable.Pedigree pedigree, System.Nullable<System.Guid> cancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.Accession SaveAccessionFull(Dornebex.Noah.Portable.NoahWebService.Accession accession, Dornebex.Noah.Portable.NoahWebService.Pedigree pedigree, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.SaveAccessionFull(accession, pedigree, cancelSignal);
         }
         
-        public bool SavePedigree(Dornebex.Noah.Portable.Pedigree pedigree) {
+        public bool SavePedigree(Dornebex.Noah.Portable.NoahWebService.Pedigree pedigree) {
             return base.Channel.SavePedigree(pedigree);
         }
 
-        public bool SameAccessionCopy(out System.Guid idErrorAccession, out string errorMessage, Dornebex.Noah.Portable.SameAccessionCopyTask task) {
+        public bool SameAccessionCopy(out System.Guid idErrorAccession, out string errorMessage, Dornebex.Noah.Portable.NoahWebService.SameAccessionCopyTask task) {
             return base.Channel.SameAccessionCopy(out idErrorAccession, out errorMessage, task);
         }
 
-        public Dornebex.Noah.Portable.AccessionCrossesResult FindAccessionCrosses(Dornebex.Noah.Portable.AccessionCrossesFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionCrossesResult FindAccessionCrosses(Dornebex.Noah.Portable.NoahWebService.AccessionCrossesFilter filter) {
             return base.Channel.FindAccessionCrosses(filter);
         }
         
@@ -763,7 +763,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListAccessionsCodeStartsWith(out total, idSpecies, idsAreas, startsWith, limit);
         }
         
-        public Dornebex.Noah.Portable.AccessionEvent[] GetAccessionEvents(System.Guid idAccession, Dornebex.Noah.Portable.AccessionEventType[] filter) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionEvent[] GetAccessionEvents(System.Guid idAccession, Dornebex.Noah.Portable.NoahWebService.AccessionEventType[] filter) {
             return base.Channel.GetAccessionEvents(idAccession, filter);
         }
 
@@ -783,19 +783,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteCompany(id);
         }
         
-        public Dornebex.Noah.Portable.Company LoadCompany(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Company LoadCompany(System.Guid id) {
             return base.Channel.LoadCompany(id);
         }
         
-        public bool SaveCompany(Dornebex.Noah.Portable.Company company) {
+        public bool SaveCompany(Dornebex.Noah.Portable.NoahWebService.Company company) {
             return base.Channel.SaveCompany(company);
         }
         
-        public bool SaveDataDefinitionProfiles(Dornebex.Noah.Portable.DataDefinitionProfiles dataDefinitionProfiles) {
+        public bool SaveDataDefinitionProfiles(Dornebex.Noah.Portable.NoahWebService.DataDefinitionProfiles dataDefinitionProfiles) {
             return base.Channel.SaveDataDefinitionProfiles(dataDefinitionProfiles);
         }
 
-        public Dornebex.Noah.Portable.DataValueMultiple GetDataValueMultiple(Dornebex.Noah.Portable.DataValueMultipleQuery[] query) {
+        public Dornebex.Noah.Portable.NoahWebService.DataValueMultiple GetDataValueMultiple(Dornebex.Noah.Portable.NoahWebService.DataValueMultipleQuery[] query) {
             return base.Channel.GetDataValueMultiple(query);
         }
 
@@ -831,7 +831,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetDataStringId(value);
         }
         
-        public Dornebex.Noah.Portable.DataFileValue LoadDataFileValue(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DataFileValue LoadDataFileValue(System.Guid id) {
             return base.Channel.LoadDataFileValue(id);
         }
 
@@ -839,7 +839,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.LoadDataFileValueData(out totalLength, id, offset, length);
         }
 
-        public bool SaveDataFileValue(Dornebex.Noah.Portable.DataFileValue value, byte[] data) {
+        public bool SaveDataFileValue(Dornebex.Noah.Portable.NoahWebService.DataFileValue value, byte[] data) {
             return base.Channel.SaveDataFileValue(value, data);
         }
         
@@ -863,7 +863,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteDataEnumValue(id);
         }
         
-        public bool DeleteDataEnumValues(Dornebex.Noah.Portable.DataDefinition dataDefinition) {
+        public bool DeleteDataEnumValues(Dornebex.Noah.Portable.NoahWebService.DataDefinition dataDefinition) {
             return base.Channel.DeleteDataEnumValues(dataDefinition);
         }
         
@@ -875,7 +875,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListDataDefinition(idDataGroup, includeDisabled);
         }
         
-        public System.Guid[] ListDataDefinitionShowColumnInList(Dornebex.Noah.Portable.CompanyDataShowColumnInList listType, System.Guid[] idScope, System.Nullable<Dornebex.Noah.Portable.ScopeType> scopeType, Dornebex.Noah.Portable.AccessionType[] accessionTypes) {
+        public System.Guid[] ListDataDefinitionShowColumnInList(Dornebex.Noah.Portable.NoahWebService.CompanyDataShowColumnInList listType, System.Guid[] idScope, System.Nullable<Dornebex.Noah.Portable.NoahWebService.ScopeType> scopeType, Dornebex.Noah.Portable.NoahWebService.AccessionType[] accessionTypes) {
             return base.Channel.ListDataDefinitionShowColumnInList(listType, idScope, scopeType, accessionTypes);
         }
         
@@ -883,11 +883,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListDataEnumValue(idDataDefinition);
         }
         
-        public System.Guid[] ListDataGroup(System.Guid[] idScope, Dornebex.Noah.Portable.ScopeType scopeType, Dornebex.Noah.Portable.AccessionType[] accessionTypes) {
+        public System.Guid[] ListDataGroup(System.Guid[] idScope, Dornebex.Noah.Portable.NoahWebService.ScopeType scopeType, Dornebex.Noah.Portable.NoahWebService.AccessionType[] accessionTypes) {
             return base.Channel.ListDataGroup(idScope, scopeType, accessionTypes);
         }
 
-        public System.Tuple<Dornebex.Noah.Portable.DataDefinition[],Dornebex.Noah.Portable.CompanyData[],Dornebex.Noah.Portable.DataGroup[]> ListDataGroupLoaded(System.Guid[] idScope, Dornebex.Noah.Portable.ScopeType scopeType, Dornebex.Noah.Portable.AccessionType[] accessionTypes) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.DataDefinition[],Dornebex.Noah.Portable.NoahWebService.CompanyData[],Dornebex.Noah.Portable.NoahWebService.DataGroup[]> ListDataGroupLoaded(System.Guid[] idScope, Dornebex.Noah.Portable.NoahWebService.ScopeType scopeType, Dornebex.Noah.Portable.NoahWebService.AccessionType[] accessionTypes) {
             return base.Channel.ListDataGroupLoaded(idScope, scopeType, accessionTypes);
         }
         
@@ -895,47 +895,47 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListDominanceRules(idDataDefinition);
         }
         
-        public Dornebex.Noah.Portable.CompanyData LoadCompanyData(System.Guid idDataDefinition) {
+        public Dornebex.Noah.Portable.NoahWebService.CompanyData LoadCompanyData(System.Guid idDataDefinition) {
             return base.Channel.LoadCompanyData(idDataDefinition);
         }
         
-        public Dornebex.Noah.Portable.DataDefinition LoadDataDefinition(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DataDefinition LoadDataDefinition(System.Guid id) {
             return base.Channel.LoadDataDefinition(id);
         }
 
-        public System.Tuple<Dornebex.Noah.Portable.DataDefinition[], Dornebex.Noah.Portable.CompanyData[], Dornebex.Noah.Portable.DataGroup[]> LoadDataDefinitionMultiple(System.Guid[] ids) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.DataDefinition[], Dornebex.Noah.Portable.NoahWebService.CompanyData[], Dornebex.Noah.Portable.NoahWebService.DataGroup[]> LoadDataDefinitionMultiple(System.Guid[] ids) {
             return base.Channel.LoadDataDefinitionMultiple(ids);
         }
         
-        public Dornebex.Noah.Portable.DataEnumValue LoadDataEnumValue(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DataEnumValue LoadDataEnumValue(System.Guid id) {
             return base.Channel.LoadDataEnumValue(id);
         }
         
-        public Dornebex.Noah.Portable.DataEnumValue[] LoadDataEnumValues(System.Guid idDataDefinition) {
+        public Dornebex.Noah.Portable.NoahWebService.DataEnumValue[] LoadDataEnumValues(System.Guid idDataDefinition) {
             return base.Channel.LoadDataEnumValues(idDataDefinition);
         }
         
-        public Dornebex.Noah.Portable.DataEnumValue LoadDataEnumValueByValue(System.Guid idDataDefinition, int value) {
+        public Dornebex.Noah.Portable.NoahWebService.DataEnumValue LoadDataEnumValueByValue(System.Guid idDataDefinition, int value) {
             return base.Channel.LoadDataEnumValueByValue(idDataDefinition, value);
         }
         
-        public Dornebex.Noah.Portable.DataGroup LoadDataGroup(out int numDataDefinition, System.Guid id, bool includeDisabled) {
+        public Dornebex.Noah.Portable.NoahWebService.DataGroup LoadDataGroup(out int numDataDefinition, System.Guid id, bool includeDisabled) {
             return base.Channel.LoadDataGroup(out numDataDefinition, id, includeDisabled);
         }
         
-        public Dornebex.Noah.Portable.DominanceRule LoadDominanceRule(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DominanceRule LoadDominanceRule(System.Guid id) {
             return base.Channel.LoadDominanceRule(id);
         }
         
-        public bool SaveDataDefinitionFull(Dornebex.Noah.Portable.DataDefinition dataDefinition, Dornebex.Noah.Portable.CompanyData companyData, System.Nullable<System.Guid> idCancelSignal) {
+        public bool SaveDataDefinitionFull(Dornebex.Noah.Portable.NoahWebService.DataDefinition dataDefinition, Dornebex.Noah.Portable.NoahWebService.CompanyData companyData, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.SaveDataDefinitionFull(dataDefinition, companyData, idCancelSignal);
         }
         
-        public bool SaveDataGroup(Dornebex.Noah.Portable.DataGroup dataGroup) {
+        public bool SaveDataGroup(Dornebex.Noah.Portable.NoahWebService.DataGroup dataGroup) {
             return base.Channel.SaveDataGroup(dataGroup);
         }
         
-        public bool SaveDominanceRule(Dornebex.Noah.Portable.DominanceRule dominanceRule) {
+        public bool SaveDominanceRule(Dornebex.Noah.Portable.NoahWebService.DominanceRule dominanceRule) {
             return base.Channel.SaveDominanceRule(dominanceRule);
         }
         
@@ -979,7 +979,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListEntriesCodeStartsWith(out total, idSpecies, startsWith, limit);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListEntries(Dornebex.Noah.Portable.EntryFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListEntries(Dornebex.Noah.Portable.NoahWebService.EntryFilter filter) {
             return base.Channel.ListEntries(filter);
         }
         
@@ -999,43 +999,43 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListEntryDiseaseTest(idHealth);
         }
         
-        public Dornebex.Noah.Portable.Damp LoadDamp(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Damp LoadDamp(System.Guid id) {
             return base.Channel.LoadDamp(id);
         }
         
-        public Dornebex.Noah.Portable.DampDrying LoadDampDrying(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DampDrying LoadDampDrying(System.Guid id) {
             return base.Channel.LoadDampDrying(id);
         }
         
-        public Dornebex.Noah.Portable.Entry LoadEntry(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Entry LoadEntry(System.Guid id) {
             return base.Channel.LoadEntry(id);
         }
         
-        public Dornebex.Noah.Portable.Entry LoadEntryByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.Entry LoadEntryByCode(string code) {
             return base.Channel.LoadEntryByCode(code);
         }
         
-        public Dornebex.Noah.Portable.Entry LoadEntryByPackageCode(string packageCode) {
+        public Dornebex.Noah.Portable.NoahWebService.Entry LoadEntryByPackageCode(string packageCode) {
             return base.Channel.LoadEntryByPackageCode(packageCode);
         }
         
-        public Dornebex.Noah.Portable.EntryCleaning LoadEntryCleaning(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryCleaning LoadEntryCleaning(System.Guid id) {
             return base.Channel.LoadEntryCleaning(id);
         }
         
-        public Dornebex.Noah.Portable.EntryImprovement LoadEntryImprovement(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryImprovement LoadEntryImprovement(System.Guid id) {
             return base.Channel.LoadEntryImprovement(id);
         }
         
-        public Dornebex.Noah.Portable.EntryDiseaseTest LoadEntryDiseaseTest(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryDiseaseTest LoadEntryDiseaseTest(System.Guid id) {
             return base.Channel.LoadEntryDiseaseTest(id);
         }
         
-        public Dornebex.Noah.Portable.EntryInfo LoadEntryInfo(System.Guid idEntry, System.Nullable<System.DateTime> stockDate) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryInfo LoadEntryInfo(System.Guid idEntry, System.Nullable<System.DateTime> stockDate) {
             return base.Channel.LoadEntryInfo(idEntry, stockDate);
         }
         
-        public Dornebex.Noah.Portable.EntryHealthAnalyses LoadEntryHealthAnalyses(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryHealthAnalyses LoadEntryHealthAnalyses(System.Guid id) {
             return base.Channel.LoadEntryHealthAnalyses(id);
         }
         
@@ -1043,31 +1043,31 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.RemoveEntryPackagedSeeds(idEntry);
         }
         
-        public bool SaveDamp(Dornebex.Noah.Portable.Damp damp) {
+        public bool SaveDamp(Dornebex.Noah.Portable.NoahWebService.Damp damp) {
             return base.Channel.SaveDamp(damp);
         }
         
-        public bool SaveDampDrying(Dornebex.Noah.Portable.DampDrying dampDrying) {
+        public bool SaveDampDrying(Dornebex.Noah.Portable.NoahWebService.DampDrying dampDrying) {
             return base.Channel.SaveDampDrying(dampDrying);
         }
         
-        public bool SaveEntry(Dornebex.Noah.Portable.Entry entry, bool ignoreStockCoherency) {
+        public bool SaveEntry(Dornebex.Noah.Portable.NoahWebService.Entry entry, bool ignoreStockCoherency) {
             return base.Channel.SaveEntry(entry, ignoreStockCoherency);
         }
         
-        public bool SaveEntryCleaning(Dornebex.Noah.Portable.EntryCleaning entryCleaning) {
+        public bool SaveEntryCleaning(Dornebex.Noah.Portable.NoahWebService.EntryCleaning entryCleaning) {
             return base.Channel.SaveEntryCleaning(entryCleaning);
         }
         
-        public bool SaveEntryDiseaseTest(Dornebex.Noah.Portable.EntryDiseaseTest entryDiseaseTest) {
+        public bool SaveEntryDiseaseTest(Dornebex.Noah.Portable.NoahWebService.EntryDiseaseTest entryDiseaseTest) {
             return base.Channel.SaveEntryDiseaseTest(entryDiseaseTest);
         }
         
-        public bool SaveEntryHealthAnalyses(Dornebex.Noah.Portable.EntryHealthAnalyses entryHealthAnalyses) {
+        public bool SaveEntryHealthAnalyses(Dornebex.Noah.Portable.NoahWebService.EntryHealthAnalyses entryHealthAnalyses) {
             return base.Channel.SaveEntryHealthAnalyses(entryHealthAnalyses);
         }
         
-        public bool SaveEntryImprovement(Dornebex.Noah.Portable.EntryImprovement entryImprovement) {
+        public bool SaveEntryImprovement(Dornebex.Noah.Portable.NoahWebService.EntryImprovement entryImprovement) {
             return base.Channel.SaveEntryImprovement(entryImprovement);
         }
         
@@ -1087,23 +1087,23 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteSectorItem(id);
         }
         
-        public Dornebex.Noah.Portable.Land LoadLand(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Land LoadLand(System.Guid id) {
             return base.Channel.LoadLand(id);
         }
         
-        public Dornebex.Noah.Portable.Plot LoadPlot(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Plot LoadPlot(System.Guid id) {
             return base.Channel.LoadPlot(id);
         }
         
-        public Dornebex.Noah.Portable.Sector LoadSector(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Sector LoadSector(System.Guid id) {
             return base.Channel.LoadSector(id);
         }
         
-        public Dornebex.Noah.Portable.SectorArea LoadSectorArea(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.SectorArea LoadSectorArea(System.Guid id) {
             return base.Channel.LoadSectorArea(id);
         }
         
-        public Dornebex.Noah.Portable.SectorItem LoadSectorItem(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.SectorItem LoadSectorItem(System.Guid id) {
             return base.Channel.LoadSectorItem(id);
         }
         
@@ -1111,11 +1111,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeClient(id);
         }
         
-        public Dornebex.Noah.Portable.TypeClient LoadTypeClient(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeClient LoadTypeClient(System.Guid id) {
             return base.Channel.LoadTypeClient(id);
         }
         
-        public bool SaveTypeClient(Dornebex.Noah.Portable.TypeClient typeClient) {
+        public bool SaveTypeClient(Dornebex.Noah.Portable.NoahWebService.TypeClient typeClient) {
             return base.Channel.SaveTypeClient(typeClient);
         }
         
@@ -1127,11 +1127,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeSubsubspecies(idSubsubspecies);
         }
         
-        public Dornebex.Noah.Portable.TypeSubsubspecies LoadTypeSubsubspecies(System.Guid idSubsubspecies) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeSubsubspecies LoadTypeSubsubspecies(System.Guid idSubsubspecies) {
             return base.Channel.LoadTypeSubsubspecies(idSubsubspecies);
         }
         
-        public bool SaveTypeSubsubspecies(Dornebex.Noah.Portable.TypeSubsubspecies subsubspecies) {
+        public bool SaveTypeSubsubspecies(Dornebex.Noah.Portable.NoahWebService.TypeSubsubspecies subsubspecies) {
             return base.Channel.SaveTypeSubsubspecies(subsubspecies);
         }
         
@@ -1143,11 +1143,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeSubspecies(idSubspecies);
         }
         
-        public Dornebex.Noah.Portable.TypeSubspecies LoadTypeSubspecies(System.Guid idSubspecies) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeSubspecies LoadTypeSubspecies(System.Guid idSubspecies) {
             return base.Channel.LoadTypeSubspecies(idSubspecies);
         }
         
-        public bool SaveTypeSubspecies(Dornebex.Noah.Portable.TypeSubspecies subspecies) {
+        public bool SaveTypeSubspecies(Dornebex.Noah.Portable.NoahWebService.TypeSubspecies subspecies) {
             return base.Channel.SaveTypeSubspecies(subspecies);
         }
         
@@ -1159,11 +1159,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeBankAccount(id);
         }
         
-        public Dornebex.Noah.Portable.TypeBankAccount LoadTypeBankAccount(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeBankAccount LoadTypeBankAccount(System.Guid id) {
             return base.Channel.LoadTypeBankAccount(id);
         }
         
-        public bool SaveTypeBankAccount(Dornebex.Noah.Portable.TypeBankAccount typeBankAccount) {
+        public bool SaveTypeBankAccount(Dornebex.Noah.Portable.NoahWebService.TypeBankAccount typeBankAccount) {
             return base.Channel.SaveTypeBankAccount(typeBankAccount);
         }
         
@@ -1179,11 +1179,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListClientAddress(idClient);
         }
         
-        public Dornebex.Noah.Portable.ClientAddress LoadClientAddress(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ClientAddress LoadClientAddress(System.Guid id) {
             return base.Channel.LoadClientAddress(id);
         }
         
-        public bool SaveClientAddress(Dornebex.Noah.Portable.ClientAddress clientAddress) {
+        public bool SaveClientAddress(Dornebex.Noah.Portable.NoahWebService.ClientAddress clientAddress) {
             return base.Channel.SaveClientAddress(clientAddress);
         }
         
@@ -1207,11 +1207,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListClientsAdvanced(idTypeClient, filter, anySearchWord, includeDisabled);
         }
         
-        public Dornebex.Noah.Portable.Client LoadClient(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Client LoadClient(System.Guid id) {
             return base.Channel.LoadClient(id);
         }
         
-        public bool SaveClient(Dornebex.Noah.Portable.Client client) {
+        public bool SaveClient(Dornebex.Noah.Portable.NoahWebService.Client client) {
             return base.Channel.SaveClient(client);
         }
         
@@ -1223,23 +1223,23 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteCountrySpeciesDirectory(id);
         }
         
-        public Dornebex.Noah.Portable.Country LoadCountry(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Country LoadCountry(System.Guid id) {
             return base.Channel.LoadCountry(id);
         }
         
-        public Dornebex.Noah.Portable.Country[] LoadCountriesMultiple() {
+        public Dornebex.Noah.Portable.NoahWebService.Country[] LoadCountriesMultiple() {
             return base.Channel.LoadCountriesMultiple();
         }
         
-        public Dornebex.Noah.Portable.CountrySpeciesDirectory LoadCountrySpeciesDirectory(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.CountrySpeciesDirectory LoadCountrySpeciesDirectory(System.Guid id) {
             return base.Channel.LoadCountrySpeciesDirectory(id);
         }
         
-        public bool SaveCountry(Dornebex.Noah.Portable.Country country) {
+        public bool SaveCountry(Dornebex.Noah.Portable.NoahWebService.Country country) {
             return base.Channel.SaveCountry(country);
         }
         
-        public bool SaveCountrySpeciesDirectory(out System.Guid idDirectory, Dornebex.Noah.Portable.CountrySpeciesDirectory countrySpeciesDirectory) {
+        public bool SaveCountrySpeciesDirectory(out System.Guid idDirectory, Dornebex.Noah.Portable.NoahWebService.CountrySpeciesDirectory countrySpeciesDirectory) {
             return base.Channel.SaveCountrySpeciesDirectory(out idDirectory, countrySpeciesDirectory);
         }
         
@@ -1263,11 +1263,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteDocument(id);
         }
         
-        public Dornebex.Noah.Portable.Document LoadDocument(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Document LoadDocument(System.Guid id) {
             return base.Channel.LoadDocument(id);
         }
         
-        public bool SaveDocument(Dornebex.Noah.Portable.Document document) {
+        public bool SaveDocument(Dornebex.Noah.Portable.NoahWebService.Document document) {
             return base.Channel.SaveDocument(document);
         }
         
@@ -1279,11 +1279,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteDocumentation(id);
         }
         
-        public Dornebex.Noah.Portable.Documentation LoadDocumentation(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Documentation LoadDocumentation(System.Guid id) {
             return base.Channel.LoadDocumentation(id);
         }
         
-        public bool SaveDocumentation(Dornebex.Noah.Portable.Documentation documentation) {
+        public bool SaveDocumentation(Dornebex.Noah.Portable.NoahWebService.Documentation documentation) {
             return base.Channel.SaveDocumentation(documentation);
         }
         
@@ -1291,19 +1291,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeDocument(id);
         }
         
-        public Dornebex.Noah.Portable.TypeDocument LoadTypeDocument(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeDocument LoadTypeDocument(System.Guid id) {
             return base.Channel.LoadTypeDocument(id);
         }
         
-        public bool SaveTypeDocument(Dornebex.Noah.Portable.TypeDocument typeDocument) {
+        public bool SaveTypeDocument(Dornebex.Noah.Portable.NoahWebService.TypeDocument typeDocument) {
             return base.Channel.SaveTypeDocument(typeDocument);
         }
         
-        public System.Guid[] ListTypesDocuments(System.Nullable<Dornebex.Noah.Portable.TypeDocumentScope> scope) {
+        public System.Guid[] ListTypesDocuments(System.Nullable<Dornebex.Noah.Portable.NoahWebService.TypeDocumentScope> scope) {
             return base.Channel.ListTypesDocuments(scope);
         }
         
-        public bool CheckFileCompleted(System.Guid idFile, Dornebex.Noah.Portable.TypeFileData type, int version) {
+        public bool CheckFileCompleted(System.Guid idFile, Dornebex.Noah.Portable.NoahWebService.TypeFileData type, int version) {
             return base.Channel.CheckFileCompleted(idFile, type, version);
         }
         
@@ -1323,7 +1323,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteFilePermanently(id);
         }
         
-        public bool DeleteFileData(System.Guid idFile, Dornebex.Noah.Portable.TypeFileData type, int version) {
+        public bool DeleteFileData(System.Guid idFile, Dornebex.Noah.Portable.NoahWebService.TypeFileData type, int version) {
             return base.Channel.DeleteFileData(idFile, type, version);
         }
         
@@ -1339,7 +1339,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListDirectoryUsers(idDirectory);
         }
         
-        public Dornebex.Noah.Portable.DirectoryInfo[] ListDirectoryInfoByObjectType(System.Tuple<System.Guid,Dornebex.Noah.Portable.DirectoryInfoObjectType,Dornebex.Noah.Portable.FileMetadataFilter[]>[] ids) {
+        public Dornebex.Noah.Portable.NoahWebService.DirectoryInfo[] ListDirectoryInfoByObjectType(System.Tuple<System.Guid,Dornebex.Noah.Portable.NoahWebService.DirectoryInfoObjectType,Dornebex.Noah.Portable.NoahWebService.FileMetadataFilter[]>[] ids) {
             return base.Channel.ListDirectoryInfoByObjectType(ids);
         }
         
@@ -1347,63 +1347,63 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListFiles(idDirectory, idCreatedBy);
         }
         
-        public System.Tuple<System.Guid,System.Guid[]>[] ListFilesWithMetadata(Dornebex.Noah.Portable.ListFilesWithMetadataRequest request) {
+        public System.Tuple<System.Guid,System.Guid[]>[] ListFilesWithMetadata(Dornebex.Noah.Portable.NoahWebService.ListFilesWithMetadataRequest request) {
             return base.Channel.ListFilesWithMetadata(request);
         }
         
-        public Dornebex.Noah.Portable.FileData[] ListFileVersions(System.Guid idFile) {
+        public Dornebex.Noah.Portable.NoahWebService.FileData[] ListFileVersions(System.Guid idFile) {
             return base.Channel.ListFileVersions(idFile);
         }
 
-        public Dornebex.Noah.Portable.Directory LoadDirectory(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Directory LoadDirectory(System.Guid id) {
             return base.Channel.LoadDirectory(id);
         }
 
-        public Dornebex.Noah.Portable.Directory[] LoadDirectories(System.Guid[] ids) {
+        public Dornebex.Noah.Portable.NoahWebService.Directory[] LoadDirectories(System.Guid[] ids) {
             return base.Channel.LoadDirectories(ids);
         }
         
-        public Dornebex.Noah.Portable.DirectoryUser LoadDirectoryUser(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DirectoryUser LoadDirectoryUser(System.Guid id) {
             return base.Channel.LoadDirectoryUser(id);
         }
         
-        public Dornebex.Noah.Portable.File LoadFile(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.File LoadFile(System.Guid id) {
             return base.Channel.LoadFile(id);
         }
         
-        public Dornebex.Noah.Portable.File LoadFileByName(System.Guid idDirectory, string filename) {
+        public Dornebex.Noah.Portable.NoahWebService.File LoadFileByName(System.Guid idDirectory, string filename) {
             return base.Channel.LoadFileByName(idDirectory, filename);
         }
         
-        public Dornebex.Noah.Portable.FileData LoadFileData(System.Guid idFile, Dornebex.Noah.Portable.TypeFileData type, int version) {
+        public Dornebex.Noah.Portable.NoahWebService.FileData LoadFileData(System.Guid idFile, Dornebex.Noah.Portable.NoahWebService.TypeFileData type, int version) {
             return base.Channel.LoadFileData(idFile, type, version);
         }
         
-        public Dornebex.Noah.Portable.FileInfo LoadFileInfo(System.Guid idFile, int version) {
+        public Dornebex.Noah.Portable.NoahWebService.FileInfo LoadFileInfo(System.Guid idFile, int version) {
             return base.Channel.LoadFileInfo(idFile, version);
         }
         
-        public bool SaveDirectory(Dornebex.Noah.Portable.Directory directory) {
+        public bool SaveDirectory(Dornebex.Noah.Portable.NoahWebService.Directory directory) {
             return base.Channel.SaveDirectory(directory);
         }
         
-        public bool SaveDirectoryUser(Dornebex.Noah.Portable.DirectoryUser data) {
+        public bool SaveDirectoryUser(Dornebex.Noah.Portable.NoahWebService.DirectoryUser data) {
             return base.Channel.SaveDirectoryUser(data);
         }
         
-        public bool SaveFile(Dornebex.Noah.Portable.File file) {
+        public bool SaveFile(Dornebex.Noah.Portable.NoahWebService.File file) {
             return base.Channel.SaveFile(file);
         }
         
-        public bool SaveFiles(Dornebex.Noah.Portable.File[] files) {
+        public bool SaveFiles(Dornebex.Noah.Portable.NoahWebService.File[] files) {
             return base.Channel.SaveFiles(files);
         }
         
-        public bool SaveFileData(out int version, Dornebex.Noah.Portable.FileData fileData) {
+        public bool SaveFileData(out int version, Dornebex.Noah.Portable.NoahWebService.FileData fileData) {
             return base.Channel.SaveFileData(out version, fileData);
         }
 
-        public Dornebex.Noah.Portable.SearchFileItem[] SearchFiles(Dornebex.Noah.Portable.StringFilter search, Dornebex.Noah.Portable.StringFilter directoryName, string[] extensions, System.Nullable<System.DateTime> fromDate, System.Nullable<System.DateTime> toDate, System.Nullable<System.Guid> cancelSignal, bool onlyDeleted) {
+        public Dornebex.Noah.Portable.NoahWebService.SearchFileItem[] SearchFiles(Dornebex.Noah.Portable.NoahWebService.StringFilter search, Dornebex.Noah.Portable.NoahWebService.StringFilter directoryName, string[] extensions, System.Nullable<System.DateTime> fromDate, System.Nullable<System.DateTime> toDate, System.Nullable<System.Guid> cancelSignal, bool onlyDeleted) {
             return base.Channel.SearchFiles(search, directoryName, extensions, fromDate, toDate, cancelSignal, onlyDeleted);
         }
         
@@ -1427,31 +1427,31 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeletePhenologyGroup(id);
         }
         
-        public Dornebex.Noah.Portable.Phenology LoadPhenology(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Phenology LoadPhenology(System.Guid id) {
             return base.Channel.LoadPhenology(id);
         }
         
-        public Dornebex.Noah.Portable.PhenologyDataValue LoadPhenologyDataValue(System.Guid idPhenologyGroup, System.Guid idDataDefinition) {
+        public Dornebex.Noah.Portable.NoahWebService.PhenologyDataValue LoadPhenologyDataValue(System.Guid idPhenologyGroup, System.Guid idDataDefinition) {
             return base.Channel.LoadPhenologyDataValue(idPhenologyGroup, idDataDefinition);
         }
         
-        public Dornebex.Noah.Portable.PhenologyGroup LoadPhenologyGroup(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.PhenologyGroup LoadPhenologyGroup(System.Guid id) {
             return base.Channel.LoadPhenologyGroup(id);
         }
         
-        public bool SavePhenology(Dornebex.Noah.Portable.Phenology phenology) {
+        public bool SavePhenology(Dornebex.Noah.Portable.NoahWebService.Phenology phenology) {
             return base.Channel.SavePhenology(phenology);
         }
         
-        public bool SavePhenologyDataValue(Dornebex.Noah.Portable.PhenologyDataValue phenologyDataValue) {
+        public bool SavePhenologyDataValue(Dornebex.Noah.Portable.NoahWebService.PhenologyDataValue phenologyDataValue) {
             return base.Channel.SavePhenologyDataValue(phenologyDataValue);
         }
         
-        public bool SavePhenologyDataValues(Dornebex.Noah.Portable.PhenologyDataValue[] phenologyDataValues) {
+        public bool SavePhenologyDataValues(Dornebex.Noah.Portable.NoahWebService.PhenologyDataValue[] phenologyDataValues) {
             return base.Channel.SavePhenologyDataValues(phenologyDataValues);
         }
         
-        public bool SavePhenologyGroup(Dornebex.Noah.Portable.PhenologyGroup phenologyGroup) {
+        public bool SavePhenologyGroup(Dornebex.Noah.Portable.NoahWebService.PhenologyGroup phenologyGroup) {
             return base.Channel.SavePhenologyGroup(phenologyGroup);
         }
         
@@ -1499,11 +1499,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteCharacterizationGroup(id);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationPredictionResponse GetCharacterizationPrediction(Dornebex.Noah.Portable.CharacterizationPredictionRequest request) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationPredictionResponse GetCharacterizationPrediction(Dornebex.Noah.Portable.NoahWebService.CharacterizationPredictionRequest request) {
             return base.Channel.GetCharacterizationPrediction(request);
         }
 
-        public Dornebex.Noah.Portable.CharacterizationDataValue.ChangedItem[] GetSaveCharacterizationDataValuesChangedRows(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue.ChangedItem[] GetSaveCharacterizationDataValuesChangedRows(System.Guid id) {
             return base.Channel.GetSaveCharacterizationDataValuesChangedRows(id);
         }
         
@@ -1519,95 +1519,95 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListCharacterizationGroups(idCharacterization);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListCharacterizationGroupsAdvanced(Dornebex.Noah.Portable.CharacterizationGroupFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListCharacterizationGroupsAdvanced(Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupFilter filter) {
             return base.Channel.ListCharacterizationGroupsAdvanced(filter);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroupInfo[] ListCharacterizationGroupsByType(Dornebex.Noah.Portable.CharacterizationGroupType type, System.Guid[] idAccessions) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupInfo[] ListCharacterizationGroupsByType(Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupType type, System.Guid[] idAccessions) {
             return base.Channel.ListCharacterizationGroupsByType(type, idAccessions);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroupInfo[] ListCharacterizationGroupsOfTrial(Dornebex.Noah.Portable.CharacterizationGroupType[] types, System.Guid[] idAccessions) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupInfo[] ListCharacterizationGroupsOfTrial(Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupType[] types, System.Guid[] idAccessions) {
             return base.Channel.ListCharacterizationGroupsOfTrial(types, idAccessions);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue[] ListCharacteristicsSummary(System.Guid idCharacterizationGroup) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[] ListCharacteristicsSummary(System.Guid idCharacterizationGroup) {
             return base.Channel.ListCharacteristicsSummary(idCharacterizationGroup);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue[][] ListCharacteristicsSummaryMultiple(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> cancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[][] ListCharacteristicsSummaryMultiple(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.ListCharacteristicsSummaryMultiple(idCharacterizationGroups, cancelSignal);
         }
 
-        public Dornebex.Noah.Portable.CharacterizationDataValue[] ListCharacteristicsShowColumnInList(System.Guid idCharacterizationGroup, Dornebex.Noah.Portable.CompanyDataShowColumnInList listType) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[] ListCharacteristicsShowColumnInList(System.Guid idCharacterizationGroup, Dornebex.Noah.Portable.NoahWebService.CompanyDataShowColumnInList listType) {
             return base.Channel.ListCharacteristicsShowColumnInList(idCharacterizationGroup, listType);
         }
 
-        public Dornebex.Noah.Portable.Characterization LoadCharacterization(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Characterization LoadCharacterization(System.Guid id) {
             return base.Channel.LoadCharacterization(id);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue LoadCharacterizationDataValue(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue LoadCharacterizationDataValue(System.Guid id) {
             return base.Channel.LoadCharacterizationDataValue(id);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue LoadLastCharacterizationDataValue(System.Guid idCharacterizationGroup, System.Guid idDataDefinition) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue LoadLastCharacterizationDataValue(System.Guid idCharacterizationGroup, System.Guid idDataDefinition) {
             return base.Channel.LoadLastCharacterizationDataValue(idCharacterizationGroup, idDataDefinition);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue[] LoadCharacterizationDataValues(System.Guid idCharacterizationGroup, System.Guid[] IdDataDefinitions, System.Nullable<System.DateTime> date, bool includePrevious, bool loadHistory) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[] LoadCharacterizationDataValues(System.Guid idCharacterizationGroup, System.Guid[] IdDataDefinitions, System.Nullable<System.DateTime> date, bool includePrevious, bool loadHistory) {
             return base.Channel.LoadCharacterizationDataValues(idCharacterizationGroup, IdDataDefinitions, date, includePrevious, loadHistory);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationDataValue[][] LoadCharacterizationDataValuesMultiple(System.Guid[] idCharacterizationGroups, System.Guid[] IdDataDefinitions, System.Nullable<System.DateTime> date, System.Nullable<System.Guid> cancelSignal, bool includePrevious, bool loadHistory) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[][] LoadCharacterizationDataValuesMultiple(System.Guid[] idCharacterizationGroups, System.Guid[] IdDataDefinitions, System.Nullable<System.DateTime> date, System.Nullable<System.Guid> cancelSignal, bool includePrevious, bool loadHistory) {
             return base.Channel.LoadCharacterizationDataValuesMultiple(idCharacterizationGroups, IdDataDefinitions, date, cancelSignal, includePrevious, loadHistory);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationValuesCalendar LoadCharacterizationDataValuesCalendar(System.Guid[] idCharacterizationGroups, System.Guid[] idDataDefinitions) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationValuesCalendar LoadCharacterizationDataValuesCalendar(System.Guid[] idCharacterizationGroups, System.Guid[] idDataDefinitions) {
             return base.Channel.LoadCharacterizationDataValuesCalendar(idCharacterizationGroups, idDataDefinitions);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroup LoadCharacterizationGroup(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroup LoadCharacterizationGroup(System.Guid id) {
             return base.Channel.LoadCharacterizationGroup(id);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroup[] LoadCharacterizationGroups(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> idCancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroup[] LoadCharacterizationGroups(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.LoadCharacterizationGroups(idCharacterizationGroups, idCancelSignal);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroupInfoView[] LoadCharacterizationGroupInfoView(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> idCancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupInfoView[] LoadCharacterizationGroupInfoView(System.Guid[] idCharacterizationGroups, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.LoadCharacterizationGroupInfoView(idCharacterizationGroups, idCancelSignal);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroup LoadCharacterizationGroupByType(System.Guid idCharacterization, Dornebex.Noah.Portable.CharacterizationGroupType type) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroup LoadCharacterizationGroupByType(System.Guid idCharacterization, Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupType type) {
             return base.Channel.LoadCharacterizationGroupByType(idCharacterization, type);
         }
         
-        public Dornebex.Noah.Portable.CharacterizationGroup[] LoadCharacterizationsGroupByType(System.Guid[] idsCharacterization, Dornebex.Noah.Portable.CharacterizationGroupType type) {
+        public Dornebex.Noah.Portable.NoahWebService.CharacterizationGroup[] LoadCharacterizationsGroupByType(System.Guid[] idsCharacterization, Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupType type) {
             return base.Channel.LoadCharacterizationsGroupByType(idsCharacterization, type);
         }
         
-        public bool SaveCharacterization(Dornebex.Noah.Portable.Characterization characterization, Dornebex.Noah.Portable.CharacterizationReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
+        public bool SaveCharacterization(Dornebex.Noah.Portable.NoahWebService.Characterization characterization, Dornebex.Noah.Portable.NoahWebService.CharacterizationReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
             return base.Channel.SaveCharacterization(characterization, referenceTable, idReferencedTable);
         }
         
-        public bool SaveCharacterizationDataValue(Dornebex.Noah.Portable.CharacterizationDataValue characterizationDataValue) {
+        public bool SaveCharacterizationDataValue(Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue characterizationDataValue) {
             return base.Channel.SaveCharacterizationDataValue(characterizationDataValue);
         }
         
-        public bool SaveCharacterizationDataValues(Dornebex.Noah.Portable.CharacterizationDataValue[] characterizationDataValues, System.DateTime date, System.Nullable<System.Guid> cancelSignal) {
+        public bool SaveCharacterizationDataValues(Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[] characterizationDataValues, System.DateTime date, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.SaveCharacterizationDataValues(characterizationDataValues, date, cancelSignal);
         }
         
-        public bool SaveCharacterizationDataValuesWithExtra(Dornebex.Noah.Portable.CharacterizationDataValue[] characterizationDataValues, Dornebex.Noah.Portable.CharacterizationGroupExtra[] extraValues, System.DateTime date, System.Nullable<System.Guid> cancelSignal) {
+        public bool SaveCharacterizationDataValuesWithExtra(Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue[] characterizationDataValues, Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupExtra[] extraValues, System.DateTime date, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.SaveCharacterizationDataValuesWithExtra(characterizationDataValues, extraValues, date, cancelSignal);
         }
         
-        public bool SaveCharacterizationGroup(Dornebex.Noah.Portable.CharacterizationGroup characterizationGroup, Dornebex.Noah.Portable.CharacterizationGroupReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
+        public bool SaveCharacterizationGroup(Dornebex.Noah.Portable.NoahWebService.CharacterizationGroup characterizationGroup, Dornebex.Noah.Portable.NoahWebService.CharacterizationGroupReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
             return base.Channel.SaveCharacterizationGroup(characterizationGroup, referenceTable, idReferencedTable);
         }
         
-        public System.Guid[] SortCharacterizationGroupsBySowingOrder(System.Guid[] idCharacterizationGroups, Dornebex.Noah.Portable.ResearchSowingOrder sowingOrder) {
+        public System.Guid[] SortCharacterizationGroupsBySowingOrder(System.Guid[] idCharacterizationGroups, Dornebex.Noah.Portable.NoahWebService.ResearchSowingOrder sowingOrder) {
             return base.Channel.SortCharacterizationGroupsBySowingOrder(idCharacterizationGroups, sowingOrder);
         }
         
@@ -1635,15 +1635,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTrialItemVarietyFruit(id);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListTrialsAdvanced(Dornebex.Noah.Portable.TrialFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListTrialsAdvanced(Dornebex.Noah.Portable.NoahWebService.TrialFilter filter) {
             return base.Channel.ListTrialsAdvanced(filter);
         }
 
-        public System.Guid[] ListTrials(out int totalItems, Dornebex.Noah.Portable.TrialState[] states, System.Nullable<System.Guid> idSpecies, System.Nullable<System.Guid> idCountry, Dornebex.Noah.Portable.TrialListSort sort, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListTrials(out int totalItems, Dornebex.Noah.Portable.NoahWebService.TrialState[] states, System.Nullable<System.Guid> idSpecies, System.Nullable<System.Guid> idCountry, Dornebex.Noah.Portable.NoahWebService.TrialListSort sort, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListTrials(out totalItems, states, idSpecies, idCountry, sort, requestPage);
         }
         
-        public System.Tuple<Dornebex.Noah.Portable.TrialItemVarietyPlant[],Dornebex.Noah.Portable.TrialItemVarietyFruit[],Dornebex.Noah.Portable.TrialItemVarietyDataCollection[]> ListTrialItemsTreeLoaded(System.Guid idTrial, bool loadPlants, bool loadFruits, bool loadDataCollection, System.Nullable<System.Guid> idCancelSignal) {
+        public System.Tuple<Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyPlant[],Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyFruit[],Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollection[]> ListTrialItemsTreeLoaded(System.Guid idTrial, bool loadPlants, bool loadFruits, bool loadDataCollection, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.ListTrialItemsTreeLoaded(idTrial, loadPlants, loadFruits, loadDataCollection, idCancelSignal);
         }
         
@@ -1651,11 +1651,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListTrialsCodeStartsWith(out total, startsWith, limit);
         }
         
-        public System.Guid[] ListTrialsByKeywords(out int totalItems, string search, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListTrialsByKeywords(out int totalItems, string search, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListTrialsByKeywords(out totalItems, search, requestPage);
         }
         
-        public Dornebex.Noah.Portable.TrialItemVarietyDataCollection[] ListTrialItemVarietyDataCollection(System.Guid idTrial, System.Guid idParent, Dornebex.Noah.Portable.TrialItemVarietyDataCollectionType parentType) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollection[] ListTrialItemVarietyDataCollection(System.Guid idTrial, System.Guid idParent, Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollectionType parentType) {
             return base.Channel.ListTrialItemVarietyDataCollection(idTrial, idParent, parentType);
         }
 
@@ -1667,51 +1667,51 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListTrialItemVarietyFruit(idTrialItemVariety);
         }
 
-        public Dornebex.Noah.Portable.Trial LoadTrialByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.Trial LoadTrialByCode(string code) {
             return base.Channel.LoadTrialByCode(code);
         }
         
-        public Dornebex.Noah.Portable.Trial LoadTrial(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Trial LoadTrial(System.Guid id) {
             return base.Channel.LoadTrial(id);
         }
         
-        public Dornebex.Noah.Portable.TrialDataForList LoadTrialDataForList(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialDataForList LoadTrialDataForList(System.Guid id) {
             return base.Channel.LoadTrialDataForList(id);
         }
 
-        public Dornebex.Noah.Portable.TrialItemVarietyDataCollection LoadTrialItemVarietyDataCollection(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollection LoadTrialItemVarietyDataCollection(System.Guid id) {
             return base.Channel.LoadTrialItemVarietyDataCollection(id);
         }
         
-        public Dornebex.Noah.Portable.TrialItemVarietyPlant LoadTrialItemVarietyPlant(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyPlant LoadTrialItemVarietyPlant(System.Guid id) {
             return base.Channel.LoadTrialItemVarietyPlant(id);
         }
         
-        public Dornebex.Noah.Portable.TrialItemVarietyFruit LoadTrialItemVarietyFruit(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyFruit LoadTrialItemVarietyFruit(System.Guid id) {
             return base.Channel.LoadTrialItemVarietyFruit(id);
         }
         
-        public Dornebex.Noah.Portable.TrialVariety LoadTrialVariety(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialVariety LoadTrialVariety(System.Guid id) {
             return base.Channel.LoadTrialVariety(id);
         }
         
-        public Dornebex.Noah.Portable.Trial SaveTrial(Dornebex.Noah.Portable.Trial trial, System.Nullable<System.Guid> idCancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.Trial SaveTrial(Dornebex.Noah.Portable.NoahWebService.Trial trial, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.SaveTrial(trial, idCancelSignal);
         }
         
-        public System.Nullable<System.Guid> SaveTrialClone(Dornebex.Noah.Portable.TrialCloneRequest request) {
+        public System.Nullable<System.Guid> SaveTrialClone(Dornebex.Noah.Portable.NoahWebService.TrialCloneRequest request) {
             return base.Channel.SaveTrialClone(request);
         }
         
-        public Dornebex.Noah.Portable.TrialItemVarietyDataCollection SaveTrialItemVarietyDataCollection(Dornebex.Noah.Portable.TrialItemVarietyDataCollection data) {
+        public Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollection SaveTrialItemVarietyDataCollection(Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyDataCollection data) {
             return base.Channel.SaveTrialItemVarietyDataCollection(data);
         }
 
-        public bool SaveTrialItemVarietyPlant(out string code, Dornebex.Noah.Portable.TrialItemVarietyPlant data) {
+        public bool SaveTrialItemVarietyPlant(out string code, Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyPlant data) {
             return base.Channel.SaveTrialItemVarietyPlant(out code, data);
         }
 
-        public bool SaveTrialItemVarietyFruit(out string code, Dornebex.Noah.Portable.TrialItemVarietyFruit data) {
+        public bool SaveTrialItemVarietyFruit(out string code, Dornebex.Noah.Portable.NoahWebService.TrialItemVarietyFruit data) {
             return base.Channel.SaveTrialItemVarietyFruit(out code, data);
         }
         
@@ -1739,7 +1739,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteAllResearchCrosses(idResearch);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlant.DeleteExceptionDetails[] DeleteResearchPlant(System.Guid[] ids) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlant.DeleteExceptionDetails[] DeleteResearchPlant(System.Guid[] ids) {
             return base.Channel.DeleteResearchPlant(ids);
         }
         
@@ -1747,7 +1747,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteResearchPlantDirectory(id);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlantCross.DeleteExceptionDetails[] DeleteResearchPlantCross(System.Guid[] ids) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlantCross.DeleteExceptionDetails[] DeleteResearchPlantCross(System.Guid[] ids) {
             return base.Channel.DeleteResearchPlantCross(ids);
         }
         
@@ -1755,15 +1755,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteResearchPlantCrossFruit(id);
         }
         
-        public bool FindResearchCrosses(System.Guid idResearch, Dornebex.Noah.Portable.AccessionFilter filterRestrictionsFemale, Dornebex.Noah.Portable.AccessionFilter filterRestrictionsMale, System.Nullable<System.Guid> cancelSignal) {
+        public bool FindResearchCrosses(System.Guid idResearch, Dornebex.Noah.Portable.NoahWebService.AccessionFilter filterRestrictionsFemale, Dornebex.Noah.Portable.NoahWebService.AccessionFilter filterRestrictionsMale, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.FindResearchCrosses(idResearch, filterRestrictionsFemale, filterRestrictionsMale, cancelSignal);
         }
         
-        public System.Guid[] ListResearches(out int totalItems, Dornebex.Noah.Portable.RequestPage requestPage, System.Nullable<System.Guid> idSpecies, bool onlyPhytopathology, Dornebex.Noah.Portable.ResearchState[] states) {
+        public System.Guid[] ListResearches(out int totalItems, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage, System.Nullable<System.Guid> idSpecies, bool onlyPhytopathology, Dornebex.Noah.Portable.NoahWebService.ResearchState[] states) {
             return base.Channel.ListResearches(out totalItems, requestPage, idSpecies, onlyPhytopathology, states);
         }
 
-        public Dornebex.Noah.Portable.ListResult ListResearchesAdvanced(Dornebex.Noah.Portable.ResearchFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListResearchesAdvanced(Dornebex.Noah.Portable.NoahWebService.ResearchFilter filter) {
             return base.Channel.ListResearchesAdvanced(filter);
         }
 
@@ -1775,7 +1775,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListResearchCrosses(idResearch);
         }
         
-        public Dornebex.Noah.Portable.ResearchCross[] ListResearchCrossesLoaded(System.Guid idResearch, System.Nullable<System.Guid> cancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchCross[] ListResearchCrossesLoaded(System.Guid idResearch, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.ListResearchCrossesLoaded(idResearch, cancelSignal);
         }
         
@@ -1787,7 +1787,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListResearchPlants(idPhase);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlantCross[] ListResearchPlantsCrosses(System.Guid idPhase) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlantCross[] ListResearchPlantsCrosses(System.Guid idPhase) {
             return base.Channel.ListResearchPlantsCrosses(idPhase);
         }
         
@@ -1799,47 +1799,47 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListResearchPlantCrossFruits(idResearchPlantCross);
         }
         
-        public Dornebex.Noah.Portable.Research LoadResearch(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Research LoadResearch(System.Guid id) {
             return base.Channel.LoadResearch(id);
         }
         
-        public Dornebex.Noah.Portable.ResearchCross LoadResearchCross(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchCross LoadResearchCross(System.Guid id) {
             return base.Channel.LoadResearchCross(id);
         }
 
-        public Dornebex.Noah.Portable.ResearchPhase LoadResearchPhase(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPhase LoadResearchPhase(System.Guid id) {
             return base.Channel.LoadResearchPhase(id);
         }
         
-        public Dornebex.Noah.Portable.ResearchPhase LoadResearchPhaseByNumber(System.Guid idResearch, int number) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPhase LoadResearchPhaseByNumber(System.Guid idResearch, int number) {
             return base.Channel.LoadResearchPhaseByNumber(idResearch, number);
         }
         
-        public Dornebex.Noah.Portable.ResearchPhaseSample[] LoadResearchPhaseSamples(System.Guid idPhase) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSample[] LoadResearchPhaseSamples(System.Guid idPhase) {
             return base.Channel.LoadResearchPhaseSamples(idPhase);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlant LoadResearchPlant(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlant LoadResearchPlant(System.Guid id) {
             return base.Channel.LoadResearchPlant(id);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlant[] LoadResearchPlants(System.Guid[] ids, System.Nullable<System.Guid> cancelSignal) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlant[] LoadResearchPlants(System.Guid[] ids, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.LoadResearchPlants(ids, cancelSignal);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlantCross LoadResearchPlantCross(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlantCross LoadResearchPlantCross(System.Guid id) {
             return base.Channel.LoadResearchPlantCross(id);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlantCrossFruit LoadResearchPlantCrossFruit(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlantCrossFruit LoadResearchPlantCrossFruit(System.Guid id) {
             return base.Channel.LoadResearchPlantCrossFruit(id);
         }
         
-        public Dornebex.Noah.Portable.Research SaveResearch(Dornebex.Noah.Portable.Research research) {
+        public Dornebex.Noah.Portable.NoahWebService.Research SaveResearch(Dornebex.Noah.Portable.NoahWebService.Research research) {
             return base.Channel.SaveResearch(research);
         }
 
-        public Dornebex.Noah.Portable.ResearchCross SaveResearchCross(Dornebex.Noah.Portable.ResearchCross researchCross, Dornebex.Noah.Portable.Research research, bool forceExistingInDb, bool updateHybridParentalsIfSwapped) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchCross SaveResearchCross(Dornebex.Noah.Portable.NoahWebService.ResearchCross researchCross, Dornebex.Noah.Portable.NoahWebService.Research research, bool forceExistingInDb, bool updateHybridParentalsIfSwapped) {
             return base.Channel.SaveResearchCross(researchCross, research, forceExistingInDb, updateHybridParentalsIfSwapped);
         }
 
@@ -1859,35 +1859,35 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.SetResearchCrossMaleFieldCode(idResearchCross, maleFieldCode, idAccessionMale, idResearch);
         }
         
-        public bool SaveResearchCrosses(Dornebex.Noah.Portable.ResearchCross[] researchCrosses, Dornebex.Noah.Portable.Research research, System.Nullable<System.Guid> cancelSignal, bool partialAdd, bool setRelativeCrosses) {
+        public bool SaveResearchCrosses(Dornebex.Noah.Portable.NoahWebService.ResearchCross[] researchCrosses, Dornebex.Noah.Portable.NoahWebService.Research research, System.Nullable<System.Guid> cancelSignal, bool partialAdd, bool setRelativeCrosses) {
             return base.Channel.SaveResearchCrosses(researchCrosses, research, cancelSignal, partialAdd, setRelativeCrosses);
         }
         
-        public bool SaveResearchPhase(Dornebex.Noah.Portable.ResearchPhase researchPhase) {
+        public bool SaveResearchPhase(Dornebex.Noah.Portable.NoahWebService.ResearchPhase researchPhase) {
             return base.Channel.SaveResearchPhase(researchPhase);
         }
         
-        public bool SaveResearchPhaseSamples(Dornebex.Noah.Portable.ResearchPhaseSample[] researchPhaseSamples, bool isPartial) {
+        public bool SaveResearchPhaseSamples(Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSample[] researchPhaseSamples, bool isPartial) {
             return base.Channel.SaveResearchPhaseSamples(researchPhaseSamples, isPartial);
         }
         
-        public Dornebex.Noah.Portable.ResearchPlant SaveResearchPlant(Dornebex.Noah.Portable.ResearchPlant researchPlant) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPlant SaveResearchPlant(Dornebex.Noah.Portable.NoahWebService.ResearchPlant researchPlant) {
             return base.Channel.SaveResearchPlant(researchPlant);
         }
         
-        public bool SaveResearchPlantCross(out System.Guid idAccession, Dornebex.Noah.Portable.ResearchPlantCross researchPlantCross, string accessionCode, Dornebex.Noah.Portable.AccessionType accessionType) {
+        public bool SaveResearchPlantCross(out System.Guid idAccession, Dornebex.Noah.Portable.NoahWebService.ResearchPlantCross researchPlantCross, string accessionCode, Dornebex.Noah.Portable.NoahWebService.AccessionType accessionType) {
             return base.Channel.SaveResearchPlantCross(out idAccession, researchPlantCross, accessionCode, accessionType);
         }
 
-        public bool SaveResearchPlantCrossFruit(out string code, Dornebex.Noah.Portable.ResearchPlantCrossFruit data) {
+        public bool SaveResearchPlantCrossFruit(out string code, Dornebex.Noah.Portable.NoahWebService.ResearchPlantCrossFruit data) {
             return base.Channel.SaveResearchPlantCrossFruit(out code, data);
         }
         
-        public Dornebex.Noah.Portable.ResearchInfo LoadResearchInfo(System.Guid idResearch) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchInfo LoadResearchInfo(System.Guid idResearch) {
             return base.Channel.LoadResearchInfo(idResearch);
         }
         
-        public bool SetResearchSowingOrder(System.Guid idResearch, Dornebex.Noah.Portable.ResearchSowingOrder sowingOrder, System.Nullable<System.Guid> cancelSignal) {
+        public bool SetResearchSowingOrder(System.Guid idResearch, Dornebex.Noah.Portable.NoahWebService.ResearchSowingOrder sowingOrder, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.SetResearchSowingOrder(idResearch, sowingOrder, cancelSignal);
         }
         
@@ -1899,11 +1899,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeBusinessState(id);
         }
         
-        public Dornebex.Noah.Portable.TypeBusinessState LoadTypeBusinessState(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeBusinessState LoadTypeBusinessState(System.Guid id) {
             return base.Channel.LoadTypeBusinessState(id);
         }
         
-        public bool SaveTypeBusinessState(Dornebex.Noah.Portable.TypeBusinessState typeBusinessState) {
+        public bool SaveTypeBusinessState(Dornebex.Noah.Portable.NoahWebService.TypeBusinessState typeBusinessState) {
             return base.Channel.SaveTypeBusinessState(typeBusinessState);
         }
         
@@ -1919,11 +1919,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListClientContacts(idClient);
         }
         
-        public Dornebex.Noah.Portable.ClientContact LoadClientContact(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ClientContact LoadClientContact(System.Guid id) {
             return base.Channel.LoadClientContact(id);
         }
         
-        public bool SaveClientContact(Dornebex.Noah.Portable.ClientContact clientContact) {
+        public bool SaveClientContact(Dornebex.Noah.Portable.NoahWebService.ClientContact clientContact) {
             return base.Channel.SaveClientContact(clientContact);
         }
         
@@ -1931,11 +1931,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteAccessionBusinessStateClientTarget(id);
         }
         
-        public Dornebex.Noah.Portable.AccessionBusinessStateClientTarget LoadAccessionBusinessStateClientTarget(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionBusinessStateClientTarget LoadAccessionBusinessStateClientTarget(System.Guid id) {
             return base.Channel.LoadAccessionBusinessStateClientTarget(id);
         }
         
-        public bool SaveAccessionBusinessStateClientTarget(Dornebex.Noah.Portable.AccessionBusinessStateClientTarget target) {
+        public bool SaveAccessionBusinessStateClientTarget(Dornebex.Noah.Portable.NoahWebService.AccessionBusinessStateClientTarget target) {
             return base.Channel.SaveAccessionBusinessStateClientTarget(target);
         }
         
@@ -1943,19 +1943,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeletePackingList(id);
         }
         
-        public Dornebex.Noah.Portable.PackingList LoadPackingListByIdInvoice(System.Guid idInvoice) {
+        public Dornebex.Noah.Portable.NoahWebService.PackingList LoadPackingListByIdInvoice(System.Guid idInvoice) {
             return base.Channel.LoadPackingListByIdInvoice(idInvoice);
         }
         
-        public bool SavePackingList(Dornebex.Noah.Portable.PackingList packing) {
+        public bool SavePackingList(Dornebex.Noah.Portable.NoahWebService.PackingList packing) {
             return base.Channel.SavePackingList(packing);
         }
         
-        public Dornebex.Noah.Portable.PathogenSpecies LoadPathogenSpecies(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.PathogenSpecies LoadPathogenSpecies(System.Guid id) {
             return base.Channel.LoadPathogenSpecies(id);
         }
         
-        public Dornebex.Noah.Portable.PathogenSpecies LoadPathogenSpeciesByData(System.Guid idPathogen, System.Guid idSpecies) {
+        public Dornebex.Noah.Portable.NoahWebService.PathogenSpecies LoadPathogenSpeciesByData(System.Guid idPathogen, System.Guid idSpecies) {
             return base.Channel.LoadPathogenSpeciesByData(idPathogen, idSpecies);
         }
         
@@ -1963,11 +1963,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeletePathogen(id);
         }
         
-        public Dornebex.Noah.Portable.Pathogen LoadPathogen(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Pathogen LoadPathogen(System.Guid id) {
             return base.Channel.LoadPathogen(id);
         }
         
-        public bool SavePathogen(Dornebex.Noah.Portable.Pathogen pathogen) {
+        public bool SavePathogen(Dornebex.Noah.Portable.NoahWebService.Pathogen pathogen) {
             return base.Channel.SavePathogen(pathogen);
         }
         
@@ -1987,11 +1987,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListAccessionsWithForecast(idCompany, idClient);
         }
         
-        public Dornebex.Noah.Portable.AccessionBusinessState LoadAccessionBusinessState(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.AccessionBusinessState LoadAccessionBusinessState(System.Guid id) {
             return base.Channel.LoadAccessionBusinessState(id);
         }
         
-        public bool SaveAccessionBusinessState(Dornebex.Noah.Portable.AccessionBusinessState accessionBusinessState) {
+        public bool SaveAccessionBusinessState(Dornebex.Noah.Portable.NoahWebService.AccessionBusinessState accessionBusinessState) {
             return base.Channel.SaveAccessionBusinessState(accessionBusinessState);
         }
         
@@ -2007,11 +2007,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeAbioticStress(id);
         }
         
-        public Dornebex.Noah.Portable.TypeAbioticStress LoadTypeAbioticStress(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeAbioticStress LoadTypeAbioticStress(System.Guid id) {
             return base.Channel.LoadTypeAbioticStress(id);
         }
         
-        public bool SaveTypeAbioticStress(Dornebex.Noah.Portable.TypeAbioticStress typeAbioticStress) {
+        public bool SaveTypeAbioticStress(Dornebex.Noah.Portable.NoahWebService.TypeAbioticStress typeAbioticStress) {
             return base.Channel.SaveTypeAbioticStress(typeAbioticStress);
         }
         
@@ -2027,15 +2027,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProviderQualityOfService(idProvider);
         }
         
-        public Dornebex.Noah.Portable.ProviderQualityOfService LoadProviderQualityOfService(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProviderQualityOfService LoadProviderQualityOfService(System.Guid id) {
             return base.Channel.LoadProviderQualityOfService(id);
         }
         
-        public Dornebex.Noah.Portable.ProviderQualityOfService LoadCurrentProviderQualityOfService(System.Guid idProvider) {
+        public Dornebex.Noah.Portable.NoahWebService.ProviderQualityOfService LoadCurrentProviderQualityOfService(System.Guid idProvider) {
             return base.Channel.LoadCurrentProviderQualityOfService(idProvider);
         }
         
-        public bool SaveProviderQualityOfService(Dornebex.Noah.Portable.ProviderQualityOfService data) {
+        public bool SaveProviderQualityOfService(Dornebex.Noah.Portable.NoahWebService.ProviderQualityOfService data) {
             return base.Channel.SaveProviderQualityOfService(data);
         }
         
@@ -2047,15 +2047,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProviderDocumentation(idProvider);
         }
         
-        public Dornebex.Noah.Portable.ProviderDocumentation LoadProviderDocumentation(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProviderDocumentation LoadProviderDocumentation(System.Guid id) {
             return base.Channel.LoadProviderDocumentation(id);
         }
         
-        public bool SaveProviderDocumentation(Dornebex.Noah.Portable.ProviderDocumentation providerDocumentation) {
+        public bool SaveProviderDocumentation(Dornebex.Noah.Portable.NoahWebService.ProviderDocumentation providerDocumentation) {
             return base.Channel.SaveProviderDocumentation(providerDocumentation);
         }
 
-        public bool AddInvoiceItemEnvelopeCode(out System.Nullable<System.Guid> existingIdInvoice, out string invoiceCode, System.Guid idInvoice, System.Guid idInvoiceItem, string code, bool doExtraction, Dornebex.Noah.Portable.PackageExtraction extractionToDo) {
+        public bool AddInvoiceItemEnvelopeCode(out System.Nullable<System.Guid> existingIdInvoice, out string invoiceCode, System.Guid idInvoice, System.Guid idInvoiceItem, string code, bool doExtraction, Dornebex.Noah.Portable.NoahWebService.PackageExtraction extractionToDo) {
             return base.Channel.AddInvoiceItemEnvelopeCode(out existingIdInvoice, out invoiceCode, idInvoice, idInvoiceItem, code, doExtraction, extractionToDo);
         }
         
@@ -2075,43 +2075,43 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetIsLastInvoice(id);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListInvoicesAdvanced(Dornebex.Noah.Portable.InvoiceFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListInvoicesAdvanced(Dornebex.Noah.Portable.NoahWebService.InvoiceFilter filter) {
             return base.Channel.ListInvoicesAdvanced(filter);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListAccessionsSentAdvanced(Dornebex.Noah.Portable.AccessionSentFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListAccessionsSentAdvanced(Dornebex.Noah.Portable.NoahWebService.AccessionSentFilter filter) {
             return base.Channel.ListAccessionsSentAdvanced(filter);
         }
         
-        public System.Guid[] ListInvoices(out int totalItems, Dornebex.Noah.Portable.InvoiceState[] states, System.Nullable<bool> deleted, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListInvoices(out int totalItems, Dornebex.Noah.Portable.NoahWebService.InvoiceState[] states, System.Nullable<bool> deleted, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListInvoices(out totalItems, states, deleted, requestPage);
         }
         
-        public System.Guid[] ListClientsVarietyInvoices(System.Guid idVariety, Dornebex.Noah.Portable.InvoiceState[] states, System.Nullable<bool> deleted) {
+        public System.Guid[] ListClientsVarietyInvoices(System.Guid idVariety, Dornebex.Noah.Portable.NoahWebService.InvoiceState[] states, System.Nullable<bool> deleted) {
             return base.Channel.ListClientsVarietyInvoices(idVariety, states, deleted);
         }
         
-        public Dornebex.Noah.Portable.Invoice LoadInvoice(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Invoice LoadInvoice(System.Guid id) {
             return base.Channel.LoadInvoice(id);
         }
         
-        public Dornebex.Noah.Portable.Invoice LoadInvoiceFull(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Invoice LoadInvoiceFull(System.Guid id) {
             return base.Channel.LoadInvoiceFull(id);
         }
         
-        public Dornebex.Noah.Portable.InvoiceInfo LoadInvoiceInfo(System.Guid idInvoice) {
+        public Dornebex.Noah.Portable.NoahWebService.InvoiceInfo LoadInvoiceInfo(System.Guid idInvoice) {
             return base.Channel.LoadInvoiceInfo(idInvoice);
         }
         
-        public Dornebex.Noah.Portable.InvoiceItem LoadInvoiceItem(System.Guid idInvoiceItem) {
+        public Dornebex.Noah.Portable.NoahWebService.InvoiceItem LoadInvoiceItem(System.Guid idInvoiceItem) {
             return base.Channel.LoadInvoiceItem(idInvoiceItem);
         }
         
-        public Dornebex.Noah.Portable.InvoiceAccessionItem LoadInvoiceAccessionItem(System.Guid idInvoiceAccessionItem) {
+        public Dornebex.Noah.Portable.NoahWebService.InvoiceAccessionItem LoadInvoiceAccessionItem(System.Guid idInvoiceAccessionItem) {
             return base.Channel.LoadInvoiceAccessionItem(idInvoiceAccessionItem);
         }
         
-        public bool SaveInvoiceFull(out string errorMessage, Dornebex.Noah.Portable.Invoice invoice, System.Nullable<System.DateTime> extractionsDate) {
+        public bool SaveInvoiceFull(out string errorMessage, Dornebex.Noah.Portable.NoahWebService.Invoice invoice, System.Nullable<System.DateTime> extractionsDate) {
             return base.Channel.SaveInvoiceFull(out errorMessage, invoice, extractionsDate);
         }
         
@@ -2119,11 +2119,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListInvoiceMessages(idInvoice);
         }
         
-        public Dornebex.Noah.Portable.InvoiceMessage LoadInvoiceMessage(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.InvoiceMessage LoadInvoiceMessage(System.Guid id) {
             return base.Channel.LoadInvoiceMessage(id);
         }
         
-        public bool CreateInvoiceMessage(Dornebex.Noah.Portable.InvoiceMessage invoiceMessage) {
+        public bool CreateInvoiceMessage(Dornebex.Noah.Portable.NoahWebService.InvoiceMessage invoiceMessage) {
             return base.Channel.CreateInvoiceMessage(invoiceMessage);
         }
         
@@ -2131,19 +2131,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.InvoiceItemIsEditableIfAtInvoiceState(idInvoiceItem);
         }
         
-        public Dornebex.Noah.Portable.GerminationItem LoadGerminationItem(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.GerminationItem LoadGerminationItem(System.Guid id) {
             return base.Channel.LoadGerminationItem(id);
         }
         
-        public bool SaveGermination(Dornebex.Noah.Portable.Germination germination, Dornebex.Noah.Portable.GerminationReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
+        public bool SaveGermination(Dornebex.Noah.Portable.NoahWebService.Germination germination, Dornebex.Noah.Portable.NoahWebService.GerminationReferenceTable referenceTable, System.Nullable<System.Guid> idReferencedTable) {
             return base.Channel.SaveGermination(germination, referenceTable, idReferencedTable);
         }
         
-        public bool SaveGerminationItem(Dornebex.Noah.Portable.GerminationItem germinationItem) {
+        public bool SaveGerminationItem(Dornebex.Noah.Portable.NoahWebService.GerminationItem germinationItem) {
             return base.Channel.SaveGerminationItem(germinationItem);
         }
         
-        public bool SaveGerminationItemExtraction(Dornebex.Noah.Portable.GerminationItemExtraction germinationItemExtraction) {
+        public bool SaveGerminationItemExtraction(Dornebex.Noah.Portable.NoahWebService.GerminationItemExtraction germinationItemExtraction) {
             return base.Channel.SaveGerminationItemExtraction(germinationItemExtraction);
         }
         
@@ -2151,11 +2151,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteMarket(id);
         }
         
-        public Dornebex.Noah.Portable.Market LoadMarket(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Market LoadMarket(System.Guid id) {
             return base.Channel.LoadMarket(id);
         }
         
-        public bool SaveMarket(Dornebex.Noah.Portable.Market market) {
+        public bool SaveMarket(Dornebex.Noah.Portable.NoahWebService.Market market) {
             return base.Channel.SaveMarket(market);
         }
         
@@ -2171,11 +2171,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListPlateGermplasms(idPlate);
         }
         
-        public Dornebex.Noah.Portable.PlateGermplasm LoadPlateGermplasm(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.PlateGermplasm LoadPlateGermplasm(System.Guid id) {
             return base.Channel.LoadPlateGermplasm(id);
         }
         
-        public bool SavePlateGermplasm(Dornebex.Noah.Portable.PlateGermplasm id) {
+        public bool SavePlateGermplasm(Dornebex.Noah.Portable.NoahWebService.PlateGermplasm id) {
             return base.Channel.SavePlateGermplasm(id);
         }
         
@@ -2191,19 +2191,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteProductionDirectory(id);
         }
         
-        public System.Guid[] ListProductions(out int totalItems, System.Nullable<System.Guid> idSpecies, Dornebex.Noah.Portable.RequestPage page, Dornebex.Noah.Portable.ProductionState[] states) {
+        public System.Guid[] ListProductions(out int totalItems, System.Nullable<System.Guid> idSpecies, Dornebex.Noah.Portable.NoahWebService.RequestPage page, Dornebex.Noah.Portable.NoahWebService.ProductionState[] states) {
             return base.Channel.ListProductions(out totalItems, idSpecies, page, states);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListProductionsAdvanced(Dornebex.Noah.Portable.ProductionFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListProductionsAdvanced(Dornebex.Noah.Portable.NoahWebService.ProductionFilter filter) {
             return base.Channel.ListProductionsAdvanced(filter);
         }
         
-        public Dornebex.Noah.Portable.Production LoadProduction(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Production LoadProduction(System.Guid id) {
             return base.Channel.LoadProduction(id);
         }
         
-        public Dornebex.Noah.Portable.Production LoadProductionByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.Production LoadProductionByCode(string code) {
             return base.Channel.LoadProductionByCode(code);
         }
         
@@ -2211,7 +2211,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProductionsCodeStartsWith(out total, startsWith, limit);
         }
         
-        public bool SaveProduction(Dornebex.Noah.Portable.Production production) {
+        public bool SaveProduction(Dornebex.Noah.Portable.NoahWebService.Production production) {
             return base.Channel.SaveProduction(production);
         }
         
@@ -2223,11 +2223,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProductionEntries(idProduction);
         }
         
-        public Dornebex.Noah.Portable.ProductionEntry LoadProductionEntry(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionEntry LoadProductionEntry(System.Guid id) {
             return base.Channel.LoadProductionEntry(id);
         }
         
-        public bool SaveProductionEntry(Dornebex.Noah.Portable.ProductionEntry productionEntry) {
+        public bool SaveProductionEntry(Dornebex.Noah.Portable.NoahWebService.ProductionEntry productionEntry) {
             return base.Channel.SaveProductionEntry(productionEntry);
         }
         
@@ -2239,11 +2239,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProductionAccessionExtractions(idProductionAccession);
         }
         
-        public Dornebex.Noah.Portable.ProductionAccessionExtraction LoadProductionAccessionExtraction(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionAccessionExtraction LoadProductionAccessionExtraction(System.Guid id) {
             return base.Channel.LoadProductionAccessionExtraction(id);
         }
         
-        public bool SaveProductionAccessionExtraction(Dornebex.Noah.Portable.ProductionAccessionExtraction productionAccessionExtraction) {
+        public bool SaveProductionAccessionExtraction(Dornebex.Noah.Portable.NoahWebService.ProductionAccessionExtraction productionAccessionExtraction) {
             return base.Channel.SaveProductionAccessionExtraction(productionAccessionExtraction);
         }
         
@@ -2255,15 +2255,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProductionAccessions(idProduction);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListProductionAccessionsAdvanced(Dornebex.Noah.Portable.ProductionAccessionFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListProductionAccessionsAdvanced(Dornebex.Noah.Portable.NoahWebService.ProductionAccessionFilter filter) {
             return base.Channel.ListProductionAccessionsAdvanced(filter);
         }
         
-        public Dornebex.Noah.Portable.ProductionAccession LoadProductionAccession(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionAccession LoadProductionAccession(System.Guid id) {
             return base.Channel.LoadProductionAccession(id);
         }
         
-        public bool SaveProductionAccession(Dornebex.Noah.Portable.ProductionAccession productionAccession) {
+        public bool SaveProductionAccession(Dornebex.Noah.Portable.NoahWebService.ProductionAccession productionAccession) {
             return base.Channel.SaveProductionAccession(productionAccession);
         }
         
@@ -2279,7 +2279,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteProductionOrderDirectory(id);
         }
         
-        public System.Guid[] ListProductionOrders(out int totalItems, System.Nullable<System.Guid> idSpecies, Dornebex.Noah.Portable.ProductionOrderState[] states, Dornebex.Noah.Portable.RequestPage page) {
+        public System.Guid[] ListProductionOrders(out int totalItems, System.Nullable<System.Guid> idSpecies, Dornebex.Noah.Portable.NoahWebService.ProductionOrderState[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage page) {
             return base.Channel.ListProductionOrders(out totalItems, idSpecies, states, page);
         }
         
@@ -2287,27 +2287,27 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListProductionOrderPackages(idProductionOrder);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListProductionOrdersAdvanced(Dornebex.Noah.Portable.ProductionOrderFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListProductionOrdersAdvanced(Dornebex.Noah.Portable.NoahWebService.ProductionOrderFilter filter) {
             return base.Channel.ListProductionOrdersAdvanced(filter);
         }
         
-        public Dornebex.Noah.Portable.ProductionOrder LoadProductionOrder(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionOrder LoadProductionOrder(System.Guid id) {
             return base.Channel.LoadProductionOrder(id);
         }
         
-        public Dornebex.Noah.Portable.ProductionOrderInfo LoadProductionOrderInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionOrderInfo LoadProductionOrderInfo(System.Guid id) {
             return base.Channel.LoadProductionOrderInfo(id);
         }
         
-        public Dornebex.Noah.Portable.ProductionOrderPackage LoadProductionOrderPackage(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ProductionOrderPackage LoadProductionOrderPackage(System.Guid id) {
             return base.Channel.LoadProductionOrderPackage(id);
         }
         
-        public bool SaveProductionOrder(out string errorMessage, Dornebex.Noah.Portable.ProductionOrder productionOrder, System.Guid[] idsAccessions) {
+        public bool SaveProductionOrder(out string errorMessage, Dornebex.Noah.Portable.NoahWebService.ProductionOrder productionOrder, System.Guid[] idsAccessions) {
             return base.Channel.SaveProductionOrder(out errorMessage, productionOrder, idsAccessions);
         }
         
-        public bool SaveProductionOrderPackage(out string errorMessage, Dornebex.Noah.Portable.ProductionOrderPackage productionOrderPackage) {
+        public bool SaveProductionOrderPackage(out string errorMessage, Dornebex.Noah.Portable.NoahWebService.ProductionOrderPackage productionOrderPackage) {
             return base.Channel.SaveProductionOrderPackage(out errorMessage, productionOrderPackage);
         }
         
@@ -2315,11 +2315,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteIncidence(id);
         }
         
-        public Dornebex.Noah.Portable.Incidence LoadIncidence(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Incidence LoadIncidence(System.Guid id) {
             return base.Channel.LoadIncidence(id);
         }
         
-        public bool SaveIncidence(Dornebex.Noah.Portable.Incidence incidence, bool addReferences) {
+        public bool SaveIncidence(Dornebex.Noah.Portable.NoahWebService.Incidence incidence, bool addReferences) {
             return base.Channel.SaveIncidence(incidence, addReferences);
         }
         
@@ -2335,7 +2335,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListPlatesCodeStartsWith(out total, startsWith, limit);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListPlatesAdvanced(Dornebex.Noah.Portable.PlateFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListPlatesAdvanced(Dornebex.Noah.Portable.NoahWebService.PlateFilter filter) {
             return base.Channel.ListPlatesAdvanced(filter);
         }
         
@@ -2347,15 +2347,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetIdPlateFromCode(code);
         }
         
-        public System.Guid[] ListPlates(out int totalItems, System.Nullable<System.Guid> idExperimentTask, Dornebex.Noah.Portable.PlateStateType[] states, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListPlates(out int totalItems, System.Nullable<System.Guid> idExperimentTask, Dornebex.Noah.Portable.NoahWebService.PlateStateType[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListPlates(out totalItems, idExperimentTask, states, requestPage);
         }
         
-        public Dornebex.Noah.Portable.Plate LoadPlate(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Plate LoadPlate(System.Guid id) {
             return base.Channel.LoadPlate(id);
         }
         
-        public bool SavePlate(out string code, Dornebex.Noah.Portable.Plate id) {
+        public bool SavePlate(out string code, Dornebex.Noah.Portable.NoahWebService.Plate id) {
             return base.Channel.SavePlate(out code, id);
         }
         
@@ -2363,11 +2363,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypePlate(id);
         }
         
-        public Dornebex.Noah.Portable.TypePlate LoadTypePlate(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypePlate LoadTypePlate(System.Guid id) {
             return base.Channel.LoadTypePlate(id);
         }
         
-        public bool SaveTypePlate(Dornebex.Noah.Portable.TypePlate typePlate) {
+        public bool SaveTypePlate(Dornebex.Noah.Portable.NoahWebService.TypePlate typePlate) {
             return base.Channel.SaveTypePlate(typePlate);
         }
         
@@ -2379,11 +2379,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeGermination(id);
         }
         
-        public Dornebex.Noah.Portable.TypeGermination LoadTypeGermination(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeGermination LoadTypeGermination(System.Guid id) {
             return base.Channel.LoadTypeGermination(id);
         }
         
-        public bool SaveTypeGermination(Dornebex.Noah.Portable.TypeGermination typeGermination) {
+        public bool SaveTypeGermination(Dornebex.Noah.Portable.NoahWebService.TypeGermination typeGermination) {
             return base.Channel.SaveTypeGermination(typeGermination);
         }
         
@@ -2391,19 +2391,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListTypesGermination();
         }
         
-        public Dornebex.Noah.Portable.CodePattern LoadCodePattern(Dornebex.Noah.Portable.CodePatternType type) {
+        public Dornebex.Noah.Portable.NoahWebService.CodePattern LoadCodePattern(Dornebex.Noah.Portable.NoahWebService.CodePatternType type) {
             return base.Channel.LoadCodePattern(type);
         }
         
-        public bool SaveCodePattern(Dornebex.Noah.Portable.CodePattern codePattern) {
+        public bool SaveCodePattern(Dornebex.Noah.Portable.NoahWebService.CodePattern codePattern) {
             return base.Channel.SaveCodePattern(codePattern);
         }
         
-        public bool CheckCodePatternRestriction(Dornebex.Noah.Portable.CodePatternType type, string scope, System.Tuple<string,string>[] parameters) {
+        public bool CheckCodePatternRestriction(Dornebex.Noah.Portable.NoahWebService.CodePatternType type, string scope, System.Tuple<string,string>[] parameters) {
             return base.Channel.CheckCodePatternRestriction(type, scope, parameters);
         }
         
-        public System.Tuple<string,string>[] RunCodePattern(Dornebex.Noah.Portable.CodePatternType type, System.Tuple<string,string>[] parameters, bool saveTokens) {
+        public System.Tuple<string,string>[] RunCodePattern(Dornebex.Noah.Portable.NoahWebService.CodePatternType type, System.Tuple<string,string>[] parameters, bool saveTokens) {
             return base.Channel.RunCodePattern(type, parameters, saveTokens);
         }
         
@@ -2411,11 +2411,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteArea(id);
         }
         
-        public Dornebex.Noah.Portable.Area LoadArea(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Area LoadArea(System.Guid id) {
             return base.Channel.LoadArea(id);
         }
         
-        public bool SaveArea(Dornebex.Noah.Portable.Area area) {
+        public bool SaveArea(Dornebex.Noah.Portable.NoahWebService.Area area) {
             return base.Channel.SaveArea(area);
         }
         
@@ -2435,11 +2435,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteDenominationCountryDirectory(idDenominationCountry);
         }
         
-        public Dornebex.Noah.Portable.DenominationCountry LoadDenominationCountry(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.DenominationCountry LoadDenominationCountry(System.Guid id) {
             return base.Channel.LoadDenominationCountry(id);
         }
         
-        public Dornebex.Noah.Portable.DenominationCountry SaveDenominationCountry(Dornebex.Noah.Portable.DenominationCountry denominationCountry) {
+        public Dornebex.Noah.Portable.NoahWebService.DenominationCountry SaveDenominationCountry(Dornebex.Noah.Portable.NoahWebService.DenominationCountry denominationCountry) {
             return base.Channel.SaveDenominationCountry(denominationCountry);
         }
         
@@ -2447,7 +2447,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListDenominationsCountries(idDenomination);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListDenominationsCountriesAdvanced(Dornebex.Noah.Portable.DenominationCountryFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListDenominationsCountriesAdvanced(Dornebex.Noah.Portable.NoahWebService.DenominationCountryFilter filter) {
             return base.Channel.ListDenominationsCountriesAdvanced(filter);
         }
         
@@ -2467,15 +2467,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.GetDenominationIds(codes);
         }
         
-        public Dornebex.Noah.Portable.Denomination LoadDenomination(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Denomination LoadDenomination(System.Guid id) {
             return base.Channel.LoadDenomination(id);
         }
         
-        public bool SaveDenomination(Dornebex.Noah.Portable.Denomination denomination) {
+        public bool SaveDenomination(Dornebex.Noah.Portable.NoahWebService.Denomination denomination) {
             return base.Channel.SaveDenomination(denomination);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListDenominations(Dornebex.Noah.Portable.DenominationFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListDenominations(Dornebex.Noah.Portable.NoahWebService.DenominationFilter filter) {
             return base.Channel.ListDenominations(filter);
         }
         
@@ -2483,11 +2483,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteEntryPlantLocation(id);
         }
         
-        public Dornebex.Noah.Portable.EntryPlantLocation LoadEntryPlantLocation(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryPlantLocation LoadEntryPlantLocation(System.Guid id) {
             return base.Channel.LoadEntryPlantLocation(id);
         }
         
-        public bool SaveEntryPlantLocation(Dornebex.Noah.Portable.EntryPlantLocation entryPlantLocation) {
+        public bool SaveEntryPlantLocation(Dornebex.Noah.Portable.NoahWebService.EntryPlantLocation entryPlantLocation) {
             return base.Channel.SaveEntryPlantLocation(entryPlantLocation);
         }
         
@@ -2499,11 +2499,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteLocation(id);
         }
         
-        public Dornebex.Noah.Portable.Location LoadLocation(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Location LoadLocation(System.Guid id) {
             return base.Channel.LoadLocation(id);
         }
         
-        public bool SaveLocation(Dornebex.Noah.Portable.Location location) {
+        public bool SaveLocation(Dornebex.Noah.Portable.NoahWebService.Location location) {
             return base.Channel.SaveLocation(location);
         }
         
@@ -2511,7 +2511,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListLocations();
         }
         
-        public Dornebex.Noah.Portable.Location[] ListLocationsLoaded() {
+        public Dornebex.Noah.Portable.NoahWebService.Location[] ListLocationsLoaded() {
             return base.Channel.ListLocationsLoaded();
         }
         
@@ -2523,11 +2523,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListRoles();
         }
         
-        public Dornebex.Noah.Portable.Role LoadRole(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Role LoadRole(System.Guid id) {
             return base.Channel.LoadRole(id);
         }
         
-        public bool SaveRole(Dornebex.Noah.Portable.Role role) {
+        public bool SaveRole(Dornebex.Noah.Portable.NoahWebService.Role role) {
             return base.Channel.SaveRole(role);
         }
         
@@ -2535,11 +2535,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteEntryPlant(id);
         }
         
-        public Dornebex.Noah.Portable.EntryPlant LoadEntryPlant(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.EntryPlant LoadEntryPlant(System.Guid id) {
             return base.Channel.LoadEntryPlant(id);
         }
         
-        public bool SaveEntryPlant(Dornebex.Noah.Portable.EntryPlant entryPlant) {
+        public bool SaveEntryPlant(Dornebex.Noah.Portable.NoahWebService.EntryPlant entryPlant) {
             return base.Channel.SaveEntryPlant(entryPlant);
         }
         
@@ -2555,23 +2555,23 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteUserCustomData(id);
         }
         
-        public System.Guid[] GetUserCustomDataId(System.Guid idUser, Dornebex.Noah.Portable.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
+        public System.Guid[] GetUserCustomDataId(System.Guid idUser, Dornebex.Noah.Portable.NoahWebService.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
             return base.Channel.GetUserCustomDataId(idUser, type, idGroup);
         }
         
-        public Dornebex.Noah.Portable.UserCustomData LoadUserCustomData(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.UserCustomData LoadUserCustomData(System.Guid id) {
             return base.Channel.LoadUserCustomData(id);
         }
         
-        public bool SaveUserCustomData(Dornebex.Noah.Portable.UserCustomData userCustomData) {
+        public bool SaveUserCustomData(Dornebex.Noah.Portable.NoahWebService.UserCustomData userCustomData) {
             return base.Channel.SaveUserCustomData(userCustomData);
         }
         
-        public System.Guid[] ListUserCustomData(Dornebex.Noah.Portable.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
+        public System.Guid[] ListUserCustomData(Dornebex.Noah.Portable.NoahWebService.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
             return base.Channel.ListUserCustomData(type, idGroup);
         }
         
-        public System.Guid[] ListUserCustomDataAdvanced(System.Guid idUser, Dornebex.Noah.Portable.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
+        public System.Guid[] ListUserCustomDataAdvanced(System.Guid idUser, Dornebex.Noah.Portable.NoahWebService.UserCustomDataType type, System.Nullable<System.Guid> idGroup) {
             return base.Channel.ListUserCustomDataAdvanced(idUser, type, idGroup);
         }
         
@@ -2579,23 +2579,23 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteVarietyZ(id);
         }
         
-        public Dornebex.Noah.Portable.VarietyZ LoadVarietyZ(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.VarietyZ LoadVarietyZ(System.Guid id) {
             return base.Channel.LoadVarietyZ(id);
         }
         
-        public Dornebex.Noah.Portable.VarietyZ LoadVarietyZByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.VarietyZ LoadVarietyZByCode(string code) {
             return base.Channel.LoadVarietyZByCode(code);
         }
         
-        public Dornebex.Noah.Portable.VarietyZInfo LoadVarietyZInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.VarietyZInfo LoadVarietyZInfo(System.Guid id) {
             return base.Channel.LoadVarietyZInfo(id);
         }
         
-        public bool SaveVarietyZ(Dornebex.Noah.Portable.VarietyZ varietyZ) {
+        public bool SaveVarietyZ(Dornebex.Noah.Portable.NoahWebService.VarietyZ varietyZ) {
             return base.Channel.SaveVarietyZ(varietyZ);
         }
         
-        public Dornebex.Noah.Portable.ListResult ListVarietiesZ(Dornebex.Noah.Portable.VarietyZFilter filter) {
+        public Dornebex.Noah.Portable.NoahWebService.ListResult ListVarietiesZ(Dornebex.Noah.Portable.NoahWebService.VarietyZFilter filter) {
             return base.Channel.ListVarietiesZ(filter);
         }
         
@@ -2615,11 +2615,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteVarietyPrice(id);
         }
         
-        public Dornebex.Noah.Portable.VarietyPrice LoadVarietyPrice(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.VarietyPrice LoadVarietyPrice(System.Guid id) {
             return base.Channel.LoadVarietyPrice(id);
         }
         
-        public bool SaveVarietyPrice(Dornebex.Noah.Portable.VarietyPrice varietyPrice) {
+        public bool SaveVarietyPrice(Dornebex.Noah.Portable.NoahWebService.VarietyPrice varietyPrice) {
             return base.Channel.SaveVarietyPrice(varietyPrice);
         }
         
@@ -2627,7 +2627,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListVarietyPrices(idVariety);
         }
         
-        public Dornebex.Noah.Portable.CurrentVersion GetCurrentVersion(string company) {
+        public Dornebex.Noah.Portable.NoahWebService.CurrentVersion GetCurrentVersion(string company) {
             return base.Channel.GetCurrentVersion(company);
         }
 
@@ -2667,11 +2667,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             base.Channel.InvalidateGlobalCacheDependency(cacheDependencies);
         }
         
-        public void AddEventSubscriptions(Dornebex.Noah.Portable.EventSubscription[] events, bool isPartial) {
+        public void AddEventSubscriptions(Dornebex.Noah.Portable.NoahWebService.EventSubscription[] events, bool isPartial) {
             base.Channel.AddEventSubscriptions(events, isPartial);
         }
         
-        public void RemoveEventSubscriptions(Dornebex.Noah.Portable.EventSubscription[] events) {
+        public void RemoveEventSubscriptions(Dornebex.Noah.Portable.NoahWebService.EventSubscription[] events) {
             base.Channel.RemoveEventSubscriptions(events);
         }
         
@@ -2687,19 +2687,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteTypeTag(id, force);
         }
         
-        public Dornebex.Noah.Portable.TypeTag LoadTypeTag(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.TypeTag LoadTypeTag(System.Guid id) {
             return base.Channel.LoadTypeTag(id);
         }
         
-        public bool SaveTypeTag(Dornebex.Noah.Portable.TypeTag typeTag) {
+        public bool SaveTypeTag(Dornebex.Noah.Portable.NoahWebService.TypeTag typeTag) {
             return base.Channel.SaveTypeTag(typeTag);
         }
         
-        public System.Guid[] ListTypeTag(Dornebex.Noah.Portable.TagScope scope) {
+        public System.Guid[] ListTypeTag(Dornebex.Noah.Portable.NoahWebService.TagScope scope) {
             return base.Channel.ListTypeTag(scope);
         }
         
-        public Dornebex.Noah.Portable.CalendarEvent[] ListCalendarEvent(System.Nullable<int> year, System.Nullable<int> month, System.Nullable<int> day, System.Nullable<System.DateTime> from, System.Nullable<System.DateTime> to, string[] tableRelated, System.Guid[] idsRelated, string[] columnRelated) {
+        public Dornebex.Noah.Portable.NoahWebService.CalendarEvent[] ListCalendarEvent(System.Nullable<int> year, System.Nullable<int> month, System.Nullable<int> day, System.Nullable<System.DateTime> from, System.Nullable<System.DateTime> to, string[] tableRelated, System.Guid[] idsRelated, string[] columnRelated) {
             return base.Channel.ListCalendarEvent(year, month, day, from, to, tableRelated, idsRelated, columnRelated);
         }
         
@@ -2707,15 +2707,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteUserNotification(id);
         }
         
-        public Dornebex.Noah.Portable.UserNotification LoadUserNotification(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.UserNotification LoadUserNotification(System.Guid id) {
             return base.Channel.LoadUserNotification(id);
         }
         
-        public bool SaveUserNotification(Dornebex.Noah.Portable.UserNotification data) {
+        public bool SaveUserNotification(Dornebex.Noah.Portable.NoahWebService.UserNotification data) {
             return base.Channel.SaveUserNotification(data);
         }
         
-        public System.Guid[] ListUserNotifications(out int totalItems, System.Guid idUser, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListUserNotifications(out int totalItems, System.Guid idUser, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListUserNotifications(out totalItems, idUser, requestPage);
         }
         
@@ -2723,11 +2723,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteUserNotificationSubscription(id);
         }
         
-        public Dornebex.Noah.Portable.UserNotificationSubscription LoadUserNotificationSubscription(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.UserNotificationSubscription LoadUserNotificationSubscription(System.Guid id) {
             return base.Channel.LoadUserNotificationSubscription(id);
         }
         
-        public bool SaveUserNotificationSubscription(Dornebex.Noah.Portable.UserNotificationSubscription data) {
+        public bool SaveUserNotificationSubscription(Dornebex.Noah.Portable.NoahWebService.UserNotificationSubscription data) {
             return base.Channel.SaveUserNotificationSubscription(data);
         }
         
@@ -2759,47 +2759,47 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteExperimentTaskGeneticDistance(ids, idCancelSignal);
         }
 
-        public Dornebex.Noah.Portable.ExperimentTask LoadExperimentTask(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTask LoadExperimentTask(System.Guid id) {
             return base.Channel.LoadExperimentTask(id);
         }
 
-        public Dornebex.Noah.Portable.ExperimentTaskInfo LoadExperimentTaskInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTaskInfo LoadExperimentTaskInfo(System.Guid id) {
             return base.Channel.LoadExperimentTaskInfo(id);
         }
 
-        public Dornebex.Noah.Portable.ExperimentTaskAccession LoadExperimentTaskAccession(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTaskAccession LoadExperimentTaskAccession(System.Guid id) {
             return base.Channel.LoadExperimentTaskAccession(id);
         }
         
-        public Dornebex.Noah.Portable.ExperimentTaskEntry LoadExperimentTaskEntry(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTaskEntry LoadExperimentTaskEntry(System.Guid id) {
             return base.Channel.LoadExperimentTaskEntry(id);
         }
         
-        public Dornebex.Noah.Portable.ExperimentTaskGeneticDistance LoadExperimentTaskGeneticDistance(System.Guid id, bool includeInputData, bool includeOutputData, bool includeExtraData) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTaskGeneticDistance LoadExperimentTaskGeneticDistance(System.Guid id, bool includeInputData, bool includeOutputData, bool includeExtraData) {
             return base.Channel.LoadExperimentTaskGeneticDistance(id, includeInputData, includeOutputData, includeExtraData);
         }
         
-        public Dornebex.Noah.Portable.ExperimentTaskPrevious LoadExperimentTaskPrevious(System.Guid idExperimentTask, System.Guid idPrevious) {
+        public Dornebex.Noah.Portable.NoahWebService.ExperimentTaskPrevious LoadExperimentTaskPrevious(System.Guid idExperimentTask, System.Guid idPrevious) {
             return base.Channel.LoadExperimentTaskPrevious(idExperimentTask, idPrevious);
         }
         
-        public bool SaveExperimentTask(Dornebex.Noah.Portable.ExperimentTask data) {
+        public bool SaveExperimentTask(Dornebex.Noah.Portable.NoahWebService.ExperimentTask data) {
             return base.Channel.SaveExperimentTask(data);
         }
         
-        public bool SaveExperimentTaskAccession(Dornebex.Noah.Portable.ExperimentTaskAccession data) {
+        public bool SaveExperimentTaskAccession(Dornebex.Noah.Portable.NoahWebService.ExperimentTaskAccession data) {
             return base.Channel.SaveExperimentTaskAccession(data);
         }
 
-        public bool SaveExperimentTaskEntry(Dornebex.Noah.Portable.ExperimentTaskEntry data) {
+        public bool SaveExperimentTaskEntry(Dornebex.Noah.Portable.NoahWebService.ExperimentTaskEntry data) {
             return base.Channel.SaveExperimentTaskEntry(data);
         }
 
-        public bool SaveExperimentTaskGeneticDistance(Dornebex.Noah.Portable.ExperimentTaskGeneticDistance data, System.Nullable<System.Guid> idCancelSignal) {
+        public bool SaveExperimentTaskGeneticDistance(Dornebex.Noah.Portable.NoahWebService.ExperimentTaskGeneticDistance data, System.Nullable<System.Guid> idCancelSignal) {
             return base.Channel.SaveExperimentTaskGeneticDistance(data, idCancelSignal);
         }
 
-        public System.Guid[] ListExperimentTasks(out int totalItems, System.Nullable<System.Guid> idExperimentTask, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListExperimentTasks(out int totalItems, System.Nullable<System.Guid> idExperimentTask, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListExperimentTasks(out totalItems, idExperimentTask, requestPage);
         }
         
@@ -2831,15 +2831,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteStockItemChange(id);
         }
         
-        public Dornebex.Noah.Portable.StockItemChange LoadStockItemChange(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockItemChange LoadStockItemChange(System.Guid id) {
             return base.Channel.LoadStockItemChange(id);
         }
         
-        public Dornebex.Noah.Portable.StockItemChange SaveStockItemChange(Dornebex.Noah.Portable.StockItemChange stockItemChange) {
+        public Dornebex.Noah.Portable.NoahWebService.StockItemChange SaveStockItemChange(Dornebex.Noah.Portable.NoahWebService.StockItemChange stockItemChange) {
             return base.Channel.SaveStockItemChange(stockItemChange);
         }
         
-        public System.Guid[] ListStockItemChanges(out int totalItems, System.Guid idStockItem, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListStockItemChanges(out int totalItems, System.Guid idStockItem, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListStockItemChanges(out totalItems, idStockItem, requestPage);
         }
         
@@ -2855,15 +2855,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteStockOrderDirectory(id);
         }
         
-        public Dornebex.Noah.Portable.StockOrder LoadStockOrder(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockOrder LoadStockOrder(System.Guid id) {
             return base.Channel.LoadStockOrder(id);
         }
         
-        public Dornebex.Noah.Portable.StockOrder SaveStockOrder(Dornebex.Noah.Portable.StockOrder stockOrder) {
+        public Dornebex.Noah.Portable.NoahWebService.StockOrder SaveStockOrder(Dornebex.Noah.Portable.NoahWebService.StockOrder stockOrder) {
             return base.Channel.SaveStockOrder(stockOrder);
         }
         
-        public System.Guid[] ListStockOrders(out int totalItems, Dornebex.Noah.Portable.StockOrderState[] states, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListStockOrders(out int totalItems, Dornebex.Noah.Portable.NoahWebService.StockOrderState[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListStockOrders(out totalItems, states, requestPage);
         }
         
@@ -2875,15 +2875,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteStockRequest(id);
         }
         
-        public Dornebex.Noah.Portable.StockRequest LoadStockRequest(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockRequest LoadStockRequest(System.Guid id) {
             return base.Channel.LoadStockRequest(id);
         }
         
-        public bool SaveStockRequest(Dornebex.Noah.Portable.StockRequest stockRequest) {
+        public bool SaveStockRequest(Dornebex.Noah.Portable.NoahWebService.StockRequest stockRequest) {
             return base.Channel.SaveStockRequest(stockRequest);
         }
         
-        public System.Guid[] ListStockRequests(out int totalItems, Dornebex.Noah.Portable.StockRequestState[] states, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListStockRequests(out int totalItems, Dornebex.Noah.Portable.NoahWebService.StockRequestState[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListStockRequests(out totalItems, states, requestPage);
         }
 
@@ -2895,19 +2895,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteStockItem(id);
         }
         
-        public Dornebex.Noah.Portable.StockItem LoadStockItem(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockItem LoadStockItem(System.Guid id) {
             return base.Channel.LoadStockItem(id);
         }
         
-        public Dornebex.Noah.Portable.StockItemInfo LoadStockItemInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockItemInfo LoadStockItemInfo(System.Guid id) {
             return base.Channel.LoadStockItemInfo(id);
         }
         
-        public Dornebex.Noah.Portable.StockItem SaveStockItem(Dornebex.Noah.Portable.StockItem stockItem) {
+        public Dornebex.Noah.Portable.NoahWebService.StockItem SaveStockItem(Dornebex.Noah.Portable.NoahWebService.StockItem stockItem) {
             return base.Channel.SaveStockItem(stockItem);
         }
         
-        public System.Guid[] ListStockItems(out int totalItems, System.Guid[] idCategories, System.Guid[] idProviders, string filter, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListStockItems(out int totalItems, System.Guid[] idCategories, System.Guid[] idProviders, string filter, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListStockItems(out totalItems, idCategories, idProviders, filter, requestPage);
         }
         
@@ -2915,11 +2915,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteStockCategory(id);
         }
         
-        public Dornebex.Noah.Portable.StockCategory LoadStockCategory(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.StockCategory LoadStockCategory(System.Guid id) {
             return base.Channel.LoadStockCategory(id);
         }
         
-        public bool SaveStockCategory(Dornebex.Noah.Portable.StockCategory stockCategory) {
+        public bool SaveStockCategory(Dornebex.Noah.Portable.NoahWebService.StockCategory stockCategory) {
             return base.Channel.SaveStockCategory(stockCategory);
         }
         
@@ -2935,11 +2935,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListResearchPhaseSectorPlants(idReseachPhase, idResearchPhaseSector);
         }
         
-        public Dornebex.Noah.Portable.ResearchPhaseSectorPlant LoadResearchPhaseSectorPlant(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSectorPlant LoadResearchPhaseSectorPlant(System.Guid id) {
             return base.Channel.LoadResearchPhaseSectorPlant(id);
         }
         
-        public bool SaveResearchPhaseSectorPlant(Dornebex.Noah.Portable.ResearchPhaseSectorPlant data) {
+        public bool SaveResearchPhaseSectorPlant(Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSectorPlant data) {
             return base.Channel.SaveResearchPhaseSectorPlant(data);
         }
         
@@ -2951,11 +2951,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListResearchPhaseSectors(idResearchPhase);
         }
         
-        public Dornebex.Noah.Portable.ResearchPhaseSector LoadResearchPhaseSector(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSector LoadResearchPhaseSector(System.Guid id) {
             return base.Channel.LoadResearchPhaseSector(id);
         }
         
-        public bool SaveResearchPhaseSector(Dornebex.Noah.Portable.ResearchPhaseSector data) {
+        public bool SaveResearchPhaseSector(Dornebex.Noah.Portable.NoahWebService.ResearchPhaseSector data) {
             return base.Channel.SaveResearchPhaseSector(data);
         }
         
@@ -2967,7 +2967,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteInventoryTaskPackage(id);
         }
 
-        public System.Guid[] ListInventoryTasks(out int totalItems, Dornebex.Noah.Portable.InventoryTaskState[] states, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListInventoryTasks(out int totalItems, Dornebex.Noah.Portable.NoahWebService.InventoryTaskState[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListInventoryTasks(out totalItems, states, requestPage);
         }
         
@@ -2975,31 +2975,31 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListInventoryTaskPackages(idInventoryTask);
         }
         
-        public Dornebex.Noah.Portable.InventoryTask LoadInventoryTaskByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.InventoryTask LoadInventoryTaskByCode(string code) {
             return base.Channel.LoadInventoryTaskByCode(code);
         }
         
-        public Dornebex.Noah.Portable.InventoryTask LoadInventoryTask(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.InventoryTask LoadInventoryTask(System.Guid id) {
             return base.Channel.LoadInventoryTask(id);
         }
         
-        public Dornebex.Noah.Portable.InventoryTaskInfo LoadInventoryTaskInfo(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.InventoryTaskInfo LoadInventoryTaskInfo(System.Guid id) {
             return base.Channel.LoadInventoryTaskInfo(id);
         }
         
-        public Dornebex.Noah.Portable.InventoryTaskPackage LoadInventoryTaskPackage(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.InventoryTaskPackage LoadInventoryTaskPackage(System.Guid id) {
             return base.Channel.LoadInventoryTaskPackage(id);
         }
         
-        public bool SaveInventoryTaskFull(out string code, Dornebex.Noah.Portable.InventoryTask inventoryTask, Dornebex.Noah.Portable.InventoryTaskPackage[] packages, System.Nullable<System.Guid> cancelSignal) {
+        public bool SaveInventoryTaskFull(out string code, Dornebex.Noah.Portable.NoahWebService.InventoryTask inventoryTask, Dornebex.Noah.Portable.NoahWebService.InventoryTaskPackage[] packages, System.Nullable<System.Guid> cancelSignal) {
             return base.Channel.SaveInventoryTaskFull(out code, inventoryTask, packages, cancelSignal);
         }
         
-        public bool SaveInventoryTask(out string code, Dornebex.Noah.Portable.InventoryTask inventoryTask) {
+        public bool SaveInventoryTask(out string code, Dornebex.Noah.Portable.NoahWebService.InventoryTask inventoryTask) {
             return base.Channel.SaveInventoryTask(out code, inventoryTask);
         }
         
-        public bool SaveInventoryTaskPackage(Dornebex.Noah.Portable.InventoryTaskPackage inventoryTaskPackage) {
+        public bool SaveInventoryTaskPackage(Dornebex.Noah.Portable.NoahWebService.InventoryTaskPackage inventoryTaskPackage) {
             return base.Channel.SaveInventoryTaskPackage(inventoryTaskPackage);
         }
         
@@ -3031,23 +3031,23 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ShowCustomerStatistics();
         }
         
-        public Dornebex.Noah.Portable.LogLine.LogCallStats[] ListSessionCallsStats(System.DateTime from, System.DateTime to, string session) {
+        public Dornebex.Noah.Portable.NoahWebService.LogLine.LogCallStats[] ListSessionCallsStats(System.DateTime from, System.DateTime to, string session) {
             return base.Channel.ListSessionCallsStats(from, to, session);
         }
         
-        public Dornebex.Noah.Portable.LogLine[] ListUserLog(System.DateTime from, System.DateTime to, string filter, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public Dornebex.Noah.Portable.NoahWebService.LogLine[] ListUserLog(System.DateTime from, System.DateTime to, string filter, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListUserLog(from, to, filter, requestPage);
         }
         
-        public string ListChangesTracking(out int totalItems, Dornebex.Noah.Portable.ChangesTrackingScope scope, System.Guid idObject, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public string ListChangesTracking(out int totalItems, Dornebex.Noah.Portable.NoahWebService.ChangesTrackingScope scope, System.Guid idObject, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListChangesTracking(out totalItems, scope, idObject, requestPage);
         }
         
-        public bool SaveIcons(Dornebex.Noah.Portable.SaveUserIconsTable table, System.Guid id, Dornebex.Noah.Portable.UserIcon[] icons) {
+        public bool SaveIcons(Dornebex.Noah.Portable.NoahWebService.SaveUserIconsTable table, System.Guid id, Dornebex.Noah.Portable.NoahWebService.UserIcon[] icons) {
             return base.Channel.SaveIcons(table, id, icons);
         }
         
-        public bool CheckForbiddenCross(out System.Nullable<Dornebex.Noah.Portable.ForbiddenCrossType> type, out System.Guid[] idsForbiddenCrosses, out System.Guid[] idsRequiredCrosses, System.Guid idAccessionFemale, System.Guid idAccessionMale, System.Nullable<System.Guid> idResearch) {
+        public bool CheckForbiddenCross(out System.Nullable<Dornebex.Noah.Portable.NoahWebService.ForbiddenCrossType> type, out System.Guid[] idsForbiddenCrosses, out System.Guid[] idsRequiredCrosses, System.Guid idAccessionFemale, System.Guid idAccessionMale, System.Nullable<System.Guid> idResearch) {
             return base.Channel.CheckForbiddenCross(out type, out idsForbiddenCrosses, out idsRequiredCrosses, idAccessionFemale, idAccessionMale, idResearch);
         }
         
@@ -3055,15 +3055,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteForbiddenCross(id);
         }
         
-        public System.Guid[] ListForbiddenCrosses(System.Nullable<System.Guid> idResearch, Dornebex.Noah.Portable.ForbiddenCrossType[] types) {
+        public System.Guid[] ListForbiddenCrosses(System.Nullable<System.Guid> idResearch, Dornebex.Noah.Portable.NoahWebService.ForbiddenCrossType[] types) {
             return base.Channel.ListForbiddenCrosses(idResearch, types);
         }
         
-        public Dornebex.Noah.Portable.ForbiddenCross LoadForbiddenCross(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.ForbiddenCross LoadForbiddenCross(System.Guid id) {
             return base.Channel.LoadForbiddenCross(id);
         }
         
-        public bool SaveForbiddenCross(Dornebex.Noah.Portable.ForbiddenCross forbiddenCross) {
+        public bool SaveForbiddenCross(Dornebex.Noah.Portable.NoahWebService.ForbiddenCross forbiddenCross) {
             return base.Channel.SaveForbiddenCross(forbiddenCross);
         }
         
@@ -3071,11 +3071,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteRoleDataGroup(id);
         }
         
-        public Dornebex.Noah.Portable.RoleDataGroup[] ListRoleDataGroupsLoaded(System.Guid idRole, System.Guid idSpecies) {
+        public Dornebex.Noah.Portable.NoahWebService.RoleDataGroup[] ListRoleDataGroupsLoaded(System.Guid idRole, System.Guid idSpecies) {
             return base.Channel.ListRoleDataGroupsLoaded(idRole, idSpecies);
         }
         
-        public bool SaveRoleDataGroups(Dornebex.Noah.Portable.RoleDataGroup[] data) {
+        public bool SaveRoleDataGroups(Dornebex.Noah.Portable.NoahWebService.RoleDataGroup[] data) {
             return base.Channel.SaveRoleDataGroups(data);
         }
         
@@ -3083,19 +3083,19 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListGerminationTasksCodeStartsWith(out total, startsWith, limit);
         }
         
-        public System.Guid[] ListGerminationTasks(out int totalItems, Dornebex.Noah.Portable.GerminationTaskState[] states, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListGerminationTasks(out int totalItems, Dornebex.Noah.Portable.NoahWebService.GerminationTaskState[] states, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListGerminationTasks(out totalItems, states, requestPage);
         }
         
-        public Dornebex.Noah.Portable.GerminationTask LoadGerminationTaskByCode(string code) {
+        public Dornebex.Noah.Portable.NoahWebService.GerminationTask LoadGerminationTaskByCode(string code) {
             return base.Channel.LoadGerminationTaskByCode(code);
         }
         
-        public Dornebex.Noah.Portable.GerminationTask LoadGerminationTask(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.GerminationTask LoadGerminationTask(System.Guid id) {
             return base.Channel.LoadGerminationTask(id);
         }
         
-        public bool SaveGerminationTask(out string code, Dornebex.Noah.Portable.GerminationTask germinationTask) {
+        public bool SaveGerminationTask(out string code, Dornebex.Noah.Portable.NoahWebService.GerminationTask germinationTask) {
             return base.Channel.SaveGerminationTask(out code, germinationTask);
         }
         
@@ -3103,15 +3103,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteVirtualAccession(id);
         }
         
-        public Dornebex.Noah.Portable.VirtualAccession LoadVirtualAccession(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.VirtualAccession LoadVirtualAccession(System.Guid id) {
             return base.Channel.LoadVirtualAccession(id);
         }
         
-        public bool SaveVirtualAccession(Dornebex.Noah.Portable.VirtualAccession virtualAccession) {
+        public bool SaveVirtualAccession(Dornebex.Noah.Portable.NoahWebService.VirtualAccession virtualAccession) {
             return base.Channel.SaveVirtualAccession(virtualAccession);
         }
         
-        public System.Guid[] ListVirtualAccession(out int totalItems, Dornebex.Noah.Portable.RequestPage requestPage) {
+        public System.Guid[] ListVirtualAccession(out int totalItems, Dornebex.Noah.Portable.NoahWebService.RequestPage requestPage) {
             return base.Channel.ListVirtualAccession(out totalItems, requestPage);
         }
         
@@ -3119,11 +3119,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.DeleteVirtualAccessionsPrinting(id);
         }
         
-        public Dornebex.Noah.Portable.VirtualAccessionsPrinting LoadVirtualAccessionsPrinting(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.VirtualAccessionsPrinting LoadVirtualAccessionsPrinting(System.Guid id) {
             return base.Channel.LoadVirtualAccessionsPrinting(id);
         }
         
-        public bool SaveVirtualAccessionsPrinting(Dornebex.Noah.Portable.VirtualAccessionsPrinting virtualAccessionsPrinting) {
+        public bool SaveVirtualAccessionsPrinting(Dornebex.Noah.Portable.NoahWebService.VirtualAccessionsPrinting virtualAccessionsPrinting) {
             return base.Channel.SaveVirtualAccessionsPrinting(virtualAccessionsPrinting);
         }
         
@@ -3147,11 +3147,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             return base.Channel.ListGerminationItems(idGermination, onlyMostRecent);
         }
         
-        public Dornebex.Noah.Portable.GerminationItemExtraction[] ListGerminationItemExtractions(System.Guid idGermination) {
+        public Dornebex.Noah.Portable.NoahWebService.GerminationItemExtraction[] ListGerminationItemExtractions(System.Guid idGermination) {
             return base.Channel.ListGerminationItemExtractions(idGermination);
         }
         
-        public Dornebex.Noah.Portable.Germination LoadGermination(System.Guid id) {
+        public Dornebex.Noah.Portable.NoahWebService.Germination LoadGermination(System.Guid id) {
             return base.Channel.LoadGermination(id);
         }
     }

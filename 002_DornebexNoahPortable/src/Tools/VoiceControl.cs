@@ -4,6 +4,7 @@ namespace Dornebex.Noah.Portable.Tools
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using File = System.IO.File;
     using System.Linq;
     using System.Speech.AudioFormat;
     using System.Speech.Recognition;

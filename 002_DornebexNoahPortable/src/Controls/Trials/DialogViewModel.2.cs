@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using File = System.IO.File;
 using System.IO.Compression;
 using System.Linq;
 using System.Media;

@@ -14,6 +14,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     using System.Linq;
     using System.Text;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
     using System.Windows;
 
     public partial class DialogViewModel : BaseModel

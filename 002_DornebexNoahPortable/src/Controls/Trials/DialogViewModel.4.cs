@@ -21,6 +21,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     using System.Runtime.CompilerServices;
     using System.Drawing;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
     using Newtonsoft.Json;
     using Dornebex.Noah.Portable.Dialogs;
     using Dornebex.Noah.Portable.Tools.Behavior;
