@@ -72,7 +72,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public enum AccessionEventType { }
 
     [DataContract(Name = "AccessionFilial", Namespace = "http://www.Dornebex.com/noah/")]
-    public class AccessionFilial : Row { }
+    public enum AccessionFilial { }
 
     [DataContract(Name = "AccessionFilter", Namespace = "http://www.Dornebex.com/noah/")]
     public class AccessionFilter : Row { }
