@@ -86,7 +86,7 @@ namespace Dornebex.Noah.Portable
 			// callback thread.
 			Global.ActionAsync(() =>
 			{
-				Tools.EventNotifications.InvokeProgressChanged(progress);
+				StaticEventNotifications.InvokeProgressChanged(progress);
 			});
 		}
 
@@ -150,7 +150,7 @@ namespace Dornebex.Noah.Portable
 		{
 			try
 			{
-				Tools.EventNotifications.InvokeReceiveBufferStream(name, offset, data);
+				StaticEventNotifications.InvokeReceiveBufferStream(name, offset, data);
 			}
 			catch
 			{

@@ -29,6 +29,19 @@ namespace Dornebex.Noah.Portable
 		public static void RemoveSavedObjectNotifier(SavedObjectNotifier onSavedObject) { RemoveFromList(savedObjectNotifier, onSavedObject); }
 		public static void InvokeSavedObject(Guid id) { InvokeFromList(savedObjectNotifier, id); }
 
+		// The service's callbacks (ClientCallback) come on several WCF threads at once: these lists are locked.
+		public delegate void ProgressChangedHandler(ProgressChangedNotifier progress);
+		private static readonly List<WeakReference<System.Object>> progressChanged = new List<WeakReference<System.Object>>();
+		public static void AddProgressChanged(ProgressChangedHandler onProgressChanged) { lock (progressChanged) AddToList(progressChanged, onProgressChanged); }
+		public static void RemoveProgressChanged(ProgressChangedHandler onProgressChanged) { lock (progressChanged) RemoveFromList(progressChanged, onProgressChanged); }
+		public static void InvokeProgressChanged(ProgressChangedNotifier progress) { lock (progressChanged) InvokeFromList(progressChanged, progress); }
+
+		public delegate void ReceiveBufferStreamHandler(string name, long offset, byte[] data);
+		private static readonly List<WeakReference<System.Object>> receiveBufferStream = new List<WeakReference<System.Object>>();
+		public static void AddReceiveBufferStream(ReceiveBufferStreamHandler onReceive) { lock (receiveBufferStream) AddToList(receiveBufferStream, onReceive); }
+		public static void RemoveReceiveBufferStream(ReceiveBufferStreamHandler onReceive) { lock (receiveBufferStream) RemoveFromList(receiveBufferStream, onReceive); }
+		public static void InvokeReceiveBufferStream(string name, long offset, byte[] data) { lock (receiveBufferStream) InvokeFromList(receiveBufferStream, name, offset, data); }
+
 		public delegate void CacheInvalidatedNotifier(String key, Object data);
 
 		// Contiendra pour chaque cache invalidé (cacheKey), une liste d'instances s'étant déclarés à la recevoir

@@ -544,6 +544,7 @@ namespace Dornebex.Noah.Portable
         private void SaveZoneIdentifierLastCheck(Dictionary<string, string> data)
         {
             var filename = this.ZoneIdentifierLastCheckFilename();
+            filename.Directory.Create();
 
             // FileMode.Create truncates the file, so the cache is rewritten in full from the
             // dictionary.

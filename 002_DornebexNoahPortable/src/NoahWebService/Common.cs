@@ -21,7 +21,17 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class StringFilter : Row { }
 
     [DataContract(Name = "CurrentVersion", Namespace = "http://www.Dornebex.com/noah/")]
-    public class CurrentVersion : Row { }
+    public class CurrentVersion : Row {
+        [DataMember] public CurrentVersion.File[] Files { get; set; }
+        [DataMember] public string Hash { get; set; }
+        [DataMember] public long Length { get; set; }
+        [DataMember] public string VersionName { get; set; }
+        [DataContract(Name = "CurrentVersion.File", Namespace = "http://www.Dornebex.com/noah/")]
+        public class File : Row {
+            [DataMember] public string Filename { get; set; }
+            [DataMember] public string Hash { get; set; }
+        }
+    }
 
     [DataContract(Name = "LogLine", Namespace = "http://www.Dornebex.com/noah/")]
     public class LogLine : Row {

@@ -37,6 +37,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class User : Row {
         [DataMember] public Guid[] Areas { get; set; }
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdCompany { get; set; }
         [DataMember] public Guid[] IdRoles { get; set; }
         [DataMember] public string Login { get; set; }
         [DataMember] public string Password { get; set; }
