@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Linq;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {
@@ -15,13 +16,45 @@ namespace Dornebex.Noah.Portable.Dialogs
     {
         readonly List<ProgressDialogViewModel> viewModels = new List<ProgressDialogViewModel>();
         readonly Window owner;
+        bool? dialogResult;
+
+        /// <summary>
+        /// Cancelled by the user's cancel, so that the work waiting on it stops; a new job (Create)
+        /// gets a fresh one.
+        /// </summary>
+        public CancellationTokenSource CancellationToken { get; private set; } = new CancellationTokenSource();
+
+        /// <summary>
+        /// Setting it ends the dialog, as it does a window's: the view model shown now closes.
+        /// </summary>
+        public bool? DialogResult
+        {
+            get => dialogResult;
+            set
+            {
+                dialogResult = value;
+                Close();
+            }
+        }
 
         public ProgressDialog()
         {
             InitializeComponent();
         }
 
-        public static ProgressDialog Create(ProgressDialogViewModel progress, Window window)
+        /// <summary>
+        /// A dialog of its own over the application's active window; Show puts it there.
+        /// </summary>
+        public ProgressDialog(ProgressDialogViewModel progress) : this(Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive) ?? Application.Current.MainWindow)
+        {
+            viewModels.Add(progress);
+        }
+
+        /// <summary>
+        /// The window's dialog shows progress (over the view models it already shows). With hidden,
+        /// the view model is taken in but the dialog stays hidden until ShowDialog.
+        /// </summary>
+        public static ProgressDialog Create(ProgressDialogViewModel progress, Window window, bool hidden = false)
         {
             ProgressDialog dialog = null;
 
@@ -34,21 +67,49 @@ namespace Dornebex.Noah.Portable.Dialogs
                 if (dialog == null)
                 {
                     dialog = new ProgressDialog(window);
-                    if (window.Content is Grid grid)
-                    {
-                        dialog.Name = "ProgressDialog";
-                        // Spanning every column and row, with at least one of each, makes the
-                        // overlay cover the whole grid even when it has no definitions.
-                        dialog.SetValue(Grid.ColumnSpanProperty, Math.Max(grid.ColumnDefinitions.Count, 1));
-                        dialog.SetValue(Grid.RowSpanProperty, Math.Max(grid.RowDefinitions.Count, 1));
-                        grid.Children.Add(dialog);
-                        dialog.Visibility = Visibility.Hidden;
-                    }
+                    Attach(dialog, window);
+                }
+                if (dialog.CancellationToken.IsCancellationRequested)
+                {
+                    dialog.CancellationToken = new CancellationTokenSource();
                 }
                 dialog.Show(progress);
+                if (hidden)
+                {
+                    dialog.Hide();
+                }
             });
 
             return dialog;
+        }
+
+        static void Attach(ProgressDialog dialog, Window window)
+        {
+            if (window.Content is Grid grid)
+            {
+                dialog.Name = "ProgressDialog";
+                // Spanning every column and row, with at least one of each, makes the
+                // overlay cover the whole grid even when it has no definitions.
+                dialog.SetValue(Grid.ColumnSpanProperty, Math.Max(grid.ColumnDefinitions.Count, 1));
+                dialog.SetValue(Grid.RowSpanProperty, Math.Max(grid.RowDefinitions.Count, 1));
+                grid.Children.Add(dialog);
+                dialog.Visibility = Visibility.Hidden;
+            }
+        }
+
+        /// <summary>
+        /// Shows the dialog made for one view model (new ProgressDialog(progress)).
+        /// </summary>
+        public void Show()
+        {
+            if (Parent == null)
+            {
+                Attach(this, owner);
+            }
+            if (viewModels.Count > 0)
+            {
+                Show(viewModels[viewModels.Count - 1]);
+            }
         }
 
         void Show(ProgressDialogViewModel progress)
@@ -106,11 +167,56 @@ namespace Dornebex.Noah.Portable.Dialogs
             }
         }
 
+        /// <summary>
+        /// Closes the view model shown now.
+        /// </summary>
+        public void Close()
+        {
+            if (DataContext is ProgressDialogViewModel viewModel && viewModels.Contains(viewModel))
+            {
+                Close(viewModel);
+            }
+        }
+
+        /// <summary>
+        /// Ends the dialog from any thread: every view model it shows closes.
+        /// </summary>
+        public void Stop()
+        {
+            Global.Action(() =>
+            {
+                foreach (var viewModel in viewModels.ToArray())
+                {
+                    Close(viewModel);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Hides the dialog; its view models stay, for ShowDialog to show again.
+        /// </summary>
+        public void Hide()
+        {
+            Visibility = Visibility.Hidden;
+        }
+
+        /// <summary>
+        /// Shows the dialog and returns once it is gone (closed, hidden, or its window closed); the
+        /// UI keeps working meanwhile, so the work can close it.
+        /// </summary>
         public void ShowDialog()
         {
             if (viewModels.Count > 0)
             {
                 Show(viewModels[viewModels.Count - 1]);
+                if (IsVisible)
+                {
+                    var frame = new DispatcherFrame();
+                    DependencyPropertyChangedEventHandler gone = (sender, e) => frame.Continue = false;
+                    IsVisibleChanged += gone;
+                    Dispatcher.PushFrame(frame);
+                    IsVisibleChanged -= gone;
+                }
             }
         }
 
@@ -125,8 +231,16 @@ namespace Dornebex.Noah.Portable.Dialogs
             if (sender is ProgressDialogViewModel viewModel && (
                 e == null || e.PropertyName == "IsClosed" && viewModel.IsClosed))
             {
+                // Only the user's cancel gets here (Close detaches this handler before it sets
+                // IsClosed), so the work waiting on the token stops too.
+                CancellationToken.Cancel();
                 Close(viewModel);
             }
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ProgressDialogViewModel)?.Cancel();
         }
     }
 }

@@ -536,7 +536,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
                             // DialogViewModel.lastBulkLabel is read through the type, so the last
                             // label entered is offered as the default to every row. Cancelling
                             // reverts the row.
-                            if (NoahInputBox.Show(out labelText, "Set the LBulk label", DialogViewModel.lastBulkLabel, window: Window) == NoahInputBox.TypeButton.Ok)
+                            if (NoahInputBox.Show(out labelText, "Set the LBulk label", DialogViewModel.lastBulkLabel, owner: Window) == NoahInputBox.TypeButton.Ok)
                             {
                                 DialogViewModel.lastBulkLabel = labelText;
                                 copy.SelectionLabel = labelText;
