@@ -14,7 +14,7 @@ namespace Dornebex.Noah.Portable
 		/// Returns the cached value, or on a miss records the id in list (creating it if null) for
 		/// the next batch load and returns default(T). A cached null also counts as a miss.
 		/// </summary>
-		internal static T GetData<T>(ref HashSet<Guid> list, string cachePrefix, Guid idDataValue)
+		internal static T GetCachedValue<T>(ref HashSet<Guid> list, string cachePrefix, Guid idDataValue)
 		{
 			string cacheKey = cachePrefix + idDataValue.ToString("N");
 			var data = (T)Global.Cache[cacheKey];
@@ -59,10 +59,11 @@ namespace Dornebex.Noah.Portable
 	   }
 
 		/// <summary>
-		/// loadList is passed by ref because LoadList is a struct. Without ref, the dictionary
-		/// created here would be lost on a copy. Duplicate ids collapse in the HashSet.
+		/// loadList is passed by ref because GetDataValueMultipleFillToLoadParameters is a struct.
+		/// Without ref, the dictionary created here would be lost on a copy. Duplicate ids collapse
+		/// in the HashSet.
 		/// </summary>
-		private static void AddToLoad(DataType type, Guid id, ref LoadList loadList)
+		private static void AddToDataValueMultipleQuery(DataType type, Guid id, ref GetDataValueMultipleFillToLoadParameters loadList)
 		{
 			HashSet<Guid> lst = null;
 
@@ -79,7 +80,7 @@ namespace Dornebex.Noah.Portable
 			lst.Add(id);
 		}
 
-		private struct LoadList
+		private struct GetDataValueMultipleFillToLoadParameters
 		{
 			public Dictionary<DataType, HashSet<Guid>> toLoad;
 		}

@@ -11,18 +11,8 @@ namespace Dornebex.Noah.Portable
 
     #endregion Use
 
-    public static class CacheObject
+    public static partial class CacheObject
     {
-        #region Field
-
-        /// <summary>
-        /// Hands out one lock object per cache key so loads for different keys do not block each
-        /// other.
-        /// </summary>
-        public static Synchronizer<string> Locker;
-
-        #endregion Field
-
         #region Method
 
         public static DataDefinition LoadDataDefinition(Guid id)

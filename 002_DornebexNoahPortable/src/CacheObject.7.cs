@@ -1,5 +1,5 @@
 using Dornebex.Noah.Portable.Tools;
-using Dornebex.Noah.Portable.Tools.Cache;
+using static Dornebex.Noah.Portable.Tools.Cache;
 using Dornebex.Noah.Portable.NoahWebService;
 using System;
 using System.Collections.Generic;
@@ -88,6 +88,43 @@ namespace Dornebex.Noah.Portable
 
                     return Value;
                 }
+            });
+        }
+
+        /// <summary>
+        /// Fills value in place with the stored file: its fields (through the cache) and its bytes,
+        /// read from the service in chunks when the cached copy holds none. Throws when the service
+        /// has no such file.
+        /// </summary>
+        public static Task LoadDataFileValueCompleteAsync(DataFileValue value)
+        {
+            return Task.Run(() =>
+            {
+                var stored = LoadDataFileValue(value.Id);
+                if (stored == null)
+                    throw new InvalidOperationException("LoadDataFileValueComplete: " + value.Id.ToString("N"));
+
+                var data = stored.Data;
+                if (data == null)
+                {
+                    using (var stream = new System.IO.MemoryStream())
+                    {
+                        int total = 0;
+                        do
+                        {
+                            var chunk = Global.CallAPI(x => x.LoadDataFileValueData(out total, value.Id, (int)stream.Length, 1 << 20));
+                            if (chunk == null || chunk.Length == 0)
+                                break;
+                            stream.Write(chunk, 0, chunk.Length);
+                        } while (stream.Length < total);
+                        data = stream.ToArray();
+                    }
+                }
+
+                value.Name = stored.Name;
+                value.Description = stored.Description;
+                value.Metadata = stored.Metadata;
+                value.Data = data;
             });
         }
 

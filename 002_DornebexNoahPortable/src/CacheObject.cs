@@ -411,6 +411,15 @@ namespace Dornebex.Noah.Portable
             return ret;
         }
 
+        /// <summary>
+        /// Asks the service to stop the LoadAccessionPedigreeInfo started with cancelSignal; what
+        /// it already sent stays cached.
+        /// </summary>
+        public static void CancelLoadAccessionPedigreeInfo(Guid cancelSignal)
+        {
+            Global.CallAPI(x => { x.CancelCommand(cancelSignal); return true; }, true);
+        }
+
         public static AccessionPedigreeInfo LoadAccessionPedigreeInfo(Guid idAccession)
         {
             if (idAccession == Guid.Empty)

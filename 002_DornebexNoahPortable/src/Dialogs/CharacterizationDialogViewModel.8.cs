@@ -325,7 +325,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
             // saved below.
             if (file.Name == null && file.Data == null) {
               try {
-                await Tools.Database.CacheObject.LoadDataFileValueCompleteAsync(file);
+                await CacheObject.LoadDataFileValueCompleteAsync(file);
               } catch (Exception) {
                 savedValue.Value = DBNull.Value;
               }
@@ -338,7 +338,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
             var reference = ((DataFileValueRelatedDocument) savedValue.Value).SpecialReference;
             if (reference.Name == null && reference.Data == null) {
               try {
-                await Tools.Database.CacheObject.LoadDataFileValueCompleteAsync(reference);
+                await CacheObject.LoadDataFileValueCompleteAsync(reference);
               } catch (Exception) {
                 savedValue.Value = DBNull.Value;
               }

@@ -329,7 +329,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     this.progress.Value = index;
                 });
                 index++;
-                var accession = CacheObject.LoadAccessionById(concept.Code);
+                var accession = CacheObject.LoadAccession(concept.Code);
                 // Loads the accessions returned by AccessionChildrenIds for each concept's
                 // accession into the cache ahead of the screen opening. Concepts whose accession
                 // is not found are skipped without error.

@@ -1,0 +1,156 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
+using System.Linq;
+using System.Threading;
+using Dornebex.Noah.Portable;
+using Dornebex.Noah.Portable.NoahWebService;
+using UtilitiesLibrary.Data.SQLiteUtilities;
+using Xunit;
+
+namespace NoahPortable.Tests.Cache
+{
+    /// <summary>
+    /// Runs where the build put SQLite's native engine beside the tests; no package has one for
+    /// Linux on Arm.
+    /// </summary>
+    public sealed class SQLiteFactAttribute : FactAttribute
+    {
+        public SQLiteFactAttribute()
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix && !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll")))
+                Skip = "No native SQLite engine for this platform (SQLite.Interop.dll is shipped for linux-x64 only).";
+        }
+    }
+
+    /// <summary>
+    /// The cache as the screens use it. No server answers here (the endpoint is a closed port):
+    /// what is cached stands for what an earlier load or save put there, and a load that reaches
+    /// the service fails.
+    /// </summary>
+    [Collection("Global")]
+    public class CacheObjectTests : IDisposable
+    {
+        private readonly string directory = Path.Combine(Path.GetTempPath(), "NoahPortableTests." + Guid.NewGuid().ToString("N"));
+
+        public CacheObjectTests()
+        {
+            Global.ApplicationDirectory = directory;
+            Global.ThreadPool.Start("Tests");
+        }
+
+        public void Dispose()
+        {
+            Global.ApplicationDirectory = null;
+            Global.Company = null;
+            try
+            {
+                Directory.Delete(directory, true);
+            }
+            catch (IOException)
+            {
+                // The data values' database stays open (Windows keeps the file).
+            }
+        }
+
+        private bool ServiceWasCalled()
+        {
+            Global.FlushLog();
+            var file = Path.Combine(directory, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            return File.Exists(file) && File.ReadAllText(file).Contains("Global CallAPI: ");
+        }
+
+        [Fact]
+        public void ALoadIsServedFromTheCacheUntilTheServerInvalidatesWhatItDependsOn()
+        {
+            var id = Guid.NewGuid();
+            var other = Guid.NewGuid();
+            Global.Cache.Add("Accession." + id.ToString("N"), new Accession { Id = id }, id.ToString("N"));
+            Global.Cache.Add("Accession." + other.ToString("N"), new Accession { Id = other }, other.ToString("N"));
+
+            Assert.Equal(id, CacheObject.LoadAccession(id)?.Id);
+
+            new ClientCallback().InvalidateCacheDependencies(new[] { id.ToString("N") });
+            Assert.True(SpinWait.SpinUntil(() => Global.Cache["Accession." + id.ToString("N")] == null, 5000));
+
+            // The next load goes to the service, which fails: the placeholder it caches reads as null.
+            Assert.Null(CacheObject.LoadAccession(id));
+            Assert.Equal(other, CacheObject.LoadAccession(other)?.Id);
+        }
+
+        [Fact]
+        public void AnExpiredEntryCallsBackItsListenersAndTheNextLoadAsksTheServiceAgain()
+        {
+            var id = Guid.NewGuid();
+            Global.Cache.Add("PackageInfo." + id.ToString("N"), new PackageInfo { IdPackage = id }, DateTime.UtcNow.AddSeconds(1), "Info.IdPackage." + id.ToString("N"));
+            var expired = new ManualResetEventSlim();
+
+            Assert.Equal(id, CacheObject.LoadPackageInfo(id, (key, value) => expired.Set())?.IdPackage);
+
+            Assert.True(expired.Wait(5000));
+            Assert.Null(CacheObject.LoadPackageInfo(id));
+        }
+
+        [Fact]
+        public void ABatchGroupsValuesByTheirDefinitionsTypeAndAsksTheServiceOnlyForWhatIsNotCached()
+        {
+            CharacterizationDataValue Value(DataType type, object cached, string prefix, params Guid[] history)
+            {
+                var definition = new DataDefinition { Id = Guid.NewGuid(), Type = type };
+                Global.Cache.Add("DataDefinition." + definition.Id.ToString("N"), definition);
+                var value = new CharacterizationDataValue { IdDataDefinition = definition.Id, IdDataValue = Guid.NewGuid() };
+                Global.Cache.Add(prefix + value.IdDataValue.Value.ToString("N"), cached);
+                value.History = history.Select(x => new CharacterizationDataValueHistory { IdDataValue = x }).ToArray();
+                return value;
+            }
+            var previous = Guid.NewGuid();
+            Global.Cache.Add("DataIntValue." + previous.ToString("N"), 1L);
+            var photo = new DataFileValue { Id = Guid.NewGuid() };
+            var enumValue = Value(DataType.Enum, 2L, "DataIntValue.", previous);
+            var values = new[]
+            {
+                new[] { enumValue, Value(DataType.Date, 738945L, "DataIntValue."), null },
+                null,
+                new[] { Value(DataType.Bit, true, "DataBitValue."), Value(DataType.String, "red", "DataStringValue.") },
+                new[] { Value(DataType.Photo, photo, "GetDataFileValue.") },
+            };
+
+            var result = CacheObject.GetDataValueMultiple(values);
+            Assert.Equal(new[] { 2L, 738945L }, result.IntValues.Select(x => x.Value));
+            Assert.Equal(new[] { true }, result.BitValues.Select(x => x.Value));
+            Assert.Equal(new[] { "red" }, result.StringValues.Select(x => x.Value));
+            Assert.Same(photo, result.FileValues.Single());
+            Assert.Null(result.DecimalValues);
+            Assert.Equal(new[] { 1L, 2L, 738945L }, CacheObject.GetDataValueMultiple(values, loadHistoryValues: true).IntValues.Select(x => x.Value).OrderBy(x => x));
+            Assert.False(ServiceWasCalled());
+
+            // One value not cached: the rest still comes from the cache, the missing one is asked for.
+            enumValue.IdDataValue = Guid.NewGuid();
+            Assert.Equal(new[] { 738945L }, CacheObject.GetDataValueMultiple(values).IntValues.Select(x => x.Value));
+            Assert.True(ServiceWasCalled());
+        }
+
+        [SQLiteFact]
+        public void AValueKeptInTheLocalDatabaseIsServedWithoutTheServiceAndThenFromTheCache()
+        {
+            // Mono's WCF leaves a transaction on a thread whose call failed; SQLite would enlist in it.
+            System.Transactions.Transaction.Current = null;
+            Global.Company = new Company { Id = Guid.NewGuid() };
+            var id = Guid.NewGuid();
+            Assert.Null(CacheObject.GetDataIntValue(id, onlyCache: true));
+
+            // Ids are kept as the 16 bytes that their 32 hex digits spell.
+            var blob = Enumerable.Range(0, 16).Select(i => Convert.ToByte(id.ToString("N").Substring(2 * i, 2), 16)).ToArray();
+            var date = new DateTime(2024, 3, 1);
+            var file = Path.Combine(directory, "LocalData", "DataValues_" + Global.Company.Id.ToString("N").ToUpper() + ".sqlite");
+            using (var db = new SQLiteConnector(file, SynchronizationModes.Normal, false, true))
+                db.Execute("INSERT INTO IntegerDataValue(Id, Value) VALUES({0}, {1});", blob, date.Ticks / TimeSpan.TicksPerDay);
+
+            Assert.Equal(date, CacheObject.GetDataDateValue(id, onlyCache: true));
+            Assert.Equal(date.Ticks / TimeSpan.TicksPerDay, Global.Cache["DataIntValue." + id.ToString("N")]);
+            Assert.False(ServiceWasCalled());
+        }
+    }
+}
