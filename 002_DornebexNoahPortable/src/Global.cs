@@ -13,6 +13,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Dornebex.Noah.Portable.NoahFilesService;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Velnelin.BluetoothServices;
@@ -33,8 +34,14 @@ namespace Dornebex.Noah.Portable
         /// </summary>
         public const string EndpointName = "NoahWebService";
 
+        /// <summary>
+        /// The endpoint of the files API (the server's streamed service for the files' bytes).
+        /// </summary>
+        public const string FilesEndpointName = "NoahFiles";
+
         private static readonly object apiLock = new object();
         private static WebServiceClient client;
+        private static ChannelFactory<IAPIFiles> apiFilesFactory;
 
         private static readonly object logLock = new object();
         private static StreamWriter logWriter;
@@ -157,6 +164,20 @@ namespace Dornebex.Noah.Portable
                     StopAPI();
                 StartAPI(false);
                 return client;
+            }
+        }
+
+        /// <summary>
+        /// A new channel to the files API, one per transfer: the caller closes it (as an
+        /// IServiceChannel) when its stream is done.
+        /// </summary>
+        public static IAPIFiles CreateAPIFiles()
+        {
+            lock (apiLock)
+            {
+                if (apiFilesFactory == null)
+                    apiFilesFactory = new ChannelFactory<IAPIFiles>(FilesEndpointName);
+                return apiFilesFactory.CreateChannel();
             }
         }
 

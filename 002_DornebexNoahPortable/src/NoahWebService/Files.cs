@@ -18,7 +18,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         [DataMember] public Guid IdFile { get; set; }
         [DataMember] public Guid IdUser { get; set; }
         [DataMember] public long Length { get; set; }
-        [DataMember] public string MD5Hash { get; set; }
+        [DataMember] public byte[] MD5Hash { get; set; }
         [DataMember] public TypeFileData Type { get; set; }
         [DataMember] public DateTime UpdatedAt { get; set; }
         [DataMember] public int Version { get; set; }
@@ -40,6 +40,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "Directory", Namespace = "http://www.Dornebex.com/noah/")]
     public class Directory : Row {
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public string Name { get; set; }
     }
 
     [DataContract(Name = "DirectoryInfo", Namespace = "http://www.Dornebex.com/noah/")]
@@ -72,7 +73,10 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class SearchFileItem : Row { }
 
     [DataContract(Name = "ListFilesWithMetadataRequest", Namespace = "http://www.Dornebex.com/noah/")]
-    public class ListFilesWithMetadataRequest : Row { }
+    public class ListFilesWithMetadataRequest : Row {
+        [DataMember] public FileMetadataFilter[] Filters { get; set; }
+        [DataMember] public Guid[] IdsDirectory { get; set; }
+    }
 
     [DataContract(Name = "DataFileValue", Namespace = "http://www.Dornebex.com/noah/")]
     public partial class DataFileValue : Row {

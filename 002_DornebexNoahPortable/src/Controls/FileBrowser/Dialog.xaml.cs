@@ -7,9 +7,9 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Dornebex.Noah.BluetoothServices;
-using Dornebex.Noah.BluetoothServices.Protocol;
-using Dornebex.Noah.BluetoothServices.IOBlocks;
+using Dornebex.Velnelin.BluetoothServices;
+using Dornebex.Velnelin.BluetoothServices.Protocol;
+using Dornebex.Velnelin.BluetoothServices.IOBlocks;
 using Dornebex.Noah.Lib.Tools;
 
 namespace Dornebex.Noah.Portable.Controls.FileBrowser
@@ -79,7 +79,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
             ViewModel.PropertyChanged += new PropertyChangedEventHandler(ViewModel_PropertyChanged);
         }
 
-        private Dornebex.Noah.BluetoothServices.IOBlocks.SendFileAllowedStatusBlock LastSendFileAllowedStatusBlock { get; set; }
+        private Dornebex.Velnelin.BluetoothServices.IOBlocks.SendFileAllowedStatusBlock LastSendFileAllowedStatusBlock { get; set; }
 
         private Dictionary<Guid, Tuple<ReceiveFileTask, ProgressBarViewModel.SubTask[]>> BluetoothReceiveFileTasks { get; set; } = new Dictionary<Guid, Tuple<ReceiveFileTask, ProgressBarViewModel.SubTask[]>>();
 
@@ -121,7 +121,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                 // This tells the paired device that the file browser dialog is now the active
                 // concept.
                 Global.BluetoothListener.Send(
-                    new Dornebex.Noah.BluetoothServices.IOBlocks.ListConceptsResultBlock()
+                    new Dornebex.Velnelin.BluetoothServices.IOBlocks.ListConceptsResultBlock()
                     {
                         Name = "FileBrowserDialog"
                     });

@@ -1,4 +1,3 @@
-using Dornebex.Noah.Plant.Controls.FileBrowser;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Controls.Researches.PlantCrosses;
