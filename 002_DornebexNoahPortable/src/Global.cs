@@ -253,7 +253,16 @@ namespace Dornebex.Noah.Portable
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action);
+                Invoke(dispatcher, action);
+        }
+
+        /// <summary>
+        /// Kept apart so that Action compiles where the framework's Dispatcher lacks Invoke(Action)
+        /// (Mono, which runs the tests without a dispatcher).
+        /// </summary>
+        private static void Invoke(Dispatcher dispatcher, Action action)
+        {
+            dispatcher.Invoke(action);
         }
 
         public static void Action<T>(T state, Action<T> action)
@@ -269,6 +278,11 @@ namespace Dornebex.Noah.Portable
             var dispatcher = Dispatcher;
             if (dispatcher == null)
                 return System.Threading.Tasks.Task.Run(action);
+            return InvokeAsync(dispatcher, action);
+        }
+
+        private static System.Threading.Tasks.Task InvokeAsync(Dispatcher dispatcher, Action action)
+        {
             return dispatcher.InvokeAsync(action).Task;
         }
 
