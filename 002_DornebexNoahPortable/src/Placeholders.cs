@@ -30,11 +30,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Researches.ResearchGermination
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
 {
     public class Dialog : Window { }

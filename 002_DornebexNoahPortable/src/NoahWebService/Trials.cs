@@ -162,10 +162,18 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class ResearchPhase : Row {
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid IdResearch { get; set; }
+        [DataMember] public int Number { get; set; }
     }
 
     [DataContract(Name = "ResearchPhaseSample", Namespace = "http://www.Dornebex.com/noah/")]
-    public class ResearchPhaseSample : Row { }
+    public class ResearchPhaseSample : Row {
+        [DataMember] public int? Germinated { get; set; }
+        [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdAccession { get; set; }
+        [DataMember] public Guid? IdPackageExtraction { get; set; }
+        [DataMember] public int? Plants { get; set; }
+        [DataMember] public int Position { get; set; }
+    }
 
     [DataContract(Name = "ResearchPhaseSector", Namespace = "http://www.Dornebex.com/noah/")]
     public class ResearchPhaseSector : Row { }
