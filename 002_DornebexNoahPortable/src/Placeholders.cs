@@ -15,11 +15,6 @@ namespace Dornebex.Noah.Portable.Controls.GerminationTasks
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.InventoryTasks
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.StockControl
 {
     public class Dialog : Window { }

@@ -217,6 +217,9 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "Entry", Namespace = "http://www.Dornebex.com/noah/")]
     public class Entry : Row {
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid? IdAccession { get; set; }
+        [DataMember] public int? Seeds { get; set; }
+        [DataMember] public decimal? Weight { get; set; }
     }
 
     [DataContract(Name = "EntryCleaning", Namespace = "http://www.Dornebex.com/noah/")]

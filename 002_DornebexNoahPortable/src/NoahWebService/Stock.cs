@@ -23,7 +23,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         [DataMember] public Guid IdUser { get; set; }
         [DataMember] public string Subject { get; set; }
         [DataMember] public PackageExtractionType Type { get; set; }
-        [DataMember] public decimal Weight { get; set; }
+        [DataMember] public decimal? Weight { get; set; }
     }
 
     [DataContract(Name = "PackageExtractionInfo", Namespace = "http://www.Dornebex.com/noah/")]

@@ -12,13 +12,11 @@ using System.Windows;
 using System.Xml.Serialization;
 using Dornebex.Noah.DDRLib;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Portable.Controls.MessageDialogs;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Commands;
 using Dornebex.Noah.Portable.Controls.FileBrowser;
-using Dornebex.Noah.Portable.Accessions;
 using Dornebex.Noah.Portable.Controls;
 
 namespace Dornebex.Noah.Portable.Controls.InventoryTasks

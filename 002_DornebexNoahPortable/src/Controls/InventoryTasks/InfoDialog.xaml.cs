@@ -1,0 +1,24 @@
+using System.Windows;
+using Dornebex.Noah.Portable.Dialogs;
+
+namespace Dornebex.Noah.Portable.Controls.InventoryTasks
+{
+    /// <summary>
+    /// Shows and edits the task's info; its DataContext is an InfoDialogViewModel.
+    /// </summary>
+    public partial class InfoDialog : NoahWindow
+    {
+        public InfoDialog()
+        {
+            InitializeComponent();
+        }
+
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            if (((InfoDialogViewModel)DataContext).Save())
+                Close();
+            else
+                NoahMessageBox.Show("Error saving", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, this);
+        }
+    }
+}
