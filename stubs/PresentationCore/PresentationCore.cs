@@ -1,0 +1,7 @@
+// Stand-in for WPF's PresentationCore, for the tests under Mono only: see
+// stubs/PresentationFramework/PresentationFramework.cs.
+namespace System.Windows
+{
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+    public class RoutedEventArgs : EventArgs { }
+}
