@@ -423,6 +423,39 @@ namespace Dornebex.Noah.Portable
             return StartOfWeek(date1) == StartOfWeek(date2);
         }
 
+        /// <summary>
+        /// The value of a data value id as the editor's cells hold it: bool, long (Int, Enum and
+        /// MultiEnum's flags), decimal, DateTime, the file (Audio, Photo) or string; null for no id.
+        /// </summary>
+        public static object GetValueFromGuid(Guid? idDataValue, DataType type)
+        {
+            if (idDataValue == null)
+            {
+                return null;
+            }
+            switch (type)
+            {
+                case DataType.Bit: return CacheObject.GetDataBitValue(idDataValue.Value);
+                case DataType.Int:
+                case DataType.Enum:
+                case DataType.MultiEnum: return CacheObject.GetDataIntValue(idDataValue.Value);
+                case DataType.Decimal: return CacheObject.GetDataDecimalValue(idDataValue.Value);
+                case DataType.Date: return CacheObject.GetDataDateValue(idDataValue.Value);
+                case DataType.Audio:
+                case DataType.Photo: return CacheObject.LoadDataFileValue(idDataValue.Value);
+                default: return CacheObject.GetDataStringValue(idDataValue.Value);
+            }
+        }
+
+        /// <summary>
+        /// True when there is a previous value and it differs from the current one, in value or in
+        /// segregation (no segregation counts as false).
+        /// </summary>
+        public static bool ShowPreviousDistinctMark(Accession accession, object currentValue, bool? isSegregate, bool hasPrevious, object previousValue, bool? previousIsSegregate)
+        {
+            return hasPrevious && (!Equals(currentValue, previousValue) || (isSegregate ?? false) != (previousIsSegregate ?? false));
+        }
+
         public static Brush MakeSolidColorBrush(Color color)
         {
             var brush = new SolidColorBrush(color);

@@ -7,11 +7,7 @@ using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.Controls.ResearchPlants;
-using Dornebex.Noah.Portable.Controls.RoundSelection;
-using Dornebex.Noah.Import;
 using Newtonsoft.Json;
-using Dornebex.Noah.Portable.QualityAssurance;
 
 namespace Dornebex.Noah.Portable.Dialogs {
     public enum CharacterizationDialogModeEnum
@@ -53,6 +49,16 @@ namespace Dornebex.Noah.Portable.Dialogs {
         bool Execute();
         bool BeforeGoOffline();
         CharacterizationGroupExtra GetExtra();
+    }
+
+    /// <summary>
+    /// A custom column's cell data context that reports its own changes; the view model copies
+    /// IsChanged to the row it belongs to.
+    /// </summary>
+    public interface ICharacterizationDialogCustomDataContextIsChanged
+    {
+        CharacterizationDialogViewModel.CharacterizationItem Row { get; set; }
+        bool IsChanged { get; set; }
     }
 
 }

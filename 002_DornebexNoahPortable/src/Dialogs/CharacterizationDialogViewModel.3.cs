@@ -12,21 +12,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Dornebex.Noah.Lib.Messaging;
-using Dornebex.Noah.Lib.SearchParsing;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Lib.SQLite;
-using Dornebex.Noah.Portable.Components.Filtering;
-using Dornebex.Noah.Portable.CareMode;
-using Dornebex.Noah.Portable.Components;
-using Dornebex.Noah.Portable.Components.Voice;
-using Dornebex.Noah.Portable.Controls.Auxiliaries;
 using Dornebex.Noah.Portable.Controls.Common;
-using Dornebex.Noah.Portable.Controls.Researches;
 using Dornebex.Noah.Portable.Controls.Researches.ResearchPlants;
 using Dornebex.Noah.Portable.NoahWebService;
 using static Dornebex.Noah.Portable.NoahWebService.CompanyConfiguration;
-using Dornebex.Noah.Portable.Resources;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Behavior;
 
@@ -197,6 +187,11 @@ namespace Dornebex.Noah.Portable.Dialogs
             return DateTime.MinValue;
         }
 
+#if GATEWAY_WORKS
+        // Out of the build: nothing calls it, and it needs the gateway's works (service,
+        // Post_WorkListAsync, Post_NewCharacterizationOffilineWorkAsync, Work, QueryResultValue,
+        // WorkCategory), CareMode.Work, IdSpaceProperty, WorkIdReservedEnum and LocalizedText, which
+        // exist nowhere. The "work offline" job is CreateWorkOfflineCommand (offlineConcent).
         private void AutosaveAsOfflineToUploadLater(object o)
         {
             if (Global.Company == null)
@@ -524,12 +519,13 @@ namespace Dornebex.Noah.Portable.Dialogs
                 IsLoading = false;
             }
         }
+#endif
 
         /// <summary>
         /// 切換當前項目
         /// </summary>
         /// <param name="o"></param>
-        private void Current(object o)
+        private void GoToNextAccession(object o)
         {
             // With plant rows, moving compares the plant's accession id; otherwise it compares the
             // concept's accession id. Either way one move skips every following row of the same
@@ -653,7 +649,7 @@ namespace Dornebex.Noah.Portable.Dialogs
 
         #region Filter Pageable
 
-        private void OnClickContextMenus(object o)
+        private void ApplyFilterParental(object o)
         {
             // Each menu item toggles its filter: the first click filters on the current item's
             // parent accession, and the next click clears it. If the current item has no pedigree,
@@ -670,7 +666,7 @@ namespace Dornebex.Noah.Portable.Dialogs
             }
         }
 
-        private void CurrentItemCommand(object o)
+        private void SelectNext(object o)
         {
             string label = o as string;
             int newCurrentItemIndex = CurrentItemIndex;

@@ -10,14 +10,9 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Common;
-using Dornebex.Noah.Portable.Controls.Crosses;
 using Dornebex.Noah.Portable.Controls.Trials;
-using Dornebex.Noah.Portable.DataBaseStore;
-using Dornebex.Noah.Portable.Models;
 using Dornebex.Noah.Portable.NoahWebService;
 using static Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior;
-using Dornebex.Noah.Portable.Tools.Finders;
-using Dornebex.Noah.Portable.Tools.Printing;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {

@@ -7,14 +7,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Dornebex.Noah.Lib.Classes.NoahWebService;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.NoahWebService;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Behavior;
-using Dornebex.Noah.Preference;
-using Dornebex.Noah.Tools.Videos;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
 

@@ -252,7 +252,7 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 	}
 
 	[JsonObject(MemberSerialization.OptIn)]
-	public class CharacterizationItem : BaseModel, ISelectable
+	public partial class CharacterizationItem : BaseModel, ISelectable
 	{
 		private CharacterizationDialogViewModel dialogViewModel;
 
@@ -550,7 +550,7 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
         /// runs AfterCommit. A false result stops the method and returns false before any data is
         /// gathered. A read-only concept also returns false.
         /// </summary>
-        internal bool GetValues(List<CharacterizationDataValue> values, List<CharacterizationGroupExtra> extra, bool commit, long? idOfflineWork, DateTime commitDate, Guid? idCancelSignal)
+        internal bool GetValues(List<CharacterizationDataValue> values, List<CharacterizationGroupExtra> extra, bool commit, long? idOfflineWork, DateTime commitDate, Guid? idCancelSignal = null)
 		{
 			bool num = false;
 			if (Concept.IsReadOnly)
@@ -656,7 +656,7 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 				}
 				// Cached entries depending on these Ids are invalidated only when the upload
 				// reports success.
-				if (Tools.DataFileValue.UploadDataFileValue(hashSet, idCancelSignal))
+				if (DataFileValue.UploadDataFileValue(hashSet, idCancelSignal))
 				{
 					foreach (Guid item4 in hashSet.Select((DataFileValue x) => x.Id))
 					{

@@ -10,10 +10,7 @@ using Dornebex.Noah.Portable;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
-using Dornebex.Noah.Portable.Behavior;
-using Dornebex.Noah.Portable.Tools.Database;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.Portable.Models.RelatedDocuments;
 
 namespace Dornebex.Noah.Portable.Dialogs {
   public partial class CharacterizationDialogViewModel : BaseModel, Dornebex.Noah.Portable.Tools.Behavior.DataGridDragCellBehavior.IDragCellSelectNotification, IDisposable, System.Windows.IWeakEventListener {
@@ -37,7 +34,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
           // Each row belongs to one group and each column to one data definition. A row can be
           // null when a group has no stored values, which the null check below handles.
           CharacterizationDataValue[][] values = CacheObject.LoadCharacterizationDataValuesMultiple(groupIds, dataDefinitionIds, null, idCancelSignal, false, true);
-          LoadAndInsertIntoCache(values, true, true);
+          CacheObject.GetDataValueMultiple(values, true, true);
           foreach (CharacterizationItem item in Items) {
             // Several items can share a group, so they read the same row of values.
             CharacterizationDataValue[] groupValues = values[groupIndexes[item.Concept.CharacterizationGroup.Id]];
@@ -184,6 +181,12 @@ namespace Dornebex.Noah.Portable.Dialogs {
       Global.Log("Offline 10");
       await Global.ActionAsync(MainUIWork);
     }
+#if COMMIT_HISTORY
+    // Out of the build: nothing calls it, and it needs a commit history that exists nowhere
+    // (CommitSave, idCommit, ChangesDialog, CharacterizationItemHeader, DirtyCurrentValue,
+    // CharacterizationDialogCustomColumn.SaveObject, SerializeWorkState and OfflineWorkOptions,
+    // IdWork, Log(LogPriority, …)). The editor saves through SaveCommand (online) and
+    // SaveOfflineWork (offline).
     internal async Task save(bool askCommit, bool changeConcent = false) {
       ProgressDialogViewModel progress = new ProgressDialogViewModel();
       ProgressDialog progressDialog = new ProgressDialog(progress);
@@ -387,5 +390,6 @@ namespace Dornebex.Noah.Portable.Dialogs {
         }
       });
     }
+#endif
   }
 }

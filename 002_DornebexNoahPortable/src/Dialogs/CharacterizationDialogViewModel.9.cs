@@ -14,7 +14,6 @@ using Dornebex.Noah.Lib.Tools;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {
-    [JsonObject(MemberSerialization.OptIn)]
     public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCellBehavior.IDragCellSelectNotification, IDisposable, IWeakEventListener
     {
         public enum InputModeValue
@@ -26,6 +25,7 @@ namespace Dornebex.Noah.Portable.Dialogs
 
         public async Task SendDataClickedAsync()
         { 
+            var ddl = this;
             try
             {
 
@@ -51,11 +51,11 @@ namespace Dornebex.Noah.Portable.Dialogs
                     // First pass collects values and extra group data for the selected day only;
                     // the time part is dropped by Date.
                     item.GetValues(
-                        lvalues: values, 
-                        lextra:  extra,
-                        getNewValue: false, 
-                        timeoff: null, 
-                        date: ddl.SelectedDate.Date, 
+                        values: values, 
+                        extra:  extra,
+                        commit: false, 
+                        idOfflineWork: null, 
+                        commitDate: ddl.SelectedDate.Date, 
                         idCancelSignal: idCancelSignal);
                 }
 
@@ -118,10 +118,10 @@ namespace Dornebex.Noah.Portable.Dialogs
                             }
 
                             var loadedValues = CacheObject.LoadCharacterizationDataValuesMultiple(
-                                idsCharacterizationGroups: toReload,
-                                idsDataDefinations: columnIds,
-                                dateTime: ddl.SelectedDate.Date,
-                                idCancelSignal: idCancelSignal);
+                                idCharacterizationGroups: toReload,
+                                idDataDefinition: columnIds,
+                                date: ddl.SelectedDate.Date,
+                                cancelSignal: idCancelSignal);
 
                             // Maps definition id to its column index in the row's Data, since
                             // definations keeps its own order, not the column order.

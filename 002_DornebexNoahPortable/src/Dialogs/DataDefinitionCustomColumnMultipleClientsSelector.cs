@@ -183,10 +183,13 @@ namespace Dornebex.Noah.Portable.Dialogs
 		#endregion Private Methods
 
 		#region Interface ICharacterizationDialogCustomColumnDataContext
-		public void Load(XmlDocument xml)
+		public void Load(string extraXml)
 		{
-			if (xml == null)
+			if (string.IsNullOrEmpty(extraXml))
 				return;
+
+			var xml = new XmlDocument();
+			xml.LoadXml(extraXml);
 
 			var data = this.CustomColumn.Data as CharacterizationDialogCustomColumnMultipleClientsSelector;
 			// The element is named after the column's Name. When it is absent, the current state

@@ -11,12 +11,21 @@ namespace Dornebex.Noah.Portable.NoahWebService {
 
     [DataContract(Name = "CompanyConfiguration", Namespace = "http://www.Dornebex.com/noah/")]
     public class CompanyConfiguration : Row {
+        [DataMember] public System.Collections.Generic.Dictionary<string, CompanyConfiguration.CharacterizationCustomColumnSectionItem[]> CharacterizationCustomColumns { get; set; }
         [DataMember] public DataDefinitionProfiles DataDefinitionProfiles { get; set; }
         [DataMember] public long? FileMaxLength { get; set; }
         [DataMember] public CompanyConfiguration.HiddenDataGroupsConfiguration HiddenDataGroups { get; set; }
         [DataMember] public bool OfflineSyncHistoricValues { get; set; }
         [DataMember] public bool? PortableHideNumberOfPhotos { get; set; }
         [DataMember] public Guid[] TrialSuperEvaluatorUsers { get; set; }
+        [DataContract(Name = "CompanyConfiguration.CharacterizationCustomColumnSectionItem", Namespace = "http://www.Dornebex.com/noah/")]
+        public class CharacterizationCustomColumnSectionItem : Row {
+            [DataMember] public string GridHeaderTitle { get; set; }
+            [DataMember] public string HeaderTitle { get; set; }
+            [DataMember] public string Name { get; set; }
+            [DataMember] public bool StartHidden { get; set; }
+            [DataMember] public string Type { get; set; }
+        }
         [DataContract(Name = "CompanyConfiguration.HiddenDataGroupsConfiguration", Namespace = "http://www.Dornebex.com/noah/")]
         public class HiddenDataGroupsConfiguration : Row {
             [DataMember] public CompanyConfiguration.HiddenDataGroup[] List { get; set; }

@@ -113,7 +113,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             [DataMember] public DataFileValueMetadata.ImageTransformation ImageTransform { get; set; }
         }
         [DataContract(Name = "DataFileValueMetadata.ImageTransformation", Namespace = "http://www.Dornebex.com/noah/")]
-        public class ImageTransformation : Row { }
+        public partial class ImageTransformation : Row { }
         [DataContract(Name = "DataFileValueMetadata.PhotoPackMetadata", Namespace = "http://www.Dornebex.com/noah/")]
         public partial class PhotoPackMetadata : Row {
             [DataMember] public DataFileValue[] Items { get; set; }

@@ -12,7 +12,8 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         public void Is(string value) { IdDataValue = CacheObject.GetDataId(value); }
         public void Is(DateTime value) { IdDataValue = CacheObject.GetDataId(value); }
 
-        // Finds the data row of UIValue (as the editor writes it for each type) or of the file value.
+        // Finds the data row of UIValue (as the editor writes it for each type: numbers in the
+        // invariant culture, with or without group separators) or of the file value.
         public void SetIdDataValue(DataDefinition dataDefinition) {
             if (DataFileValue != null) {
                 IdDataValue = DataFileValue.Id;
@@ -24,10 +25,10 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             }
             switch (dataDefinition.Type) {
                 case DataType.Bit: IdDataValue = CacheObject.GetDataId(bool.Parse(UIValue)); break;
-                case DataType.Decimal: Is(decimal.Parse(UIValue, CultureInfo.CurrentCulture)); break;
+                case DataType.Decimal: Is(decimal.Parse(UIValue, NumberStyles.Number, CultureInfo.InvariantCulture)); break;
                 case DataType.Int:
                 case DataType.Enum:
-                case DataType.MultiEnum: Is(long.Parse(UIValue, CultureInfo.CurrentCulture)); break;
+                case DataType.MultiEnum: Is(long.Parse(UIValue, NumberStyles.Number, CultureInfo.InvariantCulture)); break;
                 case DataType.Date: Is(DateTime.ParseExact(UIValue, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
                 default: Is(UIValue); break;
             }
@@ -40,6 +41,18 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     }
 
     public partial class DataFileValue {
+        // Sends each file (a new or changed one) and its bytes; true when all went.
+        public static bool UploadDataFileValue(System.Collections.Generic.IEnumerable<DataFileValue> values, Guid? idCancelSignal) {
+            try {
+                foreach (var value in values)
+                    value.SaveAsync(false).Wait();
+                return true;
+            } catch (Exception ex) {
+                Global.Log(ex);
+                return false;
+            }
+        }
+
         // Sends the file and its bytes; unless forced, only a new or changed file is sent.
         public System.Threading.Tasks.Task SaveAsync(bool force = true) {
             return System.Threading.Tasks.Task.Run(() => {
@@ -72,6 +85,14 @@ namespace Dornebex.Noah.Portable.NoahWebService {
                 }
                 DownloadedFilename = file.FullName;
             });
+        }
+
+        // Keeps the bytes with an offline work; with download, bytes not in memory are read from
+        // the service, else such a file is left as it is.
+        public System.Threading.Tasks.Task SaveOfflineAsync(long idOfflineWork, bool download) {
+            if (Data == null && !download)
+                return System.Threading.Tasks.Task.CompletedTask;
+            return DownloadAsync(Tools.CharacterizationOfflineDatabase.GetOfflineFile(idOfflineWork, Id), idOfflineWork, null);
         }
     }
 

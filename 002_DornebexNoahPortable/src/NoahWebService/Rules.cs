@@ -137,6 +137,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         }
     }
 
+    public partial class DataFileValueMetadata {
+        public partial class ImageTransformation {
+            // No member of the transformation is known to the client, so there is nothing here to
+            // apply to the image: it is left as it is.
+            public void Apply() {
+            }
+        }
+    }
+
     public partial class DataFileValue {
         public DataFileValue() {
         }

@@ -8,7 +8,6 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
     using System.Windows.Controls;
     using System.Windows.Documents;
     using System.Windows.Input;
-    using Dornebex.Noah.Lib.Cache;
     using Dornebex.Noah.Lib.Tools;
     using Dornebex.Noah.Portable.Dialogs;
     using Dornebex.Noah.Portable.NoahWebService;

@@ -7,4 +7,12 @@ namespace Dornebex.Noah.Portable.Controls.Common {
     /// Handler for changes to a UserIcons control's input icons.
     /// </summary>
     public delegate void UserIconsInputIconsChangedEventHandler( object sender, UserIconsInputIconsChangedEventArgs e );
+
+    /// <summary>
+    /// The icons that the user gave.
+    /// </summary>
+    public class UserIconsInputIconsChangedEventArgs : System.EventArgs
+    {
+        public string Icons { get; set; }
+    }
 }

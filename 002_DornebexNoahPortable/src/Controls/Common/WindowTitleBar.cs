@@ -1,7 +1,5 @@
 using System.Windows;
-using Dornebex.Noah.Portable.Attribute;
 using System.Windows.Controls;
-using Dornebex.Noah.Lib.Model;
 using Dornebex.Noah.Lib.Tools;
 
 namespace Dornebex.Noah.Portable.Controls.Common {
@@ -9,4 +7,12 @@ namespace Dornebex.Noah.Portable.Controls.Common {
     /// Handler for the window title bar's close event.
     /// </summary>
     public delegate void WindowTitleBarOnCloseEventHandler( object sender, WindowTitleBarOnCloseEventArgs e );
+
+    /// <summary>
+    /// Set Cancel to keep the window open.
+    /// </summary>
+    public class WindowTitleBarOnCloseEventArgs : System.EventArgs
+    {
+        public bool Cancel { get; set; }
+    }
 }
