@@ -3,7 +3,6 @@
 // replaces it here with the real class.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Windows;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Dialogs;
@@ -223,15 +222,11 @@ namespace Dornebex.Noah.Portable.Tools
         // Rows of the work's data; with autoSave, as their recovery copies.
         public static void SaveOfflineWorkDataItems(long workDataId, Dictionary<int, string> items, bool autoSave) { }
         public static bool ExistsAllWorkDataItems(long workDataId) { return false; }
-        public static CharacterizationDialogViewModel.WorkingOfflineData AppendOfflineCommit(long idOfflineWork, long workDataId, string workData, Dictionary<int, string> items, string commit, string extra) { return null; }
+        public static CharacterizationDialogViewModel.WorkingOfflineData AppendOfflineCommit(long idOfflineWork, long workDataId, string workData, Dictionary<int, string> items, string commit, string extra) { return new CharacterizationDialogViewModel.WorkingOfflineData { Id = idOfflineWork, IdData = workDataId }; }
         public static void AppendOfflineSaveIcons(long idOfflineWork, OfflineWorkSaveIcons icons) { }
+        // A custom column's change (its type and JSON); returns its id, negative when not kept.
+        public static long AppendOfflineCustomColumnCommit(long workDataId, string type, string commit) { return -1; }
         public static void DeleteAutoSave(long workDataId) { }
         public static void SynchronizeOfflineDataDefinitionDocumentation(List<DataDefinition> dataDefinitions) { }
-        // Where the work keeps a file's bytes.
-        public static System.IO.FileInfo GetOfflineFile(long idOfflineWork, Guid idFile)
-        {
-            var directory = System.IO.Directory.CreateDirectory(Path.Combine(Global.GetLocalDataDirectory(), "OfflineWorks", idOfflineWork.ToString()));
-            return new System.IO.FileInfo(Path.Combine(directory.FullName, idFile.ToString("N")));
-        }
     }
 }

@@ -142,7 +142,10 @@ namespace Dornebex.Noah.Portable.Dialogs
                     UpdateFastScrollColumn();
                     break;
                 case "CharacterizationDialogMode":
+                    // The cells are made again, so they take what the mode changes (their
+                    // editability, the expanded templates).
                     UpdateFastScrollColumn();
+                    dataGrid.Items.Refresh();
                     break;
             }
         }
@@ -160,12 +163,21 @@ namespace Dornebex.Noah.Portable.Dialogs
             }
         }
 
+        /// <summary>
+        /// Scrolls to the row selected when asked (the view model may ask from a worker thread).
+        /// </summary>
         private void ViewModel_DoScrollToSelected(object sender, EventArgs e)
         {
             var item = ViewModel?.Items?.FirstOrDefault(x => x.IsSelected);
-            if (item != null && dataGrid.IsVisible)
+            if (item != null)
             {
-                dataGrid.ScrollIntoView(item);
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (dataGrid.IsVisible)
+                    {
+                        dataGrid.ScrollIntoView(item);
+                    }
+                }));
             }
         }
 
@@ -181,7 +193,6 @@ namespace Dornebex.Noah.Portable.Dialogs
             {
                 ViewModel.LastFocused = cell;
                 cell.IsFocused = true;
-                cell.Row.IsSelected = true;
             }
         }
 

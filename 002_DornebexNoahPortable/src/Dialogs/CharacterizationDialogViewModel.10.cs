@@ -353,16 +353,20 @@ namespace Dornebex.Noah.Portable.Dialogs {
             try {
                 var ids = IdDataDefinitions ?? new Guid[0];
                 if (DataDefinitions == null) {
+                    // The definitions that cannot be loaded are left out, so that a row's cells,
+                    // DataDefinitions and IdDataDefinitions keep one order.
                     var loaded = await Task.Run(() => CacheObject.LoadDataDefinitionMultiple(ids));
-                    DataDefinitions = ids.Select(id => loaded?.FirstOrDefault(x => x?.Id == id)).ToList();
+                    DataDefinitions = ids.Select(id => loaded?.FirstOrDefault(x => x?.Id == id)).Where(x => x != null).ToList();
+                    IdDataDefinitions = DataDefinitions.Select(x => x.Id).ToArray();
                 }
                 var list = new List<CharacterizationItem>();
                 foreach (var concept in Concepts ?? new CharacterizationConcept[0]) {
                     var item = new CharacterizationItem(this) { Concept = concept };
-                    item.Data = DataDefinitions.Select(dd => {
-                        var data = new CharacterizationItemData();
-                        data.FixViewModel(item, dd, false);
-                        return data;
+                    item.Data = DataDefinitions.Select(dd => new CharacterizationItemData {
+                        Row = item,
+                        DataDefinition = dd,
+                        Template = GetTemplate(dd, false),
+                        TemplateExpanded = GetTemplate(dd, true)
                     }).ToArray();
                     AttachItem(item);
                     list.Add(item);
@@ -421,7 +425,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
 
         /// <summary>
         /// Loads, for every row, the values of the selected day (and their previous values when
-        /// ShowPreviousData) and puts them into the cells.
+        /// ShowPreviousData) and puts them into the cells that hold no unsaved change.
         /// </summary>
         private async Task ReloadCharacterizationGroupsAsync() {
             var rows = Items;
@@ -444,6 +448,9 @@ namespace Dornebex.Noah.Portable.Dialogs {
                         for (int j = 0; j < row.Data.Length; j++) {
                             var value = values[i]?.ElementAtOrDefault(j);
                             var data = row.Data[j];
+                            if (data.IsChanged != 0) {
+                                continue;
+                            }
                             data.ReloadData(value);
                             if (ShowPreviousData && value?.Previous != null) {
                                 data.RelatedData = new CharacterizationItemData(false) { Row = row, DataDefinition = data.DataDefinition, Template = data.Template };
@@ -536,7 +543,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
             }
             for (int i = 0; i < (DataDefinitions?.Count ?? 0); i++) {
                 var column = new DataGridTemplateColumn {
-                    Header = new ColumnHeader { DataDefinition = DataDefinitions[i], FilterPopup = new System.Windows.Controls.Primitives.Popup() },
+                    Header = new ColumnHeader { DataDefinition = DataDefinitions[i], FilterPopup = new System.Windows.Controls.Primitives.Popup { Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint } },
                     CellTemplate = DataCellTemplate(i),
                     SortMemberPath = null,
                 };
@@ -580,7 +587,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
                 if (column.Header is CharacterizationDialogCustomColumn customColumn) {
                     column.HeaderTemplate = Window.TryFindResource((horizontal ? customColumn.HeaderHorizontalTemplateName : customColumn.HeaderVerticalTemplateName) ?? string.Empty) as DataTemplate;
                     column.HeaderStyle = Window.TryFindResource((horizontal ? customColumn.HeaderHorizontalStyleName : customColumn.HeaderVerticalStyleName) ?? string.Empty) as Style;
-                } else {
+                } else if (column.Header is ColumnHeader) {
                     column.HeaderTemplate = Window.TryFindResource(horizontal ? "ColumnHeaderHorizontalTemplate" : "ColumnHeaderVerticalTemplate") as DataTemplate;
                 }
             }
@@ -738,12 +745,6 @@ namespace Dornebex.Noah.Portable.Dialogs {
                     GridScale = ss.ZoomScaleShowAsFormExpanded;
                     break;
             }
-            if (CharacterizationDialogMode != CharacterizationDialogModeEnum.DataGrid && InputMode == InputModeValue.Vertical) {
-                InputMode = InputModeValue.Horizontal;
-            }
-            if (CurrentItem == null && (CharacterizationDialogMode == CharacterizationDialogModeEnum.Form || CharacterizationDialogMode == CharacterizationDialogModeEnum.FormExpanded)) {
-                CurrentItemIndex = Items?.Count > 0 ? 0 : -1;
-            }
         }
 
         private void UpdateUiWorkOffline() {
@@ -808,14 +809,16 @@ namespace Dornebex.Noah.Portable.Dialogs {
         /// AutoSaveMinutesOnline (or Offline) minutes when the settings allow auto-saving.
         /// </summary>
         internal void ChangeAutoSaveTimer(bool pause) {
-            autoSaveTimer?.Dispose();
-            autoSaveTimer = null;
             var ss = Properties.Settings.Default;
             var minutes = WorkingOffline ? ss.AutoSaveMinutesOffline : ss.AutoSaveMinutesOnline;
-            if (!pause && ss.AllowAutoSave && minutes > 0) {
-                var period = TimeSpan.FromMinutes(minutes);
-                autoSaveTimer = new System.Threading.Timer(AutoSaveTimer_Tick, null, period, period);
+            if (!ss.AllowAutoSave || minutes <= 0) {
+                return;
             }
+            var period = pause ? System.Threading.Timeout.InfiniteTimeSpan : TimeSpan.FromMinutes(minutes);
+            if (autoSaveTimer == null) {
+                autoSaveTimer = new System.Threading.Timer(AutoSaveTimer_Tick);
+            }
+            autoSaveTimer.Change(period, period);
         }
 
         /// <summary>
@@ -881,7 +884,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
         /// </summary>
         private void MainUIWork() {
             Hide();
-            if (idWork == -1) {
+            if (idWork == -1 || Items == null) {
                 return;
             }
             foreach (var item in Items) {

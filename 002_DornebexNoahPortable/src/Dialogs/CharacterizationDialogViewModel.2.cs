@@ -238,11 +238,6 @@ namespace Dornebex.Noah.Portable.Dialogs
                                     // one call, dated by the selected day.
                                     var obj = Global.CallAPIWithCancelSimple(cancelSignal, x => x.SaveCharacterizationDataValues(this.Items.Where(y => y.IsChanged).SelectMany(y => y.GetDataValues()).ToArray(), this.SelectedDate.Date, idCancelSignal));
 
-                                    // The dialog must be closed through its Dispatcher because
-                                    // this code is on a worker thread. It closes whether the call
-                                    // succeeded or was cancelled.
-                                    progressDialog.Dispatcher.Invoke(() => progressDialog.DialogResult = true);
-
                                     // Saved state is reset only when the call was not cancelled.
                                     // After a cancel, the rows keep IsChanged and can be saved
                                     // again.
@@ -274,6 +269,11 @@ namespace Dornebex.Noah.Portable.Dialogs
 
                                         this.UpdateUiWorkOffline();
                                     }
+
+                                    // The dialog must be closed through its Dispatcher because
+                                    // this code is on a worker thread. It closes whether the call
+                                    // succeeded or was cancelled, once the saved rows are reset.
+                                    progressDialog.Dispatcher.Invoke(() => progressDialog.DialogResult = true);
                                 });
                                 // ShowDialog blocks this method until the worker sets
                                 // DialogResult. Because of that, the finally block runs only after

@@ -549,8 +549,9 @@ namespace Dornebex.Noah.Portable.Dialogs
                 };
             }
             /// <summary>
-            /// Accepts only integer text that fits in a long with the invariant culture. Inclusive
-            /// bounds apply when an integer rule exists.
+            /// Accepts only integer text that fits in a long with the invariant culture, with or
+            /// without the group separators that a loaded value shows. Inclusive bounds apply when an
+            /// integer rule exists.
             /// </summary>
             public Func<string, string> ValidateInt()
             {
@@ -560,7 +561,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                     {
                         return null;
                     }
-                    else if (long.TryParse(value, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var intValue))
+                    else if (long.TryParse(value, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var intValue))
                     {
                         if (dataDefinition.Validation?.Integer is DataDefinitionValidationInteger validation)
                         {

@@ -87,12 +87,12 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             });
         }
 
-        // Keeps the bytes with an offline work; with download, bytes not in memory are read from
-        // the service, else such a file is left as it is.
+        // Keeps the bytes with an offline work (in its folder, GetFilename); with download, bytes
+        // not in memory are read from the service, else such a file is left as it is.
         public System.Threading.Tasks.Task SaveOfflineAsync(long idOfflineWork, bool download) {
             if (Data == null && !download)
                 return System.Threading.Tasks.Task.CompletedTask;
-            return DownloadAsync(Tools.CharacterizationOfflineDatabase.GetOfflineFile(idOfflineWork, Id), idOfflineWork, null);
+            return DownloadAsync(new System.IO.FileInfo(GetFilename(null, idOfflineWork)), idOfflineWork, null);
         }
     }
 
