@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Newtonsoft.Json;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;

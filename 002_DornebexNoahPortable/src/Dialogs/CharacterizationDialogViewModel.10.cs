@@ -699,7 +699,8 @@ namespace Dornebex.Noah.Portable.Dialogs {
         /// Copies the first cell's value and segregation into every editable cell of the range.
         /// </summary>
         public void DoFillRange(CharacterizationItem fromCellDataContext, CharacterizationItem toCellDataContext, Guid fromIdDataDefinition, Guid toIdDataDefinition) {
-            var source = fromCellDataContext?.Data[Array.IndexOf(IdDataDefinitions, fromIdDataDefinition)];
+            var index = Array.IndexOf(IdDataDefinitions ?? new Guid[0], fromIdDataDefinition);
+            var source = index < 0 ? null : fromCellDataContext?.Data[index];
             if (source == null) {
                 return;
             }
