@@ -92,50 +92,74 @@ namespace Dornebex.Noah.Portable
 
 		public void StockItemCreated(StockItem stockItem)
 		{
+			HandOn(nameof(StockItemCreated), stockItem);
 		}
 
 		public void StockItemUpdated(StockItem stockItem)
 		{
+			HandOn(nameof(StockItemUpdated), stockItem);
 		}
 
 		public void StockItemDeleted(StockItem stockItem)
 		{
+			HandOn(nameof(StockItemDeleted), stockItem);
 		}
 
 		public void StockRequestCreated(StockRequest stockRequest)
 		{
+			HandOn(nameof(StockRequestCreated), stockRequest);
 		}
 
 		public void StockRequestUpdated(StockRequest stockRequest)
 		{
+			HandOn(nameof(StockRequestUpdated), stockRequest);
 		}
 
 		public void StockRequestDeleted(StockRequest stockRequest)
 		{
+			HandOn(nameof(StockRequestDeleted), stockRequest);
 		}
 
 		public void StockItemChangeCreated(StockItemChange stockItemChange)
 		{
+			HandOn(nameof(StockItemChangeCreated), stockItemChange);
 		}
 
 		public void StockItemChangeUpdated(StockItemChange stockItemChange)
 		{
+			HandOn(nameof(StockItemChangeUpdated), stockItemChange);
 		}
 
 		public void StockItemChangeDeleted(StockItemChange stockItemChange)
 		{
+			HandOn(nameof(StockItemChangeDeleted), stockItemChange);
 		}
 
 		public void StockOrderCreated(StockOrder stockOrder)
 		{
+			HandOn(nameof(StockOrderCreated), stockOrder);
 		}
 
 		public void StockOrderUpdated(StockOrder stockOrder)
 		{
+			HandOn(nameof(StockOrderUpdated), stockOrder);
 		}
 
 		public void StockOrderDeleted(StockOrder stockOrder)
 		{
+			HandOn(nameof(StockOrderDeleted), stockOrder);
+		}
+
+		/// <summary>
+		/// The stock callbacks reach the screens as event signals keyed by the callback's name, raised
+		/// through Global.ActionAsync as ProgressChanged is, since the screens' lists are bound on the UI thread.
+		/// </summary>
+		private static void HandOn(string callback, object stockObject)
+		{
+			Global.ActionAsync(() =>
+			{
+				StaticEventNotifications.InvokeEventSignalRaised(callback, stockObject);
+			});
 		}
 
 		public void EventSubscriptionRaised(string eventName, string idSession, Guid[] idEventSubscription, byte[] data)

@@ -20,11 +20,6 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.StockControl
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Trials
 {
     public class Dialog : Window { }

@@ -174,25 +174,53 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class StockCategory : Row { }
 
     [DataContract(Name = "StockItem", Namespace = "http://www.Dornebex.com/noah/")]
-    public class StockItem : Row { }
+    public class StockItem : Row {
+        [DataMember] public Guid Id { get; set; }
+        [DataMember] public string Name { get; set; }
+    }
 
     [DataContract(Name = "StockItemChange", Namespace = "http://www.Dornebex.com/noah/")]
-    public class StockItemChange : Row { }
+    public class StockItemChange : Row {
+        [DataMember] public decimal Amount { get; set; }
+        [DataMember] public DateTime Date { get; set; }
+        [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdStockItem { get; set; }
+    }
 
     [DataContract(Name = "StockItemInfo", Namespace = "http://www.Dornebex.com/noah/")]
-    public class StockItemInfo : Row { }
+    public class StockItemInfo : Row {
+        [DataMember] public decimal Quantity { get; set; }
+    }
 
     [DataContract(Name = "StockOrder", Namespace = "http://www.Dornebex.com/noah/")]
-    public class StockOrder : Row { }
+    public class StockOrder : Row {
+        [DataMember] public Guid Id { get; set; }
+        [DataMember] public StockOrderState State { get; set; }
+        [DataMember] public string Subject { get; set; }
+    }
 
     [DataContract(Name = "StockOrderState", Namespace = "http://www.Dornebex.com/noah/")]
-    public enum StockOrderState { }
+    public enum StockOrderState {
+        [EnumMember] Pending,
+        [EnumMember] Sent,
+        [EnumMember] Received,
+        [EnumMember] Cancelled
+    }
 
     [DataContract(Name = "StockRequest", Namespace = "http://www.Dornebex.com/noah/")]
-    public class StockRequest : Row { }
+    public class StockRequest : Row {
+        [DataMember] public Guid Id { get; set; }
+        [DataMember] public StockRequestState State { get; set; }
+        [DataMember] public string Subject { get; set; }
+    }
 
     [DataContract(Name = "StockRequestState", Namespace = "http://www.Dornebex.com/noah/")]
-    public enum StockRequestState { }
+    public enum StockRequestState {
+        [EnumMember] Pending,
+        [EnumMember] Ordered,
+        [EnumMember] Received,
+        [EnumMember] Cancelled
+    }
 
     [DataContract(Name = "Production", Namespace = "http://www.Dornebex.com/noah/")]
     public class Production : Row { }
