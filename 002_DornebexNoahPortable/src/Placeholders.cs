@@ -30,11 +30,6 @@ namespace Dornebex.Noah.Portable.Controls.GerminationTasks
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.StockControl
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Trials
 {
     public class Dialog : Window { }
