@@ -10,11 +10,6 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.GerminationTasks
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.InventoryTasks
 {
     public class Dialog : Window { }

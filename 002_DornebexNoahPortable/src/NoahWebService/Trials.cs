@@ -217,12 +217,17 @@ namespace Dornebex.Noah.Portable.NoahWebService {
 
     [DataContract(Name = "Germination", Namespace = "http://www.Dornebex.com/noah/")]
     public class Germination : Row {
+        [DataMember] public string Code { get; set; }
         [DataMember] public Guid Id { get; set; }
     }
 
     [DataContract(Name = "GerminationItem", Namespace = "http://www.Dornebex.com/noah/")]
     public class GerminationItem : Row {
+        [DataMember] public int? Germinated { get; set; }
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdGermination { get; set; }
+        [DataMember] public string Notes { get; set; }
+        [DataMember] public int? Seeds { get; set; }
     }
 
     [DataContract(Name = "GerminationItemExtraction", Namespace = "http://www.Dornebex.com/noah/")]
@@ -233,11 +238,18 @@ namespace Dornebex.Noah.Portable.NoahWebService {
 
     [DataContract(Name = "GerminationTask", Namespace = "http://www.Dornebex.com/noah/")]
     public class GerminationTask : Row {
+        [DataMember] public string Code { get; set; }
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid? IdDirectory { get; set; }
+        [DataMember] public Guid[] IdsGerminations { get; set; }
+        [DataMember] public GerminationTaskState State { get; set; }
+        [DataMember] public string Subject { get; set; }
     }
 
     [DataContract(Name = "GerminationTaskState", Namespace = "http://www.Dornebex.com/noah/")]
-    public enum GerminationTaskState { }
+    public enum GerminationTaskState {
+        [EnumMember] Pending
+    }
 
     [DataContract(Name = "TypeGermination", Namespace = "http://www.Dornebex.com/noah/")]
     public class TypeGermination : Row { }
