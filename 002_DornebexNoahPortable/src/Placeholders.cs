@@ -25,11 +25,6 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
     }
 }
 
-namespace Dornebex.Noah.Portable.Controls.GerminationTasks
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Trials
 {
     public class Dialog : Window { }
