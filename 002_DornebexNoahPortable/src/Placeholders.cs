@@ -10,21 +10,6 @@ using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools.Commands;
 using Newtonsoft.Json;
 
-namespace Dornebex.Noah.Portable.Controls.Accessions
-{
-    public class Dialog : Window
-    {
-        public DialogViewModel ViewModel { get; } = new DialogViewModel();
-    }
-
-    // What the characterization editor asks of the accessions window: the accession to load.
-    public class DialogViewModel
-    {
-        public string AccessionToLoad { get; set; }
-        public SimpleCommand LoadAccessionCommand { get; } = new SimpleCommand(o => false, o => { });
-    }
-}
-
 namespace Dornebex.Noah.Portable.Controls.GerminationTasks
 {
     public class Dialog : Window { }

@@ -47,7 +47,10 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     }
 
     [DataContract(Name = "AccessionAbioticStress", Namespace = "http://www.Dornebex.com/noah/")]
-    public class AccessionAbioticStress : Row { }
+    public class AccessionAbioticStress : Row {
+        [DataMember] public string Name { get; set; }
+        [DataMember] public string Value { get; set; }
+    }
 
     [DataContract(Name = "AccessionBusinessState", Namespace = "http://www.Dornebex.com/noah/")]
     public class AccessionBusinessState : Row { }
@@ -80,6 +83,9 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "AccessionInfo", Namespace = "http://www.Dornebex.com/noah/")]
     public class AccessionInfo : Row {
         [DataMember] public Guid IdAccession { get; set; }
+        [DataMember] public Guid? IdLocation { get; set; }
+        [DataMember] public AccessionResistance[] Resistances { get; set; }
+        [DataMember] public AccessionAbioticStress[] Tolerances { get; set; }
     }
 
     [DataContract(Name = "AccessionOrigin", Namespace = "http://www.Dornebex.com/noah/")]

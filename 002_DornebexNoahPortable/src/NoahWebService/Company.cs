@@ -44,7 +44,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
 
     [DataContract(Name = "User", Namespace = "http://www.Dornebex.com/noah/")]
     public class User : Row {
-        [DataMember] public Guid[] Areas { get; set; }
+        [DataMember] public Area[] Areas { get; set; }
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid IdCompany { get; set; }
         [DataMember] public Guid[] IdRoles { get; set; }

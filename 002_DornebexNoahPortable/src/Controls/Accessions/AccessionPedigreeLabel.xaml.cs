@@ -330,6 +330,19 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
         }
         #endregion
 
+        #region OriginsLabel_Loaded
+        /// <summary>
+        /// The XAML compiler hooks no event of an element whose type is in this assembly, so the
+        /// origins label's LoadAccession is hooked here.
+        /// </summary>
+        private void OriginsLabel_Loaded(object sender, RoutedEventArgs e)
+        {
+            var label = (AccessionOriginsLabel)((Border)sender).Child;
+            label.LoadAccession -= AccessionOriginsLabel_LoadAccession;
+            label.LoadAccession += AccessionOriginsLabel_LoadAccession;
+        }
+        #endregion
+
         #region RaiseLoadAccession
         protected virtual void RaiseLoadAccession(Guid idAccession)
         {

@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using NoahPortable.Properties;
-using Dornebex.Noah.Portable.Data;
-using Dornebex.Noah.Portable.Views.Pages;
 
 namespace Dornebex.Noah.Portable.Controls.Accessions
 {

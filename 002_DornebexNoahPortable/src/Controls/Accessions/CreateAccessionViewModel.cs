@@ -125,7 +125,8 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
                             var accession = Global.CallAPI<Accession>(
                                 x => x.SaveAccessionFull(
                                     newAccession,
-                                    pedigree),
+                                    pedigree,
+                                    null),
                                 true);
 
                             // A null result is treated as a failure without details; a
