@@ -40,11 +40,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
 {
     public class Dialog : Window { }
@@ -53,16 +48,6 @@ namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
 namespace Dornebex.Noah.Portable.Controls.CharacterizationOffline
 {
     public class Dialog : Window { }
-}
-
-namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
-{
-    // The research plant of a characterization row (its own file waits on the research plants work).
-    public class ResearchPlantItem : BaseModel
-    {
-        [JsonProperty]
-        public ResearchPlant Plant { get; set; }
-    }
 }
 
 namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
@@ -151,6 +136,17 @@ namespace Dornebex.Noah.Portable.Tools
         public string Icons { get; set; }
     }
 
+    // A research plant's selection change made offline, for the upload.
+    public class OfflineWorkResearchSelectionSaveData
+    {
+        public Guid IdResearchPlant { get; set; }
+        public ResearchPlantState State { get; set; }
+        public int? SelectionNumber { get; set; }
+        public string SelectionNumberPrefix { get; set; }
+        public string SelectionLabel { get; set; }
+        public DateTime CreatedAt { get; set; }
+    }
+
     public static class CharacterizationOfflineDatabase
     {
         // A custom column context that keeps its own offline changes.
@@ -174,6 +170,7 @@ namespace Dornebex.Noah.Portable.Tools
         public static bool ExistsAllWorkDataItems(long workDataId) { return false; }
         public static CharacterizationDialogViewModel.WorkingOfflineData AppendOfflineCommit(long idOfflineWork, long workDataId, string workData, Dictionary<int, string> items, string commit, string extra) { return new CharacterizationDialogViewModel.WorkingOfflineData { Id = idOfflineWork, IdData = workDataId }; }
         public static void AppendOfflineSaveIcons(long idOfflineWork, OfflineWorkSaveIcons icons) { }
+        public static void AppendOfflineResearchSelection(long idOfflineWork, OfflineWorkResearchSelectionSaveData data) { }
         // A custom column's change (its type and JSON); returns its id, negative when not kept.
         public static long AppendOfflineCustomColumnCommit(long workDataId, string type, string commit) { return -1; }
         public static void DeleteAutoSave(long workDataId) { }

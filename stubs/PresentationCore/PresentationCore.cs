@@ -4,4 +4,9 @@ namespace System.Windows
 {
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public class RoutedEventArgs : EventArgs { }
+    public enum Visibility : byte { Visible, Hidden, Collapsed }
+}
+namespace System.Windows.Media
+{
+    public class Brush { }
 }

@@ -7,4 +7,16 @@ namespace System.Windows
 {
     public class Window { }
     public class DataTemplate { }
+    public struct Thickness { double left, top, right, bottom; }
+}
+namespace System.Windows.Controls
+{
+    public class DataGrid { }
+    public class TextBlock { }
+    public class TextBox { }
+    public class PasswordBox { }
+    public class Button { }
+    public class DataGridColumn { }
+    public class UserControl { }
+    public enum Orientation { Horizontal, Vertical }
 }

@@ -145,7 +145,9 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     }
 
     [DataContract(Name = "ResearchDataDefinition", Namespace = "http://www.Dornebex.com/noah/")]
-    public class ResearchDataDefinition : Row { }
+    public class ResearchDataDefinition : Row {
+        [DataMember] public Guid IdDataDefinition { get; set; }
+    }
 
     [DataContract(Name = "ResearchFilter", Namespace = "http://www.Dornebex.com/noah/")]
     public class ResearchFilter : Row { }
@@ -184,6 +186,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "ResearchPlant", Namespace = "http://www.Dornebex.com/noah/")]
     public class ResearchPlant : Row {
         [DataMember] public Accession Accession { get; set; }
+        [DataMember] public CharacterizationGroup CharacterizationGroup { get; set; }
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid IdAccession { get; set; }
         [DataMember] public Guid? IdPhase { get; set; }

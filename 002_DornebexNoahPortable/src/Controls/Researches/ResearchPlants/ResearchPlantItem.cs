@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Researches.PlantCrosses;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.Portable.Dialogs.Notifications;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Commands;
@@ -554,10 +553,12 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
                             break;
                     }
                     // Only asked online. Offline, idAccession is always null, so the "new
-                    // selection accession" checks below never trigger offline.
+                    // selection accession" checks below never trigger offline. A failed call
+                    // (no server) gives null too, and the save below then fails into the error
+                    // path instead of the exception ending the pool's thread.
                     Guid? idAccession;
                     if (!this.IdOfflineWork.HasValue)
-                        idAccession = Global.CallAPI<Guid?>(x => x.GetResearchPlantCrossIdAccession(this.Plant.Id));
+                        idAccession = Global.CallAPI<Guid?>(x => x.GetResearchPlantCrossIdAccession(this.Plant.Id), true);
                     else
                         idAccession = null;
 
