@@ -8,3 +8,8 @@ namespace System.Windows
     public class Window { }
     public class DataTemplate { }
 }
+
+namespace System.Windows.Controls
+{
+    public class DataGrid : DependencyObject { }
+}

@@ -458,7 +458,7 @@ WHERE OfflineWork.Id = {0}", Id);
                                 } else {
                                     sb.Append($" DeletedAt IS NULL");
                                 }
-                                if(Global.Company?.Id is long && Global.Company?.IsNew != true) {
+                                if(Global.Company?.Id is Guid && Global.Company?.IsNew != true) {
                                     sb.Append($" AND IdCompany = @pIdCompany");
                                     q.AddParameter("@pIdCompany", Global.Company.Id);
                                 }

@@ -238,7 +238,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                 {
                     if (directory == null)
                     {
-                        idRootDirectory = GetRootDirectory();
+                        idRootDirectory = GetRootDirectory(ObjectType, IdObject);
                         if (idRootDirectory == Guid.Empty)
                             throw new Exception("The server gives no directory for these files");
                         var data = CacheObject.LoadDirectory(idRootDirectory) ?? new Directory { Id = idRootDirectory };
@@ -264,24 +264,24 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
             });
         }
 
-        private Guid GetRootDirectory()
+        internal static Guid GetRootDirectory(ObjectType objectType, Guid idObject)
         {
-            switch (ObjectType)
+            switch (objectType)
             {
                 case ObjectType.Entry:
-                    return Global.CallAPI(x => x.CreateEntryRootDirectory(IdObject), true);
+                    return Global.CallAPI(x => x.CreateEntryRootDirectory(idObject), true);
                 case ObjectType.Accession:
-                    return Global.CallAPI(x => x.CreateAccessionRootDirectory(IdObject), true);
+                    return Global.CallAPI(x => x.CreateAccessionRootDirectory(idObject), true);
                 case ObjectType.InventoryTask:
-                    return Global.CallAPI(x => x.CreateInventoryTaskRootDirectory(IdObject), true);
+                    return Global.CallAPI(x => x.CreateInventoryTaskRootDirectory(idObject), true);
                 case ObjectType.ResearchPlant:
-                    return Global.CallAPI(x => x.CreateResearchPlantRootDirectory(IdObject), true);
+                    return Global.CallAPI(x => x.CreateResearchPlantRootDirectory(idObject), true);
                 case ObjectType.Trial:
-                    return Global.CallAPI(x => x.CreateTrialRootDirectory(IdObject), true);
+                    return Global.CallAPI(x => x.CreateTrialRootDirectory(idObject), true);
                 default:
                     // A root directory, or one of the directories related to an accession: the id
                     // is the directory's.
-                    return IdObject;
+                    return idObject;
             }
         }
 
@@ -345,7 +345,12 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
         /// </summary>
         public string GetPhotoFilename(DateTime date)
         {
-            return PhotoFilenamePattern
+            return GetPhotoFilename(PhotoFilenamePattern, date);
+        }
+
+        internal static string GetPhotoFilename(string pattern, DateTime date)
+        {
+            return pattern
                 .Replace("@YEAR", date.ToString("yyyy"))
                 .Replace("@MONTH", date.ToString("MM"))
                 .Replace("@DAY", date.ToString("dd"))
@@ -446,6 +451,22 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
         {
             var directory = CurrentDirectory;
             var owner = Window;
+            TakePhotos(owner, photos =>
+            {
+                foreach (var photo in photos)
+                {
+                    var name = string.IsNullOrEmpty(PhotoFilenamePattern) ? null : GetPhotoFilename(photo.CreationTime);
+                    UploadFile(directory, photo.FullName, photo.Extension, name, owner, null, false);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Opens the system's camera; once it is closed, taken gets (on the UI thread) the photos it
+        /// saved meanwhile, oldest first.
+        /// </summary>
+        internal static void TakePhotos(Window owner, Action<System.IO.FileInfo[]> taken)
+        {
             var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "Camera Roll");
             var startedAt = DateTime.Now;
             try
@@ -471,14 +492,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                 var photos = System.IO.Directory.Exists(folder)
                     ? new System.IO.DirectoryInfo(folder).GetFiles().Where(x => x.CreationTime >= startedAt).OrderBy(x => x.CreationTime).ToArray()
                     : new System.IO.FileInfo[0];
-                Global.Action(() =>
-                {
-                    foreach (var photo in photos)
-                    {
-                        var name = string.IsNullOrEmpty(PhotoFilenamePattern) ? null : GetPhotoFilename(photo.CreationTime);
-                        UploadFile(directory, photo.FullName, photo.Extension, name, owner, null, false);
-                    }
-                });
+                Global.Action(() => taken(photos));
             });
         }
     }

@@ -39,7 +39,9 @@ namespace UtilitiesLibrary.Data.SQLiteUtilities
                 DataSource = file,
                 SyncMode = syncMode,
                 ReadOnly = readOnly,
-                FailIfMissing = failIfMissing
+                FailIfMissing = failIfMissing,
+                // Not in an ambient transaction: Mono's WCF leaves one on a thread whose call failed.
+                Enlist = false
             }.ToString());
             connection.Open();
         }
