@@ -11,7 +11,7 @@ namespace System.Windows
 }
 namespace System.Windows.Controls
 {
-    public class DataGrid { }
+    public class DataGrid : DependencyObject { }
     public class TextBlock { }
     public class TextBox { }
     public class PasswordBox { }
