@@ -15,11 +15,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.CharacterizationOffline
 {
     public class Dialog : Window { }

@@ -203,13 +203,18 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "ResearchPlantCross", Namespace = "http://www.Dornebex.com/noah/")]
     public class ResearchPlantCross : Row {
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid? IdAccession { get; set; }
+        [DataMember] public Guid IdResearchPlantFemale { get; set; }
+        [DataMember] public Guid IdResearchPlantMale { get; set; }
         [DataContract(Name = "ResearchPlantCross.DeleteExceptionDetails", Namespace = "http://www.Dornebex.com/noah/")]
         public class DeleteExceptionDetails : Row { }
     }
 
     [DataContract(Name = "ResearchPlantCrossFruit", Namespace = "http://www.Dornebex.com/noah/")]
     public class ResearchPlantCrossFruit : Row {
+        [DataMember] public string Code { get; set; }
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdResearchPlantCross { get; set; }
     }
 
     [DataContract(Name = "ResearchPlantState", Namespace = "http://www.Dornebex.com/noah/")]
