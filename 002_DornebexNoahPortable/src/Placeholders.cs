@@ -15,11 +15,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
 {
     // The photo gallery (its XAML and view model belong to the files work): it shows nothing.
