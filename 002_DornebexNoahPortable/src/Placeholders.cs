@@ -65,46 +65,8 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
     }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
-{
-    // The photo gallery (its XAML and view model belong to the files work): it shows nothing.
-    public class Dialog : Window
-    {
-        public DialogViewModel ViewModel
-        {
-            get { return DataContext as DialogViewModel; }
-            set { DataContext = value; }
-        }
-    }
-
-    public class DialogViewModel : BaseModel
-    {
-        public DataFileValue DataFileValue { get; set; }
-        public long? IdOfflineWork { get; set; }
-        public bool ReadOnly { get; set; }
-    }
-}
-
 namespace Dornebex.Noah.Portable.Dialogs
 {
-    // The audio recorder (its XAML belongs to the files work): it records nothing; EditCommand
-    // takes the recording to edit.
-    public class AudioRecorderDialog : Window
-    {
-        public AudioRecorderDialogViewModel ViewModel { get; } = new AudioRecorderDialogViewModel();
-    }
-
-    public class AudioRecorderDialogViewModel : BaseModel
-    {
-        public AudioRecorderDialogViewModel()
-        {
-            EditCommand = new SimpleCommand(o => true, o => DataFileValue = o as DataFileValue);
-        }
-
-        public DataFileValue DataFileValue { get; set; }
-        public SimpleCommand EditCommand { get; }
-    }
-
     // The files of an offline work (its window belongs to the offline work): it shows nothing.
     public class OfflineWorkFilesDialog : Window
     {

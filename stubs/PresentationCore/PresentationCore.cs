@@ -5,3 +5,13 @@ namespace System.Windows
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public class RoutedEventArgs : EventArgs { }
 }
+
+namespace System.Windows.Media
+{
+    public class MatrixTransform { }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapSource { }
+}

@@ -8,3 +8,27 @@ namespace System.Windows
     public class Window { }
     public class DataTemplate { }
 }
+
+namespace System.Windows.Controls
+{
+    public class TextBlock { }
+    public class Button { }
+    public class UserControl { }
+    public class Border { }
+    public class Canvas { }
+    public class ContentControl { }
+    public class Grid { }
+    public class Image { }
+    public class ItemsControl { }
+    public class Panel { }
+    public class ProgressBar { }
+    public class ScrollViewer { }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
+    }
+}

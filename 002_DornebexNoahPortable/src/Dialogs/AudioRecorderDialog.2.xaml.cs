@@ -3,7 +3,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Dornebex.Noah.Portable.PackedAudio;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {

@@ -223,6 +223,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                 {
                     DataFileValue = new DataFileValue();
                     Global.CopyProperties(oDataFileValue, DataFileValue);
+                    AudioTranscription = oDataFileValue.Description;
                     audioPlayer.AttachDataFileValue(oDataFileValue, true);
                 }
             });
@@ -302,6 +303,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                         }
                     };
                     DataFileValue.DownloadedFilename = newFilename;
+                    // The bytes go with the value when it is saved (online or into an offline work).
+                    DataFileValue.Data = File.ReadAllBytes(newFilename);
 
 
 

@@ -250,30 +250,6 @@ namespace Dornebex.Noah.Portable.Dialogs
         }
 
         /// <summary>
-        /// A photo cell opens the photo gallery of its value.
-        /// </summary>
-        private void Photo_Click(object sender, RoutedEventArgs e)
-        {
-            var cell = Cell(sender);
-            if (cell == null)
-            {
-                return;
-            }
-            var dialog = new Controls.Common.DataFilePhotoGallery.Dialog { Owner = this };
-            dialog.ViewModel = new Controls.Common.DataFilePhotoGallery.DialogViewModel
-            {
-                DataFileValue = cell.CurrentValue as DataFileValue,
-                IdOfflineWork = ViewModel.WorkingOffline ? ViewModel.WorkOffline?.Id : null,
-                ReadOnly = !cell.IsEditable
-            };
-            dialog.ShowDialog();
-            if (cell.IsEditable && dialog.ViewModel.DataFileValue != null && dialog.ViewModel.DataFileValue != cell.CurrentValue)
-            {
-                cell.CurrentValue = dialog.ViewModel.DataFileValue;
-            }
-        }
-
-        /// <summary>
         /// Icons edited in a row mark it changed.
         /// </summary>
         private void UserIcons_InputIconsChanged(object sender, UserIconsInputIconsChangedEventArgs e)
