@@ -9,4 +9,10 @@ namespace System.Windows
 namespace System.Windows.Media
 {
     public class Brush { }
+    public class MatrixTransform { }
+}
+
+namespace System.Windows.Media.Imaging
+{
+    public class BitmapSource { }
 }

@@ -19,4 +19,21 @@ namespace System.Windows.Controls
     public class DataGridColumn { }
     public class UserControl { }
     public enum Orientation { Horizontal, Vertical }
+    public class Border { }
+    public class Canvas { }
+    public class ContentControl { }
+    public class Grid { }
+    public class Image { }
+    public class ItemsControl { }
+    public class Panel { }
+    public class ProgressBar { }
+    public class ScrollViewer { }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
+    }
 }

@@ -153,6 +153,8 @@ namespace NoahPortable.Tests.Bluetooth
         public void ATaskIdReceivedBeforeIsRejected()
         {
             AcceptFiles("Accession A-2");
+            var finished = new ManualResetEventSlim();
+            listener.OnNewFileRequest += (sender, e) => e.ReceiveFileTask.OnFinish += t => finished.Set();
             var data = new byte[] { 1, 2 };
             var id = Guid.NewGuid();
             using (var phone = new Phone(listener))
@@ -161,6 +163,8 @@ namespace NoahPortable.Tests.Bluetooth
                 phone.Send(new EndSendFileBlock() { IdTask = id, Hash = Md5(data) });
                 phone.Receive<EndSendFileResultBlock>();
                 File.Delete(NextCompleted().Filename);
+                // The finished task no longer takes blocks: the repeat meets the connection alone.
+                Assert.True(finished.Wait(10000));
 
                 Assert.False(StartAndSendChunks(phone, id, data).Success);
             }
