@@ -268,6 +268,37 @@ namespace Dornebex.Noah.Portable
             return ret.Id == id ? ret : null;
         }
 
+        /// <summary>
+        /// Get a lite accession (its species and scope) from cache, on cache miss load it from the
+        /// second service; a failed load gives null and is not cached.
+        /// </summary>
+        public static AccessionLite LoadAccessionLite(Guid id)
+        {
+            AccessionLite ret = null;
+            string cacheKey = "AccessionLite." + id.ToString("N");
+            lock (Locker.Lock(cacheKey))
+            {
+                ret = Global.Cache[cacheKey] as AccessionLite;
+                if (ret == null)
+                {
+                    try
+                    {
+                        using (var client = Global.CreateWebServiceClient())
+                        {
+                            ret = client.CacheLoadAccessionLite("CacheObject", id);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Global.Log(ex);
+                    }
+                    if (ret != null)
+                        Global.Cache.Add(cacheKey, ret, id.ToString("N"));
+                }
+            }
+            return ret;
+        }
+
         public static Accession[] LoadAccessions(Guid[] ids, Guid? cancelSignal)
         {
             if (ids == null || ids.Length == 0)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics;
@@ -178,6 +179,47 @@ namespace Dornebex.Noah.Portable
                 if (apiFilesFactory == null)
                     apiFilesFactory = new ChannelFactory<IAPIFiles>(FilesEndpointName);
                 return apiFilesFactory.CreateChannel();
+            }
+        }
+
+        /// <summary>
+        /// A new client of the second service (cached reads, characterization grades); the caller
+        /// disposes it.
+        /// </summary>
+        public static NoahWebServiceClient CreateWebServiceClient()
+        {
+            return new NoahWebServiceClient();
+        }
+
+        private static NoahWebServiceClient classCapture;
+
+        /// <summary>
+        /// The second service's client that the characterization grades are read with, kept open;
+        /// a faulted one is replaced.
+        /// </summary>
+        public static NoahWebServiceClient ClassCapture
+        {
+            get
+            {
+                lock (apiLock)
+                {
+                    if (classCapture != null && classCapture.State == CommunicationState.Faulted)
+                        classCapture.Abort();
+                    if (classCapture == null || classCapture.State != CommunicationState.Created && classCapture.State != CommunicationState.Opened)
+                        classCapture = CreateWebServiceClient();
+                    return classCapture;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A species' labels (its characterization types), from the second service.
+        /// </summary>
+        public static IEnumerable<SpeciesLabelLite> ListSpeciesLabels(Guid idSpecies)
+        {
+            using (var client = CreateWebServiceClient())
+            {
+                return client.ListSpeciesLabels(idSpecies) ?? new SpeciesLabelLite[0];
             }
         }
 
@@ -489,6 +531,20 @@ namespace Dornebex.Noah.Portable
         public static bool ShowPreviousDistinctMark(Accession accession, object currentValue, bool? isSegregate, bool hasPrevious, object previousValue, bool? previousIsSegregate)
         {
             return hasPrevious && (!Equals(currentValue, previousValue) || (isSegregate ?? false) != (previousIsSegregate ?? false));
+        }
+
+        /// <summary>
+        /// A trial's label: its code (withTrial) and, for one of its fields (item), the field's
+        /// client, joined by " - ".
+        /// </summary>
+        public static string GetTrialItemLabel(Trial trial, TrialItem item, bool withTrial)
+        {
+            var parts = new[]
+            {
+                withTrial ? trial?.Code : null,
+                item != null ? CacheObject.LoadClient(item.IdClient)?.Name : null,
+            };
+            return string.Join(" - ", parts.Where(x => !string.IsNullOrEmpty(x)));
         }
 
         public static Brush MakeSolidColorBrush(Color color)

@@ -35,11 +35,6 @@ namespace Dornebex.Noah.Portable.Controls.StockControl
     public class Dialog : Window { }
 }
 
-namespace Dornebex.Noah.Portable.Controls.Trials
-{
-    public class Dialog : Window { }
-}
-
 namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
 {
     public class Dialog : Window { }

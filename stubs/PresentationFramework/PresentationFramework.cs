@@ -8,3 +8,11 @@ namespace System.Windows
     public class Window { }
     public class DataTemplate { }
 }
+
+namespace System.Windows.Controls
+{
+    public class UserControl { }
+    public class DataGrid : DependencyObject { }
+    public class TextBlock { }
+    public class Button { }
+}

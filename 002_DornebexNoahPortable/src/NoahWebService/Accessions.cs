@@ -181,12 +181,15 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "TypeGenus", Namespace = "http://www.Dornebex.com/noah/")]
     public class TypeGenus : Row {
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public string Name { get; set; }
     }
 
     [DataContract(Name = "TypeSpecies", Namespace = "http://www.Dornebex.com/noah/")]
     public class TypeSpecies : Row {
         [DataMember] public string CommonName { get; set; }
         [DataMember] public Guid Id { get; set; }
+        [DataMember] public Guid IdGenus { get; set; }
+        [DataMember] public string ScientificName { get; set; }
     }
 
     [DataContract(Name = "TypeSubspecies", Namespace = "http://www.Dornebex.com/noah/")]

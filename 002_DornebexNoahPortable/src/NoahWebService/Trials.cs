@@ -57,19 +57,43 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "TrialItemVariety", Namespace = "http://www.Dornebex.com/noah/")]
     public class TrialItemVariety : Row {
         [DataMember] public CharacterizationGroup CharacterizationGroup { get; set; }
-        [DataMember] public object CharacterizationRow { get; set; }
+        [DataMember] public CharacterizationTableRow CharacterizationRow { get; set; }
         [DataMember] public int? Fruits { get; set; }
         [DataMember] public bool HasDataCollection { get; set; }
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid? IdAccession { get; set; }
         [DataMember] public Guid? IdDenomination { get; set; }
         [DataMember] public Guid? IdParentItem { get; set; }
-        [DataMember] public Guid IdSpecies { get; set; }
+        [DataMember] public Guid? IdSpecies { get; set; }
         [DataMember] public Guid IdTrialItem { get; set; }
         [DataMember] public Guid IdTrialVariety { get; set; }
         [DataMember] public TrialItemVarietyInfo Info { get; set; }
         [DataMember] public int? Plants { get; set; }
         [DataMember] public int? Position { get; set; }
+    }
+
+    /// <summary>
+    /// A variety's row of the characterization table: its characterization row, whose concept names
+    /// the concepts (scopes) it is characterized in.
+    /// </summary>
+    [DataContract(Name = "CharacterizationTableRow", Namespace = "http://www.Dornebex.com/noah/")]
+    public class CharacterizationTableRow : Row {
+        [DataMember] public CharacterizationRow Row { get; set; }
+    }
+
+    [DataContract(Name = "CharacterizationRow", Namespace = "http://www.Dornebex.com/noah/")]
+    public class CharacterizationRow : Row {
+        [DataMember] public CharacterizationConcept Concept { get; set; }
+    }
+
+    [DataContract(Name = "CharacterizationConcept", Namespace = "http://www.Dornebex.com/noah/")]
+    public class CharacterizationConcept : Row {
+        [DataMember] public Concept[] Concept { get; set; }
+    }
+
+    [DataContract(Name = "Concept", Namespace = "http://www.Dornebex.com/noah/")]
+    public class Concept : Row {
+        [DataMember] public Guid Id { get; set; }
     }
 
     [DataContract(Name = "TrialItemVarietyDataCollection", Namespace = "http://www.Dornebex.com/noah/")]

@@ -19,21 +19,14 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using Dornebex.Noah.ExportData;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Accessions;
-using Dornebex.Noah.Portable.Controls.Barcode;
-using Dornebex.Noah.Portable.Controls.Sample;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Properties;
 using Dornebex.Noah.Portable.Tools.Behavior;
-using Dornebex.Noah.Portable.Tools.Characterization;
 using Dornebex.Noah.Portable.Tools.Commands;
-using Dornebex.Noah.Tools;
 using NW = Dornebex.Noah.Portable.NoahWebService;
-using CS = Dornebex.Noah.Portable.Controls.Sample;
-using CB = Dornebex.Noah.Portable.Controls.Barcode;
 
 namespace Dornebex.Noah.Portable.Controls.Trials {
     public partial class DialogViewModel : BaseModel {
@@ -133,6 +126,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             LoadTrialCommand = new SimpleCommand(
                     o => !String.IsNullOrEmpty(o as string ?? TrialToLoad) && !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
+                        // IsLoading is set first, so that resetting the flags below starts no
+                        // rebuild of its own (their setters skip it while a load runs).
+                        IsLoading = true;
+
                         // These flags are reset before the worker starts, and the worker reads
                         // them while filtering rows.
                         ShowPlants = ShowDataCollection = ShowFruits = false;
@@ -148,8 +145,14 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         this.progress.CancelSignal = cancelSignal;
                         ProgressDialog progressDialog = ProgressDialog.Create(this.progress, Window);
 
-                        IsLoading = true;
                         Task task1 = Task.Run(async delegate () {
+#if TRIAL_TABLES
+                            // Out of the build: this builds the tree through a second service's trial
+                            // and characterization tables (LoadTrial, CacheLoadConcept,
+                            // GetCharacterizationTableBySpecificationAndAccessionsAsync), ObservableTrial,
+                            // species labels and a 29-argument TrialTreeItem constructor, which exist
+                            // nowhere. The same job, with the service the program has, is
+                            // InitializeAsync and ReloadTreeAsync (below).
                             using (NoahWebServiceClient nws = Global.CreateWebServiceClient()) {
 
                                 NW.Trial trial = nws.LoadTrial(
@@ -630,13 +633,25 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                     IsLoading = false;
                                 });
                             }
+#else
+                            // The trial is found by its code (or a list of the trials its words find is
+                            // offered), its data shown and its tree built; then the dialog closes.
+                            Dialog = progressDialog;
+                            await LoaderAsync(() => InitializeAsync(null, codeToLoad, null, null, progressDialog));
+
+                            Global.Action(delegate () {
+                                if (trialLoaded != null) {
+                                    Title = string.Format("Trial - {0}", Global.GetTrialItemLabel(trialLoaded, null, true));
+                                }
+                            });
+#endif
                         }
                         ).ContinueWith(async t1 => {
                             // Only faults are handled. A cancelled load already hid the dialog and
                             // returned normally.
                             if (t1.IsFaulted) {
                                 LoadingException = t1.Exception;
-                                Log.e(LoadingException, t1.Exception.Message);
+                                Global.Log(LoadingException);
                                 string message = LoadingException.Message;
                                 if (InnerMessages != null) {
                                     // The error is attached to TrialToLoad only when InnerMessages
@@ -658,7 +673,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                     // A FaultException wrapped in the aggregate is reported as a
                                     // connection problem rather than a trial error.
                                     if (LoadingException is AggregateException && ((AggregateException)LoadingException).InnerException is FaultException) {
-                                        NoahMessageBox.Show("Reset the internet connection, if you can't reconnect again press the button to login.");
+                                        NoahMessageBox.Show("Reset the internet connection, if you can't reconnect again press the button to login.", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Warning);
                                     }
                                 });
                             }
@@ -734,6 +749,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     }
                 );
 
+#if TRIAL_TABLES
+            // Out of the build with the load above: the edit dialog is given nothing of the
+            // selection, and what it writes back to (each item's SpeciesDataDefinitions, the column
+            // histories, the accessions' cache files) only that load builds. The checked items are
+            // edited together in the characterization editor (LoadCharacterizations).
             EditCharacterizationCommand = new SimpleCommand(
                     o => trialLoaded != null && !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
@@ -982,6 +1002,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             EditCharacterizationCommand.AddPropertyDependency("TreeItems", this);
             EditCharacterizationCommand.AddPropertyDependency("IsLoading", this);
             EditCharacterizationCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
+#endif
 
             SearchCommand = new SimpleCommand(
                     o => trialLoaded != null && !String.IsNullOrEmpty(Search) && !IsLoading && !IsLoadingCharacterizationColumns,
@@ -1010,7 +1031,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     o => trialLoaded != null && !String.IsNullOrEmpty(SelectPlants) && !IsLoading && !IsLoadingCharacterizationColumns,
                     o => {
                         RemoveError("SelectPlants");
-                        bool found = DoSelectPlantsOrFruits(TreeItems, isPlants: true, isFruits: false);
+                        bool found = DoSelectPlantsOrFruits(TreeItems, selectPlants: true, selectFruits: false);
 
                         if (!found) {
                             AddError("SelectPlants", "Not found");
@@ -1018,10 +1039,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     }
                 );
 
-            SearchCommand.AddPropertyDependency("Search", this);
-            SearchCommand.AddPropertyDependency("IsLoading", this);
-            SearchCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
-            SearchCommand.AddPropertyDependency("ShowPlants", this);
+            SelectPlantsCommand.AddPropertyDependency("SelectPlants", this);
+            SelectPlantsCommand.AddPropertyDependency("IsLoading", this);
+            SelectPlantsCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
+            SelectPlantsCommand.AddPropertyDependency("ShowPlants", this);
 
             CancelSelectPlantsCommand = new SimpleCommand(
                     o => true,
@@ -1034,7 +1055,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     o => trialLoaded != null && !String.IsNullOrEmpty(SelectFruits) && !IsLoading && !IsLoadingCharacterizationColumns,
                     o => {
                         RemoveError("SelectFruits");
-                        bool found = DoSelectPlantsOrFruits(TreeItems, isPlants: false, isFruits: true);
+                        bool found = DoSelectPlantsOrFruits(TreeItems, selectPlants: false, selectFruits: true);
 
                         if (!found) {
                             AddError("SelectFruits", "Not found");
@@ -1042,10 +1063,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     }
                 );
 
-            SearchCommand.AddPropertyDependency("Search", this);
-            SearchCommand.AddPropertyDependency("IsLoading", this);
-            SearchCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
-            SearchCommand.AddPropertyDependency("ShowFruits", this);
+            SelectFruitsCommand.AddPropertyDependency("SelectFruits", this);
+            SelectFruitsCommand.AddPropertyDependency("IsLoading", this);
+            SelectFruitsCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
+            SelectFruitsCommand.AddPropertyDependency("ShowFruits", this);
 
             CancelSelectFruitsCommand = new SimpleCommand(
                     o => true,
@@ -1186,7 +1207,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
 
                         ((NWPicker)(item.Control.ControlCharacterizationGrade)).DisplayMemberPath = "Code";
                         ((NWPicker)(item.Control.ControlCharacterizationGrade)).ValuePath = "Id";
-                        ((NWPicker)(item.Control.ControlCharacterizationGrade)).ItemsSource = null;
+                        ((NWPicker)(item.Control.ControlCharacterizationGrade)).ItemsSource = listCharacterizationValue;
 
                         ((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectionChanged += delegate (object sender, DualLabelTreeViewPickerSelectionChangedEventArgs e) {
                             if (((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectedValue == null) {
@@ -1348,11 +1369,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                            var dialog = new SelectDataDefinitionsDialog(selectDataDefinitionsDialogContext);
                                            dialog.Loaded += delegate (object oo, RoutedEventArgs ee) { };
                                            // Characterization starts only when the user chose at
-                                           // least one definition. The scope passed is the
+                                           // least one definition and pressed OK. The scope passed is the
                                            // accession's species when an accession was found.
                                            dialog.Closing += async delegate (object oo, CancelEventArgs ee) {
                                                idDataDefinitions = selectDataDefinitionsDialogContext.ListSelecteds();
-                                               if (idDataDefinitions != null && idDataDefinitions.Length > 0) {
+                                               if (dialog.MyDialogResult == true && idDataDefinitions != null && idDataDefinitions.Length > 0) {
                                                    await CharacterizeTreeItemAsync(item, idDataDefinitions, accession != null ? accession.IdSpecies : idScope);
                                                }
                                            };
@@ -1429,50 +1450,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             }
         }
         #endregion Filtering
-
-        #region Accessions demand
-        /// <summary>
-        /// The walk is recursive. A denomination yields an accession only when its variety links
-        /// exactly one. An item that is both accession and denomination can yield twice.
-        /// </summary>
-        public IEnumerable<Guid> EnumerateAccessions(IEnumerable<TrialTreeItem> node) {
-            if (node != null) {
-                foreach (TrialTreeItem item in node) {
-                    if (item.IsAccession && item.Data.IdAccession.HasValue) {
-                        yield return item.Data.IdAccession.Value;
-                    }
-
-                    if (item.IsDenomination && item.Data.IdDenomination.HasValue) {
-                        var denomination = CacheObject.LoadDenomination(item.Data.IdDenomination.Value);
-                        var aids = CacheObject.ListVarietyZAccessions(denomination.IdVarietyZ);
-                        if (aids != null && aids.Length == 1) {
-                            yield return aids[0];
-                        }
-                    }
-
-                    if (item.Items != null) {
-                        foreach (var itt in EnumerateAccessions(item.Items)) {
-                            yield return itt;
-                        }
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// Only items with a variety contribute, and the value yielded is the trial item's own Id.
-        /// Items whose IdVariety is null are passed over.
-        /// </summary>
-        public static IEnumerable<Guid> EnumerateAccessions(Dornebex.Noah.Portable.NoahWebService.Trial trial) {
-            if (trial.Items != null) {
-                foreach (var ti in trial.Items) {
-                    if (ti.IdVariety != null) {
-                        yield return ti.Id;
-                    }
-                }
-            }
-        }
-        #endregion Accessions demand
 
         #region Characterization update
         private void UpdateCharacterizationDataValues(CharacterizationDialogViewModel.CharacterizationItem row) {

@@ -11,12 +11,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     using System.ComponentModel;
     using System.Xml.Serialization;
     using System.IO;
-    using Dornebex.Noah.Lib.Bluetooth;
     using Dornebex.Noah.Lib.Tools;
     using Dornebex.Noah.Portable.NoahWebService;
     using Dornebex.Noah.Portable.Properties;
     using Dornebex.Noah.Portable.Tools;
-    using Dornebex.Noah.Lib.NoahLib;
     using System.Data;
     using System.Runtime.CompilerServices;
     using System.Drawing;
@@ -29,8 +27,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     using Plot = NoahWebService.Plot;
     using DrawingImage = System.Drawing.Image;
     using DMatrix = System.Drawing.Drawing2D.Matrix;
-    using Dornebex.Noah.Portable.Dialogs.Taxa;
-    using SpeciesDialog = Dornebex.Noah.Portable.Dialogs.Taxa.SpeciesDialog;
 
     public partial class DialogViewModel : BaseModel
     {
@@ -583,6 +579,29 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 }
             }
 
+            /// <summary>
+            /// The variety's kind: an accession, or a denomination (a variety may name both).
+            /// </summary>
+            public bool IsAccession => this.Data?.IdAccession != null;
+
+            public bool IsDenomination => this.Data?.IdDenomination != null;
+
+            /// <summary>
+            /// The label that shows a variety's row: a denomination's, or else an accession's.
+            /// </summary>
+            public string Label => !this.IsVariety ? null : this.IsDenomination ? "DenominationLabel" : this.IsAccession ? "AccessionLabel" : null;
+
+            /// <summary>
+            /// The field (trial item) that the node belongs to.
+            /// </summary>
+            public Guid? IdTrialItem => this.Item?.Id;
+
+            /// <summary>
+            /// The window that shows the node, with the grade picker that selecting the same grade
+            /// uses.
+            /// </summary>
+            public Dialog Control => this.dialogViewModel?.Window as Dialog;
+
             public TrialTreeItem(DialogViewModel viewModel, Guid id)
             {
                 this.Id = id;
@@ -940,7 +959,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         /// accession, fills in the missing levels, and then checks and filters the varieties of
         /// that parent.
         /// </summary>
-        private void TrialAccessionTreeItem_Follow_Click(object o)
+        internal void TrialAccessionTreeItem_Follow_Click(object o)
         {
             if (o is MenuItem menuItem)
             {
@@ -999,27 +1018,28 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                             var accessionFemale = default(Accession);
                             if (idAccessionFemale.HasValue)
                             {
-                                accessionFemale = this.OnlineOrOfflineResultDialog.LoadAccession(idAccessionFemale.Value);
+                                accessionFemale = CacheObject.LoadAccession(idAccessionFemale.Value);
                             }
 
                             var accessionMale = default(Accession);
                             if (idAccessionMale.HasValue)
                             {
-                                accessionMale = this.OnlineOrOfflineResultDialog.LoadAccession(idAccessionMale.Value);
+                                accessionMale = CacheObject.LoadAccession(idAccessionMale.Value);
                             }
 
                             if (treeType == "Female" && accessionFemale != null)
                             {
-                                // The current tree is cleared only once the parent accession has
-                                // loaded, so a failed lookup leaves the existing tree in place.
-                                this.TreeItems.Clear();
+                                // The current tree is cleared (on the UI thread, which shows it) only
+                                // once the parent accession has loaded, so a failed lookup leaves the
+                                // existing tree in place.
+                                Global.Action(() => this.TreeItems.Clear());
                                 await this.LoadTrialAccession(accessionFemale, null, cancelSignal);
                                 return;
                             }
 
                             if (treeType == "Male" && accessionMale != null)
                             {
-                                this.TreeItems.Clear();
+                                Global.Action(() => this.TreeItems.Clear());
                                 await this.LoadTrialAccession(accessionMale, null, cancelSignal);
                                 return;
                             }

@@ -23,6 +23,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     {
         public partial class TrialData : Dornebex.Noah.Lib.Tools.BaseModel
         {
+            private string type;
+            private string time;
+            private string cycle;
+            private string crop;
+            private string state;
+            private string goal;
+
             public string Type
             {
                 get => this.type;
@@ -238,6 +245,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             });
         }
 
+#if TREE_CONCEPTS
+        // Out of the build: nothing calls it, and it needs a flat Tree of trial varieties, concepts
+        // with Number, LocalCode_Text, Code, CodeType, TypeInfo, Management and parents, per-concept
+        // custom columns, binding-expression columns, Global.Denominations, dialogfactory and an
+        // InitializeAsync of the editor, which exist nowhere. The characterization of the checked
+        // items is LoadCharacterizations (its rows from AppendConceptsAsync, its custom columns from
+        // SetupCharacterizationCustomColumns).
         /// <summary>
         /// Builds the characterization screen for the tree items whose IdTrialItemVariety appears
         /// in conceptsToLoad. Expects InitializeAsync to have set trialLoaded already, since
@@ -433,5 +447,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
             await new CharacterizationDialog().InitializeAsync(characterizationDialogContext);
         }
+#endif
     }
 }

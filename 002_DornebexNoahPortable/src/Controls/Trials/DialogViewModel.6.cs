@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.Portable.Dictionary;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Properties;
 using Dornebex.Noah.Portable.Tools;
@@ -51,27 +50,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     if (items.Tag is TrialItem)
                         currentIdTrialItem = (items.Tag as TrialItem).Id;
             }
-            // Only fully checked items count; a null IsChecked (partially checked) is treated as
-            // unchecked.
+            // The checked varieties, plants, fruits and data collections under the fields are
+            // collected with their accessions; closing the progress window aborts.
             Task.Run(async () =>
             {
-                selecteds = TreeItems
-                    .Where(x => x.IsChecked.HasValue && x.IsChecked.Value == true)
-                    .ToList();
-
-                await Global.ActionAsync(() =>
-                {
-                    progress.IsIndeterminate = false;
-                    progress.Maximum = selecteds.Count;
-                    progress.Value = 0;
-                });
-
-                // Tree items that resolve to no accession are dropped, so accessions can be
-                // shorter than selecteds.
-                accessions = selecteds
-                    .Select(x => LoadAccessionByTreeItem(x))
-                    .Where(x => x != null)
-                    .ToList();
+                selecteds = new List<TrialTreeItem>();
+                accessions = new List<Accession>();
+                abort = !await CollectCheckedTreeItemsAsync(selecteds, accessions);
             })
             .ContinueWith(t =>
             {
@@ -222,6 +207,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         dialog.ShowDialog();
                         // Cancelling the picker ends the whole operation.
                         if (dialog.MyDialogResult != true) return;
+                        idDataDefinitions = selectDataDefinitionsDialogContext.ListSelecteds();
                         // The chosen scope is only read and cached when the picker showed the
                         // scope list.
                         if (selectDataDefinitionsDialogContext.ScopesIsVisible)
@@ -234,14 +220,20 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         }
                     }
                     #endregion scope selector
-                    // Only definitions resolved from the remembered scope reach this point;
-                    // nothing here reads a selection made in the picker.
+                    // The definitions are those chosen in the picker, or, on a "Fast" call that
+                    // skipped it, those remembered for the scope.
                     if (idDataDefinitions?.Length > 0)
                     {
                         progressDialog = ProgressDialog.Create(progress, Window);
                         progress.AllowClose = true;
                         Task.Run(async () =>
                         {
+#if GATEWAY_XDEFINITION
+                            // Out of the build: it downloads the values through a second gateway
+                            // (NoahWebService.Service at ConfigurationManager.NoahGateway.Service,
+                            // GetCharacterizationXDefinitionFileAsync, CacheObject.AccessionLocation)
+                            // and builds the editor from the download (CharacterizationDialogViewModel.Create),
+                            // which exist nowhere. The same job with the program's service follows.
                             using (var svr = new NoahWebService.Service(ConfigurationManager.NoahGateway.Service))
                             {
                                 var cancelSignal = Guid.NewGuid();
@@ -282,6 +274,39 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                             }
                             // Null means no data came back; the continuation then opens no editor.
                             return null;
+#else
+                            // The checked items become the editor's rows and the chosen definitions
+                            // its columns (the editor loads their values through the service); the
+                            // modifiers' custom columns are added while it builds.
+                            async Task<CharacterizationDialogViewModel> LoadCharacterizationAsync()
+                            {
+                                await Global.ActionAsync(() =>
+                                {
+                                    progress.Title = "Loading characterization...";
+                                    progress.IsIndeterminate = false;
+                                    progress.Maximum = selecteds.Count;
+                                    progress.Value = 0;
+                                });
+                                var concepts = new List<CharacterizationDialogViewModel.CharacterizationConcept>();
+                                await AppendConceptsAsync(concepts, selecteds, filterIdSpecies, false);
+                                var characterizationDialogContext = default(CharacterizationDialogViewModel);
+                                await Global.ActionAsync(() =>
+                                {
+                                    characterizationDialogContext = new CharacterizationDialogViewModel
+                                    {
+                                        WindowTitle = "Trial " + trialLoaded.Code,
+                                        ObjectCode = trialLoaded.Code,
+                                        IdDataDefinitions = idDataDefinitions,
+                                        Concepts = concepts.ToArray(),
+                                        ShowButtonViewMore = true,
+                                        CustomColumns = new List<CharacterizationDialogCustomColumn>(),
+                                    };
+                                });
+                                return characterizationDialogContext;
+                            }
+
+                            return SetupCharacterizationCustomColumns(LoadCharacterizationAsync(), accessions);
+#endif
                         })
                         .ContinueWith((Task<CharacterizationDialogViewModel> t) => // UI thread, close progress window
                         {

@@ -8,7 +8,6 @@ using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable.Controls.Accessions;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.Portable.NoahCoreService;
 using Dornebex.Noah.Portable.NoahWebService;
 
 namespace Dornebex.Noah.Portable.Controls.Trials {

@@ -11,6 +11,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials
     public partial class DialogViewModel : BaseModel
     {
 
+#if SELECTION_LOCALS
+        // Out of the build: nothing calls them. They are the steps of LoadCharacterizations taken
+        // out of it (they read its locals selecteds, filterIdSpecies and idDataDefinitions through
+        // ety), and they need DialogCharacterization, DialogSelectDataDefinitions, idCapturePackage,
+        // SelectConceptCharacterizationAsync and a three-argument SelectDataDefinitionsDialog, which
+        // exist nowhere. LoadCharacterizations does the same steps in place.
         async Task<CharacterizationDialogViewModel> LoadCharacterizationAsync()
         {
             await Global.ActionAsync(delegate
@@ -67,12 +73,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 ety.defaultDataDefinitions = null;
             };
         }
+#endif
 
         /// <summary>
         /// Walks the tree depth first, visiting an item before its children; a null child list ends
         /// that branch.
         /// </summary>
-        IEnumerable<Guid> EnumerateAccessions(IEnumerable<TrialTreeItem> node)
+        internal IEnumerable<Guid> EnumerateAccessions(IEnumerable<TrialTreeItem> node)
         {
             if (node != null)
             {
@@ -103,7 +110,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         /// Yields the top-level trial varieties first, then the varieties of each item; null trial
         /// yields nothing, and duplicates are not removed.
         /// </summary>
-        IEnumerable<Guid> EnumerateAccessions(Trial trial)
+        internal IEnumerable<Guid> EnumerateAccessions(Trial trial)
         {
             if (trial != null)
             {

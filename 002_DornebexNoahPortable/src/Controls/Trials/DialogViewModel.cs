@@ -4,15 +4,8 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Xml.Serialization;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Portable.Collect;
-using Dornebex.Noah.Portable.Controls.Plants;
-using Dornebex.Noah.Portable.DataStructures;
 using Dornebex.Noah.Portable.Dialogs;
-using Dornebex.Noah.Portable.Dialogs.Fruits;
-using Dornebex.Noah.Portable.Dialogs.Scanner;
-using Dornebex.Noah.Portable.Messages.WPF;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.Settings;
 using Dornebex.Noah.Portable.Tools;
 using Dornebex.Noah.Portable.Tools.Commands;
 
@@ -588,7 +581,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             }
         }
 
-        private Boolean keepChecks;
         public Boolean KeepChecks
         {
             get
@@ -607,7 +599,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             }
         }
 
-        private TrialItem selectedTrialItem;
         public TrialItem SelectedTrialItem
         {
             get
@@ -626,7 +617,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             }
         }
 
-        private Boolean previousAutocheck;
         public Boolean PreviousAutocheck
         {
             get
@@ -645,7 +635,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             }
         }
 
-        private Boolean treeViewEnabled;
         public Boolean TreeViewEnabled
         {
             get

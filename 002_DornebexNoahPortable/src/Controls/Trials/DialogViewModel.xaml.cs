@@ -7,18 +7,12 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Dornebex.Noah.Lib.Constants;
-using Dornebex.Noah.Lib.Extensions;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Portable.Controls.Plants;
-using Dornebex.Noah.Portable.Controls.WindowDataCollection;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
-using Dornebex.Noah.Portable.Notifiers;
 using Dornebex.Noah.Portable.Properties;
 using Dornebex.Noah.Portable.Tools.Commands;
 using Dornebex.Noah.Portable.Tools;
-using Dornebex.Noah.Portable.Controls.Characterization.HeaderEditor;
 using Window = System.Windows.Window;
 
 namespace Dornebex.Noah.Portable.Controls.Trials
@@ -175,153 +169,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     // below them.
                     if (!editableByUser)
                         continue;
-                    Global.Action(() =>
-                    {
-                        progress.Title = "Getting data...";
-                        progress.Value = 0m;
-                        progress.IsIndeterminate = true;
-                    });
-                    // Varieties are sorted by item position with unset positions last, then by
-                    // trial position, then by denomination name or accession code. The id in "N"
-                    // form is the final tie-break, so equal names keep a stable order between
-                    // loads.
-                    var queryVarieties = subitem.TrialItemVarieties.Select(x => new { TrialItemVariety = x, TrialVariety = trialLoaded.TrialVarieties.Where(y => y.Id == x.IdTrialVariety).FirstOrDefault(), HasDataCollection = x.HasDataCollection }).OrderBy(x => x.TrialItemVariety?.Position ?? int.MaxValue).ThenBy(x => x.TrialVariety?.Position).ThenBy(x => x.TrialVariety.IdDenomination.HasValue ? (CacheObject.LoadDenomination(x.TrialVariety.IdDenomination.Value)?.Name ?? string.Empty) : x.TrialVariety.IdAccession.HasValue ? CacheObject.LoadAccession(x.TrialVariety.IdAccession.Value)?.Code : string.Empty).ThenBy(x => x.TrialVariety.IdDenomination.HasValue ? x.TrialVariety.IdDenomination.Value.ToString("N") : x.TrialVariety.IdAccession.HasValue ? x.TrialVariety.IdAccession.Value.ToString("N") : string.Empty);
-                    var repetitions = new Dictionary<Guid, int>();
-                    if (Settings.Default.TrialsLoadRepetitions)
-                    {
-                        Global.Action(() =>
-                        {
-                            progress.Title = "Getting data...";
-                            progress.Value = 0m;
-                            progress.IsIndeterminate = true;
-                        });
-                        // Only denominations or accessions that occur more than once get a
-                        // counter, starting at 0. Single occurrences never show a repetition
-                        // label.
-                        var counter = queryVarieties.Where(x => x.TrialItemVariety.IdDenomination.HasValue).GroupBy(p => p.TrialItemVariety.IdDenomination, (cK, cl) => new Tuple<Guid, int> (cl.First().TrialItemVariety.IdDenomination.Value, cl.Count())).ToList();
-                        foreach (var count in counter)
-                        {
-                            if (count.Item2 > 1)
-                            {
-                                repetitions.Add(count.Item1, 0);
-                            }
-                        }
-                        var counter2 = queryVarieties.Where(x => x.TrialItemVariety.IdAccession.HasValue).GroupBy(p => p.TrialItemVariety.IdAccession, (cK, cl) => new Tuple<Guid, int>(cl.First().TrialItemVariety.IdAccession.Value, cl.Count())).ToList();
-                        foreach (var count in counter2)
-                        {
-                            if (count.Item2 > 1)
-                            {
-                                repetitions.Add(count.Item1, 0);
-                            }
-                        }
-                    }
-                    Global.Action(() =>
-                    {
-                        progress.Title = "Loading tree...";
-                        progress.Value = 0m;
-                        progress.IsIndeterminate = false;
-                        // The maximum is the number of varieties of this field, so the bar
-                        // restarts for each field.
-                        progress.Maximum = queryVarieties.Count();
-                    });
-                    // Progress is pushed to the UI at most about once a second, to avoid flooding
-                    // the dispatcher. The next deadline is set when the UI update runs.
-                    var nextUpdate = DateTime.UtcNow.AddSeconds(1);
-                    var index = 0;
-                    foreach (var variety in queryVarieties)
-                    {
-                        var trialVariety = variety.TrialVariety;
-                        var trialItemVariety = variety.TrialItemVariety;
-                        if (variety.HasDataCollection && !HasDataCollection)
-                            HasDataCollection = true;
-                        index++;
-                        if (nextUpdate < DateTime.UtcNow)
-                        {
-                            Global.Action(() =>
-                            {
-                                progress.Value = index;
-                                nextUpdate = DateTime.UtcNow.AddSeconds(1);
-                            });
-                        }
-                        if (trialItemVariety.Plants.HasValue && trialItemVariety.Plants.Value > 0)
-                        {
-                            if (!HasPlants)
-                                HasPlants = true;
-                        }
-                        if (trialItemVariety.Fruits.HasValue && trialItemVariety.Fruits.Value > 0)
-                        {
-                            if (!HasFruits)
-                                HasFruits = true;
-                        }
-                        var current = new TrialTreeItem(this, trialItemVariety.Id)
-                        {
-                            Parent = clientInfo,
-                            Data = trialItemVariety,
-                            Item = trialLoaded.Items.FirstOrDefault(x => x.Id == trialItemVariety.IdTrialItem),
-                            IsClient = false,
-                            IsVariety = true,
-                            IsChecked = false,
-                            Repetition = null
-                        };
-                        var accession = variety.TrialItemVariety.Info.IdAccession;
-                        current.Name = variety.TrialItemVariety.Info.Code;
-                        if (Settings.Default.TrialsLoadRepetitions)
-                        {
-                            if (trialVariety.IdDenomination.HasValue)
-                            {
-                                if (repetitions.ContainsKey(trialVariety.IdDenomination.Value))
-                                {
-                                    // The counter is incremented before formatting, so the first
-                                    // occurrence shows "(Rep 1)" and the third "(Rep 3)". "#,###"
-                                    // adds a group separator, giving "(Rep 1,234)".
-                                    repetitions[trialVariety.IdDenomination.Value] = repetitions[trialVariety.IdDenomination.Value] + 1;
-                                    current.Repetition = string.Format("(Rep {0})", repetitions[trialVariety.IdDenomination.Value].ToString("#,###"));
-                                }
-                            }
-                            else if (trialVariety.IdAccession.HasValue && repetitions.ContainsKey(trialVariety.IdAccession.Value))
-                            {
-                                repetitions[trialVariety.IdAccession.Value] = repetitions[trialVariety.IdAccession.Value] + 1;
-                                current.Repetition = string.Format("(Rep {0})", repetitions[trialVariety.IdAccession.Value].ToString("#,###"));
-                            }
-                        }
-                        // The characterization group name is prefixed only when it differs,
-                        // ignoring case, from both the denomination name and the accession code.
-                        // For example, group "G1" and code "A7" give "G1, A7".
-                        if (UseRecoding && !string.IsNullOrEmpty(trialItemVariety.CharacterizationGroup.Name) && (!string.Equals(trialItemVariety.CharacterizationGroup.Name, variety?.TrialVariety?.Denomination?.Name, StringComparison.InvariantCultureIgnoreCase) && !string.Equals(trialItemVariety.CharacterizationGroup.Name, variety?.TrialVariety?.Accession?.Code, StringComparison.InvariantCultureIgnoreCase)))
-                        {
-                            current.Name = trialItemVariety.CharacterizationGroup.Name + ", " + current.Name;
-                        }
-                        if (accession.HasValue)
-                            current.IdAccession = accession.Value;
-                        if ((trialVariety.IdDenomination.HasValue || trialVariety.IdAccession.HasValue))
-                        {
-                            // The item's own position takes priority. The trial variety's position
-                            // is used only when it is greater than 0.
-                            if (variety.TrialItemVariety.Position.HasValue)
-                            {
-                                current.VarietyPosition = string.Format("#{0}", variety.TrialItemVariety.Position.Value.ToString("#,###"));
-                            }
-                            else if (trialVariety.Position > 0)
-                            {
-                                current.VarietyPosition = string.Format("#{0}", trialVariety.Position.ToString("#,###"));
-                            }
-                        }
-                        clientInfo.Items.Add(current);
-                        // Plants, fruits and data collection are added only when both the trial
-                        // configuration allows them and the user chose to show them.
-                        if (trialLoaded.Configuration.AllowPlants && ShowPlants)
-                        {
-                            AppendPlants(current, trialItemVariety, plants);
-                        }
-                        if (trialLoaded.Configuration.AllowFruits && ShowFruits)
-                        {
-                            AppendFruits(current, trialItemVariety, fruits);
-                        }
-                        if (trialLoaded.Configuration.AllowDataCollection && ShowDataCollection)
-                        {
-                            AppendDataCollection(dc, trialItemVariety.Id, TrialItemVarietyDataCollectionType.TrialItemVariety, current);
-                        }
-                    }
+                    LoadTreeTrialVarietyLevel(clientInfo, listPlants, progress.CancelSignal);
                 }
                 // Plant and fruit data collection runs after all varieties are built, because
                 // treePlants and treeFruits are only complete at that point.
@@ -362,6 +210,177 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     IsLoading = false;
                 });
             });
+        }
+
+        /// <summary>
+        /// Adds under a field's node the varieties of its trial item, sorted, named and numbered as
+        /// the tree shows them, with their plants, fruits and data collection from listPlants
+        /// (loaded as the Show options ask when null). A node that has its varieties already is
+        /// left as it is. They are built apart and then put under the node on the UI thread.
+        /// </summary>
+        internal Task LoadTreeTrialVarietyLevel(TrialTreeItem clientInfo, Tuple<TrialItemVarietyPlant[], TrialItemVarietyFruit[], TrialItemVarietyDataCollection[]> listPlants, Guid? cancelSignal)
+        {
+            if (clientInfo.Items.Any(x => x.IsVariety))
+                return Task.CompletedTask;
+            var subitem = clientInfo.Item;
+            listPlants = listPlants ?? CacheObject.ListTrialItemsTreeLoaded(trialLoaded.Id, ShowPlants, ShowFruits, ShowDataCollection, cancelSignal);
+            var plants = listPlants.Item1;
+            var fruits = listPlants.Item2;
+            var dc = listPlants.Item3;
+            var varieties = new List<TrialTreeItem>();
+            Global.Action(() =>
+            {
+                progress.Title = "Getting data...";
+                progress.Value = 0m;
+                progress.IsIndeterminate = true;
+            });
+            // Varieties are sorted by item position with unset positions last, then by
+            // trial position, then by denomination name or accession code. The id in "N"
+            // form is the final tie-break, so equal names keep a stable order between
+            // loads.
+            var queryVarieties = subitem.TrialItemVarieties.Select(x => new { TrialItemVariety = x, TrialVariety = trialLoaded.TrialVarieties.Where(y => y.Id == x.IdTrialVariety).FirstOrDefault(), HasDataCollection = x.HasDataCollection }).OrderBy(x => x.TrialItemVariety?.Position ?? int.MaxValue).ThenBy(x => x.TrialVariety?.Position).ThenBy(x => x.TrialVariety.IdDenomination.HasValue ? (CacheObject.LoadDenomination(x.TrialVariety.IdDenomination.Value)?.Name ?? string.Empty) : x.TrialVariety.IdAccession.HasValue ? CacheObject.LoadAccession(x.TrialVariety.IdAccession.Value)?.Code : string.Empty).ThenBy(x => x.TrialVariety.IdDenomination.HasValue ? x.TrialVariety.IdDenomination.Value.ToString("N") : x.TrialVariety.IdAccession.HasValue ? x.TrialVariety.IdAccession.Value.ToString("N") : string.Empty);
+            var repetitions = new Dictionary<Guid, int>();
+            if (Settings.Default.TrialsLoadRepetitions)
+            {
+                Global.Action(() =>
+                {
+                    progress.Title = "Getting data...";
+                    progress.Value = 0m;
+                    progress.IsIndeterminate = true;
+                });
+                // Only denominations or accessions that occur more than once get a
+                // counter, starting at 0. Single occurrences never show a repetition
+                // label.
+                var counter = queryVarieties.Where(x => x.TrialItemVariety.IdDenomination.HasValue).GroupBy(p => p.TrialItemVariety.IdDenomination, (cK, cl) => new Tuple<Guid, int> (cl.First().TrialItemVariety.IdDenomination.Value, cl.Count())).ToList();
+                foreach (var count in counter)
+                {
+                    if (count.Item2 > 1)
+                    {
+                        repetitions.Add(count.Item1, 0);
+                    }
+                }
+                var counter2 = queryVarieties.Where(x => x.TrialItemVariety.IdAccession.HasValue).GroupBy(p => p.TrialItemVariety.IdAccession, (cK, cl) => new Tuple<Guid, int>(cl.First().TrialItemVariety.IdAccession.Value, cl.Count())).ToList();
+                foreach (var count in counter2)
+                {
+                    if (count.Item2 > 1)
+                    {
+                        repetitions.Add(count.Item1, 0);
+                    }
+                }
+            }
+            Global.Action(() =>
+            {
+                progress.Title = "Loading tree...";
+                progress.Value = 0m;
+                progress.IsIndeterminate = false;
+                // The maximum is the number of varieties of this field, so the bar
+                // restarts for each field.
+                progress.Maximum = queryVarieties.Count();
+            });
+            // Progress is pushed to the UI at most about once a second, to avoid flooding
+            // the dispatcher. The next deadline is set when the UI update runs.
+            var nextUpdate = DateTime.UtcNow.AddSeconds(1);
+            var index = 0;
+            foreach (var variety in queryVarieties)
+            {
+                var trialVariety = variety.TrialVariety;
+                var trialItemVariety = variety.TrialItemVariety;
+                if (variety.HasDataCollection && !HasDataCollection)
+                    HasDataCollection = true;
+                index++;
+                if (nextUpdate < DateTime.UtcNow)
+                {
+                    Global.Action(() =>
+                    {
+                        progress.Value = index;
+                        nextUpdate = DateTime.UtcNow.AddSeconds(1);
+                    });
+                }
+                if (trialItemVariety.Plants.HasValue && trialItemVariety.Plants.Value > 0)
+                {
+                    if (!HasPlants)
+                        HasPlants = true;
+                }
+                if (trialItemVariety.Fruits.HasValue && trialItemVariety.Fruits.Value > 0)
+                {
+                    if (!HasFruits)
+                        HasFruits = true;
+                }
+                var current = new TrialTreeItem(this, trialItemVariety.Id)
+                {
+                    Parent = clientInfo,
+                    Data = trialItemVariety,
+                    Item = trialLoaded.Items.FirstOrDefault(x => x.Id == trialItemVariety.IdTrialItem),
+                    IsClient = false,
+                    IsVariety = true,
+                    IsChecked = false,
+                    Repetition = null
+                };
+                var accession = variety.TrialItemVariety.Info.IdAccession;
+                current.Name = variety.TrialItemVariety.Info.Code;
+                if (Settings.Default.TrialsLoadRepetitions)
+                {
+                    if (trialVariety.IdDenomination.HasValue)
+                    {
+                        if (repetitions.ContainsKey(trialVariety.IdDenomination.Value))
+                        {
+                            // The counter is incremented before formatting, so the first
+                            // occurrence shows "(Rep 1)" and the third "(Rep 3)". "#,###"
+                            // adds a group separator, giving "(Rep 1,234)".
+                            repetitions[trialVariety.IdDenomination.Value] = repetitions[trialVariety.IdDenomination.Value] + 1;
+                            current.Repetition = string.Format("(Rep {0})", repetitions[trialVariety.IdDenomination.Value].ToString("#,###"));
+                        }
+                    }
+                    else if (trialVariety.IdAccession.HasValue && repetitions.ContainsKey(trialVariety.IdAccession.Value))
+                    {
+                        repetitions[trialVariety.IdAccession.Value] = repetitions[trialVariety.IdAccession.Value] + 1;
+                        current.Repetition = string.Format("(Rep {0})", repetitions[trialVariety.IdAccession.Value].ToString("#,###"));
+                    }
+                }
+                // The characterization group name is prefixed only when it differs,
+                // ignoring case, from both the denomination name and the accession code.
+                // For example, group "G1" and code "A7" give "G1, A7".
+                if (UseRecoding && !string.IsNullOrEmpty(trialItemVariety.CharacterizationGroup.Name) && (!string.Equals(trialItemVariety.CharacterizationGroup.Name, variety?.TrialVariety?.Denomination?.Name, StringComparison.InvariantCultureIgnoreCase) && !string.Equals(trialItemVariety.CharacterizationGroup.Name, variety?.TrialVariety?.Accession?.Code, StringComparison.InvariantCultureIgnoreCase)))
+                {
+                    current.Name = trialItemVariety.CharacterizationGroup.Name + ", " + current.Name;
+                }
+                if (accession.HasValue)
+                    current.IdAccession = accession.Value;
+                if ((trialVariety.IdDenomination.HasValue || trialVariety.IdAccession.HasValue))
+                {
+                    // The item's own position takes priority. The trial variety's position
+                    // is used only when it is greater than 0.
+                    if (variety.TrialItemVariety.Position.HasValue)
+                    {
+                        current.VarietyPosition = string.Format("#{0}", variety.TrialItemVariety.Position.Value.ToString("#,###"));
+                    }
+                    else if (trialVariety.Position > 0)
+                    {
+                        current.VarietyPosition = string.Format("#{0}", trialVariety.Position.ToString("#,###"));
+                    }
+                }
+                varieties.Add(current);
+                // Plants, fruits and data collection are added only when both the trial
+                // configuration allows them and the user chose to show them.
+                if (trialLoaded.Configuration.AllowPlants && ShowPlants)
+                {
+                    AppendPlants(current, trialItemVariety, plants);
+                }
+                if (trialLoaded.Configuration.AllowFruits && ShowFruits)
+                {
+                    AppendFruits(current, trialItemVariety, fruits);
+                }
+                if (trialLoaded.Configuration.AllowDataCollection && ShowDataCollection)
+                {
+                    AppendDataCollection(dc, trialItemVariety.Id, TrialItemVarietyDataCollectionType.TrialItemVariety, current);
+                }
+            }
+            Global.Action(() =>
+            {
+                foreach (var node in varieties)
+                    clientInfo.Items.Add(node);
+            });
+            return Task.CompletedTask;
         }
 
         /// <summary>

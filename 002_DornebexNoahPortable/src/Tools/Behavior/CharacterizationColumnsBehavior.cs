@@ -46,6 +46,7 @@ namespace Dornebex.Noah.Portable.Tools.Behavior
 						{
 							Concept = new CharacterizationDialogViewModel.CharacterizationConcept { CharacterizationGroup = item.CharacterizationGroup }
 						};
+						row.Concept.CharacterizationItem = row;
 						row.Data = dataDefinitions.Select(definition =>
 						{
 							var data = new CharacterizationDialogViewModel.CharacterizationItemData(false) { DataDefinition = definition, Row = row };
