@@ -380,9 +380,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     idsAccession = new Guid[] { item.IdAccession.Value };
                 }
 
-                // Guid.Empty means no species filter. With a filter set, items whose species is
-                // unknown (Guid.Empty) are skipped as well.
-                if (filterIdSpecies != Guid.Empty && idSpecies != filterIdSpecies)
+                // Guid.Empty means no species filter. The filter is a species or a genus, as the
+                // scope selector offers them. With a filter set, items whose species is unknown
+                // (Guid.Empty) are skipped as well.
+                if (filterIdSpecies != Guid.Empty && idSpecies != filterIdSpecies && CacheObject.LoadTypeSpecies(idSpecies)?.IdGenus != filterIdSpecies)
                 {
                     continue;
                 }
