@@ -228,6 +228,9 @@ namespace Dornebex.Velnelin.BluetoothServices
                 StartSendFileBlock = block
             };
 
+            task.OnLog += Child_OnLog;
+            task.OnFinish += RunningTask_OnFinish;
+
             var newFileRequest = new ClientConnectionNewFileRequestEventArgs() { ReceiveFileTask = task };
             bool isRepeated = owner.CheckRunningTaskId(block.IdTask);
             if (!isRepeated)
@@ -239,8 +242,6 @@ namespace Dornebex.Velnelin.BluetoothServices
             task.RejectFile = isRepeated || !newFileRequest.Handled || newFileRequest.RejectFile;
             task.Name = newFileRequest.Name;
 
-            task.OnLog += Child_OnLog;
-            task.OnFinish += RunningTask_OnFinish;
             lock (runningTasks)
             {
                 runningTasks.Add(task);
