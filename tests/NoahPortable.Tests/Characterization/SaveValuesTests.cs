@@ -8,10 +8,7 @@ using Xunit;
 namespace NoahPortable.Tests.Characterization
 {
     /// <summary>
-    /// The editor's values on their way to the service. The editor's own classes (its view model,
-    /// which implements the drag behaviour's interface of a Behavior&lt;DataGrid&gt;, and everything
-    /// nested in it; its cells hold templates and a Thickness) do not load under Mono, which has no
-    /// PresentationFramework: what is tested is what the save hands to the contracts.
+    /// The editor's values on their way to the service: what the save hands to the contracts.
     /// </summary>
     [Collection("Global")]
     public class SaveValuesTests
