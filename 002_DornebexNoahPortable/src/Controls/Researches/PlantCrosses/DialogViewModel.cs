@@ -254,9 +254,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
         }
 
         /// <summary>
-        /// The service loads researches by id alone: the code is looked for among the researches
-        /// of every state, each loaded through the cache. A code that none has is an error of
-        /// ResearchCode.
+        /// A code that no research has is an error of ResearchCode.
         /// </summary>
         private void LoadResearch()
         {
@@ -265,34 +263,14 @@ namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
             SelectedPhase = null;
             Research = null;
             Phases = new ResearchPhase[0];
-            var states = (ResearchState[])Enum.GetValues(typeof(ResearchState));
-            CacheObject.ListResearchesAsync(null, false, states, null, (ids, total, ex) =>
+            ResearchByCode.FindAsync(code, (found, foundPhases, error) =>
             {
-                var found = ids?.Select(x => CacheObject.LoadResearch(x))
-                    .FirstOrDefault(x => string.Equals(x?.Code, code, StringComparison.OrdinalIgnoreCase));
-                var foundPhases = found == null
-                    ? new ResearchPhase[0]
-                    : (CacheObject.ListResearchPhases(found.Id) ?? new Guid[0])
-                        .Select(x => CacheObject.LoadResearchPhase(x))
-                        .Where(x => x != null)
-                        .OrderBy(x => x.Number)
-                        .ToArray();
-                Global.Action(() =>
-                {
-                    if (found == null)
-                    {
-                        // Without a list (the call failed) nothing tells whether the code exists.
-                        Status = ids == null ? "The researches could not be listed" + (ex == null ? "" : ": " + ex.Message) : $"The research {code} does not exist";
-                        AddError(nameof(ResearchCode), Status);
-                    }
-                    else
-                    {
-                        Status = null;
-                    }
-                    Research = found;
-                    Phases = foundPhases;
-                    IsBusy = false;
-                });
+                Status = error;
+                if (error != null)
+                    AddError(nameof(ResearchCode), error);
+                Research = found;
+                Phases = foundPhases;
+                IsBusy = false;
             });
         }
 

@@ -180,9 +180,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
         }
 
         /// <summary>
-        /// The service loads researches by id alone: the code is looked for among the researches
-        /// of every state, each loaded through the cache. A code that none has is an error of
-        /// ResearchCode.
+        /// A code that no research has is an error of ResearchCode.
         /// </summary>
         private void LoadResearch()
         {
@@ -191,35 +189,14 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
             SelectedPhase = null;
             Research = null;
             Phases = new ResearchPhaseItem[0];
-            var states = (ResearchState[])Enum.GetValues(typeof(ResearchState));
-            CacheObject.ListResearchesAsync(null, false, states, null, (ids, total, ex) =>
+            ResearchByCode.FindAsync(code, (found, foundPhases, error) =>
             {
-                var found = ids?.Select(x => CacheObject.LoadResearch(x))
-                    .FirstOrDefault(x => string.Equals(x?.Code, code, StringComparison.OrdinalIgnoreCase));
-                var foundPhases = found == null
-                    ? new ResearchPhaseItem[0]
-                    : (CacheObject.ListResearchPhases(found.Id) ?? new Guid[0])
-                        .Select(x => CacheObject.LoadResearchPhase(x))
-                        .Where(x => x != null)
-                        .OrderBy(x => x.Number)
-                        .Select(x => new ResearchPhaseItem(x))
-                        .ToArray();
-                Global.Action(() =>
-                {
-                    if (found == null)
-                    {
-                        // Without a list (the call failed) nothing tells whether the code exists.
-                        Status = ids == null ? "The researches could not be listed" + (ex == null ? "" : ": " + ex.Message) : $"The research {code} does not exist";
-                        AddError(nameof(ResearchCode), Status);
-                    }
-                    else
-                    {
-                        Status = null;
-                    }
-                    Research = found;
-                    Phases = foundPhases;
-                    IsBusy = false;
-                });
+                Status = error;
+                if (error != null)
+                    AddError(nameof(ResearchCode), error);
+                Research = found;
+                Phases = foundPhases.Select(x => new ResearchPhaseItem(x)).ToArray();
+                IsBusy = false;
             });
         }
 
