@@ -12,13 +12,9 @@ namespace Dornebex.Noah.Portable
         public static AppThemeManager ThemeManager { get; } = new AppThemeManager();
 
         /// <summary>
-        /// The splash checks for a newer version, except in a debug build (a developer's own).
+        /// Whether the splash checks for a newer version.
         /// </summary>
-#if DEBUG
-        public static bool CheckUpdate { get; set; } = false;
-#else
         public static bool CheckUpdate { get; set; } = true;
-#endif
 
         /// <summary>
         /// Freezes the dictionary's freezable resources (brushes …), so they cost less and can be

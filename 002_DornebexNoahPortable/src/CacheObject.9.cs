@@ -57,7 +57,9 @@ namespace Dornebex.Noah.Portable
                         // so raising it drops all cached research lists at once. The total count
                         // is cached with the page, so a cached hit reports the count from when the
                         // page was fetched.
-                        Global.Cache.Add(key, new Tuple<Guid[], Int32>(r, count), "Research.ListChanged");
+                        // A failed call (null) is not cached: wrapped in the tuple it would not read back as a miss.
+                        if (r != null)
+                            Global.Cache.Add(key, new Tuple<Guid[], Int32>(r, count), "Research.ListChanged");
                         onResponse(r, count, null);
                     }
                     catch (FaultException<NoahWebService.AccessDeniedException> e) { onResponse(null, 0, e); }

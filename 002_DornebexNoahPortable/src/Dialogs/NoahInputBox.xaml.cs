@@ -64,6 +64,16 @@ namespace Dornebex.Noah.Portable.Dialogs
 
         public static TypeButton Show(out string text, string message, string defaultText, Func<string, bool> validate = null, bool multiline = false, bool wide = false, bool password = false, Window owner = null, Visibility visibility = Visibility.Visible)
         {
+            // Callers on a worker thread (a row's state change) are answered from the UI thread.
+            var dispatcher = Application.Current.Dispatcher;
+            if (!dispatcher.CheckAccess())
+            {
+                string answer = null;
+                var result = dispatcher.Invoke(() => Show(out answer, message, defaultText, validate, multiline, wide, password, owner, visibility));
+                text = answer;
+                return result;
+            }
+
             var box = Create(message, defaultText, validate, multiline, wide, password, owner, visibility);
             box.ShowDialog();
             text = box.result == TypeButton.Ok ? box.Value : null;
@@ -72,6 +82,13 @@ namespace Dornebex.Noah.Portable.Dialogs
 
         public static void ShowAsync(string message, Action<string, TypeButton> callback, string defaultText, Func<string, bool> validate = null, bool multiline = false, bool wide = false, bool password = false, Window owner = null, Visibility visibility = Visibility.Visible)
         {
+            var dispatcher = Application.Current.Dispatcher;
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => ShowAsync(message, callback, defaultText, validate, multiline, wide, password, owner, visibility)));
+                return;
+            }
+
             var box = Create(message, defaultText, validate, multiline, wide, password, owner, visibility);
             box.Closed += (sender, e) => callback(box.result == TypeButton.Ok ? box.Value : null, box.result);
             box.Show();

@@ -41,7 +41,7 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     }
 
     public partial class DataFileValue {
-        // Sends each file (a new or changed one) and its bytes; true when all went.
+        // Sends each file (new, changed or marked for deletion) and its bytes; true when all went.
         public static bool UploadDataFileValue(System.Collections.Generic.IEnumerable<DataFileValue> values, Guid? idCancelSignal) {
             try {
                 foreach (var value in values)
@@ -53,10 +53,11 @@ namespace Dornebex.Noah.Portable.NoahWebService {
             }
         }
 
-        // Sends the file and its bytes; unless forced, only a new or changed file is sent.
+        // Sends the file and its bytes; unless forced, only a new or changed file, or one marked
+        // for deletion, is sent.
         public System.Threading.Tasks.Task SaveAsync(bool force = true) {
             return System.Threading.Tasks.Task.Run(() => {
-                if (!force && !IsNew && !IsChanged)
+                if (!force && !IsNew && !IsChanged && Metadata?.IsToDelete != true)
                     return;
                 Global.CallAPI(x => x.SaveDataFileValue(this, Data));
                 IsNew = false;

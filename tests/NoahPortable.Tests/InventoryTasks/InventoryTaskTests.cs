@@ -8,8 +8,9 @@ using Xunit;
 namespace NoahPortable.Tests.InventoryTasks
 {
     /// <summary>
-    /// The screen's view model holds WPF types (Window, DataTemplate) and does not load under Mono:
-    /// these follow its jobs through the parts it calls. No server answers (a closed port).
+    /// The screen's view model cannot be built under Mono (its constructor listens through
+    /// CollectionChangedEventManager, which Mono's WindowsBase lacks): these follow its jobs
+    /// through the parts it calls. No server answers (a closed port).
     /// </summary>
     [Collection("Global")]
     public class InventoryTaskTests

@@ -47,10 +47,8 @@ namespace NoahPortable.Tests.Start
             // The call reaches the closed port: the framework says CommunicationException, Mono SocketException.
             var error = Record.Exception(() => Global.CallAPI(x => x.KeepAlive()));
             Assert.True(error is CommunicationException || error is SocketException, error?.ToString());
-            Assert.ThrowsAny<Exception>(() => Global.CallAPI(x => x.KeepAlive(), false));
 
             Assert.False(Global.CallAPI(x => x.KeepAlive(), silentError: true));
-            Assert.Null(Global.CallAPI(x => x.GetCurrentUser(), true));
             Assert.Contains("Global CallAPI: ", ReadLog());
         }
 

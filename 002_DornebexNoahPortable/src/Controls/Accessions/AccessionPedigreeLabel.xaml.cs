@@ -332,8 +332,7 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
 
         #region OriginsLabel_Loaded
         /// <summary>
-        /// The XAML compiler hooks no event of an element whose type is in this assembly, so the
-        /// origins label's LoadAccession is hooked here.
+        /// The origins label stands in a template, so its LoadAccession is hooked as it loads.
         /// </summary>
         private void OriginsLabel_Loaded(object sender, RoutedEventArgs e)
         {

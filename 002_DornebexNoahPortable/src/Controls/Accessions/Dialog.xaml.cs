@@ -25,7 +25,6 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
 
             ViewModel.Window = this;
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
-            // Not in the XAML: its compiler hooks no event of an element whose type is in this assembly.
             ctrPedigree.LoadAccession += Pedigree_LoadAccession;
         }
 

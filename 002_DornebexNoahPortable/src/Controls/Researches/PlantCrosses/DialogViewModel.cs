@@ -424,7 +424,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
             Global.ThreadPool.Enqueue(() =>
             {
                 string code = null;
-                var error = Send("AddFruit", x => x.SaveResearchPlantCrossFruit(out code, new ResearchPlantCrossFruit { IdResearchPlantCross = row.Cross.Id }));
+                var error = Send("AddFruit", x => x.SaveResearchPlantCrossFruit(out code, new ResearchPlantCrossFruit { Id = Guid.NewGuid(), IsNew = true, IdResearchPlantCross = row.Cross.Id }));
                 if (error == null)
                     Global.Cache.InvalidateDependency(row.Cross.Id.ToString("N"));
 
