@@ -67,6 +67,16 @@ namespace Dornebex.Noah.Portable.Dialogs
                 {
                     await viewModel.LoadAsync();
                 }
+                else
+                {
+                    // Rows deserialized (an offline work, an auto-save) before this window existed
+                    // found no cell templates: they take them now.
+                    foreach (var data in viewModel.Items.SelectMany(x => x.Data))
+                    {
+                        data.Template = viewModel.GetTemplate(data.DataDefinition, false);
+                        data.TemplateExpanded = viewModel.GetTemplate(data.DataDefinition, true);
+                    }
+                }
                 viewModel.CreateColumns();
                 viewModel.ChangeAutoSaveTimer(false);
             }

@@ -343,6 +343,14 @@ namespace Dornebex.Noah.Portable.Dialogs
 			// With no subscribers this does nothing.
 			this.OnBeforeGoOffline?.Invoke(this, EventArgs.Empty);
 		}
+
+		/// <summary>
+		/// What a save keeps of the column: its Data.
+		/// </summary>
+		internal object SaveObject()
+		{
+			return this.Data;
+		}
 		#endregion Internals
 
 		#region Constructor

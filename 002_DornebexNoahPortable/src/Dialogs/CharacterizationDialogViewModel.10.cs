@@ -748,11 +748,6 @@ namespace Dornebex.Noah.Portable.Dialogs {
             }
         }
 
-        private void UpdateUiWorkOffline() {
-            ShowButtonWorkOffline = !WorkingOffline;
-            WorkOfflineCommand?.RaiseCanExecuteChanged();
-        }
-
         private void CreateViewMoreCommand() {
             ViewMoreCommand = new SimpleCommand(o => true, o => ViewMore = !ViewMore);
         }
@@ -849,6 +844,48 @@ namespace Dornebex.Noah.Portable.Dialogs {
         /// </summary>
         public Dictionary<int, string> Serialize(bool serializeWorkData, out string workData, List<int> itemsToSave) {
             return Serialize(serializeWorkData, out workData, itemsToSave, null);
+        }
+
+        #endregion
+
+        #region Commit history
+
+        // The commit that the last save (save) kept, -1 with none.
+        private long idCommit = -1;
+
+        /// <summary>
+        /// The offline work being edited, -1 online.
+        /// </summary>
+        private long IdWork => WorkingOffline && WorkOffline != null ? WorkOffline.Id : -1;
+
+        /// <summary>
+        /// Whether a work's saved state carries an undo state, or the photos being captured
+        /// (OfflineWorkOptions); nothing sets them: the editor keeps neither.
+        /// </summary>
+        private bool GoOfflineConfigurationSetIntegrateUndoState { get; set; }
+
+        private bool IntegratePhotoCapture { get; set; }
+
+        private void Log(LogPriority priority, string message) {
+            Global.Log(nameof(CharacterizationDialogViewModel), priority.ToString(), message);
+        }
+
+        /// <summary>
+        /// Keeps a save (save) in the history of commits that an offline work holds, as
+        /// SaveOfflineWork appends one: the work's state (workState, and its header workData)
+        /// and the values and extras saved, to upload; idCommit is then that save. Online the
+        /// values went to the server one by one and no work keeps a commit (-1). The columns'
+        /// objects are in the header already (CustomColumns); no commit has a parent (0).
+        /// </summary>
+        private void CommitSave(long idParent, long startTime, int[] cel_Items, CharacterizationDataValue[] cel_DataValues, CharacterizationGroupExtra[] cel_ExtraValues, object[] col_SerializedCustomColumns, string cached_DataFile, CharacterizationOfflineDatabase.IOfflineWorkSave workState) {
+            idCommit = -1;
+            if (workState != null && workState.SaveOffline(IdWork)) {
+                var settings = CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults;
+                WorkOffline = CharacterizationOfflineDatabase.AppendOfflineCommit(IdWork, WorkOffline.IdData, cached_DataFile, null,
+                    cel_DataValues.Length > 0 ? JsonConvert.SerializeObject(cel_DataValues, settings) : null,
+                    cel_ExtraValues.Length > 0 ? JsonConvert.SerializeObject(cel_ExtraValues, settings) : null, out idCommit);
+            }
+            Log(LogPriority.Fatal, $"Commit {idCommit}: {cel_DataValues.Length} values of {cel_Items.Distinct().Count()} rows in {Global.MilliTime - startTime} ms");
         }
 
         #endregion
@@ -1014,29 +1051,18 @@ namespace Dornebex.Noah.Portable.Dialogs {
             public CharacterizationConceptFileBrowserDirectoryInfo DirectoryInfo { get; set; }
         }
 
+        /// <summary>
+        /// A row that heads a group of rows and stands for no concept: a save skips it.
+        /// </summary>
+        public class CharacterizationItemHeader : CharacterizationItem {
+        }
+
         public partial class CharacterizationItemData {
             /// <summary>
             /// Takes the current value as the saved one.
             /// </summary>
             internal void ResetSavedValues() {
                 GetValue(null, true, null, Row?.DialogViewModel.SelectedDate.Date ?? DateTime.UtcNow.Date);
-            }
-        }
-
-        public partial class CharacterizationItem {
-            /// <summary>
-            /// The id of the group that the row was saved to.
-            /// </summary>
-            [JsonProperty]
-            public string OriginalId { get; set; }
-
-            /// <summary>
-            /// The row's values to save (its changed cells).
-            /// </summary>
-            internal List<CharacterizationDataValue> GetDataValues() {
-                var values = new List<CharacterizationDataValue>();
-                GetValues(values, null, false, null, DialogViewModel.SelectedDate.Date, null);
-                return values;
             }
         }
 

@@ -224,55 +224,25 @@ namespace Dornebex.Noah.Portable.Dialogs
                                     }
                                 }
 
-                                // This local progress model is separate from the progress field
-                                // and belongs only to this save dialog.
-                                var progress = new ProgressDialogViewModel();
+                                // The dialog shows the progress field, which SendDataClickedAsync
+                                // reports to; each save sends its own cancel signal.
                                 var progressDialog = ProgressDialog.Create(progress, this.Window);
-                                var idCancelSignal = System.Guid.NewGuid();
+                                this.idCancelSignal = System.Guid.NewGuid();
 
-                                System.Threading.Tasks.Task.Run(() =>
+                                System.Threading.Tasks.Task.Run(async () =>
                                 {
-                                    var cancelSignal = new CallAPI_CheckForCancelSignal(this, null, idCancelSignal, progress);
                                     progress.SubTitle = "Sending data to Noah";
-                                    // This runs on a worker thread. All changed rows are sent in
-                                    // one call, dated by the selected day.
-                                    var obj = Global.CallAPIWithCancelSimple(cancelSignal, x => x.SaveCharacterizationDataValues(this.Items.Where(y => y.IsChanged).SelectMany(y => y.GetDataValues()).ToArray(), this.SelectedDate.Date, idCancelSignal));
-
-                                    // Saved state is reset only when the call was not cancelled.
-                                    // After a cancel, the rows keep IsChanged and can be saved
-                                    // again.
-                                    if (!cancelSignal.IsCancel(obj))
-                                    {
-                                        foreach (CharacterizationItem item in this.Items)
-                                        {
-                                            item.IsSelected = false;
-                                        }
-
-                                        foreach (CharacterizationItem item in this.Items)
-                                        {
-                                            if (item.IsChanged)
-                                            {
-                                                // Each saved row is selected, scrolled to and then
-                                                // deselected, so every changed row is brought into
-                                                // view in turn. ResetSavedValues then makes the
-                                                // current values the new baseline.
-                                                item.OriginalId = item.Concept.CharacterizationGroup.Id.ToString();
-                                                item.IsSelected = true;
-                                                this.DoScrollToSelected?.Invoke(this, EventArgs.Empty);
-                                                item.IsSelected = false;
-                                                foreach (CharacterizationItemData data in item.Data)
-                                                {
-                                                    data.ResetSavedValues();
-                                                }
-                                            }
-                                        }
-
-                                        this.UpdateUiWorkOffline();
-                                    }
+                                    // This runs on a worker thread. SendDataClickedAsync sends the
+                                    // changed rows' values, files and extras in one call, dated by
+                                    // the selected day; only when it succeeds are they committed
+                                    // to the rows (OnSaveConcept, notifications, the auto-save
+                                    // dropped). A failure is shown and the rows keep IsChanged, to
+                                    // be saved again.
+                                    await this.SendDataClickedAsync();
 
                                     // The dialog must be closed through its Dispatcher because
-                                    // this code is on a worker thread. It closes whether the call
-                                    // succeeded or was cancelled, once the saved rows are reset.
+                                    // this code is on a worker thread. It closes whether the save
+                                    // succeeded or not, once SendDataClickedAsync has ended.
                                     progressDialog.Dispatcher.Invoke(() => progressDialog.DialogResult = true);
                                 });
                                 // ShowDialog blocks this method until the worker sets
@@ -581,6 +551,13 @@ namespace Dornebex.Noah.Portable.Dialogs
                                         dialog.Close();
                                     }
                                 }
+                                else if (ee.PropertyName == "ListFilesBeforeOpen")
+                                {
+                                    // The listing failed (a success sets RootFiles first): the
+                                    // dialog closes instead of staying disabled.
+                                    dialog.ViewModel.PropertyChanged -= loadRootFinishHandler;
+                                    dialog.Close();
+                                }
                             };
                             dialog.ViewModel.PropertyChanged += loadRootFinishHandler;
                         }
@@ -616,6 +593,13 @@ namespace Dornebex.Noah.Portable.Dialogs
 
                                         dialog.Close();
                                     }
+                                }
+                                else if (ee.PropertyName == "ListFilesBeforeOpen")
+                                {
+                                    // The listing failed (a success sets RootFiles first): the
+                                    // dialog closes instead of staying disabled.
+                                    dialog.ViewModel.PropertyChanged -= loadRootFinishHandler;
+                                    dialog.Close();
                                 }
                             };
                             dialog.ViewModel.PropertyChanged += loadRootFinishHandler;

@@ -181,12 +181,9 @@ namespace Dornebex.Noah.Portable.Dialogs {
       Global.Log("Offline 10");
       await Global.ActionAsync(MainUIWork);
     }
-#if COMMIT_HISTORY
-    // Out of the build: nothing calls it, and it needs a commit history that exists nowhere
-    // (CommitSave, idCommit, ChangesDialog, CharacterizationItemHeader, DirtyCurrentValue,
-    // CharacterizationDialogCustomColumn.SaveObject, SerializeWorkState and OfflineWorkOptions,
-    // IdWork, Log(LogPriority, …)). The editor saves through SaveCommand (online) and
-    // SaveOfflineWork (offline).
+    // Nothing calls it: the editor saves through SaveCommand (online SendDataClickedAsync, offline
+    // SaveOfflineWork). Its values name only their data definition, not their group, and it sends
+    // them one by one even for an offline work.
     internal async Task save(bool askCommit, bool changeConcent = false) {
       ProgressDialogViewModel progress = new ProgressDialogViewModel();
       ProgressDialog progressDialog = new ProgressDialog(progress);
@@ -218,7 +215,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
         CharacterizationItemData[] itemData = item.Data;
         for (int a = 0; a < itemData.Length; a++) {
           CharacterizationItemData data = itemData[a];
-          if (!data.DirtyCurrentValue) {
+          if (data.IsChanged == 0) {
             continue;
           }
           // The index is added once for each changed cell, so an item with several changed cells
@@ -390,6 +387,5 @@ namespace Dornebex.Noah.Portable.Dialogs {
         }
       });
     }
-#endif
   }
 }

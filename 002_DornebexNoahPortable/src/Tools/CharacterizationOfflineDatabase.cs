@@ -32,6 +32,16 @@ namespace Dornebex.Noah.Portable.Tools
         }
 
         /// <summary>
+        /// What a work's saved state carries besides its rows.
+        /// </summary>
+        [Flags]
+        public enum OfflineWorkOptions
+        {
+            HasUndoState = 1,
+            HasTempCaptureState = 2
+        }
+
+        /// <summary>
         /// What shows a work's upload (a row of the Characterization Offline window).
         /// </summary>
         public interface IOfflineWorkStatus
@@ -244,14 +254,63 @@ WHERE OfflineWorkData.Id = {0}", workDataId);
         /// </summary>
         public static CharacterizationDialogViewModel.WorkingOfflineData AppendOfflineCommit(long idOfflineWork, long workDataId, string workData, Dictionary<int, string> items, string commit, string extra)
         {
+            return AppendOfflineCommit(idOfflineWork, workDataId, workData, items, commit, extra, out _);
+        }
+
+        /// <summary>
+        /// The same, giving the commit's save (-1 with none).
+        /// </summary>
+        public static CharacterizationDialogViewModel.WorkingOfflineData AppendOfflineCommit(long idOfflineWork, long workDataId, string workData, Dictionary<int, string> items, string commit, string extra, out long idCommit)
+        {
             using (var db = GetDatabase())
             {
                 db.Execute("UPDATE OfflineWorkData SET WorkData = {0} WHERE Id = {1}", workData, workDataId);
                 db.Execute("UPDATE OfflineWorkDataItem SET AutoSave = NULL WHERE IdOfflineWorkData = {0}", workDataId);
                 SaveItems(db, workDataId, items, "ItemData");
-                if (commit != null || extra != null)
-                    AppendSave(db, idOfflineWork, SaveCommit, commit, extra, (commit?.Length ?? 0) + (extra?.Length ?? 0));
+                idCommit = commit != null || extra != null ? AppendSave(db, idOfflineWork, SaveCommit, commit, extra, (commit?.Length ?? 0) + (extra?.Length ?? 0)) : -1;
                 return GetWork(db, idOfflineWork, out _);
+            }
+        }
+
+        /// <summary>
+        /// The values of a commit (a save of a work), each with its data definition's name.
+        /// </summary>
+        public static List<Tuple<string, CharacterizationDataValue>> LoadCommit(long idCommit)
+        {
+            using (var db = GetDatabase())
+            {
+                var commit = db.GetScalar<string>("SELECT Data FROM OfflineWorkSave WHERE Id = {0} AND Type = {1}", idCommit, SaveCommit);
+                var values = (commit == null ? null : JsonConvert.DeserializeObject<List<CharacterizationDataValue>>(commit, JsonSerializerSettingsIgnoreDefaults)) ?? new List<CharacterizationDataValue>();
+                return values.Select(x => Tuple.Create(JsonConvert.DeserializeObject<DataDefinition>(db.GetScalar<string>("SELECT Data FROM DataDefinition WHERE Id = {0}", x.IdDataDefinition) ?? "{}").Name, x)).ToList();
+            }
+        }
+
+        /// <summary>
+        /// A work's state to keep: its rows by index (as the editor's Serialize gives them) and its
+        /// name, that SaveOffline writes into a work. The editor keeps none of the options' states.
+        /// </summary>
+        public static IOfflineWorkSave SerializeWorkState(OfflineWorkOptions options, string name, Dictionary<int, string> items)
+        {
+            return new WorkState { Name = name, Items = items };
+        }
+
+        private class WorkState : IOfflineWorkSave
+        {
+            public string Name;
+            public Dictionary<int, string> Items;
+
+            public bool SaveOffline(long idOfflineWork)
+            {
+                using (var db = GetDatabase())
+                {
+                    var work = GetWork(db, idOfflineWork, out _);
+                    if (work == null)
+                        return false;
+                    SaveItems(db, work.IdData, Items, "ItemData");
+                    if (Name != null)
+                        db.Execute("UPDATE OfflineWork SET Name = {0} WHERE Id = {1}", Name, idOfflineWork);
+                    return true;
+                }
             }
         }
 

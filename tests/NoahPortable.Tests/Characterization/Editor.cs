@@ -53,15 +53,18 @@ namespace NoahPortable.Tests.Characterization
 
         /// <summary>
         /// Runs a job up to the message it shows: a message box is a WPF window, which Mono lacks.
+        /// True when the job got there.
         /// </summary>
-        public static void UpToItsMessage(Action job)
+        public static bool UpToItsMessage(Action job)
         {
             try
             {
                 job();
+                return false;
             }
             catch (TypeLoadException ex) when (ex.Message.Contains("System.Windows.Application"))
             {
+                return true;
             }
         }
     }

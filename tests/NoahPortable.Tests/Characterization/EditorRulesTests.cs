@@ -25,6 +25,8 @@ namespace NoahPortable.Tests.Characterization
                 Definition("Plants", DataType.Int, new DataDefinitionValidation { Integer = new DataDefinitionValidationInteger { Minimum = 1, Maximum = 10 } }),
                 Definition("Brix", DataType.Decimal, new DataDefinitionValidation { Decimal = new DataDefinitionValidationDecimal { Minimum = 2.5m } }),
                 Definition("Code", DataType.String, new DataDefinitionValidation { String = new DataDefinitionValidationString { RegexPattern = "^[A-Z]{2}[0-9]+$" } }),
+                Definition("Colour", DataType.Enum, null, new DataEnumValue { Name = "Red", DisplayName = "Red" }, new DataEnumValue { Name = "White", DisplayName = "White" }),
+                Definition("Flowering", DataType.Date),
             }, "Plot 1");
             var cells = editor.Items[0].Data;
             string[] Errors(int i) => cells[i].GetErrors("CurrentValue").Cast<string>().ToArray();
@@ -42,6 +44,15 @@ namespace NoahPortable.Tests.Characterization
             Assert.Equal(new[] { "Invalid format" }, Errors(2));
             cells[2].CurrentValue = new string('A', 4000);
             Assert.Equal(new[] { "Too long" }, Errors(2));
+
+            // An option typed or spoken as its number is that option; a number no option has is no
+            // value. A date is taken as it comes.
+            cells[3].CurrentValue = "2";
+            Assert.Same(cells[3].EnumValues[1], cells[3].CurrentValue);
+            cells[3].CurrentValue = 8L;
+            Assert.Null(cells[3].CurrentValue);
+            cells[4].CurrentValue = new DateTime(2024, 5, 1);
+            Assert.False(cells[3].HasErrors || cells[4].HasErrors);
         }
 
         [Fact]
@@ -123,6 +134,24 @@ namespace NoahPortable.Tests.Characterization
             Assert.Equal(new int?[] { 1, 0 }, editor.Items.Select(x => x.NumberOfEvaluated));
             // Raised once, after the save, not for each row it touched.
             Assert.Equal(1, raised);
+        }
+
+        [Fact]
+        public void TheOnlineSaveThatTheServerDoesNotTakeSaysSoAndKeepsTheChanges()
+        {
+            var editor = Open(new[] { Definition("Plants", DataType.Int) }, "Plot 1");
+            var cell = editor.Items[0].Data[0];
+            cell.CurrentValue = "12";
+            Global.Cache.Add("DataIntId.12", (Guid?)Guid.NewGuid());
+            // The save's steps run on the pool, as from the save command's worker.
+            Global.Dispatcher = null;
+
+            // SendDataClickedAsync, which the save command runs online: the call fails.
+            Assert.True(UpToItsMessage(() => editor.SendDataClickedAsync().GetAwaiter().GetResult()));
+
+            Assert.True(editor.Items[0].IsChanged);
+            Assert.Null(cell.OldValue);
+            Assert.Equal("12", cell.CurrentValue);
         }
     }
 }
