@@ -243,26 +243,6 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
-        /// Runs call unless its run has been cancelled already (the progress's cancel stops it on
-        /// the server while it runs). A failure, a cancelled call's among them, is logged under
-        /// the caller's name and gives default(T); cancelSignal.IsCancel then tells the caller.
-        /// </summary>
-        public static T CallAPIWithCancelSimple<T>(CallAPI_CheckForCancelSignal cancelSignal, Func<IWebService, T> call)
-        {
-            if (cancelSignal.IsCancelled)
-                return default(T);
-            try
-            {
-                return call(GetClient());
-            }
-            catch (Exception ex)
-            {
-                Log(cancelSignal.Source, "CallAPI", ex.ToString());
-                return default(T);
-            }
-        }
-
-        /// <summary>
         /// Opens the session on the service, then loads the user (who keeps the password, for the
         /// keep-alive's new login) and the user's company. False: wrong user or password.
         /// </summary>

@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using Dornebex.Noah.Portable;
 using Dornebex.Noah.Portable.Dialogs;
 using Xunit;
 
@@ -45,31 +43,6 @@ namespace NoahPortable.Tests.Dialogs
             progress.IsIndeterminate = false;
             progress.AllowClose = false;
             Assert.False(progress.CanCancel);
-        }
-
-        [Fact]
-        public void ACallWithACancelSignalDoesNotCountAsDoneWhenCancelledOrFailed()
-        {
-            var progress = new ProgressDialogViewModel();
-            var id = Guid.NewGuid();
-            var cancelSignal = new CallAPI_CheckForCancelSignal(this, null, id, progress);
-            Assert.Equal(id, progress.CancelSignal);
-
-            progress.Cancel();
-            var called = false;
-            Assert.False(Global.CallAPIWithCancelSimple(cancelSignal, x => called = true));
-            Assert.False(called);
-            Assert.True(cancelSignal.IsCancel(true));
-
-            var token = new CancellationTokenSource();
-            var byToken = new CallAPI_CheckForCancelSignal(this, token, Guid.NewGuid(), new ProgressDialogViewModel());
-            Assert.False(byToken.IsCancel(true));
-            token.Cancel();
-            Assert.True(byToken.IsCancel(true));
-
-            // No server answers here: the call fails, and gives the default instead of throwing.
-            var failed = new CallAPI_CheckForCancelSignal(this, null, Guid.NewGuid(), new ProgressDialogViewModel());
-            Assert.True(failed.IsCancel(Global.CallAPIWithCancelSimple(failed, x => x.KeepAlive())));
         }
     }
 }
