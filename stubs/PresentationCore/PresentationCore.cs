@@ -7,10 +7,24 @@ namespace System.Windows
     public enum Visibility : byte { Visible, Hidden, Collapsed }
     public enum TextAlignment { Left, Right, Center, Justify }
 
-    // The editor's static ColumnDataIntProperty registers with a UIPropertyMetadata.
+    // The editor's static ColumnDataIntProperty and the accession labels' properties register with a UIPropertyMetadata.
     public class UIPropertyMetadata : PropertyMetadata
     {
         public UIPropertyMetadata(PropertyChangedCallback propertyChangedCallback) : base(propertyChangedCallback) { }
+        public UIPropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback) : base(defaultValue, propertyChangedCallback) { }
+    }
+
+    // The pedigree label's items carry a weight (WPF's layout: the weight less 400, so the default is Normal).
+    public struct FontWeight
+    {
+        private int _weight;
+        internal FontWeight(int weight) { _weight = weight - 400; }
+    }
+
+    public static class FontWeights
+    {
+        public static FontWeight Normal => new FontWeight(400);
+        public static FontWeight Bold => new FontWeight(700);
     }
 }
 

@@ -51,6 +51,7 @@ namespace System.Windows.Controls
     public class Border : FrameworkElement { }
     public class Canvas : FrameworkElement { }
     public class ContentControl : FrameworkElement { }
+    public class ContentPresenter : FrameworkElement { }
     public class Grid : FrameworkElement { }
     public class Image : FrameworkElement { }
     public class ItemsControl : FrameworkElement { }

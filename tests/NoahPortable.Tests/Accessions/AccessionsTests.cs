@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
 using System.Linq;
 using System.Threading;
 using Dornebex.Noah.Portable;
@@ -16,6 +19,7 @@ namespace NoahPortable.Tests.Accessions
     public class AccessionsTests : IDisposable
     {
         private readonly Accession accession = new Accession { Id = Guid.NewGuid(), Code = "A" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+        private readonly string directory = Path.Combine(Path.GetTempPath(), "NoahPortableTests." + Guid.NewGuid().ToString("N"));
         private readonly Accession parent = new Accession { Id = Guid.NewGuid(), Code = "P" + Guid.NewGuid().ToString("N").Substring(0, 8) };
 
         public AccessionsTests()
@@ -28,6 +32,10 @@ namespace NoahPortable.Tests.Accessions
         public void Dispose()
         {
             Global.User = null;
+            Global.Company = null;
+            Global.ApplicationDirectory = null;
+            if (Directory.Exists(directory))
+                Directory.Delete(directory, true);
         }
 
         private static DialogViewModel Load(string code)
@@ -121,6 +129,26 @@ namespace NoahPortable.Tests.Accessions
             Assert.Same(species, vm.SelectedSpecies);
             vm.Code = "X1";
             Assert.True(vm.SaveCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void ASaveTheServiceDoesNotTakeIsLoggedAndEndsInTheErrorMessageNotInACreatedAccession()
+        {
+            Global.ApplicationDirectory = directory;
+            Global.Company = new Company { Id = Guid.NewGuid() };
+            var vm = NewAccessionForm(new[] { new Area { Id = Guid.NewGuid(), Code = "North" } }, new[] { new TypeSpecies { Id = Guid.NewGuid(), CommonName = "Tomato" } });
+            vm.Code = "X1";
+            var created = false;
+            vm.OnAccessionCreated = x => created = true;
+
+            var error = Record.Exception(() => vm.SaveCommand.Execute(null));
+
+            // The error message box needs WPF's Application, which Mono lacks: reaching it is the failure path.
+            Assert.Contains("System.Windows.Application", error?.Message);
+            Assert.False(created);
+            Global.FlushLog();
+            var log = File.ReadAllText(Path.Combine(directory, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
+            Assert.Matches("Global CallAPI: (?s:.*)SaveAccessionFull", log);
         }
     }
 }
