@@ -329,6 +329,15 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
+        /// Lets a screen's background task (a flush of the cache files …) run on its own: nothing
+        /// waits for it, and its failure is logged under the screen's signature.
+        /// </summary>
+        public static void ExecuteAsyncCompressTask(System.Threading.Tasks.Task task, string signature)
+        {
+            task.ContinueWith(t => Log(signature, "ExecuteAsyncCompressTask", t.Exception.ToString()), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
         /// Brings window to the front; while another window keeps the focus, tries again every
         /// 100 ms after delay, at most retries times.
         /// </summary>

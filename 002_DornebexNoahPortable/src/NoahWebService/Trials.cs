@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "Trial", Namespace = "http://www.Dornebex.com/noah/")]
     public partial class Trial : Row {
-        [DataMember] public bool CharacterizationRelated { get; set; }
+        [DataMember] public bool? CharacterizationRelated { get; set; }
         [DataMember] public string Code { get; set; }
         [DataMember] public TrialConfiguration Configuration { get; set; }
         [DataMember] public DateTime CreatedAt { get; set; }
@@ -67,7 +67,10 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         [DataMember] public Guid? IdSpecies { get; set; }
         [DataMember] public Guid IdTrialItem { get; set; }
         [DataMember] public Guid IdTrialVariety { get; set; }
+        [DataMember] public Guid? IdLocation { get; set; }
+        [DataMember] public Guid? IdVariety { get; set; }
         [DataMember] public TrialItemVarietyInfo Info { get; set; }
+        [DataMember] public string LongCode { get; set; }
         [DataMember] public int? Plants { get; set; }
         [DataMember] public int? Position { get; set; }
     }
@@ -76,24 +79,75 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     /// A variety's row of the characterization table: its characterization row, whose concept names
     /// the concepts (scopes) it is characterized in.
     /// </summary>
+    /// <summary>
+    /// A row of a characterization table: its characterization row, whose concept names the
+    /// concepts (scopes) it is characterized in, the trial items it stands for and what it is of
+    /// their accessions (main characters, summary characteristics, pedigree). ByAccession is the
+    /// client's mark of a row that came from the item's accession.
+    /// </summary>
     [DataContract(Name = "CharacterizationTableRow", Namespace = "http://www.Dornebex.com/noah/")]
     public class CharacterizationTableRow : Row {
+        public CharacterizationTableRow() {
+        }
+
+        public CharacterizationTableRow(Guid idTrialItem, Guid? idCharacterizationConcepts, CharacterizationRow row) {
+            TrialItemIds = new[] { idTrialItem };
+            IdCharacterizationConcepts = idCharacterizationConcepts;
+            Row = row;
+        }
+
+        [DataMember] public bool? AccessionMainCharacters { get; set; }
+        [DataMember] public bool? AccessionPedigree { get; set; }
+        [DataMember] public bool? AccessionSummaryCharacteristics { get; set; }
+        [DataMember] public Guid? IdCharacterizationConcepts { get; set; }
         [DataMember] public CharacterizationRow Row { get; set; }
+        [DataMember] public Guid[] TrialItemIds { get; set; }
+
+        public bool ByAccession { get; set; }
     }
 
     [DataContract(Name = "CharacterizationRow", Namespace = "http://www.Dornebex.com/noah/")]
     public class CharacterizationRow : Row {
+        public CharacterizationRow() {
+        }
+
+        public CharacterizationRow(CharacterizationConcept concept) {
+            Concept = concept;
+        }
+
         [DataMember] public CharacterizationConcept Concept { get; set; }
+        [DataMember] public CharacterizationDataValue[] Values { get; set; }
+        [DataMember] public Varietal[] Varietals { get; set; }
+        [DataMember] public bool VarietyDescription { get; set; }
     }
 
     [DataContract(Name = "CharacterizationConcept", Namespace = "http://www.Dornebex.com/noah/")]
     public class CharacterizationConcept : Row {
+        public CharacterizationConcept() {
+        }
+
+        public CharacterizationConcept(string groupCode, Concept concept) {
+            GroupCode = groupCode;
+            Concept = concept == null ? null : new[] { concept };
+        }
+
         [DataMember] public Concept[] Concept { get; set; }
+        [DataMember] public string GroupCode { get; set; }
     }
 
     [DataContract(Name = "Concept", Namespace = "http://www.Dornebex.com/noah/")]
     public class Concept : Row {
         [DataMember] public Guid Id { get; set; }
+    }
+
+    [DataContract(Name = "Varietal", Namespace = "http://www.Dornebex.com/noah/")]
+    public class Varietal : Row {
+        [DataMember] public VarietalHusband[] CharacterizationConcepts_Varietal_Husbands { get; set; }
+    }
+
+    [DataContract(Name = "VarietalHusband", Namespace = "http://www.Dornebex.com/noah/")]
+    public class VarietalHusband : Row {
+        [DataMember] public Guid? IdVarietalHusband { get; set; }
     }
 
     [DataContract(Name = "TrialItemVarietyDataCollection", Namespace = "http://www.Dornebex.com/noah/")]

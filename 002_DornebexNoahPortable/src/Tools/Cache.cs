@@ -72,6 +72,17 @@ namespace Dornebex.Noah.Portable.Tools
         }
 
         /// <summary>
+        /// The values cached (and not expired) that are a T, each once.
+        /// </summary>
+        public T[] ValuesOf<T>()
+        {
+            lock (entries)
+            {
+                return entries.Values.Where(x => !(x.ExpiresAt <= DateTime.UtcNow)).Select(x => x.Value).OfType<T>().Distinct().ToArray();
+            }
+        }
+
+        /// <summary>
         /// Adds a callback to the entry under key, if it is cached.
         /// </summary>
         public void AddExpiration(string key, dExpired onExpired)

@@ -27,6 +27,7 @@ using Dornebex.Noah.Portable.Properties;
 using Dornebex.Noah.Portable.Tools.Behavior;
 using Dornebex.Noah.Portable.Tools.Commands;
 using NW = Dornebex.Noah.Portable.NoahWebService;
+using CharacterizationRow = Dornebex.Noah.Portable.NoahWebService.CharacterizationTableRow;
 
 namespace Dornebex.Noah.Portable.Controls.Trials {
     public partial class DialogViewModel : BaseModel {
@@ -146,13 +147,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         ProgressDialog progressDialog = ProgressDialog.Create(this.progress, Window);
 
                         Task task1 = Task.Run(async delegate () {
-#if TRIAL_TABLES
-                            // Out of the build: this builds the tree through a second service's trial
-                            // and characterization tables (LoadTrial, CacheLoadConcept,
-                            // GetCharacterizationTableBySpecificationAndAccessionsAsync), ObservableTrial,
-                            // species labels and a 29-argument TrialTreeItem constructor, which exist
-                            // nowhere. The same job, with the service the program has, is
-                            // InitializeAsync and ReloadTreeAsync (below).
                             using (NoahWebServiceClient nws = Global.CreateWebServiceClient()) {
 
                                 NW.Trial trial = nws.LoadTrial(
@@ -592,10 +586,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 }
 
                                 var speciesDataDefinitions = new Dictionary<NW.SpeciesLite, SpeciesDataDefinitions>();
-                                // The tree is emptied and refilled on this worker thread.
-                                // trialLoaded, the title and the loading flags change only
-                                // afterwards, on the UI thread.
-                                TreeItems.Clear();
+                                // The tree is emptied and refilled on the UI thread, each field
+                                // built on this worker thread. trialLoaded, the title and the
+                                // loading flags change only afterwards.
+                                Global.Action(() => TreeItems.Clear());
 
                                 this.progress.SignalUpdate(cancelSignal, "Generating UI data...");
                                 foreach (var lot in wrapper.Items) {
@@ -609,7 +603,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                     }
 
                                     TrialTreeItem treeLot = new TrialTreeItem(this.progress, cancelSignal, this, nws, lot, wrapper, this.ShowVarietyPosition, speciesTables, ctsIfFruits, ctsIfNotFruits, progressDialog, this.ShowPlants, this.ShowFruits, this.ShowDataCollection, treetrial, checkedItems, speciesDataDefinitions, labels, accessions, varieties, denominations, locations, mapMainCharacters, mapSummaryCharacteristics, mapPedigree, treePlants, treeFruits, treeDataCollection, TreeItems);
-                                    TreeItems.Add(treeLot);
+                                    Global.Action(() => TreeItems.Add(treeLot));
                                 }
                                 // Closing here releases the ShowDialog call at the end of the
                                 // command. Until then the UI waits on the progress dialog.
@@ -633,18 +627,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                     IsLoading = false;
                                 });
                             }
-#else
-                            // The trial is found by its code (or a list of the trials its words find is
-                            // offered), its data shown and its tree built; then the dialog closes.
-                            Dialog = progressDialog;
-                            await LoaderAsync(() => InitializeAsync(null, codeToLoad, null, null, progressDialog));
-
-                            Global.Action(delegate () {
-                                if (trialLoaded != null) {
-                                    Title = string.Format("Trial - {0}", Global.GetTrialItemLabel(trialLoaded, null, true));
-                                }
-                            });
-#endif
                         }
                         ).ContinueWith(async t1 => {
                             // Only faults are handled. A cancelled load already hid the dialog and
@@ -749,11 +731,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     }
                 );
 
-#if TRIAL_TABLES
-            // Out of the build with the load above: the edit dialog is given nothing of the
-            // selection, and what it writes back to (each item's SpeciesDataDefinitions, the column
-            // histories, the accessions' cache files) only that load builds. The checked items are
-            // edited together in the characterization editor (LoadCharacterizations).
             EditCharacterizationCommand = new SimpleCommand(
                     o => trialLoaded != null && !IsLoadingCharacterizationColumns && !IsLoading,
                     o => {
@@ -797,8 +774,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         // The edit dialog opens while the task chain below is still filling
                         // selecteds and accessions. The Closing handler reads selecteds at close
                         // time, so it sees the list reassigned at line 738.
-                        Global.Action(() => {
+                        Global.ActionAsync(() => {
                             EditCharacterizationDialog dialog = new EditCharacterizationDialog();
+                            dialog.ViewModel.ListDataDefinitions = ListDataDefinitions;
                             dialog.Loaded += delegate (object oo, RoutedEventArgs ee) { };
 
                             dialog.Closing += delegate (object oo, System.ComponentModel.CancelEventArgs ee) {
@@ -816,7 +794,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                                 // include the species chosen in the dialog and have
                                                 // a characterization id and data.
                                                 if (tta.SpeciesDataDefinitions[dialog.ViewModel.LabelsSpecies] != null) {
-                                                    if (tta.SpeciesDataDefinitions[dialog.ViewModel.LabelsSpecies].IdCharacterization != 0) {
+                                                    if (tta.SpeciesDataDefinitions[dialog.ViewModel.LabelsSpecies].IdCharacterization != Guid.Empty) {
                                                         if (tta.SpeciesDataDefinitions[dialog.ViewModel.LabelsSpecies].Data != null) {
 
                                                             LoadCharacterizationValueEntry(tta, tta.SpeciesDataDefinitions[dialog.ViewModel.LabelsSpecies].Data, dialog);
@@ -1002,7 +980,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             EditCharacterizationCommand.AddPropertyDependency("TreeItems", this);
             EditCharacterizationCommand.AddPropertyDependency("IsLoading", this);
             EditCharacterizationCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
-#endif
 
             SearchCommand = new SimpleCommand(
                     o => trialLoaded != null && !String.IsNullOrEmpty(Search) && !IsLoading && !IsLoadingCharacterizationColumns,

@@ -602,6 +602,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             /// </summary>
             public Dialog Control => this.dialogViewModel?.Window as Dialog;
 
+            /// <summary>
+            /// The definitions of the variety's species (null for other nodes).
+            /// </summary>
+            public SpeciesDataDefinitions SpeciesDataDefinitions { get; set; }
+
             public TrialTreeItem(DialogViewModel viewModel, Guid id)
             {
                 this.Id = id;
@@ -615,6 +620,77 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 this.ExcludeOrigins = false;
                 // Assigned through the field, so no property change is raised during construction.
                 this.dialogViewModel = viewModel;
+            }
+
+            /// <summary>
+            /// The node of a field (lot) as the load by code builds it: its varieties by position
+            /// (unset last), named by their code and numbered by their position, each with the
+            /// definitions of its species (gathered once per species in speciesDataDefinitions:
+            /// the species' labels, characterization and tables), checked when the field is among
+            /// checkedItems, and their characterization columns loaded; the screen learns whether
+            /// the trial has plants, fruits or data collection. A cancel stops it at the next
+            /// variety. The other arguments are the load's own state, which the node does not
+            /// need: plants, fruits and data collection are not shown while a trial loads.
+            /// </summary>
+            public TrialTreeItem(ProgressDialogViewModel progress, Guid cancelSignal, DialogViewModel viewModel, NoahWebServiceClient nws, ObservableTrialItem lot, ObservableTrial trial, bool showVarietyPosition,
+                Dictionary<Guid, Dictionary<int, Dictionary<SpeciesCharacterizationType, CharacterizationTableRow>>> speciesTables, SpeciesCharacterizationType[] ctsIfFruits, SpeciesCharacterizationType[] ctsIfNotFruits,
+                ProgressDialog progressDialog, bool showPlants, bool showFruits, bool showDataCollection, ObservableTrial treetrial, HashSet<TrialItem> checkedItems,
+                Dictionary<SpeciesLite, SpeciesDataDefinitions> speciesDataDefinitions, SpeciesLabelLite[] labels, HashSet<Guid> accessions, HashSet<Guid> varieties, HashSet<Guid> denominations, HashSet<Guid> locations,
+                Dictionary<SpeciesCharacterizationType, SpeciesLabelLite> mapMainCharacters, Dictionary<SpeciesCharacterizationType, SpeciesLabelLite> mapSummaryCharacteristics, Dictionary<SpeciesCharacterizationType, SpeciesLabelLite> mapPedigree,
+                Dictionary<Guid, TrialTreeItem> treePlants, Dictionary<Guid, TrialTreeItem> treeFruits, Dictionary<Guid, TrialTreeItem> treeDataCollection, ObservableCollection<TrialTreeItem> treeItems)
+                : this(viewModel, lot.Item.Id)
+            {
+                this.IsClient = true;
+                this.Item = lot.Item;
+                this.Name = Global.GetTrialItemLabel(trial.Trial, lot.Item, false);
+                this.IsExpanded = false;
+                // The trial's accessions are loaded at once: the first field asks for them, the
+                // cache serves the others.
+                CacheObject.LoadAccessions(accessions.ToArray(), cancelSignal);
+                foreach (var data in lot.Items.OrderBy(x => x.Position ?? int.MaxValue))
+                {
+                    if (progress.IsCancellationRequested(cancelSignal))
+                    {
+                        return;
+                    }
+                    var node = new TrialTreeItem(viewModel, data.Id)
+                    {
+                        Parent = this,
+                        Data = data,
+                        Item = lot.Item,
+                        IsVariety = true,
+                        Name = data.Info?.Code,
+                        IdAccession = data.Info?.IdAccession ?? data.IdAccession ?? Guid.Empty,
+                        VarietyPosition = data.Position.HasValue ? string.Format("#{0}", data.Position.Value.ToString("#,###")) : null,
+                    };
+                    if (data.IdSpecies.HasValue)
+                    {
+                        var idSpecies = data.IdSpecies.Value;
+                        var species = speciesDataDefinitions.Keys.FirstOrDefault(x => x.Id == idSpecies);
+                        if (species == null)
+                        {
+                            species = new SpeciesLite { Id = idSpecies, Name = CacheObject.LoadTypeSpecies(idSpecies)?.CommonName };
+                            var speciesLabels = labels.Where(x => x.IdSpecies == idSpecies).ToArray();
+                            speciesDataDefinitions[species] = new SpeciesDataDefinitions
+                            {
+                                Species = species,
+                                Labels = speciesLabels,
+                                // The species' characterization is the one its morphological
+                                // descriptors are of.
+                                IdCharacterization = speciesLabels.FirstOrDefault(x => x.CharacterizationTypeLite.IsEquals(SpeciesCharacterizationType.MorphologicalDescriptors))?.IdSpeciesCharacterization ?? Guid.Empty,
+                                Data = speciesTables.TryGetValue(idSpecies),
+                            };
+                        }
+                        node.SpeciesDataDefinitions = speciesDataDefinitions[species];
+                    }
+                    this.Items.Add(node);
+                    // What the varieties have tells which levels the tree can show.
+                    viewModel.HasPlants |= data.Plants > 0;
+                    viewModel.HasFruits |= data.Fruits > 0;
+                    viewModel.HasDataCollection |= data.HasDataCollection;
+                }
+                this.IsChecked = checkedItems != null && checkedItems.Contains(lot.Item);
+                viewModel.LoadCharacterizationColumns(viewModel.GetPlainList(this.Items));
             }
         }
 

@@ -250,8 +250,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         // with Number, LocalCode_Text, Code, CodeType, TypeInfo, Management and parents, per-concept
         // custom columns, binding-expression columns, Global.Denominations, dialogfactory and an
         // InitializeAsync of the editor, which exist nowhere. The characterization of the checked
-        // items is LoadCharacterizations (its rows from AppendConceptsAsync, its custom columns from
-        // SetupCharacterizationCustomColumns).
+        // items is LoadCharacterizations (the gateway's characterization file).
         /// <summary>
         /// Builds the characterization screen for the tree items whose IdTrialItemVariety appears
         /// in conceptsToLoad. Expects InitializeAsync to have set trialLoaded already, since

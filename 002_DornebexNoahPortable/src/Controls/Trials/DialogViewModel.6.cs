@@ -228,12 +228,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         progress.AllowClose = true;
                         Task.Run(async () =>
                         {
-#if GATEWAY_XDEFINITION
-                            // Out of the build: it downloads the values through a second gateway
-                            // (NoahWebService.Service at ConfigurationManager.NoahGateway.Service,
-                            // GetCharacterizationXDefinitionFileAsync, CacheObject.AccessionLocation)
-                            // and builds the editor from the download (CharacterizationDialogViewModel.Create),
-                            // which exist nowhere. The same job with the program's service follows.
                             using (var svr = new NoahWebService.Service(ConfigurationManager.NoahGateway.Service))
                             {
                                 var cancelSignal = Guid.NewGuid();
@@ -248,12 +242,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                                         progress.Title = "Loading pedigree info...";
                                         progress.IsIndeterminate = true;
                                     });
-                                    // LoadAccessionByTreeItem is called for every tree item here,
-                                    // without the null filter used above, and .Id is read from
-                                    // each result.
+                                    // The accessions of the tree's items that have a variety
+                                    // (the fields have none).
                                     CacheObject.LoadAccessionPedigreeInfo(
-                                        TreeItems.Select(x => LoadAccessionByTreeItem(x))
-                                        .Select(x => x.Id).Distinct().ToArray(), cancelSignal);
+                                        GetPlainList(TreeItems).Where(x => x.Data != null).Select(x => LoadAccessionByTreeItem(x))
+                                        .Where(x => x != null).Select(x => x.Id).Distinct().ToArray(), cancelSignal);
                                     await Global.ActionAsync(() =>
                                     {
                                         progressDialog.Close(progress);
@@ -274,39 +267,6 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                             }
                             // Null means no data came back; the continuation then opens no editor.
                             return null;
-#else
-                            // The checked items become the editor's rows and the chosen definitions
-                            // its columns (the editor loads their values through the service); the
-                            // modifiers' custom columns are added while it builds.
-                            async Task<CharacterizationDialogViewModel> LoadCharacterizationAsync()
-                            {
-                                await Global.ActionAsync(() =>
-                                {
-                                    progress.Title = "Loading characterization...";
-                                    progress.IsIndeterminate = false;
-                                    progress.Maximum = selecteds.Count;
-                                    progress.Value = 0;
-                                });
-                                var concepts = new List<CharacterizationDialogViewModel.CharacterizationConcept>();
-                                await AppendConceptsAsync(concepts, selecteds, filterIdSpecies, false);
-                                var characterizationDialogContext = default(CharacterizationDialogViewModel);
-                                await Global.ActionAsync(() =>
-                                {
-                                    characterizationDialogContext = new CharacterizationDialogViewModel
-                                    {
-                                        WindowTitle = "Trial " + trialLoaded.Code,
-                                        ObjectCode = trialLoaded.Code,
-                                        IdDataDefinitions = idDataDefinitions,
-                                        Concepts = concepts.ToArray(),
-                                        ShowButtonViewMore = true,
-                                        CustomColumns = new List<CharacterizationDialogCustomColumn>(),
-                                    };
-                                });
-                                return characterizationDialogContext;
-                            }
-
-                            return SetupCharacterizationCustomColumns(LoadCharacterizationAsync(), accessions);
-#endif
                         })
                         .ContinueWith((Task<CharacterizationDialogViewModel> t) => // UI thread, close progress window
                         {
@@ -354,30 +314,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
         /// <summary>
         /// Checks varieties, plants and fruits whose pedigree matches the given parents, and
-        /// unchecks those that don't match. Pedigree info is requested in the background first and
-        /// is not awaited before the matching runs.
+        /// unchecks those that don't match. Pedigree info is requested in the background first, and
+        /// the matching runs (on the UI thread) once it is in.
         /// </summary>
         internal void SelectByMale(Guid? idFemale, Guid? idMale, IEnumerable<TrialTreeItem> trialItems)
         {
             var cancelSignal = Guid.NewGuid();
             var progressDialog = ProgressDialog.Create(progress, Window);
-            Task.Run(async () =>
-            {
-                await Global.ActionAsync(() =>
-                {
-                    progressDialog.Close(progress);
-                    progress.Title = "Loading pedigree info...";
-                    progress.IsIndeterminate = true;
-                });
-                CacheObject.LoadAccessionPedigreeInfo(
-                    TreeItems.Select(x => LoadAccessionByTreeItem(x)).Select(x => x.Id).Distinct().ToArray(),
-                    cancelSignal);
-                await Global.ActionAsync(() =>
-                {
-                    progressDialog.Close(progress);
-                });
-            });
-
             Action<Guid?, Guid?, IEnumerable<TrialTreeItem>> select = null;
             // Declared before assignment so the lambda can call itself for nested items.
             select = (idF, idM, items) =>
@@ -413,7 +356,23 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 }
             };
 
-            select(idFemale, idMale, trialItems);
+            Task.Run(async () =>
+            {
+                await Global.ActionAsync(() =>
+                {
+                    progressDialog.Close(progress);
+                    progress.Title = "Loading pedigree info...";
+                    progress.IsIndeterminate = true;
+                });
+                CacheObject.LoadAccessionPedigreeInfo(
+                    GetPlainList(TreeItems).Where(x => x.Data != null).Select(x => LoadAccessionByTreeItem(x)).Where(x => x != null).Select(x => x.Id).Distinct().ToArray(),
+                    cancelSignal);
+                await Global.ActionAsync(() =>
+                {
+                    progressDialog.Close(progress);
+                    select(idFemale, idMale, trialItems);
+                });
+            });
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         // out of it (they read its locals selecteds, filterIdSpecies and idDataDefinitions through
         // ety), and they need DialogCharacterization, DialogSelectDataDefinitions, idCapturePackage,
         // SelectConceptCharacterizationAsync and a three-argument SelectDataDefinitionsDialog, which
-        // exist nowhere. LoadCharacterizations does the same steps in place.
+        // exist nowhere. LoadCharacterizations gets its editor from the gateway instead.
         async Task<CharacterizationDialogViewModel> LoadCharacterizationAsync()
         {
             await Global.ActionAsync(delegate

@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
+using Dornebex.Noah.Portable.Tools.Behavior;
+using CharacterizationRow = Dornebex.Noah.Portable.NoahWebService.CharacterizationTableRow;
+using File = System.IO.File;
 
 namespace Dornebex.Noah.Portable.Controls.Trials
 {
@@ -65,6 +70,225 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             add(exception);
             return string.Join(Environment.NewLine, messages);
         };
+
+        #region Load by code
+
+        /// <summary>
+        /// The trial that the load by code built the tree from.
+        /// </summary>
+        private ObservableTrial treetrial;
+
+        /// <summary>
+        /// When set, the next load by code checks again the fields checked before it (once).
+        /// </summary>
+        private bool autocheck;
+
+        private HashSet<TrialItem> selectedItems;
+        /// <summary>
+        /// The fields checked as a whole; setting it checks the tree's fields among them.
+        /// </summary>
+        public HashSet<TrialItem> SelectedItems
+        {
+            get
+            {
+                return this.selectedItems;
+            }
+
+            set
+            {
+                this.selectedItems = value;
+                foreach (var node in TreeItems ?? new ObservableCollection<TrialTreeItem>())
+                {
+                    if (value != null && value.Contains(node.Item))
+                        node.IsChecked = true;
+                }
+                RaisePropertyChanged("SelectedItems");
+            }
+        }
+
+        private ObservableCollection<SpeciesDataDefinitions> listDataDefinitions;
+        /// <summary>
+        /// The loaded trial's species with their labels and characterization tables.
+        /// </summary>
+        public ObservableCollection<SpeciesDataDefinitions> ListDataDefinitions
+        {
+            get
+            {
+                return this.listDataDefinitions;
+            }
+
+            set
+            {
+                if (listDataDefinitions != value)
+                {
+                    this.listDataDefinitions = value;
+
+                    RaisePropertyChanged("ListDataDefinitions");
+                }
+            }
+        }
+
+        /// <summary>
+        /// A load by code that the user cancelled: the screen is usable again and shows the trial
+        /// that stays loaded.
+        /// </summary>
+        private void LoadTrialWasCancelled()
+        {
+            IsLoading = false;
+            IsLoadingCharacterizationColumns = false;
+            TrialToLoad = trialLoaded == null ? TrialToLoad : trialLoaded.Code;
+        }
+
+        /// <summary>
+        /// The known type that a characterization type parsed from a group code stands for; null
+        /// for no type or a code that no known type has.
+        /// </summary>
+        internal static SpeciesCharacterizationType ConvertCTStructToEnum(SpeciesCharacterizationType ctStruct)
+        {
+            return ctStruct == null ? null : SpeciesCharacterizationType.Known.FirstOrDefault(x => x.IsEquals(ctStruct));
+        }
+
+        #endregion
+
+        #region Edit characterization
+
+        /// <summary>
+        /// The signature of the listing's news in the progress window of the bulk edit.
+        /// </summary>
+        private readonly Guid loadingCancelSignal = Guid.NewGuid();
+
+        /// <summary>
+        /// The log of the bulk edits, shown in the screen after each edit.
+        /// </summary>
+        private ColumnHistories columnHistories;
+
+        private string[] editHistory;
+        /// <summary>
+        /// The lines of the log of the bulk edits that the screen shows, newest first.
+        /// </summary>
+        public string[] EditHistory
+        {
+            get
+            {
+                return this.editHistory;
+            }
+
+            set
+            {
+                this.editHistory = value;
+                RaisePropertyChanged("EditHistory");
+            }
+        }
+
+        /// <summary>
+        /// The checked items below node (depth first), as ListCheckedItems finds them.
+        /// </summary>
+        private List<TrialTreeItem> GetCheckedItems(TrialTreeItem node)
+        {
+            var list = new List<TrialTreeItem>();
+            ListCheckedItems(node, list);
+            return list;
+        }
+
+        /// <summary>
+        /// Adds to list (a collection) the checked items below node, depth first; a partly checked
+        /// item is not added but its children are looked at, an unchecked one ends its branch.
+        /// </summary>
+        private void ListCheckedItems(TrialTreeItem node, IEnumerable<TrialTreeItem> list)
+        {
+            foreach (var child in node.Items)
+            {
+                if (child.IsChecked == true)
+                    ((ICollection<TrialTreeItem>)list).Add(child);
+                if (child.IsChecked != false)
+                    ListCheckedItems(child, list);
+            }
+        }
+
+        /// <summary>
+        /// Puts every item below node in itemsChecked or itemsUnchecked, depth first; a partly
+        /// checked item goes in neither, its children do.
+        /// </summary>
+        internal void SeparateCheckedUnchecked(TrialTreeItem node, List<TrialTreeItem> itemsChecked, List<TrialTreeItem> itemsUnchecked)
+        {
+            foreach (var child in node.Items)
+            {
+                if (child.IsChecked == true)
+                    itemsChecked.Add(child);
+                else if (child.IsChecked == false)
+                    itemsUnchecked.Add(child);
+                SeparateCheckedUnchecked(child, itemsChecked, itemsUnchecked);
+            }
+        }
+
+        /// <summary>
+        /// Saves the values entered in the bulk edit into the item's characterization group (its
+        /// fruit's, plant's or variety's), then puts them in the tree's columns of that group.
+        /// Items without a group are left as they are.
+        /// </summary>
+        private void LoadCharacterizationValueEntry(TrialTreeItem item, Dictionary<int, Dictionary<SpeciesCharacterizationType, CharacterizationRow>> data, EditCharacterizationDialog dialog)
+        {
+            var group = item.Fruit?.CharacterizationGroup ?? item.Plant?.CharacterizationGroup ?? item.Data?.CharacterizationGroup;
+            if (group == null)
+                return;
+            var row = new CharacterizationDialogViewModel.CharacterizationItem
+            {
+                Concept = new CharacterizationDialogViewModel.CharacterizationConcept { CharacterizationGroup = group }
+            };
+            row.Concept.CharacterizationItem = row;
+            row.Data = dialog.ViewModel.History.Select(entry =>
+            {
+                var cell = new CharacterizationDialogViewModel.CharacterizationItemData(true) { DataDefinition = entry.DataDefinition, Row = row };
+                cell.ReloadData(null);
+                cell.CurrentValue = entry.Value;
+                return cell;
+            }).ToArray();
+            var values = new List<CharacterizationDataValue>();
+            row.GetValues(values, null, false, null, DateTime.Today);
+            if (values.Count > 0)
+                Global.CallAPI(x => x.SaveCharacterizationDataValues(values.ToArray(), DateTime.Today, null));
+            Global.Action(() => UpdateCharacterizationDataValues(row));
+        }
+
+        /// <summary>
+        /// The log of the bulk edits of the characterization (one per user, in the local data
+        /// folder): the lines that EditCharacterizationDialog wrote, each beginning with the
+        /// signature of the screen that made the edit.
+        /// </summary>
+        public class ColumnHistories
+        {
+            private readonly DialogViewModel viewModel;
+
+            public ColumnHistories(DialogViewModel viewModel)
+            {
+                this.viewModel = viewModel;
+            }
+
+            public static string LogPath => Path.Combine(Global.GetLocalDataDirectory(), string.Format("TrialEditCharacterization{0}.log.txt", Global.User.Id.ToString("N")));
+
+            public string[] Lines { get; private set; } = new string[0];
+
+            /// <summary>
+            /// Reads the log (no file: no lines).
+            /// </summary>
+            public void Load()
+            {
+                Lines = File.Exists(LogPath) ? File.ReadAllLines(LogPath) : new string[0];
+            }
+
+            /// <summary>
+            /// Reads the log again and shows in the screen the last lines (count, or all when null)
+            /// written for the screen of signature, newest first.
+            /// </summary>
+            public void ShowHistory(string signature, int? count)
+            {
+                Load();
+                var lines = Lines.Where(x => x.StartsWith(signature + "\t")).Reverse();
+                viewModel.EditHistory = (count.HasValue ? lines.Take(count.Value) : lines).ToArray();
+            }
+        }
+
+        #endregion
 
         #region Select same
 
@@ -171,5 +395,58 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// A trial as the load by code lays it out: its fields (lots), each with its varieties.
+    /// </summary>
+    public class ObservableTrial
+    {
+        public ObservableTrial(Trial trial)
+        {
+            Trial = trial;
+            Items = new ObservableCollection<ObservableTrialItem>((trial.Items ?? new TrialItem[0]).Select(x => new ObservableTrialItem(x)));
+        }
+
+        public Trial Trial { get; }
+
+        public ObservableCollection<ObservableTrialItem> Items { get; }
+    }
+
+    /// <summary>
+    /// A field of the trial with its varieties.
+    /// </summary>
+    public class ObservableTrialItem
+    {
+        public ObservableTrialItem(TrialItem item)
+        {
+            Item = item;
+            Items = new ObservableCollection<TrialItemVariety>(item.TrialItemVarieties ?? new TrialItemVariety[0]);
+        }
+
+        public TrialItem Item { get; }
+
+        public ObservableCollection<TrialItemVariety> Items { get; }
+    }
+
+    /// <summary>
+    /// A species of the loaded trial: its labels (characterization types), its characterization
+    /// (IdCharacterization, the one its labels name; Guid.Empty when none) and its tables (Data:
+    /// 0 main characters, 1 summary characteristics, 2 pedigree, by characterization type).
+    /// </summary>
+    public class SpeciesDataDefinitions
+    {
+        public SpeciesLite Species { get; set; }
+
+        public SpeciesLabelLite[] Labels { get; set; }
+
+        public Guid IdCharacterization { get; set; }
+
+        public Dictionary<int, Dictionary<SpeciesCharacterizationType, CharacterizationRow>> Data { get; set; }
+
+        /// <summary>
+        /// These definitions when they are of species; null otherwise.
+        /// </summary>
+        public SpeciesDataDefinitions this[SpeciesLite species] => species != null && species.Id == Species?.Id ? this : null;
     }
 }
