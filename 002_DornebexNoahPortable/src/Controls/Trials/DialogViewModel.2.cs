@@ -634,14 +634,14 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                             if (t1.IsFaulted) {
                                 LoadingException = t1.Exception;
                                 Global.Log(LoadingException);
-                                string message = LoadingException.Message;
+                                string message = LoadingException.GetBaseException().Message;
                                 if (InnerMessages != null) {
                                     // The error is attached to TrialToLoad only when InnerMessages
                                     // is set and the message equals one of these texts. The
                                     // comparison ignores case.
                                     if (("Sequence contains no elements".Equals(message, StringComparison.InvariantCultureIgnoreCase)) ||
                                         ("Element index is out of range; Parameter name: index".Equals(message, StringComparison.InvariantCultureIgnoreCase)) ||
-                                        ("A trial with code '{0}' isn't found".Equals(message, StringComparison.InvariantCultureIgnoreCase))) {
+                                        (string.Format("A trial with code '{0}' isn't found", codeToLoad).Equals(message, StringComparison.InvariantCultureIgnoreCase))) {
 
                                         AddError("TrialToLoad", InnerMessages(LoadingException));
                                     }
