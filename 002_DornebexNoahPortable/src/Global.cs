@@ -279,12 +279,11 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
-        /// Kept apart so that Action compiles where the framework's Dispatcher lacks Invoke(Action)
-        /// (Mono, which runs the tests without a dispatcher).
+        /// Invoke(Action) at its own priority (Send), through the overload that Mono's Dispatcher also has.
         /// </summary>
         private static void Invoke(Dispatcher dispatcher, Action action)
         {
-            dispatcher.Invoke(action);
+            dispatcher.Invoke(DispatcherPriority.Send, action);
         }
 
         public static void Action<T>(T state, Action<T> action)

@@ -5,6 +5,13 @@ using System.IO;
 namespace Dornebex.Noah.Portable.NoahWebService {
     // What the contracts do through the service and the cache (Global, CacheObject).
 
+    public partial class Package {
+        [System.Runtime.Serialization.DataMember(Name = "Info")] private PackageInfo info;
+
+        // What the server sent or, when that is nothing (a saved copy's is cleared), the cache's info of the package.
+        public PackageInfo Info { get { return info ?? CacheObject.LoadPackageInfo(Id); } set { info = value; } }
+    }
+
     public partial class CharacterizationDataValue {
         // The value is kept on the server by the Id of its data row.
         public void Is(long value) { IdDataValue = CacheObject.GetDataId(value); }

@@ -106,6 +106,13 @@ namespace Dornebex.Noah.Portable.NoahWebService {
         public Brush UIColorBrush => new SolidColorBrush(UIColor);
     }
 
+    public partial class Location {
+        // The windows show a location whole (LocationLabel): its name.
+        public override string ToString() {
+            return Name;
+        }
+    }
+
     public partial class DataEnumValue {
         public Brush BackgroundBrush => string.IsNullOrEmpty(BackgroundColor) ? null : new SolidColorBrush((Color)ColorConverter.ConvertFromString(BackgroundColor));
     }

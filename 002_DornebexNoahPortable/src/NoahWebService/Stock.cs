@@ -3,13 +3,12 @@ using System.Runtime.Serialization;
 
 namespace Dornebex.Noah.Portable.NoahWebService {
     [DataContract(Name = "Package", Namespace = "http://www.Dornebex.com/noah/")]
-    public class Package : Row {
+    public partial class Package : Row {
         [DataMember] public string CodeName { get; set; }
         [DataMember] public string Collection { get; set; }
         [DataMember] public Entry Entry { get; set; }
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid? IdLocation { get; set; }
-        [DataMember] public PackageInfo Info { get; set; }
         [DataMember] public decimal? WeightPerEnvelope { get; set; }
     }
 
@@ -65,9 +64,10 @@ namespace Dornebex.Noah.Portable.NoahWebService {
     public class TypeExtractionMethod : Row { }
 
     [DataContract(Name = "Location", Namespace = "http://www.Dornebex.com/noah/")]
-    public class Location : Row {
+    public partial class Location : Row {
         [DataMember] public Guid Id { get; set; }
         [DataMember] public Guid? IdParent { get; set; }
+        [DataMember] public string Name { get; set; }
     }
 
     [DataContract(Name = "InventoryTask", Namespace = "http://www.Dornebex.com/noah/")]

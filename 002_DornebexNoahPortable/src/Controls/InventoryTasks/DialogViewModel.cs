@@ -276,7 +276,7 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
 
                         // Info is cleared on both objects before copying back so that stale
                         // remaining and locked weights are not kept on the cached object; the
-                        // invalidated cache entry is expected to supply fresh values.
+                        // invalidated cache entry supplies fresh values (Package.Info loads it).
                         copy.Package.Info = null;
                         packageItem.Package.Info = null;
                         Global.CopyProperties(copy, packageItem);
@@ -506,8 +506,8 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
         }
 
         /// <summary>
-        /// Current weight in kilograms is remaining plus locked weight; Package.Info must already
-        /// be loaded, or this throws.
+        /// Current weight in kilograms is remaining plus locked weight; Package.Info loads the
+        /// package's info when it holds none.
         /// </summary>
         private decimal GetCurrentWeight(NoahWebService.InventoryTaskPackage packageItem)
         {

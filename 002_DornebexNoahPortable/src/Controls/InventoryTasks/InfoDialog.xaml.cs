@@ -20,5 +20,11 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
             else
                 NoahMessageBox.Show("Error saving", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, this);
         }
+
+        // Shown modeless, so IsCancel alone does not close it.
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

@@ -7,7 +7,8 @@ namespace Dornebex.Noah.Portable.Tools.Commands
 {
     /// <summary>
     /// A command made of two delegates. CanExecuteChanged is raised again by hand
-    /// (RaiseCanExecuteChanged) or whenever a property the command depends on changes.
+    /// (RaiseCanExecuteChanged) or whenever a property the command depends on changes, on the
+    /// UI thread whichever thread changed it: a control re-queries CanExecute in the handler.
     /// </summary>
     public class SimpleCommand : ICommand
     {
@@ -35,7 +36,7 @@ namespace Dornebex.Noah.Portable.Tools.Commands
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            Global.Action(() => CanExecuteChanged?.Invoke(this, EventArgs.Empty));
         }
 
         public void AddPropertyDependency(string property, INotifyPropertyChanged source)
