@@ -65,10 +65,7 @@ namespace Dornebex.Velnelin.BluetoothServices
 
         public Guid ReadGuid()
         {
-            if (stream.Read(data, 0, 16) != 16)
-            {
-                throw new IOException();
-            }
+            byte[] data = ReadByteArray(16);
             return new Guid(String.Join(String.Empty, data.Select(x => x.ToString("X2"))));
         }
 
@@ -89,10 +86,7 @@ namespace Dornebex.Velnelin.BluetoothServices
 
         public int ReadInt32()
         {
-            if (stream.Read(data, 0, 4) != 4)
-            {
-                throw new IOException();
-            }
+            byte[] data = ReadByteArray(4);
             return data[0] << 24 | data[1] << 16 | data[2] << 8 | data[3];
         }
 

@@ -83,6 +83,7 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
         public override void BeforeAbortSignal()
         {
             base.BeforeAbortSignal();
+            DisposeFiles();
             DeleteFiles();
             owner.RaiseOnFileTransferComplete(new ClientConnectionFileTransferCompleteEventArgs(this, false, null));
             Dispose();
@@ -293,7 +294,7 @@ namespace Dornebex.Velnelin.BluetoothServices.Protocol
                     DeleteFiles();
                 }
 
-                owner.RaiseOnFileTransferComplete(new ClientConnectionFileTransferCompleteEventArgs(this, endSendFileResultBlock.Success, Filename));
+                owner.RaiseOnFileTransferComplete(new ClientConnectionFileTransferCompleteEventArgs(this, endSendFileResultBlock.Success, endSendFileResultBlock.Success ? Filename : null));
 
                 owner.EnqueueSend(endSendFileResultBlock, delegate(SendBlockItem item) 
                 {

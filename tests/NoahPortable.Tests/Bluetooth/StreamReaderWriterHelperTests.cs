@@ -13,6 +13,15 @@ namespace NoahPortable.Tests.Bluetooth
             return new StreamReaderWriterHelper(new MemoryStream(data));
         }
 
+        /// <summary>
+        /// The read loop's TaggedStream hands back the first byte alone, as a network stream may
+        /// return part of what was asked.
+        /// </summary>
+        private static StreamReaderWriterHelper InTwoPieces(params byte[] data)
+        {
+            return new StreamReaderWriterHelper(new ClientConnection.TaggedStream(new MemoryStream(data, 1, data.Length - 1), data[0]));
+        }
+
         private static MemoryStream Written(IBlock block)
         {
             var stream = new MemoryStream();
@@ -32,12 +41,15 @@ namespace NoahPortable.Tests.Bluetooth
         }
 
         [Fact]
-        public void TheEndOfTheStreamIsAnError()
+        public void TheEndOfTheStreamIsAnErrorAndAValueInTwoPiecesIsReadWhole()
         {
             Assert.Throws<IOException>(() => Reader(5, 1, 2).ReadByteArray());
             Assert.Throws<IOException>(() => Reader(new byte[15]).ReadGuid());
             Assert.Throws<IOException>(() => Reader(1, 2, 3).ReadInt32());
             Assert.Throws<FormatException>(() => Reader().Read7BitInteger());
+
+            Assert.Equal(new Guid("00010203-0405-0607-0809-0a0b0c0d0e0f"), InTwoPieces(0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15).ReadGuid());
+            Assert.Equal(0x01020304, InTwoPieces(1, 2, 3, 4).ReadInt32());
         }
 
         [Fact]
