@@ -324,7 +324,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
                             .FirstOrDefault();
 
                         if (enumValue != null) {
-                            cell.CurrentValue = enumValue;
+                            cell.CurrentValue = enumValue.Value;
                             return true;
                         }
                         break;
@@ -479,7 +479,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
                         return false;
                     }
 
-                    cell.CurrentValue = enumValue;
+                    cell.CurrentValue = enumValue.Value;
                     cell.IsFocused = true;
 
                     return true;

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Dornebex.Noah.Portable;
+using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Xunit;
@@ -53,6 +56,29 @@ namespace NoahPortable.Tests.Characterization
             Assert.Null(cells[3].CurrentValue);
             cells[4].CurrentValue = new DateTime(2024, 5, 1);
             Assert.False(cells[3].HasErrors || cells[4].HasErrors);
+        }
+
+        [Fact]
+        public void AnOptionSpokenIntoAnEnumCellIsTheOptionTheDropDownHoldsAndSaves()
+        {
+            var colour = Definition("Colour", DataType.Enum, null, new DataEnumValue { Name = "Red", DisplayName = "Red" }, new DataEnumValue { Name = "White", DisplayName = "White" });
+            var size = Definition("Size", DataType.Enum, null, new DataEnumValue { Name = "Small", DisplayName = "Small" }, new DataEnumValue { Name = "Big", DisplayName = "Big" });
+            var editor = Open(new[] { colour, size }, "Plot 1");
+            var row = editor.Items[0];
+            row.IsSelected = true;
+            editor.LastFocused = row.Data[0];
+            // The voice control's handlers: "valor <value>" into the focused cell, "<field> <value>" (the option's number).
+            bool Heard(string handler, params object[] args) => (bool)typeof(CharacterizationDialogViewModel).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { null }.Concat(args).ToArray());
+
+            Assert.True(Heard("VoiceControl_OnSetValue", "white"));
+            Assert.True(Heard("VoiceControl_OnSetCommand", size.Id, "2"));
+
+            Assert.Same(row.Data[0].EnumValues[1], row.Data[0].CurrentValue);
+            Assert.Same(row.Data[1].EnumValues[1], row.Data[1].CurrentValue);
+            // As an offline work's save gathers them (an online one also looks up their data ids).
+            var values = new List<CharacterizationDataValue>();
+            row.GetValues(values, null, false, 1, DateTime.UtcNow.Date);
+            Assert.Equal(new[] { "2", "2" }, values.Select(x => x.UIValue));
         }
 
         [Fact]
