@@ -930,6 +930,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
                     data.ResetSavedValues();
                 }
                 item.IsIconsChanged = false;
+                item.Concept.CustomColumnDataContext?.OfType<ICharacterizationDialogCustomDataContextIsChanged>().ToList().ForEach(x => x.IsChanged = false);
             }
             var owner = ParentWindow;
             Window?.Close();

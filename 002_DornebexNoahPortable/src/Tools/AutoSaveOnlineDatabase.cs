@@ -79,6 +79,7 @@ namespace Dornebex.Noah.Portable.Tools
             {
                 if (id == null || db.Execute("UPDATE AutoSave SET Name = {0}, WorkData = {1}, UpdatedAt = {2} WHERE Id = {3}", name, workData, DateTime.UtcNow, id) == 0)
                     id = db.GetScalar<long>("INSERT INTO AutoSave (IdUser, Name, WorkData, UpdatedAt) VALUES ({0}, {1}, {2}, {3}) RETURNING Id", idUser, name, workData, DateTime.UtcNow);
+                db.Execute("DELETE FROM AutoSaveItem WHERE IdAutoSave = {0}", id);
                 foreach (var item in items ?? new Dictionary<int, string>())
                     db.Execute("INSERT OR REPLACE INTO AutoSaveItem (IdAutoSave, ArrayIndex, ItemData) VALUES ({0}, {1}, {2})", id, item.Key, item.Value);
                 return id;

@@ -2,16 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using Dornebex.Noah.Lib.Tools;
 using Dornebex.Noah.Portable;
+using RecodeAccessionViewModel = Dornebex.Noah.Portable.Controls.Accessions.RecodeAccessionViewModel;
 using Dornebex.Noah.Portable.Controls.CharacterizationOffline;
+using Dornebex.Noah.Portable.Controls.Common;
 using ObjectType = Dornebex.Noah.Portable.Controls.FileBrowser.ObjectType;
 using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Newtonsoft.Json;
 using NoahPortable.Tests.Cache;
+using NoahPortable.Tests.Characterization;
 using Xunit;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
@@ -197,6 +201,36 @@ namespace NoahPortable.Tests.Offline
         }
 
         [SQLiteFact]
+        public void GoingOfflineLeavesTheOnlineEditorNothingToAskWhenItCloses()
+        {
+            Global.Company.Configuration = new CompanyConfiguration();
+            var editor = Editor.Open(new[] { Editor.Definition("Plants", DataType.Int) }, "Plot 1", "Plot 2");
+            try
+            {
+                editor.Items[0].Data[0].CurrentValue = "12";
+                editor.Items[1].Concept.CustomColumnDataContext = new List<object> { new RecodeAccessionViewModel { OldCode = "A1", NewCode = "A2" } };
+                var job = typeof(CharacterizationDialogViewModel);
+                job.GetField("offlineName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, "Trial 7");
+
+                // "Work offline" once named: the work is made with the rows' changes, then this editor
+                // closes and the work opens, as far as Mono goes (it lacks PropertyChangedEventManager).
+                ((System.Threading.Tasks.Task)job.GetMethod("offlineConcent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null)).Wait();
+                Assert.Equal("Trial 7", List().Items.Single().Name);
+                var open = Assert.Throws<TargetInvocationException>(() => job.GetMethod("MainUIWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null));
+                Assert.IsType<NotImplementedException>(open.InnerException);
+
+                // Its close asks nothing and closes.
+                var close = new WindowTitleBarOnCloseEventArgs();
+                Assert.False(Editor.UpToItsMessage(() => editor.OnCloseCommand.Execute(close)));
+                Assert.False(close.Cancel);
+            }
+            finally
+            {
+                Global.Dispatcher = null;
+            }
+        }
+
+        [SQLiteFact]
         public void AnAutoSaveIsListedForItsUserUntilItsRowsAreSavedOrItIsDeleted()
         {
             var user = Global.User.Id;
@@ -205,8 +239,9 @@ namespace NoahPortable.Tests.Offline
             var saved = AutoSaveOnlineDatabase.SaveAutoSave(null, user, "Trial 8", "{}", null).Value;
             AutoSaveOnlineDatabase.SaveAutoSave(null, Guid.NewGuid(), "Someone else's", "{}", null);
 
+            // It holds the editor's changed rows as they stand now: row 0, changed at the first auto-save, is not any more.
             Assert.Equal("{\"State\":1}", AutoSaveOnlineDatabase.LoadAutoSave(id.Value, out var items));
-            Assert.Equal(new[] { 0, 3 }, items.Keys.OrderBy(x => x));
+            Assert.Equal(new[] { 3 }, items.Keys);
 
             // The editor's online save went through: the record keeps nothing, and the next start cleans it.
             AutoSaveOnlineDatabase.DeleteAutoSaveData(saved);
