@@ -378,17 +378,21 @@ namespace Dornebex.Noah.Portable.Tools
                                         break;
                                 }
                             }
-                            // If there are no enum fields, the template items are kept as they are
-                            // instead of leaving an empty one-of.
-                            if (newNodes.Count > 0)
+                            // Without enum fields no clone replaces the pattern items, whose
+                            // placeholders no grammar may keep: the one-of is left empty.
+                            nodeDataDefinitionListItems.RemoveAll();
+                            foreach (XmlNode newNode in newNodes)
                             {
-                                nodeDataDefinitionListItems.RemoveAll();
-                                foreach (XmlNode newNode in newNodes)
-                                {
-                                    nodeDataDefinitionListItems.AppendChild(newNode);
-                                }
+                                nodeDataDefinitionListItems.AppendChild(newNode);
                             }
                         }
+                    }
+
+                    // A rule with nothing to say (no enum field, no field) would be an empty one-of,
+                    // which SRGS does not allow: it takes an item that is never heard.
+                    foreach (XmlNode emptyOneOf in xml.SelectNodes("//x:one-of[not(x:item)]", nsmgr).Cast<XmlNode>().ToList())
+                    {
+                        emptyOneOf.InnerXml = "<item><ruleref special=\"VOID\"/></item>";
                     }
 
 
