@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using Dornebex.Noah.Portable.Controls.Common;
 using Dornebex.Noah.Portable.NoahWebService;
@@ -202,6 +203,30 @@ namespace Dornebex.Noah.Portable.Dialogs
             {
                 ViewModel.LastFocused = cell;
                 cell.IsFocused = true;
+            }
+        }
+
+        /// <summary>
+        /// A cell that the keyboard focus left is no longer focused (setting it focused moves the
+        /// focus back to it).
+        /// </summary>
+        private void Cell_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            var cell = Cell(sender);
+            if (cell != null && !((UIElement)sender).IsKeyboardFocusWithin)
+            {
+                cell.IsFocused = false;
+            }
+        }
+
+        /// <summary>
+        /// A cell set focused (the move after a value, the voice commands) takes the keyboard focus.
+        /// </summary>
+        private void Cell_IsFocusedChanged(object sender, DataTransferEventArgs e)
+        {
+            if (e.Property == TagProperty && Cell(sender)?.IsFocused == true)
+            {
+                ((UIElement)sender).MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
             }
         }
 
