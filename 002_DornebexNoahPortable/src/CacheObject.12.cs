@@ -48,8 +48,9 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
-        /// The folder where the accessions that the cache holds are written, a file each (named by
-        /// its id, in JSON), for the gateway that builds characterization files from them.
+        /// The folder where accessions are written, a file each (named by its id, in JSON), for the
+        /// gateway that builds characterization files from them: those that the cache holds
+        /// (FlushCacheFilesAsync), or those of a characterization (WriteAccessionFilesAsync).
         /// </summary>
         public static string AccessionLocation
         {
@@ -78,6 +79,26 @@ namespace Dornebex.Noah.Portable
                         if (overwrite || !File.Exists(file))
                             File.WriteAllText(file, JsonConvert.SerializeObject(accession));
                     }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Leaves in AccessionLocation the files of the accessions given and no others, so that a
+        /// characterization file asked of the gateway names those accessions alone.
+        /// </summary>
+        public static Task WriteAccessionFilesAsync(IEnumerable<Accession> accessions)
+        {
+            var folder = AccessionLocation;
+            return Task.Run(() =>
+            {
+                lock (flushLock)
+                {
+                    Directory.CreateDirectory(folder);
+                    foreach (var file in Directory.GetFiles(folder, "*.json"))
+                        File.Delete(file);
+                    foreach (var accession in accessions)
+                        File.WriteAllText(Path.Combine(folder, accession.Id.ToString("N") + ".json"), JsonConvert.SerializeObject(accession));
                 }
             });
         }

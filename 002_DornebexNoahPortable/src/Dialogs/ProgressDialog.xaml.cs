@@ -168,14 +168,17 @@ namespace Dornebex.Noah.Portable.Dialogs
         }
 
         /// <summary>
-        /// Closes the view model shown now.
+        /// Closes the view model shown now, from any thread.
         /// </summary>
         public void Close()
         {
-            if (DataContext is ProgressDialogViewModel viewModel && viewModels.Contains(viewModel))
+            Global.Action(() =>
             {
-                Close(viewModel);
-            }
+                if (DataContext is ProgressDialogViewModel viewModel && viewModels.Contains(viewModel))
+                {
+                    Close(viewModel);
+                }
+            });
         }
 
         /// <summary>

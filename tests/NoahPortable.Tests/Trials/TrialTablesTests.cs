@@ -16,7 +16,8 @@ namespace NoahPortable.Tests.Trials
     /// <summary>
     /// The load by code: a field's node built from the trial and the species' tables as the load
     /// gathers them (the accessions and the species in the cache as CacheObject keeps them), the
-    /// characterization types read off the rows' group codes, and the checks the bulk edit splits.
+    /// characterization types read off the rows' group codes, the checks the bulk edit splits and
+    /// the values it adds.
     /// </summary>
     [Collection("Global")]
     public class TrialTablesTests
@@ -94,6 +95,32 @@ namespace NoahPortable.Tests.Trials
             Assert.Null(mixed.IsChecked);
             Assert.Equal(new[] { plants[0] }, itemsChecked);
             Assert.Equal(new[] { plants[1], unchecked1 }, itemsUnchecked);
+        }
+
+        [Fact]
+        public void TheBulkEditAddsOnceADataDefinitionIsChosenAValueItsTypeReads()
+        {
+            var vm = new EditCharacterizationDialogViewModel();
+            var raised = 0;
+            vm.AddCommand.CanExecuteChanged += (s, e) => raised++;
+            Assert.False(vm.AddCommand.CanExecute(null));
+
+            // The Add button asks again once a definition is chosen.
+            vm.SelectedDataDefinition = new DataDefinition { Id = Guid.NewGuid(), Name = "Plants", Type = DataType.Int };
+            Assert.Equal(1, raised);
+            Assert.True(vm.AddCommand.CanExecute(null));
+
+            vm.Value = "many";
+            vm.AddCommand.Execute(null);
+            Assert.NotEmpty(vm.GetErrors("Value"));
+            Assert.Empty(vm.History);
+
+            vm.Value = "12";
+            vm.AddCommand.Execute(null);
+            Assert.Empty(vm.GetErrors("Value"));
+            var entry = Assert.Single(vm.History);
+            Assert.Equal(12L, entry.Value);
+            Assert.Equal("Plants: 12", entry.Text);
         }
     }
 }

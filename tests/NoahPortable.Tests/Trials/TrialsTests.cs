@@ -72,19 +72,27 @@ namespace NoahPortable.Tests.Trials
             return vm;
         }
 
+        /// <summary>
+        /// The load by code as the window starts it (Enter, Load, or a trial picked from the list):
+        /// it needs a code and no load running, and fills the tree that the window shows from the
+        /// start. Its progress dialog is WPF (it looks into the window's content), which Mono lacks:
+        /// the load runs here up to it, before it asks the service for the trial.
+        /// </summary>
         [Fact]
-        public void ATrialByItsCodeShowsItsDataAndItsFieldsVarietiesInOrderWithTheirPlants()
+        public void TheLoadByCodeNeedsACodeFillsTheTreeTheWindowShowsAndRunsHereUpToItsProgressDialog()
         {
-            var vm = Loaded();
+            var vm = new DialogViewModel();
+            Assert.Empty(vm.TreeItems);
+            Assert.False(vm.LoadTrialCommand.CanExecute(null));
+            Assert.True(vm.LoadTrialCommand.CanExecute(trial.Code));
 
-            Assert.Equal(trial.Code, vm.TrialToLoad);
-            Assert.Equal(new[] { "Tomato", "2024", "7" }, new[] { vm.TrialInfo.Species, vm.TrialInfo.Season, vm.TrialInfo.Crop });
-            var varieties = vm.TreeItems[0].Items;
-            Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, varieties.Select(x => x.Name));
-            Assert.Equal(new[] { "#1", "#3", "#2" }, varieties.Select(x => x.VarietyPosition));
-            Assert.All(varieties, x => Assert.Same(vm.TreeItems[0], x.Parent));
-            Assert.Equal(new[] { "P1", "P2", "P10" }, varieties[0].Items.Select(x => x.Name));
-            Assert.True(vm.HasPlants);
+            vm.TrialToLoad = trial.Code;
+            var error = Record.Exception(() => vm.LoadTrialCommand.Execute(null));
+
+            Assert.Contains("ContentControl.get_Content", Assert.IsType<MissingMethodException>(error).Message);
+            Assert.True(vm.IsLoading);
+            Assert.False(vm.LoadTrialCommand.CanExecute(null));
+            Assert.False(vm.OpenListTrialsCommand.CanExecute(null));
         }
 
         [Fact]
@@ -154,6 +162,57 @@ namespace NoahPortable.Tests.Trials
             vm.SelectPlants = "p1";
             vm.SelectPlantsCommand.Execute(null);
             Assert.NotEmpty(vm.GetErrors("SelectPlants"));
+        }
+
+        /// <summary>
+        /// Select same: the grade search (the second service's, for the grade picked in the
+        /// window's picker) answers with the candidates' accessions that have the grade; the tree
+        /// then shows those varieties checked and the others not, and a grade that none has is the
+        /// select-same panel's error.
+        /// </summary>
+        [Fact]
+        public void SelectSameChecksTheVarietiesWhoseAccessionsHaveTheGradeAndSaysWhenNoneHas()
+        {
+            var vm = Loaded();
+            var varieties = vm.TreeItems[0].Items;
+            varieties[2].IsChecked = true;
+
+            vm.SelectSameGrade(vm.ListSelectionItems, new List<Guid> { accessionC, accessionA });
+            Assert.Equal(new bool?[] { true, true, false }, varieties.Select(x => x.IsChecked));
+            Assert.Empty(vm.GetErrors(nameof(vm.IsSelectionListBoxVisible)));
+
+            vm.SelectSameGrade(vm.ListSelectionItems, new List<Guid>());
+            Assert.All(varieties, x => Assert.False(x.IsChecked));
+            Assert.NotEmpty(vm.GetErrors(nameof(vm.IsSelectionListBoxVisible)));
+        }
+
+        /// <summary>
+        /// Follow the male of Beta (Alpha's accession, sown in both fields): the tree becomes the
+        /// fields where the male is sown, each with its varieties, and shows the male's alone,
+        /// checked; following again builds the plants shown already once more. The pedigree and
+        /// the trial's plants come from the cache, as the service left them; the progress dialog
+        /// around the follow is WPF.
+        /// </summary>
+        [Fact]
+        public void FollowingTheMaleShowsEveryFieldWhereItIsSownWithOnlyItsVarietiesCheckedAgainAndAgain()
+        {
+            var vm = Loaded();
+            trial.Items[1].TrialItemVarieties = new[] { Variety(trial.Items[1], trial.TrialVarieties[0], "Alpha", 1) };
+            Global.Cache.Add("AccessionPedigreeInfo." + accessionB.ToString("N"), new AccessionPedigreeInfo { IdAccession = accessionB, IdAccessionMale = accessionA });
+            var plants = vm.GetPlainList(vm.TreeItems).Where(x => x.IsPlant).Select(x => x.Plant).ToArray();
+            Global.Cache.Add($"ListTrialItemsTreeLoaded.{trial.Id:N}.True.False.False", Tuple.Create(plants, new TrialItemVarietyFruit[0], new TrialItemVarietyDataCollection[0]));
+            Global.Cache.Add($"ListTrialItemsTreeLoaded.{trial.Id:N}.False.True.False", Tuple.Create(new TrialItemVarietyPlant[0], new TrialItemVarietyFruit[0], new TrialItemVarietyDataCollection[0]));
+
+            for (var i = 0; i < 2; i++)
+            {
+                vm.FollowAsync(CacheObject.LoadAccession(accessionB), "Male", Guid.NewGuid()).Wait();
+
+                Assert.Equal(trial.Items.Select(x => x.Id), vm.TreeItems.Select(x => x.Id));
+                Assert.Equal(new[] { "Gamma", "Alpha", "Beta" }, vm.TreeItems[0].Items.Select(x => x.Name));
+                Assert.All(vm.TreeItems, field => Assert.Equal(accessionA, Assert.Single(field.ItemsUI).Data.IdAccession));
+                Assert.All(vm.TreeItems, field => Assert.True(field.ItemsUI[0].IsChecked));
+                Assert.Equal(new[] { "P1" }, vm.TreeItems[0].Items[1].Items.Select(x => x.Name));
+            }
         }
 
         [Fact]

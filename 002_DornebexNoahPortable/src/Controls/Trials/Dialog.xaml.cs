@@ -54,7 +54,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             var menuItem = (MenuItem)sender;
             if (!(menuItem.DataContext is DialogViewModel.TrialTreeItem item) || item.Data == null)
                 return;
-            var pedigree = ViewModel.LoadAccessionByTreeItem(item)?.PedigreeInfo;
+            // The accession's own pedigree, or else the one the cache holds (loaded when missing).
+            var accession = ViewModel.LoadAccessionByTreeItem(item);
+            var pedigree = accession == null ? null : accession.PedigreeInfo ?? CacheObject.LoadAccessionPedigreeInfo(accession.Id);
             if (pedigree == null)
                 return;
             var tag = menuItem.Tag as string;

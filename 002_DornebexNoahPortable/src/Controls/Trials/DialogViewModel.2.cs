@@ -45,6 +45,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
 
         private readonly ProgressDialogViewModel progress = new ProgressDialogViewModel();
 
+        // The grade picker's handler of the last select same, which the next one replaces.
+        private EventHandler<DualLabelTreeViewPickerSelectionChangedEventArgs> selectSameGradeChanged;
+
         #endregion Attributes
 
         public DialogViewModel() {
@@ -609,10 +612,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 // command. Until then the UI waits on the progress dialog.
                                 progressDialog.Close();
 
+                                // The trial's data, which the window's panel shows.
+                                var trialSpecies = CacheObject.LoadTypeSpecies(trial.IdSpecies ?? Guid.Empty);
                                 Global.Action(delegate () {
                                     IsLoadingCharacterizationColumns = false;
 
                                     trialLoaded = trial;
+                                    TrialInfo = new TrialData { Species = trialSpecies?.CommonName, CreatedAt = trial.CreatedAt, Technical = trial.Technical, Season = trial.Season, Type = trial.Type, Time = trial.Time, Cycle = trial.Cycle, Crop = trial.Crop?.ToString(), State = trial.State, Goal = trial.Goal };
                                     ListDataDefinitions = new ObservableCollection<SpeciesDataDefinitions>(speciesDataDefinitions.Select(x => x.Value));
 
                                     Title = string.Format("Trial - {0}", Global.GetTrialItemLabel(trialLoaded, null, true));
@@ -773,7 +779,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
 
                         // The edit dialog opens while the task chain below is still filling
                         // selecteds and accessions. The Closing handler reads selecteds at close
-                        // time, so it sees the list reassigned at line 738.
+                        // time, so it sees the list as the task below leaves it (a selected field's
+                        // checked items, or those of every field).
                         Global.ActionAsync(() => {
                             EditCharacterizationDialog dialog = new EditCharacterizationDialog();
                             dialog.ViewModel.ListDataDefinitions = ListDataDefinitions;
@@ -1186,11 +1193,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         ((NWPicker)(item.Control.ControlCharacterizationGrade)).ValuePath = "Id";
                         ((NWPicker)(item.Control.ControlCharacterizationGrade)).ItemsSource = listCharacterizationValue;
 
-                        ((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectionChanged += delegate (object sender, DualLabelTreeViewPickerSelectionChangedEventArgs e) {
+                        ((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectionChanged -= selectSameGradeChanged;
+                        selectSameGradeChanged = delegate (object sender, DualLabelTreeViewPickerSelectionChangedEventArgs e) {
                             if (((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectedValue == null) {
                                 return;
                             }
-                            base.RemoveError("SelectVarietiesChange");
+                            base.RemoveError("IsSelectionListBoxVisible");
 
                             ListSelectionChangeCache.Clear();
 
@@ -1253,36 +1261,15 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                         listSameIdScope.Add(accession.IdScope);
                                         fs.IdCharacterizationConcepts = listSameIdScope.ToArray<Guid>();
 
-                                        Guid[] collectionIdAccession = new Guid[1];
-                                        Guid id = item.Data.IdAccession.Value;
-                                        collectionIdAccession[0] = id;
+                                        // The candidates: the accessions of the tree's varieties.
+                                        Guid[] collectionIdAccession = selectionItems.Where(x => x.Data.IdAccession.HasValue).Select(x => x.Data.IdAccession.Value).Distinct().ToArray();
                                         IEnumerable<Guid> enumIdCost = WebCacheManager.ProcessGetIdAccessionByCharacterizationGradeRange(CACHE_SIGNATURE,
                                             fs, listSameIdScope.ToArray(), collectionIdAccession);
                                         foreach (Guid collectionIdCost1 in enumIdCost) {
                                             accessionList.Add(collectionIdCost1);
                                         }
                                     }
-                                    bool found = false;
-
-                                    foreach (TrialTreeItem item3 in selectionItems) {
-                                        // Every candidate row gets an explicit checked or
-                                        // unchecked entry. found is set when at least one
-                                        // accession matches.
-                                        if (!accessionList.Contains(item3.Data.IdAccession.Value)) {
-                                            ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
-                                                IsChecked = new bool?(false)
-                                            };
-                                        } else {
-                                            ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
-                                                IsChecked = new bool?(true)
-                                            };
-                                            found = true;
-                                        }
-                                    }
-
-                                    if (!found) {
-                                        base.AddError("SelectVarietiesChange", "Not found");
-                                    }
+                                    SelectSameGrade(selectionItems, accessionList);
                                 }
 
                                 // The request is marked finished only after the cache has been
@@ -1290,6 +1277,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 CancelationRequests[request.CancelSignalGuid.Value] = true;
                             });
                         };
+                        ((NWPicker)(item.Control.ControlCharacterizationGrade)).SelectionChanged += selectSameGradeChanged;
                     });
 
             SelectSameCommand.AddPropertyDependency("IsLoading", this);
@@ -1403,6 +1391,43 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                     }
                 );
         }
+
+        #region Select same
+        /// <summary>
+        /// The varieties (of selectionItems) whose accessions the grade search found (accessionList)
+        /// end checked and the others unchecked; when none is found the select-same panel says so.
+        /// </summary>
+        internal void SelectSameGrade(IEnumerable<TrialTreeItem> selectionItems, List<Guid> accessionList) {
+            bool found = false;
+
+            foreach (TrialTreeItem item3 in selectionItems) {
+                // Every candidate row gets an explicit checked or
+                // unchecked entry. found is set when at least one
+                // accession matches.
+                if (!accessionList.Contains(item3.Data.IdAccession.Value)) {
+                    ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
+                        IsChecked = new bool?(false)
+                    };
+                } else {
+                    ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
+                        IsChecked = new bool?(true)
+                    };
+                    found = true;
+                }
+            }
+
+            if (!found) {
+                base.AddError("IsSelectionListBoxVisible", "Not found");
+            }
+
+            // The tree shows what was found, on the UI thread.
+            Global.Action(() => {
+                foreach (var change in ListSelectionChangeCache) {
+                    change.Key.IsChecked = change.Value.IsChecked;
+                }
+            });
+        }
+        #endregion Select same
 
         #region Filtering
         /// <summary>

@@ -603,7 +603,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             public Dialog Control => this.dialogViewModel?.Window as Dialog;
 
             /// <summary>
-            /// The definitions of the variety's species (null for other nodes).
+            /// The definitions of the variety's species, which its plants, fruits and data
+            /// collections share (null for a field).
             /// </summary>
             public SpeciesDataDefinitions SpeciesDataDefinitions { get; set; }
 
@@ -787,12 +788,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         IsDataCollection = true,
                         Name = item.Code,
                         IsChecked = false,
+                        SpeciesDataDefinitions = node.SpeciesDataDefinitions,
                     };
 
                     node.Items.Add(nodeItem);
-                    // Keys are collection ids; Dictionary.Add throws if the same collection is
-                    // appended twice.
-                    this.treeDataCollection.Add(item.Id, nodeItem);
+                    // Keys are collection ids; a collection appended again takes the place of its
+                    // old node.
+                    this.treeDataCollection[item.Id] = nodeItem;
 
                     AppendDataCollection(dataCollection, item.Id, TrialItemVarietyDataCollectionType.DataCollection, nodeItem);
                 }
@@ -929,11 +931,13 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         Name = item.Code,
                         IsChecked = false,
                         Parent = node,
+                        SpeciesDataDefinitions = node.SpeciesDataDefinitions,
                     };
 
                     node.Items.Add(nodeItem);
-                    // Keyed by plant id; Dictionary.Add throws on a duplicate plant.
-                    this.treePlants.Add(nodeItem.Plant.Id, nodeItem);
+                    // Keyed by plant id; a plant built again (a second follow, a follow after a
+                    // reload) takes the place of its old node.
+                    this.treePlants[nodeItem.Plant.Id] = nodeItem;
                 }
             }
         }
@@ -958,11 +962,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         Name = item.Code,
                         IsChecked = false,
                         Parent = node,
+                        SpeciesDataDefinitions = node.SpeciesDataDefinitions,
                     };
 
                     node.Items.Add(nodeItem);
-                    // Keyed by fruit id; Dictionary.Add throws on a duplicate fruit.
-                    this.treeFruits.Add(nodeItem.Fruit.Id, nodeItem);
+                    // Keyed by fruit id; a fruit built again takes the place of its old node.
+                    this.treeFruits[nodeItem.Fruit.Id] = nodeItem;
                 }
             }
         }
@@ -1033,7 +1038,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
         /// <summary>
         /// Handles the Female or Male menu command: it reloads the tree from the chosen parent
         /// accession, fills in the missing levels, and then checks and filters the varieties of
-        /// that parent.
+        /// that parent (FollowAsync, while the progress dialog shows).
         /// </summary>
         internal void TrialAccessionTreeItem_Follow_Click(object o)
         {
@@ -1050,22 +1055,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     //Cancel
                     Guid cancelSignal = Guid.NewGuid();
 
-                    Guid? idAccessionFemale = null;
-                    Guid? idAccessionMale = null;
-
                     // The menu item's Tag chooses the direction; any other tag leaves both ids
                     // null, so nothing is reloaded and nothing gets checked.
                     var treeType = menuItem.Tag?.ToString() ?? string.Empty;
-                    switch (treeType)
-                    {
-                        case "Female":
-                            idAccessionFemale = accession.PedigreeInfo?.IdAccessionFemale;
-                            break;
-
-                        case "Male":
-                            idAccessionMale = accession.PedigreeInfo?.IdAccessionMale;
-                            break;
-                    }
 
                     var progressDialog = ProgressDialog.Create(progress, this.Window);
 
@@ -1077,101 +1069,127 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         this.progress.CancelSignal = cancelSignal;
                     }
 
-                    async Task Task()
-                    {
-                        Global.Action(this.FOLLOW_LoadingPedigreeInfo);
-                        await Task1();
-                        // Task2 runs even when Task1 did not reload, and it fills any level still
-                        // missing under the first root item.
-                        await Task2();
-                        // Columns are loaded only after every level exists, so plants and fruits
-                        // added by Task2 are included.
-                        this.LoadCharacterizationColumns(this.GetPlainList(this.TreeItems, 0));
-                        Global.Action(() => progressDialog.Close());
-
-                        async Task Task1()
-                        {
-                            var accessionFemale = default(Accession);
-                            if (idAccessionFemale.HasValue)
-                            {
-                                accessionFemale = CacheObject.LoadAccession(idAccessionFemale.Value);
-                            }
-
-                            var accessionMale = default(Accession);
-                            if (idAccessionMale.HasValue)
-                            {
-                                accessionMale = CacheObject.LoadAccession(idAccessionMale.Value);
-                            }
-
-                            if (treeType == "Female" && accessionFemale != null)
-                            {
-                                // The current tree is cleared (on the UI thread, which shows it) only
-                                // once the parent accession has loaded, so a failed lookup leaves the
-                                // existing tree in place.
-                                Global.Action(() => this.TreeItems.Clear());
-                                await this.LoadTrialAccession(accessionFemale, null, cancelSignal);
-                                return;
-                            }
-
-                            if (treeType == "Male" && accessionMale != null)
-                            {
-                                Global.Action(() => this.TreeItems.Clear());
-                                await this.LoadTrialAccession(accessionMale, null, cancelSignal);
-                                return;
-                            }
-                        }
-
-                        async Task Task2()
-                        {
-                            if (this.TreeItems.Count == 0)
-                            {
-                                return;
-                            }
-                            if (this.TreeItems.Count(x => x.IsVariety) == 0) //Level varieties
-                            {
-                                await this.LoadTreeTrialVarietyLevel(this.TreeItems[0], null, cancelSignal);
-                            }
-                            if (this.TreeItems.Count(x => x.IsPlant) == 0) //Level plants
-                            {
-                                await this.LoadTreeTrialPlantLevel(this.TreeItems[0], cancelSignal);
-                            }
-                            if (this.TreeItems.Count(x => x.IsFruit) == 0) //Level fruits
-                            {
-                                await this.LoadTreeTrialFruitLevel(this.TreeItems[0], cancelSignal);
-                            }
-                        }
-                    }
-
                     // The load runs off the UI thread while ShowDialog blocks here until the
-                    // dialog is closed, so the selection code below sees the finished tree.
-                    System.Threading.Tasks.Task.Run(Task);
+                    // dialog is closed, once the followed varieties are checked.
+                    System.Threading.Tasks.Task.Run(async () =>
+                    {
+                        await this.FollowAsync(accession, treeType, cancelSignal);
+                        Global.Action(() => progressDialog.Close());
+                    });
                     progressDialog.ShowDialog();
+                }
+            }
+        }
 
-                    void select(Guid? idFemale, Guid? idMale, IEnumerable<TrialTreeItem> tree)
+        /// <summary>
+        /// The follow of the accession's female or male (treeType): the tree becomes the fields
+        /// where that parent is sown, each with its levels, and shows only the parent's varieties,
+        /// checked.
+        /// </summary>
+        internal async Task FollowAsync(Accession accession, string treeType, Guid cancelSignal)
+        {
+            Global.Action(this.FOLLOW_LoadingPedigreeInfo);
+
+            Guid? idAccessionFemale = null;
+            Guid? idAccessionMale = null;
+
+            // The parent's id is read off the accession's own pedigree or else the one the
+            // cache holds.
+            switch (treeType)
+            {
+                case "Female":
+                    idAccessionFemale = (accession.PedigreeInfo ?? CacheObject.LoadAccessionPedigreeInfo(accession.Id))?.IdAccessionFemale;
+                    break;
+
+                case "Male":
+                    idAccessionMale = (accession.PedigreeInfo ?? CacheObject.LoadAccessionPedigreeInfo(accession.Id))?.IdAccessionMale;
+                    break;
+            }
+
+            await Task1();
+            // Task2 runs even when Task1 did not reload, and it fills any level still
+            // missing under every root item.
+            await Task2();
+            // Columns are loaded only after every level exists, so plants and fruits
+            // added by Task2 are included.
+            this.LoadCharacterizationColumns(this.GetPlainList(this.TreeItems, 0));
+            // The checks and the filter change what the tree shows, on the UI thread.
+            Global.Action(() =>
+            {
+                select(idAccessionFemale, idAccessionMale, this.TreeItems);
+                foreach (var item in this.TreeItems)
+                {
+                    FilterCheckedVarieties(item);
+                }
+            });
+
+            async Task Task1()
+            {
+                var accessionFemale = default(Accession);
+                if (idAccessionFemale.HasValue)
+                {
+                    accessionFemale = CacheObject.LoadAccession(idAccessionFemale.Value);
+                }
+
+                var accessionMale = default(Accession);
+                if (idAccessionMale.HasValue)
+                {
+                    accessionMale = CacheObject.LoadAccession(idAccessionMale.Value);
+                }
+
+                if (treeType == "Female" && accessionFemale != null)
+                {
+                    // The current tree is cleared (on the UI thread, which shows it) only
+                    // once the parent accession has loaded, so a failed lookup leaves the
+                    // existing tree in place.
+                    Global.Action(() => this.TreeItems.Clear());
+                    await this.LoadTrialAccession(accessionFemale, null, cancelSignal);
+                    return;
+                }
+
+                if (treeType == "Male" && accessionMale != null)
+                {
+                    Global.Action(() => this.TreeItems.Clear());
+                    await this.LoadTrialAccession(accessionMale, null, cancelSignal);
+                    return;
+                }
+            }
+
+            async Task Task2()
+            {
+                if (this.TreeItems.Count == 0)
+                {
+                    return;
+                }
+                foreach (var field in this.TreeItems.ToList())
+                {
+                    if (this.TreeItems.Count(x => x.IsVariety) == 0) //Level varieties
                     {
-                        // Runs on the dispatcher because IsChecked changes raise bound
-                        // notifications.
-                        Dispatcher.Invoke(() =>
-                        {
-                            foreach (var ii in (from x in tree where x.IsVariety select x).ToList())
-                            {
-                                // Only the female id is matched; the male id is passed along but
-                                // never compared.
-                                if (idFemale != null && idFemale == ii.Data.IdAccession)
-                                {
-                                    ii.IsChecked = true;
-                                }
-                                // Recurses into children so a matching variety nested at any depth
-                                // is found.
-                                select(idFemale, idMale, ii.Items);
-                            }
-                        });
+                        await this.LoadTreeTrialVarietyLevel(field, null, cancelSignal);
                     }
-                    select(idAccessionFemale, idAccessionMale, this.TreeItems);
-                    foreach (var item in this.TreeItems)
+                    if (this.TreeItems.Count(x => x.IsPlant) == 0) //Level plants
                     {
-                        FilterCheckedVarieties(item);
+                        await this.LoadTreeTrialPlantLevel(field, cancelSignal);
                     }
+                    if (this.TreeItems.Count(x => x.IsFruit) == 0) //Level fruits
+                    {
+                        await this.LoadTreeTrialFruitLevel(field, cancelSignal);
+                    }
+                }
+            }
+
+            void select(Guid? idFemale, Guid? idMale, IEnumerable<TrialTreeItem> tree)
+            {
+                foreach (var ii in tree.ToList())
+                {
+                    // A variety of the followed parent, female or male, is checked.
+                    if (ii.IsVariety && (idFemale != null && idFemale == ii.Data.IdAccession || idMale != null && idMale == ii.Data.IdAccession))
+                    {
+                        ii.IsChecked = true;
+                    }
+                    // Recurses into children, from the fields down, so a matching variety
+                    // nested at any depth is found.
+                    select(idFemale, idMale, ii.Items);
                 }
             }
         }

@@ -248,9 +248,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 #if TREE_CONCEPTS
         // Out of the build: nothing calls it, and it needs a flat Tree of trial varieties, concepts
         // with Number, LocalCode_Text, Code, CodeType, TypeInfo, Management and parents, per-concept
-        // custom columns, binding-expression columns, Global.Denominations, dialogfactory and an
-        // InitializeAsync of the editor, which exist nowhere. The characterization of the checked
-        // items is LoadCharacterizations (the gateway's characterization file).
+        // custom columns, binding-expression columns, Global.Denominations and dialogfactory, which
+        // exist nowhere, and it passes a Guid? where the editor takes its data definitions' Guid[]
+        // (the editor's parameterless constructor and InitializeAsync exist). The characterization
+        // of the checked items is LoadCharacterizations (the gateway's characterization file).
         /// <summary>
         /// Builds the characterization screen for the tree items whose IdTrialItemVariety appears
         /// in conceptsToLoad. Expects InitializeAsync to have set trialLoaded already, since

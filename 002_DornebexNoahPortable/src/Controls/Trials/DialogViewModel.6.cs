@@ -252,6 +252,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                                         progressDialog.Close(progress);
                                     });
                                 });
+                                // The gateway reads the accessions at AccessionLocation: the
+                                // checked items' are left there, alone.
+                                await CacheObject.WriteAccessionFilesAsync(accessions.Where(x => x != null));
                                 // The download uses the progress dialog's token, so closing that
                                 // dialog cancels the request.
                                 var data = await svr.GetCharacterizationXDefinitionFileAsync(progressDialog.CancellationToken.Token, CacheObject.AccessionLocation, idDataDefinitions);
@@ -274,7 +277,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                             {
                                 progressDialog.Close(progress);
                                 progress.IsIndeterminate = true;
-                                if (t.Result != null)
+                                // A failed download (or write of the accessions) is told.
+                                if (t.IsFaulted)
+                                {
+                                    NoahMessageBox.Show(InnerMessages(t.Exception), NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                                }
+                                else if (t.Result != null)
                                 {
                                     // Pedigree info is ignored in the editor unless the
                                     // add-pedigree modifier is on.
@@ -333,15 +341,18 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         // Items with no accession keep their current check state.
                         if (acc != null)
                         {
+                            // The accession's own pedigree, or else the one the preload below
+                            // put in the cache.
+                            var pedigree = acc.PedigreeInfo ?? CacheObject.LoadAccessionPedigreeInfo(acc.Id);
                             // If both parents are given, a match on either parent alone still
                             // checks the item through the later branches, so the result is an OR
                             // of the two parents.
                             if ((idF.HasValue && idM.HasValue) &&
-                                (idF.Value == acc.PedigreeInfo?.IdAccessionFemale && idM.Value == acc.PedigreeInfo?.IdAccessionMale))
+                                (idF.Value == pedigree?.IdAccessionFemale && idM.Value == pedigree?.IdAccessionMale))
                                 item.IsChecked = true;
-                            else if (idF.HasValue && idF.Value == acc.PedigreeInfo?.IdAccessionFemale)
+                            else if (idF.HasValue && idF.Value == pedigree?.IdAccessionFemale)
                                 item.IsChecked = true;
-                            else if (idM.HasValue && idM.Value == acc.PedigreeInfo?.IdAccessionMale)
+                            else if (idM.HasValue && idM.Value == pedigree?.IdAccessionMale)
                                 item.IsChecked = true;
                             else
                                 item.IsChecked = false;

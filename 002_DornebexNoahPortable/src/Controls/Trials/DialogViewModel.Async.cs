@@ -223,12 +223,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
         /// <summary>
         /// Saves the values entered in the bulk edit into the item's characterization group (its
-        /// fruit's, plant's or variety's), then puts them in the tree's columns of that group.
-        /// Items without a group are left as they are.
+        /// data collection's, fruit's, plant's or variety's), then puts them in the tree's columns
+        /// of that group. Items without a group are left as they are.
         /// </summary>
         private void LoadCharacterizationValueEntry(TrialTreeItem item, Dictionary<int, Dictionary<SpeciesCharacterizationType, CharacterizationRow>> data, EditCharacterizationDialog dialog)
         {
-            var group = item.Fruit?.CharacterizationGroup ?? item.Plant?.CharacterizationGroup ?? item.Data?.CharacterizationGroup;
+            var group = item.DataCollection?.CharacterizationGroup ?? item.Fruit?.CharacterizationGroup ?? item.Plant?.CharacterizationGroup ?? item.Data?.CharacterizationGroup;
             if (group == null)
                 return;
             var row = new CharacterizationDialogViewModel.CharacterizationItem
@@ -294,7 +294,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
         private bool isSelectionListBoxVisible;
         /// <summary>
-        /// Shows the panel where the grade to select the same of is picked.
+        /// Shows the panel where the grade to select the same of is picked; a grade that no
+        /// variety has is this panel's error.
         /// </summary>
         public bool IsSelectionListBoxVisible
         {

@@ -474,7 +474,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
             }
         }
 
-        private ObservableCollection<TrialTreeItem> treeItems;
+        private ObservableCollection<TrialTreeItem> treeItems = new ObservableCollection<TrialTreeItem>();
         public ObservableCollection<TrialTreeItem> TreeItems
         {
             get

@@ -314,7 +314,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     IsClient = false,
                     IsVariety = true,
                     IsChecked = false,
-                    Repetition = null
+                    Repetition = null,
+                    // The definitions of its species, as the load by code gathered them.
+                    SpeciesDataDefinitions = ListDataDefinitions?.FirstOrDefault(x => x.Species.Id == trialItemVariety.IdSpecies)
                 };
                 var accession = variety.TrialItemVariety.Info.IdAccession;
                 current.Name = variety.TrialItemVariety.Info.Code;

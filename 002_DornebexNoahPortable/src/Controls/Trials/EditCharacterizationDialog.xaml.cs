@@ -70,7 +70,23 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
         public DataDefinition[] DataDefinitions { get; private set; }
 
-        public DataDefinition SelectedDataDefinition { get; set; }
+        private DataDefinition selectedDataDefinition;
+        /// <summary>
+        /// The data definition whose value Add puts in the list.
+        /// </summary>
+        public DataDefinition SelectedDataDefinition
+        {
+            get
+            {
+                return this.selectedDataDefinition;
+            }
+
+            set
+            {
+                this.selectedDataDefinition = value;
+                RaisePropertyChanged("SelectedDataDefinition");
+            }
+        }
 
         public string Value { get; set; }
 
@@ -100,6 +116,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 }
                 History.Add(new Entry { DataDefinition = SelectedDataDefinition, Value = value, Text = SelectedDataDefinition.Name + ": " + Value });
             });
+            AddCommand.AddPropertyDependency("SelectedDataDefinition", this);
         }
 
         private static Type ValueType(DataType type)
