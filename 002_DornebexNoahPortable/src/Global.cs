@@ -279,11 +279,18 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
-        /// Invoke(Action) at its own priority (Send), through the overload that Mono's Dispatcher also has.
+        /// Invoke(Action): at Send priority, the action's exception thrown back to the caller; through
+        /// the overload that Mono's Dispatcher also has, which would leave the exception to the UI thread.
         /// </summary>
         private static void Invoke(Dispatcher dispatcher, Action action)
         {
-            dispatcher.Invoke(DispatcherPriority.Send, action);
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo error = null;
+            dispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
+            {
+                try { action(); }
+                catch (Exception ex) { error = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex); }
+            }));
+            error?.Throw();
         }
 
         public static void Action<T>(T state, Action<T> action)
