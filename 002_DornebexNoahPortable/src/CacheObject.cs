@@ -444,11 +444,18 @@ namespace Dornebex.Noah.Portable
 
         /// <summary>
         /// Asks the service to stop the LoadAccessionPedigreeInfo started with cancelSignal; what
-        /// it already sent stays cached.
+        /// it already sent stays cached. A failure, or the server's refusal, is only logged.
         /// </summary>
         public static void CancelLoadAccessionPedigreeInfo(Guid cancelSignal)
         {
-            Global.CallAPI(x => { x.CancelCommand(cancelSignal); return true; }, true);
+            try
+            {
+                Global.CallAPI(x => { x.CancelCommand(cancelSignal); return true; }, true);
+            }
+            catch (FaultException ex)
+            {
+                Global.Log(ex);
+            }
         }
 
         public static AccessionPedigreeInfo LoadAccessionPedigreeInfo(Guid idAccession)

@@ -224,8 +224,8 @@ namespace Dornebex.Noah.Portable
         }
 
         /// <summary>
-        /// Runs call on the service. A failure throws, unless silentError: then it is logged and
-        /// the call gives default(T).
+        /// Runs call on the service. A failure throws, unless silentError and it is not the
+        /// server's fault (FaultException): then it is logged and the call gives default(T).
         /// </summary>
         public static T CallAPI<T>(Func<IWebService, T> call, bool silentError = false)
         {
@@ -235,7 +235,7 @@ namespace Dornebex.Noah.Portable
             }
             catch (Exception ex)
             {
-                if (!silentError)
+                if (!silentError || ex is FaultException)
                     throw;
                 Log("Global", "CallAPI", ex.ToString());
                 return default(T);

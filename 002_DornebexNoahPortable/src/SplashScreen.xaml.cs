@@ -87,7 +87,8 @@ namespace Dornebex.Noah.Portable
                                     return;
                                 }
                                 // The API is closed and restarted with false before the rest of
-                                // the check. The KeepAlive call reports no error if it fails.
+                                // the check. The KeepAlive call reports no error if it cannot reach
+                                // the server.
                                 Global.CloseAPI();
                                 Global.StartAPI(false);
                                 Global.CallAPI(x => x.KeepAlive(), silentError: true);

@@ -304,7 +304,16 @@ namespace Dornebex.Noah.Portable.Dialogs
                     // Value throws.
                     if (obj is SelectDataDefinitionsDialogDataDefinitionItem item)
                     {
-                        var ids = CacheObject.ListFiles(item.IdDirectory.Value);
+                        Guid[] ids;
+                        try
+                        {
+                            ids = CacheObject.ListFiles(item.IdDirectory.Value);
+                        }
+                        catch (System.ServiceModel.FaultException ex)
+                        {
+                            NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                            return;
+                        }
                         if (ids?.Length == 1)
                         {
                             // Version 0 is passed as the file version to open from the cache.

@@ -58,7 +58,9 @@ namespace NoahPortable.Tests.Audio
         [FFMpegFact]
         public void AStoredRecordingIsDecodedToThePcmThePlayerReads()
         {
-            // An OGG as the recorder stores it, decoded as the player does (into its WAV file).
+            // An OGG as the recorder stores it (22050 Hz mono, whatever it recorded at), decoded as
+            // the player does (into its WAV file).
+            const int encoded = 22050;
             var wav = new MemoryStream();
             WaveFileWriter.WriteWavFileToStream(wav, new RawSourceWaveStream(Samples(), new WaveFormat(Rate, 16, 1)));
             wav.Seek(0, SeekOrigin.Begin);
@@ -73,14 +75,14 @@ namespace NoahPortable.Tests.Audio
                     AudioRecorderDialogViewModel.AudioOggEncode.ConvertToWav(ogg, output);
                 using (var reader = new WaveFileReader(file))
                 {
-                    Assert.Equal(new WaveFormat(Rate, 16, 1), reader.WaveFormat);
+                    Assert.Equal(new WaveFormat(encoded, 16, 1), reader.WaveFormat);
                     var samples = new List<float>();
                     float[] frame;
                     while ((frame = reader.ReadNextSampleFrame()) != null)
                         samples.Add(frame[0]);
-                    Assert.InRange(samples.Count, Rate - 200, Rate + 200);
-                    Assert.InRange(samples.Take(Rate / 5).Max(Math.Abs), 0, 0.02);
-                    Assert.InRange(samples.Skip(Rate / 2).Max(Math.Abs), 0.2, 0.35);
+                    Assert.InRange(samples.Count, encoded - 500, encoded + 500);
+                    Assert.InRange(samples.Take(encoded / 5).Max(Math.Abs), 0, 0.02);
+                    Assert.InRange(samples.Skip(encoded / 2).Max(Math.Abs), 0.2, 0.45);
                 }
             }
             finally

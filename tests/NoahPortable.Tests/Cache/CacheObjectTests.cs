@@ -4,6 +4,11 @@ using System.IO;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
 using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Configuration;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using Dornebex.Noah.Portable;
 using Dornebex.Noah.Portable.NoahWebService;
@@ -23,6 +28,30 @@ namespace NoahPortable.Tests.Cache
             if (Environment.OSVersion.Platform == PlatformID.Unix && !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll")))
                 Skip = "No native SQLite engine for this platform (SQLite.Interop.dll is shipped for linux-x64 only).";
         }
+    }
+
+    /// <summary>
+    /// A refusal of the service with no server: while Fault is set, a call raises it as its channel
+    /// to the service is made, before it connects (the tests' .config gives the service's endpoint
+    /// this behaviour). Unset, it does nothing.
+    /// </summary>
+    public class RefusingBehavior : BehaviorExtensionElement, IEndpointBehavior
+    {
+        public static FaultException Fault { get; set; }
+
+        public override Type BehaviorType => typeof(RefusingBehavior);
+
+        protected override object CreateBehavior() => new RefusingBehavior();
+
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+        {
+            if (Fault != null)
+                throw Fault;
+        }
+
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { }
+        public void Validate(ServiceEndpoint endpoint) { }
     }
 
     /// <summary>
@@ -130,6 +159,31 @@ namespace NoahPortable.Tests.Cache
             enumValue.IdDataValue = Guid.NewGuid();
             Assert.Equal(new[] { 738945L }, CacheObject.GetDataValueMultiple(values).IntValues.Select(x => x.Value));
             Assert.True(ServiceWasCalled());
+        }
+
+        [Fact]
+        public void TheServersRefusalOfAResearchListingReachesTheHandlerThatTellsIt()
+        {
+            var refusal = new FaultException<NoahException>(new NoahException(), "Not allowed to list researches");
+            var answered = new ManualResetEventSlim();
+            Exception error = null;
+            RefusingBehavior.Fault = refusal;
+            try
+            {
+                // A species of its own: no listing cached before answers in the service's place.
+                CacheObject.ListResearchesAsync(Guid.NewGuid(), false, new ResearchState[0], null, (ids, total, ex) =>
+                {
+                    error = ex;
+                    answered.Set();
+                });
+                Assert.True(answered.Wait(10000));
+            }
+            finally
+            {
+                RefusingBehavior.Fault = null;
+            }
+
+            Assert.Same(refusal, error);
         }
 
         [SQLiteFact]

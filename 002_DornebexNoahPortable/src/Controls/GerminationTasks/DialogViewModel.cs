@@ -104,7 +104,14 @@ namespace Dornebex.Noah.Portable.Controls.GerminationTasks
                     copy.Germinated = germinated;
                     copy.Notes = CurrentNotes;
                     // The row changes only after the server reports success.
-                    if (Global.CallAPI<bool>(x => x.SaveGerminationItem(copy), true)) {
+                    bool saved;
+                    try {
+                        saved = Global.CallAPI<bool>(x => x.SaveGerminationItem(copy), true);
+                    } catch (System.ServiceModel.FaultException ex) {
+                        AddError("CurrentGerminatedString", ex.Message);
+                        return;
+                    }
+                    if (saved) {
                         Global.Cache.InvalidateDependency(copy.Id.ToString("N"));
                         Global.Cache.InvalidateDependency(copy.IdGermination.ToString("N"));
                         copy.IsNew = false;

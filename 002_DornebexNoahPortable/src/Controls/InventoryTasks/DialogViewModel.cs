@@ -255,7 +255,14 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
                     }
                     // Everything below changes only the local copy and cache, and runs only after
                     // the server reports success.
-                    if (Global.CallAPI<bool>(x => x.SaveInventoryTaskPackage(copy), true)) {
+                    bool saved;
+                    try {
+                        saved = Global.CallAPI<bool>(x => x.SaveInventoryTaskPackage(copy), true);
+                    } catch (System.ServiceModel.FaultException ex) {
+                        NoahMessageBox.Show("Error doing extraction" + Environment.NewLine + ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, null, null, null, true);
+                        return;
+                    }
+                    if (saved) {
                         // Cached entries are keyed by the id in "N" format, so these ids must
                         // match the keys used when the objects were cached.
                         Global.Cache.InvalidateDependency(copy.Id.ToString("N"));

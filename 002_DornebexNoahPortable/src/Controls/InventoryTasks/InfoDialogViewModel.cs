@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dornebex.Noah.Lib.Tools;
+using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 
 namespace Dornebex.Noah.Portable.Controls.InventoryTasks
@@ -68,7 +69,14 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
             copy.Subject = Subject;
             copy.Description = Description;
             copy.State = CurrentState.Item2;
-            if (!Global.CallAPI(x => x.SaveInventoryTask(out _, copy), true)) {
+            bool saved;
+            try {
+                saved = Global.CallAPI(x => x.SaveInventoryTask(out _, copy), true);
+            } catch (System.ServiceModel.FaultException ex) {
+                NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                return false;
+            }
+            if (!saved) {
                 return false;
             }
             Global.Cache.InvalidateDependency(copy.Id.ToString("N"));

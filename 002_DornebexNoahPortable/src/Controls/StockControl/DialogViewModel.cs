@@ -196,7 +196,8 @@ namespace Dornebex.Noah.Portable.Controls.StockControl
         /// <summary>
         /// Lists the ids and loads each off the UI thread; then, on it, they become the list, unless
         /// a later listing of the same list has started meanwhile. loaded gets the total. Nothing to
-        /// list (listIds null) empties the list; a failed call is logged and gives nothing.
+        /// list (listIds null) empties the list; a call that does not reach the server is logged and
+        /// gives nothing, a server's fault ends the listing (the list stays as it was).
         /// </summary>
         private void Load<T>(ObservableCollection<T> list, Func<IWebService, Tuple<Guid[], int>> listIds, Func<IWebService, Guid, T> load, Action<int> loaded = null) where T : class
         {

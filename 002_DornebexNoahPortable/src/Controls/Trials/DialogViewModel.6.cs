@@ -173,11 +173,19 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                         filterIdSpecies = lastFilterIdSpecies.Value;
                         // The accession filter matches Guid.Empty as everything, otherwise the id
                         // as either a species or a genus, so one id serves both scope kinds.
-                        idDataDefinitions = SelectDataDefinitionsDialogViewModel.GetDataDefinitionsSelecteds(
-                            new Guid[] { filterIdSpecies },
-                            ScopeType.Characterization,
-                            accessions.Where(x => x != null && (filterIdSpecies == Guid.Empty || x.IdSpecies == filterIdSpecies || x.Species.IdGenus == filterIdSpecies))
-                            .Select(x => x.Type).Distinct().ToArray());
+                        try
+                        {
+                            idDataDefinitions = SelectDataDefinitionsDialogViewModel.GetDataDefinitionsSelecteds(
+                                new Guid[] { filterIdSpecies },
+                                ScopeType.Characterization,
+                                accessions.Where(x => x != null && (filterIdSpecies == Guid.Empty || x.IdSpecies == filterIdSpecies || x.Species.IdGenus == filterIdSpecies))
+                                .Select(x => x.Type).Distinct().ToArray());
+                        }
+                        catch (System.ServiceModel.FaultException ex)
+                        {
+                            NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, null, null, null, true);
+                            return;
+                        }
                     }
 
                     // The picker opens unless the call is "Fast" and the remembered scope already

@@ -19,12 +19,13 @@ namespace Dornebex.Noah.Portable.Tools.InterpocessCommunication
         }
 
         /// <summary>
-        /// Encodes with Vorbis; each comment becomes a metadata tag of the file.
+        /// Encodes with Vorbis at 22050 Hz, mono, 24 kb/s (what the recorder's metadata says of
+        /// its OGG); each comment becomes a metadata tag of the file.
         /// </summary>
         public static void ConvertWavToOgg(Stream wav, Stream oggOutput, List<KeyValuePair<string, string>> comments)
         {
             var tags = string.Concat(comments.Select(x => $" -metadata \"{x.Key}={x.Value.Replace("\"", "\\\"")}\""));
-            Run("-f wav -i pipe:0 -c:a libvorbis" + tags + " -f ogg pipe:1", wav, oggOutput);
+            Run("-f wav -i pipe:0 -c:a libvorbis -ar 22050 -ac 1 -b:a 24k" + tags + " -f ogg pipe:1", wav, oggOutput);
         }
 
         private static void Run(string arguments, Stream input, Stream output)

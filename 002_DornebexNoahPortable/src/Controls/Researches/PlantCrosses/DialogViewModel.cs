@@ -340,7 +340,21 @@ namespace Dornebex.Noah.Portable.Controls.Researches.PlantCrosses
 
             Global.ThreadPool.Enqueue(() =>
             {
-                var loaded = (CacheObject.ListResearchPlantCrossFruits(row.Cross.Id) ?? new Guid[0])
+                Guid[] ids;
+                try
+                {
+                    ids = CacheObject.ListResearchPlantCrossFruits(row.Cross.Id);
+                }
+                catch (System.ServiceModel.FaultException ex)
+                {
+                    Global.Action(() =>
+                    {
+                        if (SelectedItem == row)
+                            Status = "The fruits could not be listed: " + ex.Message;
+                    });
+                    return;
+                }
+                var loaded = (ids ?? new Guid[0])
                     .Select(x => CacheObject.LoadResearchPlantCrossFruit(x))
                     .Where(x => x != null)
                     .ToArray();

@@ -218,7 +218,21 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
             IsBusy = true;
             Global.ThreadPool.Enqueue(() =>
             {
-                var groups = CacheObject.ListResearchPlants(phase.Phase.Id) ?? new Tuple<Guid, Guid[]>[0];
+                Tuple<Guid, Guid[]>[] groups;
+                try
+                {
+                    groups = CacheObject.ListResearchPlants(phase.Phase.Id) ?? new Tuple<Guid, Guid[]>[0];
+                }
+                catch (System.ServiceModel.FaultException ex)
+                {
+                    Global.Action(() =>
+                    {
+                        if (SelectedPhase == phase)
+                            Status = "The plants could not be listed: " + ex.Message;
+                        IsBusy = false;
+                    });
+                    return;
+                }
                 var plants = new Dictionary<Guid, ResearchPlant>();
                 foreach (var plant in CacheObject.LoadResearchPlants(groups.SelectMany(x => x.Item2).ToArray(), null))
                     plants[plant.Id] = plant;

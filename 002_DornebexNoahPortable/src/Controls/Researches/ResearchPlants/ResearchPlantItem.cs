@@ -555,10 +555,22 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
                     // Only asked online. Offline, idAccession is always null, so the "new
                     // selection accession" checks below never trigger offline. A failed call
                     // (no server) gives null too, and the save below then fails into the error
-                    // path instead of the exception ending the pool's thread.
+                    // path instead of the exception ending the pool's thread; the server's refusal
+                    // is shown and the state reset.
                     Guid? idAccession;
                     if (!this.IdOfflineWork.HasValue)
-                        idAccession = Global.CallAPI<Guid?>(x => x.GetResearchPlantCrossIdAccession(this.Plant.Id), true);
+                    {
+                        try
+                        {
+                            idAccession = Global.CallAPI<Guid?>(x => x.GetResearchPlantCrossIdAccession(this.Plant.Id), true);
+                        }
+                        catch (System.ServiceModel.FaultException ex)
+                        {
+                            NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                            Reset();
+                            return;
+                        }
+                    }
                     else
                         idAccession = null;
 
