@@ -188,10 +188,11 @@ namespace Dornebex.Noah.Portable.Dialogs
         }
 
 #if GATEWAY_WORKS
-        // Out of the build: nothing calls it, and it needs the gateway's works (service,
-        // Post_WorkListAsync, Post_NewCharacterizationOffilineWorkAsync, Work, QueryResultValue,
-        // WorkCategory), CareMode.Work, IdSpaceProperty, WorkIdReservedEnum and LocalizedText, which
-        // exist nowhere. The "work offline" job is CreateWorkOfflineCommand (offlineConcent).
+        // Out of the build: nothing calls it, and it needs the gateway's works (Post_WorkListAsync,
+        // Post_NewCharacterizationOffilineWorkAsync, Work, QueryResultValue, WorkCategory),
+        // CareMode.Work, IdSpaceProperty, WorkIdReservedEnum, LocalizedText, MessageBoxButtonNoah and
+        // the progress's IdCancelSignal, which exist nowhere. The "work offline" job is
+        // CreateWorkOfflineCommand (offlineConcent).
         private void AutosaveAsOfflineToUploadLater(object o)
         {
             if (Global.Company == null)

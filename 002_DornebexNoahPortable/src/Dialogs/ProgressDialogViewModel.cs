@@ -55,7 +55,6 @@ namespace Dornebex.Noah.Portable.Dialogs
         /// it has been cancelled.
         /// </summary>
         public Guid? CancelSignal { get; set; }
-        public Guid? IdCancelSignal { get => CancelSignal; set => CancelSignal = value; }
 
         /// <summary>
         /// The entry selected in the dialog, if any; Tag is what it stands for.

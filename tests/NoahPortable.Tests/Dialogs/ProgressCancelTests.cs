@@ -19,8 +19,7 @@ namespace NoahPortable.Tests.Dialogs
             Assert.True(progress.IsClosed);
             Assert.True(progress.IsCancellationRequested(run));
             Assert.False(progress.IsCancellationRequested(next));
-            // The cleared signal is what makes the offline save skip its step 3.
-            Assert.Null(progress.IdCancelSignal);
+            Assert.Null(progress.CancelSignal);
 
             progress.SignalUpdate(next, "Classifying data...");
             progress.SignalUpdate(run, "late news of the cancelled run");

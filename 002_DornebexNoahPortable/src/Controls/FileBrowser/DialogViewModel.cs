@@ -100,16 +100,13 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
 
             // The parameter is a file to upload (full name, extension, name to give it or null,
             // the window that owns its messages, the progress to finish or null, sent by
-            // Bluetooth); the offline editor passes the progress before the window. Without one
-            // the user picks the files.
+            // Bluetooth). Without one the user picks the files.
             UploadFileCommand = new SimpleCommand(
                 o => CurrentDirectory != null,
                 o =>
                 {
                     if (o is Tuple<string, string, string, Window, ProgressBarViewModel.SubTask, bool> t)
                         UploadFile(CurrentDirectory, t.Item1, t.Item2, t.Item3, t.Item4, t.Item5, t.Item6);
-                    else if (o is Tuple<string, string, string, ProgressBarViewModel.SubTask, Window, bool> t2)
-                        UploadFile(CurrentDirectory, t2.Item1, t2.Item2, t2.Item3, t2.Item5, t2.Item4, t2.Item6);
                     else
                         UploadFilesFromDisk();
                 });
