@@ -197,7 +197,7 @@ namespace Dornebex.Noah.Portable.Controls.StockControl
         /// Lists the ids and loads each off the UI thread; then, on it, they become the list, unless
         /// a later listing of the same list has started meanwhile. loaded gets the total. Nothing to
         /// list (listIds null) empties the list; a call that does not reach the server is logged and
-        /// gives nothing, a server's fault ends the listing (the list stays as it was).
+        /// gives nothing, a server's fault ends the listing (the list stays as it was) and is logged.
         /// </summary>
         private void Load<T>(ObservableCollection<T> list, Func<IWebService, Tuple<Guid[], int>> listIds, Func<IWebService, Guid, T> load, Action<int> loaded = null) where T : class
         {
@@ -224,6 +224,7 @@ namespace Dornebex.Noah.Portable.Controls.StockControl
         private void Run(Action work)
         {
             var task = Task.Run(work);
+            Global.ExecuteAsyncCompressTask(task, "StockControl");
             Loading = Loading.IsCompleted ? task : Task.WhenAll(Loading, task);
         }
 
