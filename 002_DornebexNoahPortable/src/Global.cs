@@ -87,11 +87,6 @@ namespace Dornebex.Noah.Portable
             }
         }
 
-        /// <summary>
-        /// The culture code the service's REST calls take.
-        /// </summary>
-        public static string Cultural => CultureInfo.CurrentUICulture.Name;
-
         public static long MilliTime => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         /// <summary>

@@ -271,9 +271,6 @@ namespace Dornebex.Noah.Portable.Dialogs {
         public string NameForOfflineWork { get; set; }
 
         [JsonProperty]
-        public bool PortableHideNumberOfPhotos { get; set; }
-
-        [JsonProperty]
         public bool AllowEditStaticValue { get; set; }
 
         /// <summary>

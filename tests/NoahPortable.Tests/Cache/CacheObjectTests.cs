@@ -11,6 +11,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
 using Dornebex.Noah.Portable;
+using Dornebex.Noah.Portable.Controls.Researches;
 using Dornebex.Noah.Portable.NoahWebService;
 using UtilitiesLibrary.Data.SQLiteUtilities;
 using Xunit;
@@ -184,6 +185,39 @@ namespace NoahPortable.Tests.Cache
             }
 
             Assert.Same(refusal, error);
+        }
+
+        [Fact]
+        public void AResearchWhosePhasesTheServerRefusesIsFoundOnceWithTheRefusal()
+        {
+            // The list and the research as an earlier lookup cached them: only the phases reach the service.
+            var research = new Research { Id = Guid.NewGuid(), Code = "R" + Guid.NewGuid().ToString("N").Substring(0, 8) };
+            var states = string.Join(",", Enum.GetValues(typeof(ResearchState)).Cast<ResearchState>());
+            Global.Cache.Add($"Research.List.All.False.{states}.NULL", Tuple.Create(new[] { research.Id }, 1));
+            Global.Cache.Add("Research." + research.Id.ToString("N"), research);
+            var answers = 0;
+            var answered = new ManualResetEventSlim();
+            string error = null;
+            RefusingBehavior.Fault = new FaultException<NoahException>(new NoahException(), "Not allowed to list phases");
+            try
+            {
+                ResearchByCode.FindAsync(research.Code, (found, phases, message) =>
+                {
+                    Assert.Same(research, found);
+                    error = message;
+                    Interlocked.Increment(ref answers);
+                    answered.Set();
+                });
+                Assert.True(answered.Wait(10000));
+            }
+            finally
+            {
+                RefusingBehavior.Fault = null;
+            }
+
+            Assert.Contains("Not allowed to list phases", error);
+            Thread.Sleep(200);
+            Assert.Equal(1, answers);
         }
 
         [SQLiteFact]

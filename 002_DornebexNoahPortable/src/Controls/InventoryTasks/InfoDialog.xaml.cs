@@ -15,10 +15,17 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            if (((InfoDialogViewModel)DataContext).Save())
-                Close();
-            else
-                NoahMessageBox.Show("Error saving", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, this);
+            try
+            {
+                if (((InfoDialogViewModel)DataContext).Save())
+                    Close();
+                else
+                    NoahMessageBox.Show("Error saving", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, this);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error, this);
+            }
         }
 
         // Shown modeless, so IsCancel alone does not close it.

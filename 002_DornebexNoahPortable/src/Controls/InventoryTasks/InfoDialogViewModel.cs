@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dornebex.Noah.Lib.Tools;
-using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 
 namespace Dornebex.Noah.Portable.Controls.InventoryTasks
@@ -57,7 +56,8 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
         }
 
         /// <summary>
-        /// False when the task cannot be loaded or the service does not save it.
+        /// False when the task cannot be loaded or the service does not save it; the server's
+        /// refusal (FaultException) reaches the caller, which shows its text.
         /// </summary>
         public bool Save() {
             var inventoryTask = CacheObject.LoadInventoryTask(IdInventoryTask);
@@ -69,14 +69,7 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
             copy.Subject = Subject;
             copy.Description = Description;
             copy.State = CurrentState.Item2;
-            bool saved;
-            try {
-                saved = Global.CallAPI(x => x.SaveInventoryTask(out _, copy), true);
-            } catch (System.ServiceModel.FaultException ex) {
-                NoahMessageBox.Show(ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
-                return false;
-            }
-            if (!saved) {
+            if (!Global.CallAPI(x => x.SaveInventoryTask(out _, copy), true)) {
                 return false;
             }
             Global.Cache.InvalidateDependency(copy.Id.ToString("N"));

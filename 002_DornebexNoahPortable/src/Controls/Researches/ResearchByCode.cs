@@ -12,8 +12,8 @@ namespace Dornebex.Noah.Portable.Controls.Researches
     public static class ResearchByCode
     {
         /// <summary>
-        /// onFound runs on the UI thread with the research (null when none has the code), its
-        /// phases and, when none was found, what to tell.
+        /// onFound runs once, on the UI thread, with the research (null when none has the code),
+        /// its phases and, when none was found or its phases could not be listed, what to tell.
         /// </summary>
         public static void FindAsync(string code, Action<Research, ResearchPhase[], string> onFound)
         {
@@ -22,18 +22,25 @@ namespace Dornebex.Noah.Portable.Controls.Researches
             {
                 var found = ids?.Select(x => CacheObject.LoadResearch(x))
                     .FirstOrDefault(x => string.Equals(x?.Code, code, StringComparison.OrdinalIgnoreCase));
-                var phases = found == null
-                    ? new ResearchPhase[0]
-                    : (CacheObject.ListResearchPhases(found.Id) ?? new Guid[0])
+                if (found == null)
+                {
+                    // Without a list (the call failed) nothing tells whether the code exists.
+                    var error = ids == null ? "The researches could not be listed" + (ex == null ? "" : ": " + ex.Message)
+                        : $"The research {code} does not exist";
+                    Global.Action(() => onFound(null, new ResearchPhase[0], error));
+                    return;
+                }
+                // The server's refusal of the phases reaches this callback, not the listing's.
+                CacheObject.ListResearchPhasesAsync(found.Id, (idPhases, phasesEx) =>
+                {
+                    var phases = (idPhases ?? new Guid[0])
                         .Select(x => CacheObject.LoadResearchPhase(x))
                         .Where(x => x != null)
                         .OrderBy(x => x.Number)
                         .ToArray();
-                // Without a list (the call failed) nothing tells whether the code exists.
-                var error = found != null ? null
-                    : ids == null ? "The researches could not be listed" + (ex == null ? "" : ": " + ex.Message)
-                    : $"The research {code} does not exist";
-                Global.Action(() => onFound(found, phases, error));
+                    var error = phasesEx == null ? null : "The research's phases could not be listed: " + phasesEx.Message;
+                    Global.Action(() => onFound(found, phases, error));
+                });
             });
         }
     }

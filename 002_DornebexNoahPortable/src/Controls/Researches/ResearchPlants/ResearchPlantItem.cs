@@ -554,9 +554,8 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
                     }
                     // Only asked online. Offline, idAccession is always null, so the "new
                     // selection accession" checks below never trigger offline. A failed call
-                    // (no server) gives null too, and the save below then fails into the error
-                    // path instead of the exception ending the pool's thread; the server's refusal
-                    // is shown and the state reset.
+                    // (no server) gives null too, and the save below then fails into its error
+                    // path; the server's refusal is shown and the state reset.
                     Guid? idAccession;
                     if (!this.IdOfflineWork.HasValue)
                     {
