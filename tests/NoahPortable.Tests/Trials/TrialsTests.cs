@@ -186,6 +186,18 @@ namespace NoahPortable.Tests.Trials
             Assert.NotEmpty(vm.GetErrors(nameof(vm.IsSelectionListBoxVisible)));
         }
 
+        [Fact]
+        public void SelectSameLeavesAVarietyWithoutAnAccessionUncheckedAmongOnesThatHaveTheGrade()
+        {
+            var vm = Loaded();
+            var varieties = vm.TreeItems[0].Items;
+            // Beta as a denomination's variety, with no accession of its own.
+            varieties[2].Data.IdAccession = null;
+
+            vm.SelectSameGrade(vm.ListSelectionItems, new List<Guid> { accessionC, accessionA, accessionB });
+            Assert.Equal(new bool?[] { true, true, false }, varieties.Select(x => x.IsChecked));
+        }
+
         /// <summary>
         /// Follow the male of Beta (Alpha's accession, sown in both fields): the tree becomes the
         /// fields where the male is sown, each with its varieties, and shows the male's alone,

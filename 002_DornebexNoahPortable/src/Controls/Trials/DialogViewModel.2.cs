@@ -589,10 +589,17 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 }
 
                                 var speciesDataDefinitions = new Dictionary<NW.SpeciesLite, SpeciesDataDefinitions>();
-                                // The tree is emptied and refilled on the UI thread, each field
-                                // built on this worker thread. trialLoaded, the title and the
-                                // loading flags change only afterwards.
-                                Global.Action(() => TreeItems.Clear());
+                                // The trial's settings, before its tree is built: the picker's
+                                // default data definitions, the recoded names, and the levels its
+                                // varieties have (which the fields only add to).
+                                defaultDataDefinitions = trial.Configuration?.DefaultDataDefinitions != null ? new HashSet<Guid>(trial.Configuration.DefaultDataDefinitions) : null;
+                                UseRecoding = trial.UseRecoding;
+                                HasPlants = HasFruits = HasDataCollection = false;
+                                // The tree (made again where a reload left none) is emptied and
+                                // refilled on the UI thread, each field built on this worker
+                                // thread. trialLoaded, the title and the loading flags change only
+                                // afterwards.
+                                Global.Action(() => { if (TreeItems == null) TreeItems = new ObservableCollection<TrialTreeItem>(); else TreeItems.Clear(); });
 
                                 this.progress.SignalUpdate(cancelSignal, "Generating UI data...");
                                 foreach (var lot in wrapper.Items) {
@@ -1154,9 +1161,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             SelectNodeCommand.AddPropertyDependency("IsLoading", this);
             SelectNodeCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
 
+            // Offered on varieties alone: a field has no species or grade of its own.
             SelectSameCommand = new SimpleCommand(
                     (o) => {
-                        return !IsLoadingCharacterizationColumns && !IsLoading;
+                        return !IsLoadingCharacterizationColumns && !IsLoading && (o as TrialTreeItem)?.IsVariety == true;
                     },
                     (o) => {
                         var item = o as TrialTreeItem;
@@ -1403,8 +1411,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             foreach (TrialTreeItem item3 in selectionItems) {
                 // Every candidate row gets an explicit checked or
                 // unchecked entry. found is set when at least one
-                // accession matches.
-                if (!accessionList.Contains(item3.Data.IdAccession.Value)) {
+                // accession matches; a variety without an accession
+                // (a denomination's) cannot have been found.
+                if (!item3.Data.IdAccession.HasValue || !accessionList.Contains(item3.Data.IdAccession.Value)) {
                     ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
                         IsChecked = new bool?(false)
                     };

@@ -1055,8 +1055,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     //Cancel
                     Guid cancelSignal = Guid.NewGuid();
 
-                    // The menu item's Tag chooses the direction; any other tag leaves both ids
-                    // null, so nothing is reloaded and nothing gets checked.
+                    // The menu item's Tag chooses the parent that FollowAsync follows; any other
+                    // tag gives it no parent, so the tree is not rebuilt and nothing gets checked.
                     var treeType = menuItem.Tag?.ToString() ?? string.Empty;
 
                     var progressDialog = ProgressDialog.Create(progress, this.Window);

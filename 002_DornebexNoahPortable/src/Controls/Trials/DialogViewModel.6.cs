@@ -261,8 +261,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                                     });
                                 });
                                 // The gateway reads the accessions at AccessionLocation: the
-                                // checked items' are left there, alone.
-                                await CacheObject.WriteAccessionFilesAsync(accessions.Where(x => x != null));
+                                // checked items' within the chosen scope are left there, alone.
+                                var scopeAccessions = accessions.Where(x => x != null && (filterIdSpecies == Guid.Empty || x.IdSpecies == filterIdSpecies || x.Species.IdGenus == filterIdSpecies)).ToList();
+                                await CacheObject.WriteAccessionFilesAsync(scopeAccessions);
                                 // The download uses the progress dialog's token, so closing that
                                 // dialog cancels the request.
                                 var data = await svr.GetCharacterizationXDefinitionFileAsync(progressDialog.CancellationToken.Token, CacheObject.AccessionLocation, idDataDefinitions);
@@ -270,10 +271,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                                 if (data?.Any() == true)
                                 {
                                     // The editor model is built while the service connection is
-                                    // still open, since it receives svr.
-                                    return await CharacterizationDialogViewModel.Create(this.Window,
+                                    // still open, since it receives svr; the modifiers' and the
+                                    // company's columns are added to it meanwhile.
+                                    return SetupCharacterizationCustomColumns(CharacterizationDialogViewModel.Create(this.Window,
                                         true, data, svr, progressDialog.CancellationToken,
-                                        null);
+                                        null), scopeAccessions);
                                 }
                             }
                             // Null means no data came back; the continuation then opens no editor.

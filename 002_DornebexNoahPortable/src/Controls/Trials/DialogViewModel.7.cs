@@ -163,6 +163,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             // The dialog task is awaited only here, so the dialog can build while the caches load.
             // This blocks if the task is still running.
             CharacterizationDialogViewModel characterizationDialogContext = dialogTask.Result;
+            // A cancelled load gives no editor.
+            if (characterizationDialogContext == null) return null;
             Guid denominationsColumnGuid = Guid.NewGuid();
             Guid pedigreeColumnGuid = Guid.NewGuid();
             Guid summaryColumnGuid = Guid.NewGuid();
