@@ -68,9 +68,10 @@ namespace Dornebex.Noah.Portable.Dialogs {
 
         #region Properties
 
-        [JsonIgnore]
+        // Written with the work; null while Serialize writes a header, whose rows go beside it.
+        [JsonProperty]
         public List<CharacterizationItem> Items {
-            get { return items; }
+            get { return ItemsReturnNull ? null : items; }
             set {
                 if (items != value) {
                     items = value;
@@ -384,8 +385,10 @@ namespace Dornebex.Noah.Portable.Dialogs {
             var settings = CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults;
             var viewModel = JsonConvert.DeserializeObject<CharacterizationDialogViewModel>(workData, settings);
             var list = new List<CharacterizationItem>();
-            foreach (var entry in (items ?? new Dictionary<int, string>()).OrderBy(x => x.Key)) {
-                var item = JsonConvert.DeserializeObject<CharacterizationItem>(entry.Value, settings);
+            // Handed no rows (the gateway's file), the rows are the ones the JSON holds.
+            var read = items == null ? viewModel.Items ?? new List<CharacterizationItem>()
+                : items.OrderBy(x => x.Key).Select(x => JsonConvert.DeserializeObject<CharacterizationItem>(x.Value, settings));
+            foreach (var item in read) {
                 viewModel.AttachItem(item);
                 for (int i = 0; i < item.Data.Length; i++) {
                     item.Data[i].FixViewModel(item, viewModel.DataDefinitions[i], false);

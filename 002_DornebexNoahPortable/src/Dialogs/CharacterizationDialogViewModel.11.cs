@@ -29,6 +29,8 @@ namespace Dornebex.Noah.Portable.Dialogs {
                 viewModel.ParentWindow = owner;
                 viewModel.ShowButtonWorkOffline = showButtonWorkOffline;
                 viewModel.service = service;
+                // The trials screen adds its columns to the list.
+                viewModel.CustomColumns = viewModel.CustomColumns ?? new List<CharacterizationDialogCustomColumn>();
             }
             return viewModel;
         }

@@ -86,6 +86,7 @@ namespace NoahPortable.Tests.Characterization
             // Read back as the offline work opens (Deserialize, up to the listening Mono lacks).
             var reopened = JsonConvert.DeserializeObject<CharacterizationDialogViewModel>(workData, Settings);
             Assert.Equal("Trial 7", reopened.WindowTitle);
+            Assert.Empty(reopened.Items);
             var row = JsonConvert.DeserializeObject<CharacterizationItem>(rows[1], Settings);
             row.DialogViewModel = reopened;
             for (int i = 0; i < row.Data.Length; i++)

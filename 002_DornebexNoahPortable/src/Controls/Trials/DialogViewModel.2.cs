@@ -592,14 +592,22 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 // The trial's settings, before its tree is built: the picker's
                                 // default data definitions, the recoded names, and the levels its
                                 // varieties have (which the fields only add to).
-                                defaultDataDefinitions = trial.Configuration?.DefaultDataDefinitions != null ? new HashSet<Guid>(trial.Configuration.DefaultDataDefinitions) : null;
+                                defaultDataDefinitions = trial.Configuration?.DefaultDataDefinitions != null
+                                    ? new HashSet<Guid>(trial.Configuration.DefaultDataDefinitions)
+                                    : null;
                                 UseRecoding = trial.UseRecoding;
                                 HasPlants = HasFruits = HasDataCollection = false;
                                 // The tree (made again where a reload left none) is emptied and
                                 // refilled on the UI thread, each field built on this worker
                                 // thread. trialLoaded, the title and the loading flags change only
                                 // afterwards.
-                                Global.Action(() => { if (TreeItems == null) TreeItems = new ObservableCollection<TrialTreeItem>(); else TreeItems.Clear(); });
+                                Global.Action(() => {
+                                    if (TreeItems == null) {
+                                        TreeItems = new ObservableCollection<TrialTreeItem>();
+                                    } else {
+                                        TreeItems.Clear();
+                                    }
+                                });
 
                                 this.progress.SignalUpdate(cancelSignal, "Generating UI data...");
                                 foreach (var lot in wrapper.Items) {
@@ -1161,10 +1169,11 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
             SelectNodeCommand.AddPropertyDependency("IsLoading", this);
             SelectNodeCommand.AddPropertyDependency("IsLoadingCharacterizationColumns", this);
 
-            // Offered on varieties alone: a field has no species or grade of its own.
+            // Offered on varieties with an accession alone: a field has no species or grade of its
+            // own, and the search reads the variety's accession.
             SelectSameCommand = new SimpleCommand(
                     (o) => {
-                        return !IsLoadingCharacterizationColumns && !IsLoading && (o as TrialTreeItem)?.IsVariety == true;
+                        return !IsLoadingCharacterizationColumns && !IsLoading && (o as TrialTreeItem)?.IsVariety == true && ((TrialTreeItem)o).IsAccession;
                     },
                     (o) => {
                         var item = o as TrialTreeItem;
@@ -1173,6 +1182,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                         }
 
                         SelectedItem = item;
+                        base.RemoveError("IsSelectionListBoxVisible");
                         IsSelectionListBoxVisible = true;
 
                         var labels = Global.ListSpeciesLabels(item.Data.IdSpecies.Value);

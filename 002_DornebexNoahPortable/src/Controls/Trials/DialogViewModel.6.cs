@@ -262,7 +262,9 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                                 });
                                 // The gateway reads the accessions at AccessionLocation: the
                                 // checked items' within the chosen scope are left there, alone.
-                                var scopeAccessions = accessions.Where(x => x != null && (filterIdSpecies == Guid.Empty || x.IdSpecies == filterIdSpecies || x.Species.IdGenus == filterIdSpecies)).ToList();
+                                var scopeAccessions = accessions
+                                    .Where(x => x != null && (filterIdSpecies == Guid.Empty || x.IdSpecies == filterIdSpecies || x.Species.IdGenus == filterIdSpecies))
+                                    .ToList();
                                 await CacheObject.WriteAccessionFilesAsync(scopeAccessions);
                                 // The download uses the progress dialog's token, so closing that
                                 // dialog cancels the request.
