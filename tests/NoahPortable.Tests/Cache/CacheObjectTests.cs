@@ -19,19 +19,6 @@ using Xunit;
 namespace NoahPortable.Tests.Cache
 {
     /// <summary>
-    /// Runs where the build put SQLite's native engine beside the tests; no package has one for
-    /// Linux on Arm.
-    /// </summary>
-    public sealed class SQLiteFactAttribute : FactAttribute
-    {
-        public SQLiteFactAttribute()
-        {
-            if (Environment.OSVersion.Platform == PlatformID.Unix && !File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SQLite.Interop.dll")))
-                Skip = "No native SQLite engine for this platform (SQLite.Interop.dll is shipped for linux-x64 only).";
-        }
-    }
-
-    /// <summary>
     /// A refusal of the service with no server: while Fault is set, a call raises it as its channel
     /// to the service is made, before it connects (the tests' .config gives the service's endpoint
     /// this behaviour). Unset, it does nothing.
@@ -220,7 +207,7 @@ namespace NoahPortable.Tests.Cache
             Assert.Equal(1, answers);
         }
 
-        [SQLiteFact]
+        [Fact]
         public void AValueKeptInTheLocalDatabaseIsServedWithoutTheServiceAndThenFromTheCache()
         {
             // Mono's WCF leaves a transaction on a thread whose call failed; SQLite would enlist in it.

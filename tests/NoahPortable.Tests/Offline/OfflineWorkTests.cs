@@ -14,7 +14,6 @@ using Dornebex.Noah.Portable.Dialogs;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
 using Newtonsoft.Json;
-using NoahPortable.Tests.Cache;
 using NoahPortable.Tests.Characterization;
 using Xunit;
 using Directory = System.IO.Directory;
@@ -69,7 +68,7 @@ namespace NoahPortable.Tests.Offline
             return list;
         }
 
-        [SQLiteFact]
+        [Fact]
         public void AWorkSavedOfflineReopensWithItsRowsItsRecoveryCopiesAndItsSavesToUpload()
         {
             var id = NewWork("Trial 7", out var workDataId);
@@ -96,7 +95,7 @@ namespace NoahPortable.Tests.Offline
             return items;
         }
 
-        [SQLiteFact]
+        [Fact]
         public void TheListShowsTheCompanysWorksOutOfTheTrashAndTheTrashTheRestUntilDeleted()
         {
             var a = NewWork("A", out _);
@@ -121,7 +120,7 @@ namespace NoahPortable.Tests.Offline
             Assert.False(CharacterizationOfflineDatabase.DeleteOfflineWork(a));
         }
 
-        [SQLiteFact]
+        [Fact]
         public void TheNeedUploadBadgeCountsTheCompanysSavesNotUploadedNorLeftOutNorInTheTrash()
         {
             var other = NewWork("Other company", out var otherDataId, Guid.NewGuid());
@@ -142,7 +141,7 @@ namespace NoahPortable.Tests.Offline
             Assert.False(CharacterizationOfflineDatabase.GetNeedUpload());
         }
 
-        [SQLiteFact]
+        [Fact]
         public void AnUploadThatCannotReachTheServiceKeepsTheWorkToUploadWithItsError()
         {
             var id = NewWork("A", out var workDataId);
@@ -158,7 +157,7 @@ namespace NoahPortable.Tests.Offline
             Assert.True(CharacterizationOfflineDatabase.GetNeedUpload());
         }
 
-        [SQLiteFact]
+        [Fact]
         public void AFileKeptOfflineIsListedForItsObjectAndCountsAsASaveOfTheWork()
         {
             var id = NewWork("A", out _);
@@ -179,7 +178,7 @@ namespace NoahPortable.Tests.Offline
             CharacterizationOfflineDatabase.DeleteOfflineWork(id);
         }
 
-        [SQLiteFact]
+        [Fact]
         public void TheBackupCopiesTheDatabaseAndCleaningKeepsTheNewestBackups()
         {
             var backups = Path.Combine(directory, "LocalData", "Backups");
@@ -200,7 +199,7 @@ namespace NoahPortable.Tests.Offline
             Assert.Equal(new[] { Path.GetFileName(backup), "CharacterizationOffline_20200103_000000.sqlite" }, Directory.GetFiles(backups).Select(Path.GetFileName).OrderByDescending(x => x));
         }
 
-        [SQLiteFact]
+        [Fact]
         public void GoingOfflineLeavesTheOnlineEditorNothingToAskWhenItCloses()
         {
             Global.Company.Configuration = new CompanyConfiguration();
@@ -230,7 +229,7 @@ namespace NoahPortable.Tests.Offline
             }
         }
 
-        [SQLiteFact]
+        [Fact]
         public void AnAutoSaveIsListedForItsUserUntilItsRowsAreSavedOrItIsDeleted()
         {
             var user = Global.User.Id;
