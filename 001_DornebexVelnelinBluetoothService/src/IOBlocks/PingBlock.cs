@@ -24,7 +24,7 @@ namespace Dornebex.Velnelin.BluetoothServices.IOBlocks
                 {
                     { "id", Id },
                     { "isResponse", IsResponse },
-                    { "timestamp", Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff") }
+                    { "timestamp", Timestamp.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) }
                 };
             rw.Write(obj.ToString(Formatting.None));
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -233,14 +234,24 @@ namespace NoahPortable.Tests.Bluetooth
         [Fact]
         public void APingIsAnsweredWithItsIdAndTimestamp()
         {
-            using (var phone = new Phone(listener))
+            // The phone's culture counts the years of another era.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
             {
-                var ping = new PingBlock() { Id = Guid.NewGuid(), IsResponse = false, Timestamp = new DateTime(2026, 12, 13, 10, 11, 12, 345) };
-                phone.Send(ping);
-                var pong = phone.Receive<PingBlock>();
-                Assert.True(pong.IsResponse);
-                Assert.Equal(ping.Id, pong.Id);
-                Assert.Equal(ping.Timestamp, pong.Timestamp);
+                using (var phone = new Phone(listener))
+                {
+                    var ping = new PingBlock() { Id = Guid.NewGuid(), IsResponse = false, Timestamp = new DateTime(2026, 12, 13, 10, 11, 12, 345) };
+                    phone.Send(ping);
+                    var pong = phone.Receive<PingBlock>();
+                    Assert.True(pong.IsResponse);
+                    Assert.Equal(ping.Id, pong.Id);
+                    Assert.Equal(ping.Timestamp, pong.Timestamp);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
