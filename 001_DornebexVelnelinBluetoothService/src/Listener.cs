@@ -95,15 +95,26 @@ namespace Dornebex.Velnelin.BluetoothServices
 
             while (!isClosing)
             {
-                if (bluetoothListener.Pending())
+                try
                 {
-                    BluetoothClient client = bluetoothListener.AcceptBluetoothClient();
-                    client.Encrypt = false;
-                    client.Authenticate = false;
+                    if (bluetoothListener.Pending())
+                    {
+                        BluetoothClient client = bluetoothListener.AcceptBluetoothClient();
+                        client.Encrypt = false;
+                        client.Authenticate = false;
 
-                    OnLog?.Invoke(this, new LogEventArgs(GetType().Name, "Info", "New connection: {0}", client.RemoteMachineName));
+                        OnLog?.Invoke(this, new LogEventArgs(GetType().Name, "Info", "New connection: {0}", client.RemoteMachineName));
 
-                    ProcessClient(client);
+                        ProcessClient(client);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (isClosing)
+                    {
+                        break;
+                    }
+                    OnLog?.Invoke(this, new LogEventArgs(GetType().Name, "Exception", ex.Message));
                 }
 
                 Thread.Sleep(100);
