@@ -203,6 +203,10 @@ namespace Dornebex.Noah.Portable
                         characterizationGroup = Global.CallAPI(x => x.LoadCharacterizationGroup(id));
                     }
                     catch { characterizationGroup = new CharacterizationGroup(); }
+                    if (characterizationGroup == null)
+                    {
+                        characterizationGroup = new CharacterizationGroup();
+                    }
                     Global.Cache.Add(cacheKey, characterizationGroup, id.ToString("N"));
                 }
             }
@@ -617,6 +621,10 @@ namespace Dornebex.Noah.Portable
                         area = Global.CallAPI(x => x.LoadArea(id));
                     }
                     catch { area = new Area(); }
+                    if (area == null)
+                    {
+                        area = new Area();
+                    }
                     Global.Cache.Add(cacheKey, area, area.Id.ToString("N"));
                 }
             }
