@@ -105,10 +105,18 @@ namespace Dornebex.Noah.Portable
                         dataDefinition.CompanyData = ret.Item2.Where((x) => x.IdDataDefinition == dataDefinition.Id).FirstOrDefault();
                         if (!ignoreResult)
                         {
-                            // Fills the first slot still null, i.e. the next cache miss in input
-                            // order, assuming the service returns items in the order of needLoad;
-                            // results for ids the service omits leave trailing nulls.
-                            datas[Array.IndexOf(datas, null)] = dataDefinition;
+                            // Fills every slot whose input id matches this definition, so the
+                            // service's order and repeated ids do not matter; ids the service
+                            // omits leave nulls at their positions.
+                            int slot = 0;
+                            foreach (Guid slotId in ids)
+                            {
+                                if (slotId == dataDefinition.Id && datas[slot] == null)
+                                {
+                                    datas[slot] = dataDefinition;
+                                }
+                                slot++;
+                            }
                         }
                     }
                     foreach (CompanyData companyData in ret.Item2)
@@ -248,6 +256,10 @@ namespace Dornebex.Noah.Portable
                     {
                         res = new Dornebex.Noah.Portable.NoahWebService.DataEnumValue();
                     }
+                    if (res == null)
+                    {
+                        res = new Dornebex.Noah.Portable.NoahWebService.DataEnumValue();
+                    }
                     // The tag is the owning definition's id, so invalidating that definition also
                     // drops this enum value; a placeholder is tagged with the default Guid
                     // instead.
@@ -370,8 +382,8 @@ namespace Dornebex.Noah.Portable
                     Global.Cache.Add(key, data);
                 }
             }
-            // A null result from the service would be cached and then dereferenced here.
-            return data.Id != idDataGroup == true ? null : data;
+            // A null result from the service yields null here.
+            return data == null || data.Id != idDataGroup ? null : data;
         }
 
         public static async System.Threading.Tasks.Task ListDataGroupAsync(Guid[] idScopes, ScopeType scopeType, AccessionType[] accessionTypes, Func<Guid[], Exception, System.Threading.Tasks.Task> onResponse)
