@@ -393,7 +393,7 @@ namespace Dornebex.Noah.Portable
 
             var p = LoadResearchPlant(idResearchPlant);
 
-            return p.IdAccession;
+            return p?.IdAccession;
         }
 
         public static Research LoadResearch(Guid id)
