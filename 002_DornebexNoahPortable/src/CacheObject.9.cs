@@ -25,7 +25,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.ResearchPlantCross>((x) => { return x.LoadResearchPlantCross(id); }, true);
                     }
                     catch { result = new NoahWebService.ResearchPlantCross(); }
-                    // This entry is tagged with the requested id. The type lookups below tag with
+                    // This entry is tagged with the requested id. Most type lookups below tag with
                     // the returned object's Id instead, which for a placeholder may differ from
                     // the id asked for.
                     Global.Cache.Add(key, result, id.ToString("N"));
@@ -229,9 +229,9 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeAbioticStress>((x) => { return x.LoadTypeAbioticStress(id); }, true);
                     }
                     catch { result = new NoahWebService.TypeAbioticStress(); }
-                    // The tag comes from the returned object's Id. Invalidating the requested id
-                    // clears this entry only when the service returned that same Id.
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    // The tag is the requested id, so invalidating that id clears this entry,
+                    // placeholder included.
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
