@@ -249,7 +249,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        ret = Global.CallAPI(x => x.LoadAccession(id));
+                        ret = Global.CallAPI(x => x.LoadAccession(id)) ?? new Accession();
                     }
                     catch
                     {
@@ -577,7 +577,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        ret = Global.CallAPI(x => x.LoadPedigree(id));
+                        ret = Global.CallAPI(x => x.LoadPedigree(id)) ?? new Pedigree();
                     }
                     catch
                     {
