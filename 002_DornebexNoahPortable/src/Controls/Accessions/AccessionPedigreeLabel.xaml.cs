@@ -35,6 +35,7 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
         private bool showAccessionFilial = true;
         private bool showParentalsFilial;
         private bool wrapItems = false;
+        private int redrawVersion;
         #endregion
 
         #region dPedigreeLoadAccession
@@ -162,6 +163,9 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
             ctrContent.Content = null;
             ctrContent.ContentTemplate = null;
 
+            // Each redraw supersedes any load still running from an earlier one.
+            var version = ++redrawVersion;
+
             // If no accession do not continue
             if (IdAccession == Guid.Empty && PreLoadedData == null)
                 return;
@@ -194,6 +198,9 @@ namespace Dornebex.Noah.Portable.Controls.Accessions
                        {
                            Global.Action(() =>
                            {
+                               if (version != redrawVersion)
+                                   return;
+
                                // Display label one time all the work has been completed.
                                ctrContent.ContentTemplate = Resources[WrapItems ? "WrapItems" : "NoWrapItems"] as DataTemplate;
 
