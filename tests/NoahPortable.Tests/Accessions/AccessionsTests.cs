@@ -150,5 +150,14 @@ namespace NoahPortable.Tests.Accessions
             var log = File.ReadAllText(Path.Combine(directory, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log"));
             Assert.Matches("Global CallAPI: (?s:.*)SaveAccessionFull", log);
         }
+
+        [Fact]
+        public void ARecodeTheServiceDoesNotSaveStaysPending()
+        {
+            Global.Cache.Add("Accession." + accession.Id.ToString("N"), accession);
+            var recode = new RecodeAccessionViewModel { IdAccession = accession.Id, OldCode = accession.Code, NewCode = "B1" };
+
+            Assert.False(recode.Execute());
+        }
     }
 }

@@ -111,7 +111,7 @@ namespace Dornebex.Noah.Portable.Controls.Accessions {
                 Global.Cache.Add($"Accession.{result.Id:N}", result, new string[] { result.Id.ToString("N") });
             }
 
-            return true;
+            return result != null;
         }
 
         public bool Validate() {
