@@ -156,7 +156,7 @@ namespace Dornebex.Noah.Portable.Controls.Common
             this.lblLoading.Visibility = Visibility.Visible;
             this.ctrItemsControl.Visibility = Visibility.Collapsed;
 
-            var rebuildAction = new Action(async () => 
+            var rebuildAction = new Func<Task>(async () => 
             {
                 try
                 {
