@@ -150,11 +150,12 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
         {
             if (e == null || e.PropertyName == nameof(DialogViewModel.SelectedItem))
             {
-                if (ViewModel.SelectedItem != null)
+                var vm = sender as DialogViewModel ?? ViewModel;
+                if (vm?.SelectedItem != null)
                 {
-                    ViewModel.SelectedItem.PropertyChanging -= SelectedItem_PropertyChanging;
-                    ViewModel.SelectedItem.PropertyChanged -= SelectedItem_PropertyChanged;
-                    SelectedItem_PropertyChanging(ViewModel.SelectedItem, null);
+                    vm.SelectedItem.PropertyChanging -= SelectedItem_PropertyChanging;
+                    vm.SelectedItem.PropertyChanged -= SelectedItem_PropertyChanged;
+                    SelectedItem_PropertyChanging(vm.SelectedItem, null);
 
                     if (imageAnotationsEditor.Anotations != null)
                     {
@@ -348,7 +349,7 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
                     //destination
                     if (pos.X + tagSz.Width > ctrListScroll.HorizontalOffset + scrSz.Width)
                     {
-                        var dstX = scrSz.Width - (pos.X - tagSz.Width);
+                        var dstX = pos.X + tagSz.Width - scrSz.Width;
                         ctrListScroll.ScrollToHorizontalOffset(dstX);
                     }
                     else if (pos.X + tagSz.Width < ctrListScroll.HorizontalOffset)
@@ -452,6 +453,7 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
         {
             if (flagOpeningList) return;
             flagOpeningList = true;
+            flagClosingList = false;
 
             var transform = ctrListScroll.LayoutTransform as ScaleTransform;
             Animate(ctrList, transform, 1, 1,
@@ -469,6 +471,7 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
         {
             if (flagClosingList) return;
             flagClosingList = true;
+            flagOpeningList = false;
 
             var transform = ctrListScroll.LayoutTransform as ScaleTransform;
             // The list fades to 0.01 and folds to a quarter of its height instead of disappearing
@@ -507,6 +510,7 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
         {
             if (flagOpeningActions) return;
             flagOpeningActions = true;
+            flagClosingActions = false;
 
             Animate(ctrActions, null, 1, null,
                 duration,
@@ -523,6 +527,7 @@ namespace Dornebex.Noah.Portable.Controls.Common.DataFilePhotoGallery
         {
             if (flagClosingActions) return;
             flagClosingActions = true;
+            flagOpeningActions = false;
 
             Animate(ctrActions, null, 0, null,
                 duration,
