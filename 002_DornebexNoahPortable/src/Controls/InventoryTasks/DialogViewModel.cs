@@ -382,11 +382,11 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
                     // An exact case-insensitive match on the package code wins; only when none
                     // exists is the first prefix match taken, so a short scan can select a
                     // different package than intended.
-                    var item = List.Where(x => x.Package.Equals(ScanText.Trim(), StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                    var item = List.Where(x => x.Package.Equals((ScanText ?? String.Empty).Trim(), StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                     if (item != null) {
                         SelectedItem = item;
                     } else {
-                        item = List.Where(x => x.Package.StartsWith(ScanText.Trim(), StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
+                        item = List.Where(x => x.Package.StartsWith((ScanText ?? String.Empty).Trim(), StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault();
                         if (item != null) {
                             SelectedItem = item;
                         } else {
@@ -458,8 +458,8 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
                                 break;
                         }
                         CurrentWeightString = String.Format(weightFormat, currentWeight.Value * 1000);
-                        var packageItem = CacheObject.LoadInventoryTaskPackage(SelectedItem.Id);
-                        if (packageItem.Package.WeightPerEnvelope != null) {
+                        var packageItem = SelectedItem != null ? CacheObject.LoadInventoryTaskPackage(SelectedItem.Id) : null;
+                        if (packageItem?.Package.WeightPerEnvelope != null) {
                             // Envelope count is derived from the weight only when the package has
                             // a weight per envelope. Example: 0.25 kg at 0.05 kg per envelope
                             // gives 5.00.
