@@ -221,7 +221,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchGermination
                         {
                             this.AddError(nameof(Germinated), "Invalid value");
                         }
-                        else if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(this.ExtractedSeeds) && int.Parse(this.ExtractedSeeds) < num)
+                        else if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(this.ExtractedSeeds) && int.TryParse(this.ExtractedSeeds, out int seeds) && seeds < num)
                         {
                             this.AddError(nameof(Germinated), "Invalid value");
                         }
