@@ -615,14 +615,15 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchPlants
                     }
 
                     // When a Selected plant moves between Selected and the bulk states, the save
-                    // below still runs. Afterwards the row is always flagged "Not allowed" and
-                    // then recomputed from Plant.
+                    // below is skipped. The row is flagged "Not allowed" and then recomputed from
+                    // Plant.
                     bool error = false;
                     if (this.Plant.State == ResearchPlantState.Selected && (this.State == "Selected" || this.State == "SelectedForBulk" || this.State == "SelectedForBulkWithLabel"))
                     {
                         error = true;
                     }
 
+                    if (!error)
                     try
                     {
                         ResearchPlant saved = null;
