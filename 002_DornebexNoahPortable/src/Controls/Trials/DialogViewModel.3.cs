@@ -610,7 +610,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     RowColor = currentRowColor,
                 };
 
-                add(concept, characterizationGroup.Id);
+                add(concept, characterizationGroup?.Id ?? Guid.Empty);
                 i++;
 
                 // These values are cleared at the end of each iteration so that nothing from one
