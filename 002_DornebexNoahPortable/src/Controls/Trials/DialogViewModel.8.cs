@@ -64,6 +64,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     )
                 }
             );
+            var closed = new TaskCompletionSource<bool>();
             dialog.Closing += delegate
             {
                 // A null dialog result counts as cancelled, leaving idDataDefinitions unchanged,
@@ -71,7 +72,10 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 if (dialog.MyDialogResult.GetValueOrDefault())
                     idDataDefinitions = selectDataDefinitionsDialogContext.ListSelecteds();
                 ety.defaultDataDefinitions = null;
+                closed.TrySetResult(true);
             };
+            dialog.Show();
+            await closed.Task;
         }
 #endif
 
