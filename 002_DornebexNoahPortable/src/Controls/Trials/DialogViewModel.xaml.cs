@@ -125,7 +125,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 progress.AllowClose = false;
             });
             // The ContinueWith runs whether this task completes or faults, so the dialog is always
-            // closed and IsLoading reset.
+            // closed and IsLoading reset; a fault is then passed on to the caller.
             await Task.Run(() =>
             {
                 HasPlants = false;
@@ -209,6 +209,7 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                     dialog.Close(progress);
                     IsLoading = false;
                 });
+                t.GetAwaiter().GetResult();
             });
         }
 
