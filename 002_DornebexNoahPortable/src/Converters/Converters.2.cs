@@ -94,7 +94,7 @@ namespace Dornebex.Noah.Portable.Converters
                 }
                 else
                 {
-                    return string.Join(Separator, list.Cast<object>().Select(x => x.ToString()));
+                    return string.Join(Separator, list.Cast<object>().Select(x => x?.ToString()));
                 }
             }
 
