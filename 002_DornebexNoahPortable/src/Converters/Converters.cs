@@ -434,9 +434,9 @@ namespace Dornebex.Noah.Portable.Converters
             string text = value as string;
             if (text != null)
             {
-                // AssumeUniversal without AdjustToUniversal returns local time with Kind Local.
-                // West of UTC, the date falls on the previous day.
-                if (DateTime.TryParseExact(text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out DateTime result))
+                // AssumeUniversal with AdjustToUniversal keeps the parsed date, with Kind Utc,
+                // whatever the local time zone.
+                if (DateTime.TryParseExact(text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime result))
                     return result;
             }
             return null;
@@ -447,8 +447,8 @@ namespace Dornebex.Noah.Portable.Converters
             if (value is DateTime)
             {
                 DateTime date = (DateTime)value;
-                // "/" in Format is replaced by the current culture's date separator.
-                return date.ToString(Format);
+                // The invariant culture keeps "/" in Format as a slash.
+                return date.ToString(Format, CultureInfo.InvariantCulture);
             }
             return value;
         }
