@@ -21,10 +21,10 @@ namespace Dornebex.Noah.Portable.Converters
             {
                 string sParameter = parameter as string;
                 double dParameter = double.Parse(sParameter, CultureInfo.InvariantCulture);
-                return (double)value * dParameter;
+                return System.Convert.ToDouble(value) * dParameter;
             }
-            if (parameter is int) return (double)value * (int)parameter;
-            if (parameter is long) return (double)value * (long)parameter;
+            if (parameter is int) return System.Convert.ToDouble(value) * (int)parameter;
+            if (parameter is long) return System.Convert.ToDouble(value) * (long)parameter;
             return value;
         }
 
