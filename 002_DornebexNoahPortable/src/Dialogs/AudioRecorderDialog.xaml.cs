@@ -597,6 +597,13 @@ namespace Dornebex.Noah.Portable.Dialogs
 
         private void WaveIn_RecordingStopped(object sender, StoppedEventArgs e)
         {
+            var stoppedWaveIn = sender as WaveIn;
+            if (stoppedWaveIn != null)
+            {
+                stoppedWaveIn.DataAvailable -= WaveIn_DataAvailable;
+                stoppedWaveIn.RecordingStopped -= WaveIn_RecordingStopped;
+                stoppedWaveIn.Dispose();
+            }
             IsRecording = false;
         }
 
@@ -736,18 +743,11 @@ namespace Dornebex.Noah.Portable.Dialogs
                 Global.ThreadPool.Enqueue(() =>
                 {
                     byte[] buffer = new byte[RATE * (BITS / 8)];
-                    var exit = false;
-                    var eventHandler = new EventHandler<SpeechRecognizedEventArgs>((o, e) =>
-                    {
-                        exit = true;
-                    });
-                    current.SpeechRecognized += eventHandler;
                     int n = 0;
                     // Writes blocks of zero bytes every 100 ms so the recognizer can finish
-                    // pending speech. The loop exits only after a SpeechRecognized has fired and
-                    // at least five blocks were written. A block is RATE × BITS/8 bytes, e.g.
+                    // pending speech, five blocks in all. A block is RATE × BITS/8 bytes, e.g.
                     // 88200 at 44100 Hz, 16-bit.
-                    while (!exit || n < 5)
+                    while (n < 5)
                     {
                         currentBuffer.Write(buffer, 0, buffer.Length);
                         Thread.Sleep(100);
@@ -763,7 +763,6 @@ namespace Dornebex.Noah.Portable.Dialogs
                     // Detached before Dispose so late results no longer append to the
                     // transcription.
                     current.SpeechRecognized -= recognizer_SpeechRecognized;
-                    current.SpeechRecognized -= eventHandler;
 
                     current.Dispose();
                 });
