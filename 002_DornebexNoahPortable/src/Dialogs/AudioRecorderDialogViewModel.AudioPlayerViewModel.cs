@@ -530,6 +530,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                         DeleteFile(toDelete);
                     });
 
+                    deleteTempFilename = false;
                 }
             }
 
@@ -639,14 +640,15 @@ namespace Dornebex.Noah.Portable.Dialogs
                     // so a buffer left at its end would give an empty WAV.
                     buffer.Seek(0, SeekOrigin.Begin);
 
-                    deleteTempFilename = true;
-                    tempFilename = CleanAndGetTempAudioFile(".wav");
-                    using (FileStream file = File.Open(tempFilename, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
+                    var newTempFilename = CleanAndGetTempAudioFile(".wav");
+                    using (FileStream file = File.Open(newTempFilename, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
                     {
                         WaveFileWriter.WriteWavFileToStream(file, wavStream);
                     }
 
-                    AttachAudioToPlayer(new Uri(tempFilename));
+                    AttachAudioToPlayer(new Uri(newTempFilename));
+                    deleteTempFilename = true;
+                    tempFilename = newTempFilename;
                 }
             }
 
@@ -994,7 +996,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                 }
 
 
-                using (RawSourceWaveStream st = new RawSourceWaveStream(new MemoryStream(sourceData), new WaveFormat(rate, bits, channels)))
+                using (RawSourceWaveStream st = new RawSourceWaveStream(new MemoryStream(sourceData), new WaveFormat(rate, 16, channels)))
                 {
                     using (MemoryStream memStream = new MemoryStream())
                     {
@@ -1029,7 +1031,7 @@ namespace Dornebex.Noah.Portable.Dialogs
             {
                 if ((value & 0x80) != 0)
                 {
-                    value = ~value + 1;
+                    value = (~value + 1) & 0xFF;
                     return -((float)(value) / 128);
                 }
                 else
