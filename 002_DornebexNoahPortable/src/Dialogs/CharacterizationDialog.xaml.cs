@@ -111,29 +111,21 @@ namespace Dornebex.Noah.Portable.Dialogs
 
 			string commitJson = null;
 			string extraJson = null;
-			// A failed serialization leaves the JSON null and adds nothing to the length, so the
-			// commit is still appended without that part.
+			// A failed serialization is passed on to the caller, so the commit is not appended
+			// without that part.
 			if (valuesToUse.Count > 0)
-				try
-				{
-					commitJson = JsonConvert.SerializeObject(valuesToUse, Formatting.Indented,
-						CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
-					offlineLength += commitJson.Length;
-				}
-				catch (Exception)
-				{
-				}
+			{
+				commitJson = JsonConvert.SerializeObject(valuesToUse, Formatting.Indented,
+					CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
+				offlineLength += commitJson.Length;
+			}
 
 			if (extrasToUse.Count > 0)
-				try
-				{
-					extraJson = JsonConvert.SerializeObject(extrasToUse, Formatting.Indented,
-						CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
-					offlineLength += extraJson.Length;
-				}
-				catch (Exception)
-				{
-				}
+			{
+				extraJson = JsonConvert.SerializeObject(extrasToUse, Formatting.Indented,
+					CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
+				offlineLength += extraJson.Length;
+			}
 
 			// Pending image transforms on photo values are applied only for accepted items, before
 			// the work state is serialized, so the saved state holds the transformed images.
