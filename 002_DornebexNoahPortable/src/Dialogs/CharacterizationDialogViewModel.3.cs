@@ -247,6 +247,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                                 // was found, so step 2 reuses the reserved id space instead of
                                 // creating a new work; -1 means a new work must be created.
                                 idWork = 0; // using old work
+                                try
+                                {
                                 foreach (var concept in Concepts)
                                 {
                                     // Both lookups need the concept's accession: with no accession
@@ -264,7 +266,11 @@ namespace Dornebex.Noah.Portable.Dialogs
                                         }
                                     }
                                 }
-                                work.Release();
+                                }
+                                finally
+                                {
+                                    work.Release();
+                                }
                             }
                         }
                     }
@@ -380,13 +386,13 @@ namespace Dornebex.Noah.Portable.Dialogs
                                                 }
                                             case DataType.MultiEnum:
                                                 {
-                                                    int num2 = 0;
+                                                    int num2 = (data as CharacterizationItemDataEnumValues) != null ? (int)((CharacterizationItemDataEnumValues)data).Enum.Value : 0;
                                                     // The value is read as a ", "-joined list of display
                                                     // names. Each name that matches an enum entry ORs
                                                     // its value into the bit mask, so "Red, Tall" with
                                                     // values 1 and 4 gives 5. Names that match nothing
                                                     // add no bits.
-                                                    string arg = (((data as CharacterizationItemDataEnumValues) != null) ? ((CharacterizationItemDataEnumValues)data).Enum.Value.ToString(CultureInfo.CurrentCulture) : data.ToString());
+                                                    string arg = (((data as CharacterizationItemDataEnumValues) != null) ? string.Empty : data.ToString());
                                                     string[] array = arg.Split(new string[] { ", " }, StringSplitOptions.None);
 
                                                     foreach (DataEnumValue dataEnumValue in cell.DataDefinition.EnumValues)
@@ -511,6 +517,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                 previousTask =>
                 {
                     progressDialog.Stop();
+                    IsLoading = false;
                 }
                 );
 
@@ -746,7 +753,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                             .Where(x => parts.Any(y => y == x.DisplayName))
                             .Sum(x => x.Value);
                         // If no display names match, the original text stays as the value, so only
-                        // the null/empty filter entry or a text comparison can match it.
+                        // the null/empty filter entry can match it.
                         if (flags > 0L)
                         {
                             value = flags;
@@ -794,7 +801,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                             if (filter.DataDefinition.Type == DataType.MultiEnum)
                             {
                                 long filterFlags = Convert.ToInt64(filterItem.Value);
-                                long valueFlags = Convert.ToInt64(value);
+                                long valueFlags = value is string ? 0L : Convert.ToInt64(value);
                                 if ((filterFlags & valueFlags) != 0L)
                                 {
                                     return true;
