@@ -53,7 +53,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                 else if (value is DateTime dtVal)
                 {
                     type = "date";
-                    sValue = dtVal.ToString("yyyy-MM-dd'T'HH:mm:ss");
+                    sValue = dtVal.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
                 }
                 else if (value is DataEnumValue dataEnumValue)
                 {
