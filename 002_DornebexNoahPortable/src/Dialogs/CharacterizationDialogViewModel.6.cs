@@ -65,7 +65,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                             case DataType.Photo: dataValue.DataFileValue = (CurrentValue as DataFileValue)?.Clone() as DataFileValue; break;
                             // Dates are sent as yyyy-MM-dd, the same format GetCurrentValueParsed
                             // reads back with the invariant culture.
-                            case DataType.Date: dataValue.UIValue = (CurrentValue as DateTime?)?.ToString("yyyy-MM-dd"); break;
+                            case DataType.Date: dataValue.UIValue = (CurrentValue as DateTime?)?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) ?? (CurrentValue as string); break;
 
                             default: break;
                         }
@@ -530,9 +530,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                     }
                     else if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var intValue))
                     {
-                        // Unlike the int validator, Validation itself is dereferenced here without
-                        // a null check.
-                        if (dataDefinition.Validation.Decimal is DataDefinitionValidationDecimal validation)
+                        // As in the int validator, a missing Validation means no bounds apply.
+                        if (dataDefinition.Validation?.Decimal is DataDefinitionValidationDecimal validation)
                         {
                             if (intValue < validation.Minimum)
                             {
