@@ -237,9 +237,10 @@ namespace Dornebex.Noah.Portable.Dialogs {
             } else {
               dataValue.Value = file.Name;
             }
+            dataValue.SpecialReference = file;
           } else if (current is DataFileValueRelatedDocument) {
             var document = (DataFileValueRelatedDocument) current;
-            dataValue.Value = document.Id;
+            dataValue.Value = document;
             if (document.IsNew) {
               // Only a new document carries its bytes. An existing one is referenced by name only,
               // with id -1.
@@ -308,7 +309,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
         if (changedValue.SpecialReference is DataFileValue) {
           var reference = (DataFileValue) changedValue.SpecialReference;
           object currentValue = changedValue.Value;
-          if (currentValue is DataFileValue) {
+          if (!(currentValue is DataFileValueRelatedDocument)) {
             changedValue.Value = reference;
           } else if (currentValue is DataFileValueRelatedDocument) {
             ((DataFileValueRelatedDocument) currentValue).SpecialReference = reference;
@@ -316,6 +317,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
         }
       }
       int savedCount = 0;
+      bool saveFailed = false;
       try {
         foreach (Dornebex.Noah.Portable.NoahWebService.CharacterizationDataValue savedValue in changedValues) {
           if (savedValue.Value is DataFileValue) {
@@ -364,22 +366,28 @@ namespace Dornebex.Noah.Portable.Dialogs {
         }
       } catch (Exception ex) {
         Global.Log(ex.ToString());
+        saveFailed = true;
       }
-      // This runs even when saving a value threw an exception, so the header is committed with the
-      // full changed list.
+      // The header is committed only when every changed value was saved.
       progress.Title = "Saving commit header...";
       try {
-        CommitSave(0, startTime, cel_Items: changedItems.ToArray(), cel_DataValues: changedValues.ToArray(), cel_ExtraValues: extraValues.ToArray(), col_SerializedCustomColumns: customColumnValues, cached_DataFile: serializedHeader, workState: workState);
+        if (!saveFailed) {
+          CommitSave(0, startTime, cel_Items: changedItems.ToArray(), cel_DataValues: changedValues.ToArray(), cel_ExtraValues: extraValues.ToArray(), col_SerializedCustomColumns: customColumnValues, cached_DataFile: serializedHeader, workState: workState);
+        }
       } catch (Exception ex) {
         Global.Log(ex.ToString());
+        saveFailed = true;
       }
-      // The dialog is always closed, even when CommitSave failed, because that failure is only
-      // logged.
+      // The dialog is always closed, even when CommitSave failed.
       Global.Action(() => {
         progress.Value++;
         progress.AllowClose = true;
         progressDialog.Close(progress);
       });
+      if (saveFailed) {
+        NoahMessageBox.Show("Error saving changes.", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+        return;
+      }
       new ChangesDialog(idCommit);
       Global.Action(() => {
         if (CharacterizatorSaveGoesToFastScrollView) {
