@@ -376,7 +376,7 @@ namespace Dornebex.Noah.Portable.Dialogs {
 
                 // Selection and scrolling change only when the clamped index lands on a different
                 // row, so a move at the edge does nothing.
-                if (FilteredItems[i] != characterizationItem) {
+                if (i > -1 && FilteredItems[i] != characterizationItem) {
                     characterizationItem.IsSelected = false;
                     characterizationItem = FilteredItems[i];
                     characterizationItem.IsSelected = true;
