@@ -133,7 +133,7 @@ namespace Dornebex.Noah.Portable.Dialogs
 		public DataDefinitionCustomColumnMultipleClientsSelector()
 		{
 			if (selectClientsCommand == null)
-				selectClientsCommand = new SimpleCommand(delegate (object _) { return !row.Concept.IsReadOnly; }, o => { var item = o as DataDefinitionCustomColumnMultipleClientsSelector; if (item != null) SelectClients(item); });
+				selectClientsCommand = new SimpleCommand(delegate (object p) { var cell = p as DataDefinitionCustomColumnMultipleClientsSelector; return cell != null && cell.row != null && !cell.row.Concept.IsReadOnly; }, o => { var item = o as DataDefinitionCustomColumnMultipleClientsSelector; if (item != null) SelectClients(item); });
 		}
 		#endregion Constructor
 
