@@ -145,7 +145,7 @@ namespace Dornebex.Noah.Portable
 				{
 					foreach (string cacheRelated in dependencies)
 					{
-						if (cacheInvalidated.ContainsKey(cacheRelated))// Avons nous des événements liés a ce cache
+						if (cacheRelated != null && cacheInvalidated.ContainsKey(cacheRelated))// Avons nous des événements liés a ce cache
 						{
 							List<WeakReference<Object>> events = cacheInvalidated[cacheRelated];
 							// GetForInvokeFromList is lazy. AddRange enumerates it here, inside
