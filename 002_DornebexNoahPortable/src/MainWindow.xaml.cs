@@ -109,8 +109,8 @@ namespace Dornebex.Noah.Portable
 		/// </summary>
 		private static void KeepAlive_Tick(object state)
 		{
-			// Só prossegue se a empresa não estiver definida ou for nova.
-			if (!(Global.Company?.IsNew ?? true)) return;
+			// Só prossegue se a empresa estiver definida e não for nova.
+			if (Global.Company?.IsNew ?? true) return;
 
 			// Se não tiver conexão com Noah, sai.
 			if (!Global.TestInternetConnectionToNoah.ConnectionAvailable ?? false) return;
