@@ -418,11 +418,11 @@ namespace Dornebex.Noah.Portable.Tools.Behavior
 
 			// If the cell container is not yet generated because of virtualization, the grid is
 			// scrolled to it and the lookup is tried once more.
-			var cell = rowContainer.ItemContainerGenerator.ContainerFromItem(dataGrid.CurrentCell.Item);
+			var cell = rowContainer.ItemContainerGenerator.ContainerFromIndex(dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column));
 			if (!(cell is DataGridCell))
 			{
 				dataGrid.ScrollIntoView(container, dataGrid.CurrentCell.Column);
-				cell = rowContainer.ItemContainerGenerator.ContainerFromItem(dataGrid.CurrentCell.Item);
+				cell = rowContainer.ItemContainerGenerator.ContainerFromIndex(dataGrid.Columns.IndexOf(dataGrid.CurrentCell.Column));
 			}
 
 			return cell as DataGridCell;
