@@ -633,9 +633,9 @@ namespace Dornebex.Noah.Portable.Tools
             rwTaskQueue.EnterWriteLock();
             try
             {
-                var t = new Task(async () =>
+                var t = new Task(() =>
                 {
-                    await DoDownload(task);
+                    DoDownload(task).GetAwaiter().GetResult();
                 });
                 TaskQueue.Enqueue(t);
                 return t;
@@ -653,9 +653,9 @@ namespace Dornebex.Noah.Portable.Tools
             rwTaskQueue.EnterWriteLock();
             try
             {
-                t = new Task(async () =>
+                t = new Task(() =>
                 {
-                    await DoUpload(task);
+                    DoUpload(task).GetAwaiter().GetResult();
                 });
                 TaskQueue.Enqueue(t);
             }
@@ -729,6 +729,8 @@ namespace Dornebex.Noah.Portable.Tools
             }
             else if (isDeflateStream)
             {
+                // DeflateStream reads raw deflate data, so the two zlib header bytes are skipped.
+                stream.Seek(2, SeekOrigin.Current);
                 return DecompressDeflateStream(stream, leaveOpen);
             }
 
