@@ -152,7 +152,6 @@ namespace Dornebex.Noah.Portable.Tools
                         catch (Exception ex)
                         {
                             Global.Log("NoahThreadPool", "Exception", "Process: {0}", ex.ToString());
-                            throw ex;
                         }
                     }
                 }

@@ -52,6 +52,8 @@ namespace NoahPortable.Tests.Start
             var done = new ManualResetEventSlim();
             pool.Enqueue(() => ran.Enqueue(1));
             pool.Enqueue(o => ran.Enqueue(o), 2);
+            // A failing action is logged, and the queue goes on.
+            pool.Enqueue(() => throw new InvalidOperationException());
             pool.Enqueue(() => { ran.Enqueue(3); done.Set(); });
 
             Thread.Sleep(200);
