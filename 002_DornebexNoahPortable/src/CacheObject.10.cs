@@ -59,7 +59,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as TypeScale;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadTypeScale(id.Value), true);
+                        result = Global.CallAPI((x) => x.LoadTypeScale(id.Value), true) ?? new TypeScale();
                     } catch {
                         // Failures are cached as an empty placeholder so repeated requests for a
                         // missing or denied id do not call the service again. The id check on
@@ -115,7 +115,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as TypeSpecies;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadTypeSpecies(id), true);
+                        result = Global.CallAPI((x) => x.LoadTypeSpecies(id), true) ?? new TypeSpecies();
                     } catch {
                         result = new TypeSpecies();
                     }
@@ -167,7 +167,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as TypeSubspecies;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadTypeSubspecies(id), true);
+                        result = Global.CallAPI((x) => x.LoadTypeSubspecies(id), true) ?? new TypeSubspecies();
                     } catch {
                         result = new TypeSubspecies();
                     }
@@ -218,7 +218,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as TypeSubsubspecies;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadTypeSubsubspecies(id), true);
+                        result = Global.CallAPI((x) => x.LoadTypeSubsubspecies(id), true) ?? new TypeSubsubspecies();
                     } catch {
                         result = new TypeSubsubspecies();
                     }
@@ -268,7 +268,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as TypeImprovement;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadTypeImprovement(id), true);
+                        result = Global.CallAPI((x) => x.LoadTypeImprovement(id), true) ?? new TypeImprovement();
                     } catch {
                         result = new TypeImprovement();
                     }
@@ -349,7 +349,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as User;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadUser(id), true);
+                        result = Global.CallAPI((x) => x.LoadUser(id), true) ?? new User();
                     } catch {
                         result = new User();
                     }
@@ -402,7 +402,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as Role;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadRole(id), true);
+                        result = Global.CallAPI((x) => x.LoadRole(id), true) ?? new Role();
                     } catch {
                         result = new Role();
                     }
@@ -504,7 +504,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as VarietyZInfo;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadVarietyZInfo(id), true);
+                        result = Global.CallAPI((x) => x.LoadVarietyZInfo(id), true) ?? new VarietyZInfo();
                     } catch {
                         result = new VarietyZInfo();
                     }
@@ -635,7 +635,7 @@ namespace Dornebex.Noah.Portable {
                 result = Global.Cache[key] as VarietyPrice;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI((x) => x.LoadVarietyPrice(id), true);
+                        result = Global.CallAPI((x) => x.LoadVarietyPrice(id), true) ?? new VarietyPrice();
                     } catch {
                         result = new VarietyPrice();
                     }

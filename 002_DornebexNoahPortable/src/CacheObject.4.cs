@@ -30,7 +30,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadTrialDataForList(id), true);
+                        value = Global.CallAPI(r => r.LoadTrialDataForList(id), true) ?? new TrialDataForList();
                     }
                     catch (Exception)
                     {
@@ -106,7 +106,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadTrialItemVarietyFruit(id), true);
+                        value = Global.CallAPI(r => r.LoadTrialItemVarietyFruit(id), true) ?? new TrialItemVarietyFruit();
                     }
                     catch (Exception)
                     {
@@ -141,7 +141,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadTrialItemVarietyPlant(id), true);
+                        value = Global.CallAPI(r => r.LoadTrialItemVarietyPlant(id), true) ?? new TrialItemVarietyPlant();
                     }
                     catch (Exception)
                     {
@@ -380,7 +380,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadFile(id), true);
+                        value = Global.CallAPI(r => r.LoadFile(id), true) ?? new File();
                     }
                     catch
                     {
@@ -413,7 +413,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadDirectory(id), true);
+                        value = Global.CallAPI(r => r.LoadDirectory(id), true) ?? new Directory();
                     }
                     catch
                     {
@@ -585,7 +585,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadGerminationItem(id), true);
+                        value = Global.CallAPI(r => r.LoadGerminationItem(id), true) ?? new GerminationItem();
                     }
                     catch
                     {
@@ -690,7 +690,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadCountry(id), true);
+                        value = Global.CallAPI(r => r.LoadCountry(id), true) ?? new Country();
                     }
                     catch
                     {
@@ -723,7 +723,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        value = Global.CallAPI(r => r.LoadCountrySpeciesDirectory(id), true);
+                        value = Global.CallAPI(r => r.LoadCountrySpeciesDirectory(id), true) ?? new CountrySpeciesDirectory();
                     }
                     catch
                     {

@@ -22,7 +22,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.ResearchPlantCross>((x) => { return x.LoadResearchPlantCross(id); }, true);
+                        result = Global.CallAPI<NoahWebService.ResearchPlantCross>((x) => { return x.LoadResearchPlantCross(id); }, true) ?? new NoahWebService.ResearchPlantCross();
                     }
                     catch { result = new NoahWebService.ResearchPlantCross(); }
                     // This entry is tagged with the requested id. Most type lookups below tag with
@@ -226,7 +226,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypeAbioticStress>((x) => { return x.LoadTypeAbioticStress(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeAbioticStress>((x) => { return x.LoadTypeAbioticStress(id); }, true) ?? new NoahWebService.TypeAbioticStress();
                     }
                     catch { result = new NoahWebService.TypeAbioticStress(); }
                     // The tag is the requested id, so invalidating that id clears this entry,
@@ -287,7 +287,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypeBankAccount>((x) => { return x.LoadTypeBankAccount(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeBankAccount>((x) => { return x.LoadTypeBankAccount(id); }, true) ?? new NoahWebService.TypeBankAccount();
                     }
                     catch { result = new NoahWebService.TypeBankAccount(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));
@@ -326,7 +326,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypeClient>((x) => { return x.LoadTypeClient(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeClient>((x) => { return x.LoadTypeClient(id); }, true) ?? new NoahWebService.TypeClient();
                     }
                     catch { result = new NoahWebService.TypeClient(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));
@@ -365,7 +365,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypeCollection>((x) => { return x.LoadTypeCollection(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeCollection>((x) => { return x.LoadTypeCollection(id); }, true) ?? new NoahWebService.TypeCollection();
                     }
                     catch { result = new NoahWebService.TypeCollection(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));
@@ -404,7 +404,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypeGenus>((x) => { return x.LoadTypeGenus(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeGenus>((x) => { return x.LoadTypeGenus(id); }, true) ?? new NoahWebService.TypeGenus();
                     }
                     catch { result = new NoahWebService.TypeGenus(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));
@@ -443,7 +443,7 @@ namespace Dornebex.Noah.Portable
                 {
                     try
                     {
-                        result = Global.CallAPI<NoahWebService.TypePackaging>((x) => { return x.LoadTypePackaging(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypePackaging>((x) => { return x.LoadTypePackaging(id); }, true) ?? new NoahWebService.TypePackaging();
                     }
                     catch { result = new NoahWebService.TypePackaging(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));
@@ -482,7 +482,7 @@ namespace Dornebex.Noah.Portable
                 result = Global.Cache[key] as NoahWebService.TypeProvider;
                 if (result == null) {
                     try {
-                        result = Global.CallAPI<NoahWebService.TypeProvider>((x) => { return x.LoadTypeProvider(id); }, true);
+                        result = Global.CallAPI<NoahWebService.TypeProvider>((x) => { return x.LoadTypeProvider(id); }, true) ?? new NoahWebService.TypeProvider();
                     }
                     catch { result = new NoahWebService.TypeProvider(); }
                     Global.Cache.Add(key, result, result.Id.ToString("N"));

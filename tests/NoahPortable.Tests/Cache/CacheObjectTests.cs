@@ -95,6 +95,10 @@ namespace NoahPortable.Tests.Cache
             // The next load goes to the service, which fails: the placeholder it caches reads as null.
             Assert.Null(CacheObject.LoadAccession(id));
             Assert.Equal(other, CacheObject.LoadAccession(other)?.Id);
+
+            // So do the loads that log the failure and get no reply.
+            Assert.Null(CacheObject.LoadDataGroup(Guid.NewGuid()));
+            Assert.Null(CacheObject.LoadTypeSpecies(Guid.NewGuid()));
         }
 
         [Fact]
