@@ -119,9 +119,9 @@ namespace Dornebex.Noah.Portable {
                     } catch {
                         result = new TypeSpecies();
                     }
-                    // The dependency comes from the loaded object's Id. For a failure placeholder,
-                    // that is the placeholder's own Id rather than the requested id.
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    // The dependency is the requested id, so invalidating it also drops a failure
+                    // placeholder.
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return (result.Id == id) ? result : null;
@@ -171,7 +171,7 @@ namespace Dornebex.Noah.Portable {
                     } catch {
                         result = new TypeSubspecies();
                     }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return (result.Id == id) ? result : null;
@@ -222,7 +222,7 @@ namespace Dornebex.Noah.Portable {
                     } catch {
                         result = new TypeSubsubspecies();
                     }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return (result.Id == id) ? result : null;
@@ -272,7 +272,7 @@ namespace Dornebex.Noah.Portable {
                     } catch {
                         result = new TypeImprovement();
                     }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return (result.Id == id) ? result : null;

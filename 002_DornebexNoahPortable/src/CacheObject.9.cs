@@ -25,9 +25,8 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.ResearchPlantCross>((x) => { return x.LoadResearchPlantCross(id); }, true) ?? new NoahWebService.ResearchPlantCross();
                     }
                     catch { result = new NoahWebService.ResearchPlantCross(); }
-                    // This entry is tagged with the requested id. Most type lookups below tag with
-                    // the returned object's Id instead, which for a placeholder may differ from
-                    // the id asked for.
+                    // This entry is tagged with the requested id, as are the type lookups below, so
+                    // invalidating that id also drops a placeholder.
                     Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
@@ -290,7 +289,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeBankAccount>((x) => { return x.LoadTypeBankAccount(id); }, true) ?? new NoahWebService.TypeBankAccount();
                     }
                     catch { result = new NoahWebService.TypeBankAccount(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
@@ -329,7 +328,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeClient>((x) => { return x.LoadTypeClient(id); }, true) ?? new NoahWebService.TypeClient();
                     }
                     catch { result = new NoahWebService.TypeClient(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
@@ -368,7 +367,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeCollection>((x) => { return x.LoadTypeCollection(id); }, true) ?? new NoahWebService.TypeCollection();
                     }
                     catch { result = new NoahWebService.TypeCollection(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
@@ -407,7 +406,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeGenus>((x) => { return x.LoadTypeGenus(id); }, true) ?? new NoahWebService.TypeGenus();
                     }
                     catch { result = new NoahWebService.TypeGenus(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
@@ -446,7 +445,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypePackaging>((x) => { return x.LoadTypePackaging(id); }, true) ?? new NoahWebService.TypePackaging();
                     }
                     catch { result = new NoahWebService.TypePackaging(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
@@ -485,7 +484,7 @@ namespace Dornebex.Noah.Portable
                         result = Global.CallAPI<NoahWebService.TypeProvider>((x) => { return x.LoadTypeProvider(id); }, true) ?? new NoahWebService.TypeProvider();
                     }
                     catch { result = new NoahWebService.TypeProvider(); }
-                    Global.Cache.Add(key, result, result.Id.ToString("N"));
+                    Global.Cache.Add(key, result, id.ToString("N"));
                 }
             }
             return result.Id == id ? result : null;
