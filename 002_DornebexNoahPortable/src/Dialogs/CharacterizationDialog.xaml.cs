@@ -1,272 +1,298 @@
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
-using FileInfo = System.IO.FileInfo;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Dornebex.Noah.Lib.Tools;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
 using Dornebex.Noah.Portable.Controls.Common;
-using Dornebex.Noah.Portable.Converters;
 using Dornebex.Noah.Portable.NoahWebService;
 using Dornebex.Noah.Portable.Tools;
-using Dornebex.Noah.Portable.Tools.Behavior;
 
 namespace Dornebex.Noah.Portable.Dialogs
 {
-	public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCellBehavior.IDragCellSelectNotification, IDisposable, IWeakEventListener
-	{
-		/// <summary>
-		/// Saves the offline work in six progress steps: cell files, reading values, applying them,
-		/// serializing the commit, serializing the work state, then the final commit append.
-		/// Progress Maximum is 6 to match those steps.
-		/// </summary>
-		public async Task SaveOfflineWork()
-		{
-			Action start = () =>
-			{
-				progress.Title = "Saving cell files...";
-				progress.IsIndeterminate = false;
-				progress.AllowClose = false;
-				progress.Maximum = 6;
-			};
-			await Global.ActionAsync(start);
-			long offlineLength = 0L;
+    /// <summary>
+    /// The characterization editor: the grid of rows × data definitions of its view model, or its
+    /// current row as a form. The view model (CharacterizationDialogViewModel*.cs) holds the
+    /// work; this window shows it.
+    /// </summary>
+    public partial class CharacterizationDialog : NoahWindow
+    {
+        /// <summary>
+        /// How often a long job reports its progress to the window at most.
+        /// </summary>
+        public static TimeSpan UpdateProgressOffset { get; } = TimeSpan.FromMilliseconds(250);
 
-			SaveOfflineFiles(out long totalOfflineLength);
-			offlineLength += totalOfflineLength;
+        public CharacterizationDialogViewModel ViewModel { get; private set; }
 
-			Action f1 = () =>
-			{
-				progress.Title = "Reading changed values...";
-				progress.Value++;
-			};
-			await Global.ActionAsync(f1);
+        private Task loading = Task.CompletedTask;
 
-			List<int> acceptedItem = new List<int>();
-			List<CharacterizationDataValue> valuesToUse = new List<CharacterizationDataValue>();
-			List<CharacterizationGroupExtra> extrasToUse = new List<CharacterizationGroupExtra>();
+        public CharacterizationDialog()
+        {
+            InitializeComponent();
+            Closed += (sender, e) => ViewModel?.Dispose();
+        }
 
-			int itemNum = 0;
-			foreach (CharacterizationItem item in Items)
-			{
-				// GetValues with false collects pending values and extras. An item counts as
-				// accepted if it yielded values or is otherwise marked changed, so icon-only or
-				// flag-only changes are still serialized.
-				if (item.GetValues(valuesToUse, extrasToUse, false, WorkOffline?.Id,
-						SelectedDate.Date))
-					acceptedItem.Add(itemNum);
-				else if (item.IsChanged)
-					acceptedItem.Add(itemNum);
-				itemNum++;
-			}
+        public CharacterizationDialog(CharacterizationDialogViewModel viewModel, Window owner) : this()
+        {
+            ViewModel = viewModel;
+            viewModel.ParentWindow = owner;
+            if (owner != null && owner.IsVisible)
+            {
+                Owner = owner;
+            }
+        }
 
-			Action f2 = () =>
-			{
-				progress.Title = "Applying changed values...";
-				progress.Value++;
-			};
-			await Global.ActionAsync(f2);
+        /// <summary>
+        /// Shows the view model: it loads its rows (when it has none yet) and builds the grid's
+        /// columns, then the auto-save starts.
+        /// </summary>
+        public void Configure(CharacterizationDialogViewModel viewModel)
+        {
+            ViewModel = viewModel;
+            viewModel.Window = this;
+            viewModel.ConceptTemplate = (DataTemplate)FindResource("ConceptTemplate");
+            viewModel.DoScrollToSelected += ViewModel_DoScrollToSelected;
+            viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            DataContext = viewModel;
+            loading = ConfigureAsync(viewModel);
+        }
 
-			// This second pass calls GetValues with true and no output lists, after the values
-			// were already gathered above. The collected list must be built first so it holds the
-			// values from before this pass.
-			foreach (CharacterizationItem item in Items)
-			{
-				item.GetValues(null, null, true, WorkOffline?.Id,
-					SelectedDate.Date);
-				if (item.IsIconsChanged)
-				{
-					CharacterizationOfflineDatabase.AppendOfflineSaveIcons(WorkOffline.Id,
-							new OfflineWorkSaveIcons
-							{
-								Table = SaveUserIconsTable.CharacterizationGroups,
-								IdObject = item.Concept.CharacterizationGroup.Id,
-								Icons = item.Concept.CharacterizationGroup.Icons
-							});
-					// Cleared after queuing so a later save does not append the same icons again.
-					item.IsIconsChanged = false;
-				}
+        private async Task ConfigureAsync(CharacterizationDialogViewModel viewModel)
+        {
+            try
+            {
+                if (viewModel.Items == null || viewModel.Items.Count == 0)
+                {
+                    await viewModel.LoadAsync();
+                }
+                else
+                {
+                    // Rows deserialized (an offline work, an auto-save) before this window existed
+                    // found no cell templates: they take them now.
+                    foreach (var data in viewModel.Items.SelectMany(x => x.Data))
+                    {
+                        data.Template = viewModel.GetTemplate(data.DataDefinition, false);
+                        data.TemplateExpanded = viewModel.GetTemplate(data.DataDefinition, true);
+                    }
+                }
+                viewModel.CreateColumns();
+                viewModel.ChangeAutoSaveTimer(false);
+            }
+            catch (Exception ex)
+            {
+                Global.Log(ex);
+                NoahMessageBox.Show("Error loading the characterization: " + ex.Message, NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+            }
+        }
 
-				if (item.Concept.CustomColumnDataContext != null)
-					foreach (object context in item.Concept.CustomColumnDataContext)
-					{
-						if (context is CharacterizationOfflineDatabase.IOfflineWorkSave offlineSave)
-							offlineSave.SaveOffline(WorkOffline.Id);
-					}
-			}
+        /// <summary>
+        /// Configures and shows the window; done when its rows are loaded.
+        /// </summary>
+        public Task InitializeAsync(CharacterizationDialogViewModel viewModel)
+        {
+            Configure(viewModel);
+            Show();
+            return loading;
+        }
 
-			// Every collected value is stamped with the chosen date rather than the current time.
-			foreach (CharacterizationDataValue value in valuesToUse)
-				value.UpdatedAt = SelectedDate;
+        /// <summary>
+        /// Opens an offline work (its recovery copy with runRecovery) to edit it offline.
+        /// </summary>
+        public static void OpenOffline(long idOfflineWork, bool runRecovery, Window owner)
+        {
+            var work = CharacterizationOfflineDatabase.LoadWorkOffline(idOfflineWork, runRecovery, out string workData, out Dictionary<int, string> items);
+            var viewModel = work == null ? null : CharacterizationDialogViewModel.Deserialize(workData, items);
+            if (viewModel == null)
+            {
+                NoahMessageBox.Show("The offline work cannot be opened.", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                return;
+            }
+            viewModel.WorkOffline = work;
+            viewModel.WorkingOffline = true;
+            viewModel.ShowButtonWorkOffline = false;
+            Open(viewModel, owner);
+        }
 
-			Action f3 = () =>
-			{
-				progress.Title = "Serializing commit...";
-				progress.Value++;
-			};
-			await Global.ActionAsync(f3);
+        /// <summary>
+        /// Opens the rows that an online auto-save kept, to save them.
+        /// </summary>
+        public static void OpenAutoSave(AutoSaveOnline autoSave, Window owner)
+        {
+            var workData = AutoSaveOnlineDatabase.LoadAutoSave(autoSave.Id, out Dictionary<int, string> items);
+            var viewModel = workData == null ? null : CharacterizationDialogViewModel.Deserialize(workData, items);
+            if (viewModel == null)
+            {
+                NoahMessageBox.Show("The auto-save cannot be opened.", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
+                return;
+            }
+            viewModel.IdAutoSave = autoSave.Id;
+            Open(viewModel, owner);
+        }
 
-			string commitJson = null;
-			string extraJson = null;
-			// A failed serialization is passed on to the caller, so the commit is not appended
-			// without that part.
-			if (valuesToUse.Count > 0)
-			{
-				commitJson = JsonConvert.SerializeObject(valuesToUse, Formatting.Indented,
-					CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
-				offlineLength += commitJson.Length;
-			}
+        private static void Open(CharacterizationDialogViewModel viewModel, Window owner)
+        {
+            var dialog = new CharacterizationDialog(viewModel, owner);
+            dialog.Configure(viewModel);
+            dialog.Show();
+        }
 
-			if (extrasToUse.Count > 0)
-			{
-				extraJson = JsonConvert.SerializeObject(extrasToUse, Formatting.Indented,
-					CharacterizationOfflineDatabase.JsonSerializerSettingsIgnoreDefaults);
-				offlineLength += extraJson.Length;
-			}
+        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case "Columns":
+                    dataGrid.Columns.Clear();
+                    foreach (var column in ViewModel?.Columns ?? new List<DataGridColumn>())
+                    {
+                        dataGrid.Columns.Add(column);
+                    }
+                    UpdateFastScrollColumn();
+                    break;
+                case "CharacterizationDialogMode":
+                    // The cells are made again, so they take what the mode changes (their
+                    // editability, the expanded templates).
+                    UpdateFastScrollColumn();
+                    dataGrid.Items.Refresh();
+                    break;
+            }
+        }
 
-			// Pending image transforms on photo values are applied only for accepted items, before
-			// the work state is serialized, so the saved state holds the transformed images.
-			foreach (CharacterizationItem item in acceptedItem.Select(x => Items[x]))
-			{
-				CharacterizationItemData[] datas = item.Data;
-				for (int i = 0; i < datas.Length; i++)
-				{
-					CharacterizationItemData data = datas[i];
-					if (data.DataDefinition.Type == DataType.Photo)
-					{
-						IEnumerable<DataFileValue> dataFileValues = data.History?.Select(x => x.CurrentValue as DataFileValue)
-							?? Enumerable.Empty<DataFileValue>();
-						foreach (DataFileValue f in dataFileValues.Where(x => x != null))
-						{
-							foreach (DataFileValue v in f.EnumerateDataFileValues())
-							{
-								if (v.Metadata?.Image?.ImageTransform != null)
-									v.Metadata.Image.ImageTransform.Apply();
-							}
-						}
-					}
-				}
-			}
+        /// <summary>
+        /// The fast scroll column shows in the fast scroll grid only.
+        /// </summary>
+        private void UpdateFastScrollColumn()
+        {
+            var index = ViewModel?.FastScrollColumnIndex;
+            var column = index == null ? null : dataGrid.Columns.FirstOrDefault(x => x.Header == ViewModel.CustomColumns[index.Value]);
+            if (column != null)
+            {
+                column.Visibility = ViewModel.CharacterizationDialogMode == CharacterizationDialogModeEnum.DataGridFastScroll ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
 
-			Action f4 = () =>
-			{
-				progress.Title = "Serializing work state...";
-				progress.Value++;
-			};
-			await Global.ActionAsync(f4);
+        /// <summary>
+        /// Scrolls to the row selected when asked (the view model may ask from a worker thread).
+        /// </summary>
+        private void ViewModel_DoScrollToSelected(object sender, EventArgs e)
+        {
+            var item = ViewModel?.Items?.FirstOrDefault(x => x.IsSelected);
+            if (item != null)
+            {
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (dataGrid.IsVisible)
+                    {
+                        dataGrid.ScrollIntoView(item);
+                    }
+                }));
+            }
+        }
 
-			// When not every work data item exists offline yet, a null item list is passed so
-			// Serialize is not limited to the changed items.
-			if (!CharacterizationOfflineDatabase.ExistsAllWorkDataItems(WorkOffline.IdData))
-				acceptedItem = null;
-			// Serialize reports fractional progress p; the bar is updated at most once per
-			// UpdateProgressOffset so the UI thread is not flooded. The value is
-			// currentProgressPoint + p, e.g. 4 + 0.5 gives 4.5.
-			DateTime nextProgressUpdate = DateTime.UtcNow.Add(CharacterizationDialog.UpdateProgressOffset);
-			double currentProgressPoint = (double)progress.Value;
-			Dictionary<int, string> soloItems = Serialize(true,
-					out string workState,
-					acceptedItem,
-					p =>
-				{
-					if (DateTime.UtcNow >= nextProgressUpdate)
-					{
-						nextProgressUpdate = DateTime.UtcNow.Add(CharacterizationDialog.UpdateProgressOffset);
-						Global.Action(() => { progress.Value = (decimal)(currentProgressPoint + p); });
-					}
-				});
+        private static CharacterizationDialogViewModel.CharacterizationItemData Cell(object sender)
+        {
+            return (sender as FrameworkElement)?.DataContext as CharacterizationDialogViewModel.CharacterizationItemData;
+        }
 
-			// offlineLength counts string lengths in characters, not bytes, added to the file
-			// total from SaveOfflineFiles. It is only used for the size shown in the progress
-			// title.
-			offlineLength += workState.Length;
-			if ((soloItems?.Count ?? 0) > 0)
-				offlineLength += soloItems.Values.Sum(x => x.Length);
+        private void Cell_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            var cell = Cell(sender);
+            if (cell != null)
+            {
+                ViewModel.LastFocused = cell;
+                cell.IsFocused = true;
+            }
+        }
 
-			Action f5 = () =>
-			{
-				progress.Title = "Saving work state... " + HumanLengthConverter.GetHumanLength(offlineLength, 2);
-				progress.Value++;
-			};
-			await Global.ActionAsync(f5);
+        /// <summary>
+        /// A cell that the keyboard focus left is no longer focused (setting it focused moves the
+        /// focus back to it).
+        /// </summary>
+        private void Cell_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            var cell = Cell(sender);
+            if (cell != null && !((UIElement)sender).IsKeyboardFocusWithin)
+            {
+                cell.IsFocused = false;
+            }
+        }
 
-			// The returned record replaces WorkOffline, so later saves use its updated Id and
-			// IdData.
-			WorkOffline = CharacterizationOfflineDatabase.AppendOfflineCommit(WorkOffline.Id,
-				WorkOffline.IdData, workState, soloItems, commitJson, extraJson);
-		}
-		public async Task SaveOfflineWorkFinish()
-		{
-			Action f1 = () => {
-				progress.Title = "Finishing save...";
-				// Scales the bar by 61/60, e.g. 6 becomes 6.1.
-				progress.Value *= 1.0166666666666666666666666666m;
-			};
-			await Global.ActionAsync(f1);
+        /// <summary>
+        /// A cell set focused (the move after a value, the voice commands) takes the keyboard focus.
+        /// </summary>
+        private void Cell_IsFocusedChanged(object sender, DataTransferEventArgs e)
+        {
+            if (e.Property == TagProperty && Cell(sender)?.IsFocused == true)
+            {
+                ((UIElement)sender).MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+            }
+        }
 
-			Action f2 = () => {
-				ToastDialog.ShowSaved();
-			};
-			await Global.ActionAsync(f2);
+        /// <summary>
+        /// Enter takes the value and moves on as InputMode says.
+        /// </summary>
+        private void Cell_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter && Cell(sender) is CharacterizationDialogViewModel.CharacterizationItemData cell)
+            {
+                (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
+                if (ViewModel.HandleEnterKeyCommand.CanExecute(cell))
+                {
+                    ViewModel.HandleEnterKeyCommand.Execute(cell);
+                }
+                if (Properties.Settings.Default.SoundBeepOnPressEnter)
+                {
+                    Global.PlayBeepSound();
+                }
+                cell.IsFocused = false;
+                cell.MoveNext();
+                e.Handled = true;
+            }
+        }
 
-			Action f3 = () => {
-				Hide();
-			};
-			await Global.ActionAsync(f3);
-		}
+        private void Cell_ValueEntered(object sender, EventArgs e)
+        {
+            Cell(sender)?.MoveNext();
+        }
 
-		public void OpenOfflineWorkFilesDialog(OfflineWorkFilesDialog dialog, FileInfo file, string forceFilename,
-			ProgressBarViewModel.SubTask progress, bool sentByBluetooth = false)
-		{
-			dialog.Title = "Files that can be saved";
-			// The handler removes itself after the first ListFilesBeforeOpen change. This way it
-			// runs once per dialog and does not keep the dialog alive through the view model.
-			PropertyChangedEventHandler loadRootFinishHandler = null;
-			loadRootFinishHandler = (oo, ee) =>
-			{
-				if (ee.PropertyName == nameof(dialog.ViewModel.ListFilesBeforeOpen))
-				{
-					dialog.ViewModel.PropertyChanged -= loadRootFinishHandler;
-					Global.Action(() =>
-					{
-						if (dialog.ViewModel.TakePhotoCommand.CanExecute(null))
-							dialog.ViewModel.TakePhotoCommand.Execute(null);
-						dialog.Close();
-					});
-				}
-			};
-			dialog.ViewModel.PropertyChanged += loadRootFinishHandler;
-			dialog.ViewModel.PopulateFileList();
-		}
-		public void UploadOfflineWorkFilesDialog(OfflineWorkFilesDialog dialog, FileInfo file, string forceFilename,
-			ProgressBarViewModel.SubTask progress, bool sentByBluetooth = false)
-		{
-			dialog.Title = "Files that can be saved";
-			PropertyChangedEventHandler loadRootFinishHandler = null;
-			loadRootFinishHandler = (oo, ee) =>
-			{
-				if (ee.PropertyName == nameof(dialog.ViewModel.ListFilesBeforeOpen))
-				{
-					dialog.ViewModel.PropertyChanged -= loadRootFinishHandler;
-					Global.Action(() =>
-					{
-						// The tuple order is full name, extension, forced filename, progress,
-						// owner window, Bluetooth flag.
-						Tuple<string, string, string, ProgressBarViewModel.SubTask, Window, bool> parameter =
-							new Tuple<string, string, string,
-							ProgressBarViewModel.SubTask, Window, bool>(file.FullName, file.Extension, forceFilename,
-							progress, dialog, sentByBluetooth);
-						if (dialog.ViewModel.UploadFileCommand.CanExecute(parameter))
-							dialog.ViewModel.UploadFileCommand.Execute(parameter);
-						dialog.Close();
-					});
-				}
-			};
-			dialog.ViewModel.PropertyChanged += loadRootFinishHandler;
-			dialog.ViewModel.PopulateFileList();
-		}
-	}
+        private void MultiEnum_Closed(object sender, EventArgs e)
+        {
+            Cell(sender)?.MoveNext();
+        }
+
+        /// <summary>
+        /// An audio cell opens the recorder with its recording; OK keeps the new one.
+        /// </summary>
+        private void Audio_Click(object sender, RoutedEventArgs e)
+        {
+            var cell = Cell(sender);
+            if (cell == null)
+            {
+                return;
+            }
+            var dialog = new AudioRecorderDialog { Owner = this };
+            if (cell.CurrentValue is DataFileValue value)
+            {
+                dialog.ViewModel.EditCommand.Execute(value);
+            }
+            if (dialog.ShowDialog() == true && cell.IsEditable && dialog.ViewModel.DataFileValue != null)
+            {
+                cell.CurrentValue = dialog.ViewModel.DataFileValue;
+                cell.MoveNext();
+            }
+        }
+
+        /// <summary>
+        /// Icons edited in a row mark it changed.
+        /// </summary>
+        private void UserIcons_InputIconsChanged(object sender, UserIconsInputIconsChangedEventArgs e)
+        {
+            if ((sender as FrameworkElement)?.DataContext is CharacterizationDialogViewModel.CharacterizationItem item)
+            {
+                item.IsIconsChanged = true;
+            }
+        }
+    }
 }
