@@ -25,25 +25,23 @@ namespace Dornebex.Noah.Portable.Dialogs
 		/// </summary>
 		public async Task SaveOfflineWork()
 		{
-			Action start = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Saving cell files...";
 				progress.IsIndeterminate = false;
 				progress.AllowClose = false;
 				progress.Maximum = 6;
-			};
-			await Global.ActionAsync(start);
+			});
 			long offlineLength = 0L;
 
 			SaveOfflineFiles(out long totalOfflineLength);
 			offlineLength += totalOfflineLength;
 
-			Action f1 = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Reading changed values...";
 				progress.Value++;
-			};
-			await Global.ActionAsync(f1);
+			});
 
 			List<int> acceptedItem = new List<int>();
 			List<CharacterizationDataValue> valuesToUse = new List<CharacterizationDataValue>();
@@ -63,12 +61,11 @@ namespace Dornebex.Noah.Portable.Dialogs
 				itemNum++;
 			}
 
-			Action f2 = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Applying changed values...";
 				progress.Value++;
-			};
-			await Global.ActionAsync(f2);
+			});
 
 			// This second pass calls GetValues with true and no output lists, after the values
 			// were already gathered above. The collected list must be built first so it holds the
@@ -102,12 +99,11 @@ namespace Dornebex.Noah.Portable.Dialogs
 			foreach (CharacterizationDataValue value in valuesToUse)
 				value.UpdatedAt = SelectedDate;
 
-			Action f3 = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Serializing commit...";
 				progress.Value++;
-			};
-			await Global.ActionAsync(f3);
+			});
 
 			string commitJson = null;
 			string extraJson = null;
@@ -151,12 +147,11 @@ namespace Dornebex.Noah.Portable.Dialogs
 				}
 			}
 
-			Action f4 = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Serializing work state...";
 				progress.Value++;
-			};
-			await Global.ActionAsync(f4);
+			});
 
 			// When not every work data item exists offline yet, a null item list is passed so
 			// Serialize is not limited to the changed items.
@@ -186,12 +181,11 @@ namespace Dornebex.Noah.Portable.Dialogs
 			if ((soloItems?.Count ?? 0) > 0)
 				offlineLength += soloItems.Values.Sum(x => x.Length);
 
-			Action f5 = () =>
+			await Global.ActionAsync(() =>
 			{
 				progress.Title = "Saving work state... " + HumanLengthConverter.GetHumanLength(offlineLength, 2);
 				progress.Value++;
-			};
-			await Global.ActionAsync(f5);
+			});
 
 			// The returned record replaces WorkOffline, so later saves use its updated Id and
 			// IdData.
@@ -200,22 +194,19 @@ namespace Dornebex.Noah.Portable.Dialogs
 		}
 		public async Task SaveOfflineWorkFinish()
 		{
-			Action f1 = () => {
+			await Global.ActionAsync(() => {
 				progress.Title = "Finishing save...";
 				// Scales the bar by 61/60, e.g. 6 becomes 6.1.
 				progress.Value *= 1.0166666666666666666666666666m;
-			};
-			await Global.ActionAsync(f1);
+			});
 
-			Action f2 = () => {
+			await Global.ActionAsync(() => {
 				ToastDialog.ShowSaved();
-			};
-			await Global.ActionAsync(f2);
+			});
 
-			Action f3 = () => {
+			await Global.ActionAsync(() => {
 				Hide();
-			};
-			await Global.ActionAsync(f3);
+			});
 		}
 
 		public void OpenOfflineWorkFilesDialog(OfflineWorkFilesDialog dialog, FileInfo file, string forceFilename,
