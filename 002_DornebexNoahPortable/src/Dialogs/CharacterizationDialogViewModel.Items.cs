@@ -60,8 +60,8 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 		{
 			try
 			{
-				bool? flag;
-				CharacterizationItemDataEnumValues characterizationItemDataEnumValues;
+				bool? isSegregate;
+				CharacterizationItemDataEnumValues selectedEnumValue;
 				if (currentValue == null)
 				{
 					currentValue = new CharacterizationDataValue();
@@ -84,12 +84,12 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 				case DataType.Decimal:
 					if (valueFromGuid != null)
 					{
-						string text = dataDefinition.Validation?.Decimal?.StringFormat;
+						string decimalFormat = dataDefinition.Validation?.Decimal?.StringFormat;
 						// Commas are stripped from the format, so "#,##0.00" becomes "#0.00" and
 						// 1234.5 shows as "1234.50" with no group separator. Without a format, "F"
 						// is used.
-						text = ((!string.IsNullOrEmpty(text)) ? Regex.Replace(text, ",", "") : "F");
-						valueFromGuid = ((decimal)valueFromGuid).ToString(text, CultureInfo.InvariantCulture);
+						decimalFormat = ((!string.IsNullOrEmpty(decimalFormat)) ? Regex.Replace(decimalFormat, ",", "") : "F");
+						valueFromGuid = ((decimal)valueFromGuid).ToString(decimalFormat, CultureInfo.InvariantCulture);
 					}
 					OldValue = valueFromGuid;
 					CurrentValue = valueFromGuid;
@@ -99,8 +99,8 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 					if (valueFromGuid != null)
 					{
 						// "N0" groups digits in the invariant culture, so 1234 shows as "1,234".
-						string text2 = dataDefinition.Style?.Integer?.Format ?? "N0";
-						valueFromGuid = ((long)valueFromGuid).ToString(text2, CultureInfo.InvariantCulture);
+						string integerFormat = dataDefinition.Style?.Integer?.Format ?? "N0";
+						valueFromGuid = ((long)valueFromGuid).ToString(integerFormat, CultureInfo.InvariantCulture);
 					}
 					OldValue = valueFromGuid;
 					CurrentValue = valueFromGuid;
@@ -114,35 +114,35 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 				{
 					if (valueFromGuid is long value)
 					{
-						flag = IsSegregate;
+						isSegregate = IsSegregate;
 						// OldValue and CurrentValue point to the same matching enum entry, or both
 						// become null when no entry has this value.
-						characterizationItemDataEnumValues = (CharacterizationItemDataEnumValues)(OldValue = (CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Value == value).FirstOrDefault()));
-						if (characterizationItemDataEnumValues != null)
+						selectedEnumValue = (CharacterizationItemDataEnumValues)(OldValue = (CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Value == value).FirstOrDefault()));
+						if (selectedEnumValue != null)
 						{
 							// An IsSegregate flag set on the chosen enum entry overrides the
 							// stored flag. Without one, the stored flag is kept for both the old
 							// and current state.
-							if (characterizationItemDataEnumValues.Enum.IsSegregate.HasValue)
+							if (selectedEnumValue.Enum.IsSegregate.HasValue)
 							{
-								OldIsSegregate = (flag = characterizationItemDataEnumValues.Enum.IsSegregate.Value);
-								IsSegregate = flag;
+								OldIsSegregate = (isSegregate = selectedEnumValue.Enum.IsSegregate.Value);
+								IsSegregate = isSegregate;
 							}
 							else
 							{
-								OldIsSegregate = flag;
-								IsSegregate = flag;
+								OldIsSegregate = isSegregate;
+								IsSegregate = isSegregate;
 							}
 						}
 					}
 				}
-				else if (dataDefinition.Type == DataType.MultiEnum && valueFromGuid is long value2)
+				else if (dataDefinition.Type == DataType.MultiEnum && valueFromGuid is long flags)
 				{
 					// The stored long is a bit mask. For example, 5 selects the entries with
 					// values 1 and 4. Their display names are joined in Ordinal order, then Value
 					// order.
 					OldValue = (CurrentValue = string.Join(", ", from x in EnumValues
-						where (x.Enum.Value & value2) != 0L
+						where (x.Enum.Value & flags) != 0L
 						orderby x.Enum.Ordinal, x.Enum.Value
 						select x.Enum.DisplayName));
 				}
@@ -184,18 +184,18 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 			TemplateExpanded = item.DialogViewModel.GetTemplate(dataDefinition, expanded: true);
 			if (DataDefinition.Type == DataType.Enum)
 			{
-				if (OldValue is string text)
+				if (OldValue is string oldEnumText)
 				{
 					// The first five characters are skipped, and the rest must parse as a Guid or
 					// the constructor throws. The string is replaced by the enum entry with that
 					// Id, or by null if none matches.
-					Guid idEnumValue = new Guid(text.Substring(5));
-					OldValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idEnumValue).FirstOrDefault();
+					Guid idOldEnumValue = new Guid(oldEnumText.Substring(5));
+					OldValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idOldEnumValue).FirstOrDefault();
 				}
-				if (CurrentValue is string text2)
+				if (CurrentValue is string currentEnumText)
 				{
-					Guid idEnumValue2 = new Guid(text2.Substring(5));
-					CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idEnumValue2).FirstOrDefault();
+					Guid idCurrentEnumValue = new Guid(currentEnumText.Substring(5));
+					CurrentValue = EnumValues.Where((CharacterizationItemDataEnumValues x) => x.Enum.Id == idCurrentEnumValue).FirstOrDefault();
 				}
 			}
 			switch (DataDefinition.Type)
@@ -213,39 +213,39 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 				ValidateValue = ValidateString();
 				break;
 			}
-			string text3 = OldValue as string;
+			string oldText = OldValue as string;
 			// An empty string is stored as null, so a blank old value compares the same as no
 			// value.
-			if (text3 != null && text3.Length == 0)
+			if (oldText != null && oldText.Length == 0)
 			{
 				OldValue = null;
 			}
 			// When the old and current file values share an Id, OldValue is made the same instance
 			// as CurrentValue so both refer to one object.
-			if (OldValue is DataFileValue dataFileValue3)
+			if (OldValue is DataFileValue oldFile)
 			{
 				dataFileValue = CurrentValue as DataFileValue;
-				if (dataFileValue != null && dataFileValue3.Id == dataFileValue.Id)
+				if (dataFileValue != null && oldFile.Id == dataFileValue.Id)
 				{
 					OldValue = dataFileValue;
 				}
 			}
-			if (CurrentValue is DataFileValue dataFileValue4)
+			if (CurrentValue is DataFileValue currentFile)
 			{
-				foreach (DataFileValue item2 in dataFileValue4.EnumerateDataFileValues(null))
+				foreach (DataFileValue file in currentFile.EnumerateDataFileValues(null))
 				{
 					// Each nested file value is cached under its Id. That Id is also the
 					// dependency key UploadDataFileValues invalidates after a successful upload.
-					Global.Cache.Add("LoadDataFileValue." + item2.Id.ToString("N"), item2, DateTime.UtcNow.AddYears(10), item2.Id.ToString("N"));
+					Global.Cache.Add("LoadDataFileValue." + file.Id.ToString("N"), file, DateTime.UtcNow.AddYears(10), file.Id.ToString("N"));
 				}
 			}
 			if (History?.Length > 0)
 			{
-				foreach (DataFileValue item3 in from x in History
+				foreach (DataFileValue historyFile in from x in History
 					where x.CurrentValue is DataFileValue
 					select x.CurrentValue as DataFileValue)
 				{
-					Global.Cache.Add("LoadDataFileValue." + item3.Id.ToString("N"), item3, DateTime.UtcNow.AddYears(10), item3.Id.ToString("N"));
+					Global.Cache.Add("LoadDataFileValue." + historyFile.Id.ToString("N"), historyFile, DateTime.UtcNow.AddYears(10), historyFile.Id.ToString("N"));
 				}
 			}
 		}
@@ -505,11 +505,9 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 			}
 			set
 			{
-				int? num = numberOfEvaluated;
-				int? num2 = value;
 				// A null and a zero value count as different, so going between them still raises
 				// the notification.
-				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() && num.HasValue == num2.HasValue))
+				if (numberOfEvaluated != value)
 				{
 					numberOfEvaluated = value;
 					RaisePropertyChanged("NumberOfEvaluated");
@@ -526,9 +524,7 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 			}
 			set
 			{
-				long? num = offlineRowId;
-				long? num2 = value;
-				if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() && num.HasValue == num2.HasValue))
+				if (offlineRowId != value)
 				{
 					offlineRowId = value;
 					RaisePropertyChanged("OfflineRowId");
@@ -552,7 +548,7 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
         /// </summary>
         internal bool GetValues(List<CharacterizationDataValue> values, List<CharacterizationGroupExtra> extra, bool commit, long? idOfflineWork, DateTime commitDate, Guid? idCancelSignal = null)
 		{
-			bool num = false;
+			bool added = false;
 			if (Concept.IsReadOnly)
 			{
 				return false;
@@ -571,10 +567,10 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 					}
 					if (extra != null)
 					{
-						CharacterizationGroupExtra extra2 = characterizationDialogCustomColumnDataContext.GetExtra();
-						if (extra2 != null)
+						CharacterizationGroupExtra itemExtra = characterizationDialogCustomColumnDataContext.GetExtra();
+						if (itemExtra != null)
 						{
-							extra.Add(extra2);
+							extra.Add(itemExtra);
 						}
 					}
 					if (commit && !characterizationDialogCustomColumnDataContext.AfterCommit())
@@ -611,13 +607,13 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 						CharacterizationDataValue characterizationDataValue = dataToCommit.Where((CharacterizationDataValue x) => x.IdDataDefinition == characterizationItemData2.DataDefinition.Id).FirstOrDefault();
 						if (characterizationDataValue != null)
 						{
-							num = true;
+							added = true;
 							values.Add(characterizationDataValue);
 						}
 					}
 				}
 			}
-			return num;
+			return added;
 		}
 
 		/// <summary>
