@@ -43,6 +43,7 @@ namespace Dornebex.Noah.Portable.Controls.Common
         private bool accessionSegregate = false;
         private Guid idCharacterization;
         private Guid? idCharacterizationGroup = null;
+        private int rebuildVersion;
         public bool Wrap { get; set; }
         public System.Windows.Controls.Orientation Orientation { get; set; }
         public bool AsyncRebuild { get; set; } = true;
@@ -153,6 +154,8 @@ namespace Dornebex.Noah.Portable.Controls.Common
             // itself runs on a pool thread.
             var items = Items;
             var idAccession = IdAccession;
+            // Each rebuild supersedes any load still running from an earlier one.
+            var version = ++rebuildVersion;
             this.lblLoading.Visibility = Visibility.Visible;
             this.ctrItemsControl.Visibility = Visibility.Collapsed;
 
@@ -180,7 +183,7 @@ namespace Dornebex.Noah.Portable.Controls.Common
                     }
 
                     if(idAccession != null)
-                        await RebuildItems(idAccession);
+                        await RebuildItems(idAccession, version);
                 }
                 catch (Exception)
                 {
@@ -244,14 +247,16 @@ namespace Dornebex.Noah.Portable.Controls.Common
 
         /// <summary>
         /// GetListItems writes the three fields through ref from a pool thread.
+        /// A load that a later Rebuild superseded draws nothing.
         /// </summary>
-        private async Task RebuildItems(Guid? idAccession)
+        private async Task RebuildItems(Guid? idAccession, int version)
         {
             IconData.IdAccession = idAccession;
             await Task.Run(() => 
             {
                 var result = GetListItems(idAccession, ref idCharacterization, ref accessionSegregate, ref idCharacterizationGroup);
-                Draw(result);
+                if (version == rebuildVersion)
+                    Draw(result);
             });
         }
 
