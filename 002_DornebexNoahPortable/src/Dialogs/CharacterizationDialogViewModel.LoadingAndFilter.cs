@@ -364,49 +364,48 @@ namespace Dornebex.Noah.Portable.Dialogs
                                         {
                                             case DataType.Enum:
                                                 {
-                                                    long num = 0L;
+                                                    long enumValue = 0L;
                                                     CharacterizationItemDataEnumValues cidev = data as CharacterizationItemDataEnumValues;
                                                     if (cidev != null)
                                                     {
-                                                        num = cidev.Enum.Value;
+                                                        enumValue = cidev.Enum.Value;
                                                     }
                                                     else
                                                     {
-                                                        num = (long)Convert.ChangeType(data, typeof(long));
+                                                        enumValue = (long)Convert.ChangeType(data, typeof(long));
                                                     }
 
                                                     // Zero is not stored as an enum choice, so a cell
                                                     // whose value converts to 0 leaves the record unset.
-                                                    if (num != 0L) // not allow 0
+                                                    if (enumValue != 0L) // not allow 0
                                                     {
-                                                        cdv.Is(num);
+                                                        cdv.Is(enumValue);
                                                     }
 
                                                     break;
                                                 }
                                             case DataType.MultiEnum:
                                                 {
-                                                    int num2 = (data as CharacterizationItemDataEnumValues) != null ? (int)((CharacterizationItemDataEnumValues)data).Enum.Value : 0;
+                                                    int mask = (data as CharacterizationItemDataEnumValues) != null ? (int)((CharacterizationItemDataEnumValues)data).Enum.Value : 0;
                                                     // The value is read as a ", "-joined list of display
                                                     // names. Each name that matches an enum entry ORs
                                                     // its value into the bit mask, so "Red, Tall" with
                                                     // values 1 and 4 gives 5. Names that match nothing
                                                     // add no bits.
-                                                    string arg = (((data as CharacterizationItemDataEnumValues) != null) ? string.Empty : data.ToString());
-                                                    string[] array = arg.Split(new string[] { ", " }, StringSplitOptions.None);
+                                                    string text = (((data as CharacterizationItemDataEnumValues) != null) ? string.Empty : data.ToString());
+                                                    string[] names = text.Split(new string[] { ", " }, StringSplitOptions.None);
 
                                                     foreach (DataEnumValue dataEnumValue in cell.DataDefinition.EnumValues)
                                                     {
-                                                        string[] array2 = array;
-                                                        for (int i = 0; i < array2.Length; i++)
+                                                        for (int i = 0; i < names.Length; i++)
                                                         {
-                                                            if (array2[i] == dataEnumValue.DisplayName)
+                                                            if (names[i] == dataEnumValue.DisplayName)
                                                             {
-                                                                num2 |= (int)dataEnumValue.Value;
+                                                                mask |= (int)dataEnumValue.Value;
                                                             }
                                                         }
                                                     }
-                                                    cdv.Is(num2);
+                                                    cdv.Is(mask);
                                                     break;
                                                 }
                                             case DataType.Integer:
@@ -417,8 +416,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                                                 }
                                             case DataType.Decimal:
                                                 {
-                                                    decimal value2 = (decimal)Convert.ChangeType(data, typeof(decimal));
-                                                    cdv.Is(value2);
+                                                    decimal value = (decimal)Convert.ChangeType(data, typeof(decimal));
+                                                    cdv.Is(value);
                                                     break;
                                                 }
                                             case DataType.ShortText:
@@ -435,8 +434,8 @@ namespace Dornebex.Noah.Portable.Dialogs
                                                 {
                                                     // Dates are parsed as dd/MM/yyyy; a value that fails
                                                     // to parse is stored as DateTime.MinValue.
-                                                    DateTime value4 = ParseDate(data.ToString());
-                                                    cdv.Is(value4);
+                                                    DateTime value = ParseDate(data.ToString());
+                                                    cdv.Is(value);
                                                     break;
                                                 }
                                             // Time and image cells are not written to the offline
@@ -447,8 +446,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                                                 break;
                                             default:
                                                 {
-                                                    string data2 = (string)Convert.ChangeType(data, typeof(string));
-                                                    cdv.Is(data2);
+                                                    cdv.Is((string)Convert.ChangeType(data, typeof(string)));
                                                     break;
                                                 }
                                         }
