@@ -212,16 +212,16 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchGermination
                     // UpdateGerminatedIsChanged, and the Plants recheck it can trigger, see the
                     // new value.
                     this.germinated = value;
-                    int num = 0;
-                    // An empty value leaves num at 0 and passes every check below. Only a
+                    int count = 0;
+                    // An empty value leaves count at 0 and passes every check below. Only a
                     // non-numeric string reaches the final error branch.
-                    if (string.IsNullOrEmpty(value) || int.TryParse(value, out num))
+                    if (string.IsNullOrEmpty(value) || int.TryParse(value, out count))
                     {
-                        if (num < 0)
+                        if (count < 0)
                         {
                             this.AddError(nameof(Germinated), "Invalid value");
                         }
-                        else if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(this.ExtractedSeeds) && int.TryParse(this.ExtractedSeeds, out int seeds) && seeds < num)
+                        else if (!string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(this.ExtractedSeeds) && int.TryParse(this.ExtractedSeeds, out int seeds) && seeds < count)
                         {
                             this.AddError(nameof(Germinated), "Invalid value");
                         }
@@ -392,19 +392,19 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchGermination
                 // validation; GerminatedIsChanged relies on this to recheck Plants against a new
                 // Germinated.
                 this.plants = value;
-                int num = 0;
-                // An empty value leaves num at 0, so it is checked like "0" and passes against any
+                int count = 0;
+                // An empty value leaves count at 0, so it is checked like "0" and passes against any
                 // Germinated.
-                if (string.IsNullOrEmpty(value) || int.TryParse(value, out num))
+                if (string.IsNullOrEmpty(value) || int.TryParse(value, out count))
                 {
-                    if (num >= 0)
+                    if (count >= 0)
                     {
-                        // An empty or non-numeric Germinated leaves num2 at 0. Then any positive
-                        // plant count is an error, e.g. Germinated "" with Plants "1".
-                        int.TryParse(this.Germinated, out int num2);
+                        // An empty or non-numeric Germinated leaves germinatedCount at 0. Then any
+                        // positive plant count is an error, e.g. Germinated "" with Plants "1".
+                        int.TryParse(this.Germinated, out int germinatedCount);
                         // Plants may not exceed Germinated. For example, Germinated "5" with
                         // Plants "6" is an error, while Plants "5" passes.
-                        if (num2 < num)
+                        if (germinatedCount < count)
                         {
                             this.AddError(nameof(Plants), "Invalid value");
                         }
@@ -413,7 +413,7 @@ namespace Dornebex.Noah.Portable.Controls.Researches.ResearchGermination
                             this.RemoveError(nameof(Plants));
                         }
                     }
-                    else if (num < 0)
+                    else if (count < 0)
                     {
                         this.AddError(nameof(Plants), "Invalid value");
                     }
