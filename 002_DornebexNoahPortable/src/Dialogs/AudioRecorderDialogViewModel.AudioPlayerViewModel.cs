@@ -804,19 +804,19 @@ namespace Dornebex.Noah.Portable.Dialogs
             private string CleanAndGetTempAudioFile(string extension)
             {
                 string result = string.Empty;
-                int num = 0;
+                int freeSlots = 0;
                 int i = 1;
                 while (true)
                 {
-                    string text = Path.Combine(Global.GetLocalDataUserTempDirectory(), "Noah_Audio_Temp_" + i.ToString("#000") + extension);
-                    if (!File.Exists(text))
+                    string file = Path.Combine(Global.GetLocalDataUserTempDirectory(), "Noah_Audio_Temp_" + i.ToString("#000") + extension);
+                    if (!File.Exists(file))
                     {
                         if (string.IsNullOrEmpty(result))
                         {
-                            result = text;
+                            result = file;
                         }
-                        num++;
-                        if (num > 20)
+                        freeSlots++;
+                        if (freeSlots > 20)
                         {
                             break;
                         }
@@ -825,7 +825,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                     {
                         try
                         {
-                            File.Delete(text);
+                            File.Delete(file);
                         }
                         catch
                         {
@@ -838,8 +838,8 @@ namespace Dornebex.Noah.Portable.Dialogs
 
             public void DetachAudio()
             {
-                TotalSeconds = (double?)null;
-                PlayerPosition = (double?)null;
+                TotalSeconds = null;
+                PlayerPosition = null;
                 PlayerSelectionStart = 0;
                 PlayerSelectionEnd = 0;
                 dataFileValue = null;
