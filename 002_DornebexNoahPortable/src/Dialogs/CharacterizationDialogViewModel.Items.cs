@@ -580,10 +580,9 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 				}
 			}
 			List<CharacterizationDataValue> dataToCommit = new List<CharacterizationDataValue>();
-			CharacterizationItemData[] array = Data;
-			foreach (CharacterizationItemData characterizationItemData in array)
+			foreach (CharacterizationItemData itemData in Data)
 			{
-				characterizationItemData.GetValue(dataToCommit, commit, idOfflineWork, commitDate);
+				itemData.GetValue(dataToCommit, commit, idOfflineWork, commitDate);
 			}
 			// OnPreSave sees the gathered values before the commit, and OnPostSave sees them after
 			// it.
@@ -597,14 +596,13 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 			}
 			if (values != null)
 			{
-				array = Data;
-				foreach (CharacterizationItemData characterizationItemData2 in array)
+				foreach (CharacterizationItemData itemData in Data)
 				{
 					// Only changed items with a gathered value for their definition are added. The
 					// result is true only if at least one value was added.
-					if (characterizationItemData2.IsChanged != 0)
+					if (itemData.IsChanged != 0)
 					{
-						CharacterizationDataValue characterizationDataValue = dataToCommit.Where((CharacterizationDataValue x) => x.IdDataDefinition == characterizationItemData2.DataDefinition.Id).FirstOrDefault();
+						CharacterizationDataValue characterizationDataValue = dataToCommit.Where((CharacterizationDataValue x) => x.IdDataDefinition == itemData.DataDefinition.Id).FirstOrDefault();
 						if (characterizationDataValue != null)
 						{
 							added = true;
@@ -622,45 +620,45 @@ public partial class CharacterizationDialogViewModel : BaseModel, DataGridDragCe
 		/// </summary>
 		public static DataFileValue[] UploadDataFileValues(IEnumerable<CharacterizationDataValue> dataToCommit, Guid? idCancelSignal)
 		{
-			HashSet<DataFileValue> hashSet = null;
-			foreach (CharacterizationDataValue item in dataToCommit)
+			HashSet<DataFileValue> files = null;
+			foreach (CharacterizationDataValue value in dataToCommit)
 			{
-				foreach (DataFileValue item2 in DataFileValue.EnumerateDataFileValues(null, item.DataFileValue, item.DataFileValueHistoric))
+				foreach (DataFileValue file in DataFileValue.EnumerateDataFileValues(null, value.DataFileValue, value.DataFileValueHistoric))
 				{
 					// The delete flag is refreshed before it is checked in the next line.
-					item2.UpdateIsToDelete();
-					if (item2.IsNew || item2.IsChanged || item2.Metadata.IsToDelete)
+					file.UpdateIsToDelete();
+					if (file.IsNew || file.IsChanged || file.Metadata.IsToDelete)
 					{
-						if (hashSet == null)
+						if (files == null)
 						{
-							hashSet = new HashSet<DataFileValue>();
+							files = new HashSet<DataFileValue>();
 						}
-						hashSet.Add(item2);
+						files.Add(file);
 					}
 				}
 			}
-			if (hashSet?.Count > 0)
+			if (files?.Count > 0)
 			{
-				foreach (DataFileValue item3 in hashSet)
+				foreach (DataFileValue file in files)
 				{
 					// CreatedBy is filled with the current user only when it has no value, so an
 					// existing creator is kept.
-					if (item3.Metadata != null && !item3.Metadata.CreatedBy.HasValue)
+					if (file.Metadata != null && !file.Metadata.CreatedBy.HasValue)
 					{
-						item3.Metadata.CreatedBy = Global.User.Id;
+						file.Metadata.CreatedBy = Global.User.Id;
 					}
 				}
 				// Cached entries depending on these Ids are invalidated only when the upload
 				// reports success.
-				if (DataFileValue.UploadDataFileValue(hashSet, idCancelSignal))
+				if (DataFileValue.UploadDataFileValue(files, idCancelSignal))
 				{
-					foreach (Guid item4 in hashSet.Select((DataFileValue x) => x.Id))
+					foreach (Guid id in files.Select((DataFileValue x) => x.Id))
 					{
-						Global.Cache.InvalidateDependency(item4.ToString("N"), false);
+						Global.Cache.InvalidateDependency(id.ToString("N"), false);
 					}
 				}
 			}
-			return (hashSet?.Count > 0) ? hashSet.ToArray() : null;
+			return (files?.Count > 0) ? files.ToArray() : null;
 		}
 
 		internal void SetLastFocused(CharacterizationItemData data)
