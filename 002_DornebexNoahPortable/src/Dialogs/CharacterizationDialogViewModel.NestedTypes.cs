@@ -223,13 +223,10 @@ namespace Dornebex.Noah.Portable.Dialogs
                 for (int i = 0; i < jArray.Count; i++)
                 {
                     JToken jValue = jArray[i];
-                    var jItemValue = jValue;
-                    var sItemType = (string)jItemValue["t"];
-                    
-                    var jItemValue2 = jValue;
-                    var jItemValue2Value = jItemValue2["v"];
+                    var sItemType = (string)jValue["t"];
+                    var jItemValue = jValue["v"];
 
-                    var val = GetValue(sItemType, jItemValue2Value);
+                    var val = GetValue(sItemType, jItemValue);
                     list.Add(val);
                 }
                 return list;
@@ -257,10 +254,9 @@ namespace Dornebex.Noah.Portable.Dialogs
 
                     var sKey = (string)jValue["k"];
                     var sItemType = (string)jValue["t"];
-                    var jItemValue2 = jValue;
-                    var jItemValue2Value = jItemValue2["v"];
+                    var jItemValue = jValue["v"];
 
-                    var val = GetValue(sItemType, jItemValue2Value);
+                    var val = GetValue(sItemType, jItemValue);
                     list.Add(new KeyValuePair<string, object>(sKey, val));
                 }
                 return list;
