@@ -188,17 +188,17 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                     // Item2 always holds two entries: [0] tracks the Bluetooth transfer and [1]
                     // tracks the upload that follows it. Either may be null, so each is checked
                     // before being marked finished.
-                    ProgressBarViewModel.SubTask progressTask = BluetoothReceiveFileTasks[id].Item2[0];
-                    ProgressBarViewModel.SubTask progressTask2 = BluetoothReceiveFileTasks[id].Item2[1];
+                    ProgressBarViewModel.SubTask progressDownloadFromBluetooth = BluetoothReceiveFileTasks[id].Item2[0];
+                    ProgressBarViewModel.SubTask progressUpload = BluetoothReceiveFileTasks[id].Item2[1];
 
                     // The entry is removed while the lock is held, so a repeated completion for
                     // the same id is not handled twice and the Closed handler will not abort a
                     // task that has already finished.
                     BluetoothReceiveFileTasks.Remove(id);
 
-                    if (progressTask != null)
+                    if (progressDownloadFromBluetooth != null)
                     {
-                        progressTask.IsFinished = true;
+                        progressDownloadFromBluetooth.IsFinished = true;
                     }
 
                     FileInfo fileInfo = fileTransferComplete.Filename != null ? new FileInfo(fileTransferComplete.Filename) : null;
@@ -208,7 +208,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                             fileInfo.FullName, fileInfo.Extension,
                             fileTransferComplete.ReceiveFileTask.StartSendFileBlock.ForceFilename ? fileTransferComplete.ReceiveFileTask.StartSendFileBlock.Filename : null,
                              this,
-                             progressTask2, true);
+                             progressUpload, true);
                         // The upload runs through Global.ActionAsync and not inside the lock.
                         // CanExecute is checked again there because the state may have changed
                         // since the file request was accepted.
@@ -222,9 +222,9 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                             {
                                 // If the upload cannot run, the second subtask is still marked
                                 // finished so the progress bar does not wait on it forever.
-                                if (progressTask2 != null)
+                                if (progressUpload != null)
                                 {
-                                    progressTask2.IsFinished = true;
+                                    progressUpload.IsFinished = true;
                                 }
                             }
 
@@ -234,9 +234,9 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                     {
                         // A transfer with no filename, or whose file no longer exists, also closes
                         // the upload subtask.
-                        if (progressTask2 != null)
+                        if (progressUpload != null)
                         {
-                            progressTask2.IsFinished = true;
+                            progressUpload.IsFinished = true;
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                     // The transfer's progress fraction is scaled onto 0..9. For example, a
                     // Progress of 0.5 gives a Value of 4.5, and a null Progress gives 0.
                     progressDownloadFromBluetooth.Maximum = 9;
-                    var progressTask2 = ViewModel.BackgroundProgress.AppendSubtask();
+                    var progressUpload = ViewModel.BackgroundProgress.AppendSubtask();
 
                     // A request that reuses an id replaces the old entry, so Add cannot throw for
                     // a duplicate key.
@@ -278,7 +278,7 @@ namespace Dornebex.Noah.Portable.Controls.FileBrowser
                     }
 
                     BluetoothReceiveFileTasks.Add(newFileRequest.ReceiveFileTask.Id,
-                        new Tuple<ReceiveFileTask, ProgressBarViewModel.SubTask[]>(newFileRequest.ReceiveFileTask, new ProgressBarViewModel.SubTask[] { progressDownloadFromBluetooth, progressTask2 }));
+                        new Tuple<ReceiveFileTask, ProgressBarViewModel.SubTask[]>(newFileRequest.ReceiveFileTask, new ProgressBarViewModel.SubTask[] { progressDownloadFromBluetooth, progressUpload }));
 
                     newFileRequest.ReceiveFileTask.OnProgressChanged += new RunningTaskProgressChangedEventHandler(
                         delegate (RunningTask t)
