@@ -760,8 +760,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 SelectedItem = null;
             }
 
-            var abc = GetPlainList(list, 0, int.MaxValue);
-            foreach (var item in abc)
+            var plainList = GetPlainList(list, 0, int.MaxValue);
+            foreach (var item in plainList)
             {
                 if (item.Item.Id != SelectedTrialItem.Id)
                 {
@@ -779,8 +779,8 @@ namespace Dornebex.Noah.Portable.Controls.Trials
 
             // The list is flattened again after the check changes. Once a match is found, only the
             // first match is used and its ancestors are expanded so it becomes visible.
-            var abc1 = GetPlainList(list, 0, int.MaxValue);
-            foreach (var item in abc1)
+            var plainListAfterChecks = GetPlainList(list, 0, int.MaxValue);
+            foreach (var item in plainListAfterChecks)
             {
                 if (found == false)
                 {
