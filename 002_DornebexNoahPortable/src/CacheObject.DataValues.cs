@@ -515,33 +515,33 @@ namespace Dornebex.Noah.Portable
 				GetDataValueMultipleFillToLoadParameters fillToLoad;
 				fillToLoad.toLoad = null;
 
-				foreach (var item1 in values)
+				foreach (var valueGroup in values)
 				{
-					if (item1 != null)
+					if (valueGroup != null)
 					{
-						foreach (var item2 in item1)
+						foreach (var dataValue in valueGroup)
 						{
-							if (item2 != null)
+							if (dataValue != null)
 							{
 								// The definition's Type decides which table and request each value
 								// goes to, so every value in a group is read with the type of its
 								// own definition.
-								var def = LoadDataDefinition(item2.IdDataDefinition);
+								var def = LoadDataDefinition(dataValue.IdDataDefinition);
 								// Fills toLoad with each value.
-								if (item2.IdDataValue != null)
+								if (dataValue.IdDataValue != null)
 								{
-									AddToDataValueMultipleQuery(def.Type, item2.IdDataValue.Value, ref fillToLoad);
+									AddToDataValueMultipleQuery(def.Type, dataValue.IdDataValue.Value, ref fillToLoad);
 								}
 
 								// History entries are added only when loadHistoryValues is true.
 								// They use the type of the current value's definition.
-								if (loadHistoryValues == true && item2.History != null && item2.History.Length != 0)
+								if (loadHistoryValues == true && dataValue.History != null && dataValue.History.Length != 0)
 								{
-									foreach (var item3 in item2.History)
+									foreach (var historyValue in dataValue.History)
 									{
-										if (item3 != null && item3.IdDataValue != null)
+										if (historyValue != null && historyValue.IdDataValue != null)
 										{
-											AddToDataValueMultipleQuery(def.Type, item3.IdDataValue.Value, ref fillToLoad);
+											AddToDataValueMultipleQuery(def.Type, historyValue.IdDataValue.Value, ref fillToLoad);
 										}
 									}
 								}
