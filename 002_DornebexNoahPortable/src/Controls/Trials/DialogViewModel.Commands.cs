@@ -1242,16 +1242,16 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
                                 List<TrialTreeItem> selectionItems = new List<TrialTreeItem>();
 
                                 {
-                                    foreach (TrialTreeItem item2 in ListSelectionItems) {
+                                    foreach (TrialTreeItem selectionItem in ListSelectionItems) {
                                         // Only accession and denomination label rows take part in
                                         // the selection change.
-                                        if (!"AccessionLabel".Equals(item2.Label, StringComparison.InvariantCultureIgnoreCase) &&
-                                            !"DenominationLabel".Equals(item2.Label, StringComparison.InvariantCultureIgnoreCase)) {
+                                        if (!"AccessionLabel".Equals(selectionItem.Label, StringComparison.InvariantCultureIgnoreCase) &&
+                                            !"DenominationLabel".Equals(selectionItem.Label, StringComparison.InvariantCultureIgnoreCase)) {
 
                                             continue;
                                         }
 
-                                        selectionItems.Add(item2);
+                                        selectionItems.Add(selectionItem);
                                     }
                                 }
 
@@ -1418,18 +1418,18 @@ namespace Dornebex.Noah.Portable.Controls.Trials {
         internal void SelectSameGrade(IEnumerable<TrialTreeItem> selectionItems, List<Guid> accessionList) {
             bool found = false;
 
-            foreach (TrialTreeItem item3 in selectionItems) {
+            foreach (TrialTreeItem selectionItem in selectionItems) {
                 // Every candidate row gets an explicit checked or
                 // unchecked entry. found is set when at least one
                 // accession matches; a variety without an accession
                 // (a denomination's) cannot have been found.
-                if (!item3.Data.IdAccession.HasValue || !accessionList.Contains(item3.Data.IdAccession.Value)) {
-                    ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
-                        IsChecked = new bool?(false)
+                if (!selectionItem.Data.IdAccession.HasValue || !accessionList.Contains(selectionItem.Data.IdAccession.Value)) {
+                    ListSelectionChangeCache[selectionItem] = new TrialTreeItemChecked {
+                        IsChecked = false
                     };
                 } else {
-                    ListSelectionChangeCache[item3] = new TrialTreeItemChecked {
-                        IsChecked = new bool?(true)
+                    ListSelectionChangeCache[selectionItem] = new TrialTreeItemChecked {
+                        IsChecked = true
                     };
                     found = true;
                 }

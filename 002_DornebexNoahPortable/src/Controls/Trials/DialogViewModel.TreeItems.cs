@@ -836,12 +836,12 @@ namespace Dornebex.Noah.Portable.Controls.Trials
                 {
                     // Varieties also need the accession type and species scope; if no accession is
                     // found they keep their previous values.
-                    var item2 = ((ICharacterizationColumns)item);
+                    var columns = (ICharacterizationColumns)item;
                     var accession = LoadAccessionByTreeItem(item);
                     if (accession != null)
                     {
-                        item2.AccessionType = accession.Type;
-                        item2.IdScope = accession.IdSpecies;
+                        columns.AccessionType = accession.Type;
+                        columns.IdScope = accession.IdSpecies;
                     }
                     ((ICharacterizationColumns)item).CharacterizationGroup = item.Data?.CharacterizationGroup;
                 }
