@@ -2,6 +2,9 @@ using Dornebex.Velnelin.BluetoothServices.IOBlocks;
 
 namespace Dornebex.Velnelin.BluetoothServices.Protocol
 {
+    /// <summary>
+    /// Raised around local processing of an incoming block item.
+    /// </summary>
     public delegate void IncomingBlockItemOnBeforeProcessBlockEventHandler(IncomingBlockItem sender);
     public delegate void IncomingBlockItemOnAfterProcessBlockEventHandler(IncomingBlockItem sender);
 
