@@ -184,7 +184,7 @@ namespace Dornebex.Noah.Portable.Tools
                 }
                 if (!File.Exists(xmlTemplateFilePath))
                 {
-                    xmlTemplateFilePath = @".\Resources\" + xmlTemplateFilePath;
+                    xmlTemplateFilePath = @".\Resources\" + Path.GetFileName(xmlTemplateFilePath);
                 }
                 if (File.Exists(xmlTemplateFilePath))
                 {
@@ -474,7 +474,7 @@ namespace Dornebex.Noah.Portable.Tools
                     }
                     if (!File.Exists(xmlTemplateFilePath))
                     {
-                        xmlTemplateFilePath = @".\Resources\" + xmlTemplateFilePath;
+                        xmlTemplateFilePath = @".\Resources\" + Path.GetFileName(xmlTemplateFilePath);
                     }
                     if (File.Exists(xmlTemplateFilePath))
                     {
