@@ -429,7 +429,7 @@ namespace Dornebex.Noah.Portable.Dialogs
                 {
                     return co.Concept.FileBrowser != null;
                 }
-                else if (o is Tuple<CharacterizationItem, FileInfo, string, ProgressBarViewModel.SubTask> o2)
+                else if (o is Tuple<CharacterizationItem, FileInfo, string, ProgressBarViewModel.SubTask, bool> o2)
                 {
                     return o2.Item1.Concept.FileBrowser != null && o2.Item2.Exists;
                 }

@@ -135,6 +135,22 @@ namespace NoahPortable.Tests.Characterization
         }
 
         [Fact]
+        public void ARowsFilesOpenWithAGivenFileOnlyWhileTheFileExists()
+        {
+            var editor = Open(new[] { Definition("Plants", DataType.Int) }, "Plot 1");
+            var row = editor.Items[0];
+            row.Concept.FileBrowser = new CharacterizationDialogViewModel.CharacterizationConceptFileBrowser();
+            var file = new System.IO.FileInfo(System.IO.Path.GetTempFileName());
+            // The execute handler's form: row, file, its name, progress, whether it came by Bluetooth.
+            var given = Tuple.Create(row, file, "photo.jpg", (Dornebex.Noah.Lib.Tools.ProgressBarViewModel.SubTask)null, true);
+
+            Assert.True(editor.OpenFilesCommand.CanExecute(given));
+            file.Delete();
+            file.Refresh();
+            Assert.False(editor.OpenFilesCommand.CanExecute(given));
+        }
+
+        [Fact]
         public void ASaveWithoutTheServerKeepsTheChangesToSaveAgain()
         {
             var editor = Open(new[] { Definition("Plants", DataType.Int) }, "Plot 1", "Plot 2");
