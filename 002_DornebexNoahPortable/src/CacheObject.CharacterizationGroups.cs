@@ -520,11 +520,14 @@ namespace Dornebex.Noah.Portable
 
                 if (values == null)
                 {
+                    // After a failed call the placeholders below are returned but not cached, so
+                    // the next load asks the service again.
+                    bool failed = false;
                     try
                     {
                         values = Global.CallAPI(x => x.LoadCharacterizationDataValuesMultiple(idCharacterizationGroups, idDataDefinition, date, cancelSignal, includePrevious, loadHistory));
                     }
-                    catch { }
+                    catch { failed = true; }
 
                     if (values == null)
                     {
@@ -562,7 +565,7 @@ namespace Dornebex.Noah.Portable
                     }
 
 
-                    if (values != null && values.Length > 0)
+                    if (values != null && values.Length > 0 && !failed)
                     {
                         HashSet<string> usedCachedKeys = new HashSet<string>();
                         // Group dependencies are added only when the row count matches the

@@ -102,6 +102,18 @@ namespace NoahPortable.Tests.Cache
         }
 
         [Fact]
+        public void DayValuesTheServiceCouldNotGiveAreNotKeptAsEmptyValues()
+        {
+            var group = Guid.NewGuid();
+            var definitions = new[] { Guid.NewGuid() };
+
+            // Each load that fails gives new empty values to fill, and the next one asks again.
+            var first = CacheObject.LoadCharacterizationDataValues(group, definitions).Single();
+            Assert.True(first.IsNew);
+            Assert.NotEqual(first.Id, CacheObject.LoadCharacterizationDataValues(group, definitions).Single().Id);
+        }
+
+        [Fact]
         public void AnExpiredEntryCallsBackItsListenersAndTheNextLoadAsksTheServiceAgain()
         {
             var id = Guid.NewGuid();
