@@ -175,6 +175,8 @@ namespace Dornebex.Noah.Portable.Dialogs {
         Global.Action(() => progress.Value++);
       } catch (Exception ex) {
         Global.Log(ex.ToString());
+        idWork = -1;
+        NoahMessageBox.Show("Error creating offline work.", NoahMessageBox.TypeButton.Ok, NoahMessageBox.TypeIcon.Error);
       }
     }
     private async Task offlineConcentBg(Task t) {

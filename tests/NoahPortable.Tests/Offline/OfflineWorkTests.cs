@@ -230,6 +230,32 @@ namespace NoahPortable.Tests.Offline
         }
 
         [Fact]
+        public void AWorkWhosePhotoCannotBeFetchedSaysSoAndTheEditorKeepsItsChanges()
+        {
+            Global.Company.Configuration = new CompanyConfiguration();
+            var editor = Editor.Open(new[] { Editor.Definition("Plants", DataType.Int), Editor.Definition("Photo", DataType.Photo) }, "Plot 1");
+            try
+            {
+                var cells = editor.Items[0].Data;
+                cells[0].CurrentValue = "12";
+                // A photo kept on the server, whose bytes the work must fetch.
+                cells[1].CurrentValue = new DataFileValue { Id = Guid.NewGuid() };
+                var job = typeof(CharacterizationDialogViewModel);
+                job.GetField("offlineName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(editor, "Trial 8");
+
+                var makeWork = job.GetMethod("offlineConcent", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True(Editor.UpToItsMessage(() => ((System.Threading.Tasks.Task)makeWork.Invoke(editor, null)).GetAwaiter().GetResult()));
+                // The editor stays open with its changes (no work opens, which Mono could not show).
+                job.GetMethod("MainUIWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+                Assert.NotEqual(0, cells[0].IsChanged);
+            }
+            finally
+            {
+                Global.Dispatcher = null;
+            }
+        }
+
+        [Fact]
         public void AnAutoSaveIsListedForItsUserUntilItsRowsAreSavedOrItIsDeleted()
         {
             var user = Global.User.Id;
