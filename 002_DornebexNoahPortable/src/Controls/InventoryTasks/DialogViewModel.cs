@@ -230,9 +230,11 @@ namespace Dornebex.Noah.Portable.Controls.InventoryTasks
                             copy.PackageExtraction.Amount = (int)(copy.PackageExtraction.Weight / weightPerSeed);
                         }
 
-                        // A zero amount drops the extraction object but still sets DoExtraction,
-                        // so the save call receives the flag with no extraction attached.
-                        if (copy.PackageExtraction.Amount == 0) {
+                        // A zero net weight (an earlier extraction that the entered weight
+                        // cancels) drops the extraction object but still sets DoExtraction, so the
+                        // save call receives the flag with no extraction attached. A weight change
+                        // whose Amount is 0 (no seed count, or less than one seed) is kept.
+                        if (copy.PackageExtraction.Weight == 0) {
                             copy.DoExtraction = true;
                             copy.PackageExtraction = null;
                         } else {
